@@ -1,0 +1,12 @@
+namespace EldaTor.Columbus { 
+    /// <summary>
+    /// Columbus models as the upgrade code names them.
+    /// </summary>
+    public enum ColumbusType
+    {
+        C300,
+        C500,
+        C700,
+        C700R,
+    };
+}

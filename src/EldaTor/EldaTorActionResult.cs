@@ -1,0 +1,13 @@
+namespace EldaTor
+{
+    /// <summary>
+    /// How an action ended.
+    /// </summary>
+    public enum EldaTorActionResult
+    {
+        Okay,
+        Timeout,
+        Abort,
+        Error,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Galvonia.DordaDex.GUI
+{
+    /// <summary>
+    /// How progress is shown.
+    /// </summary>
+    public enum DordaDexProgressType
+    {
+        None,
+        Percent,
+        RangeCheck
+    }
+}

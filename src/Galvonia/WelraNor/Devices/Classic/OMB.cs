@@ -1,0 +1,23 @@
+using GALVONIA.WelraNor.Utils;
+using GALVONIA.WelraNor.Devices;
+using GALVONIA.WelraNor.Devices.Classic;
+
+namespace GALVONIA.WelraNor.Devices.Classic
+{
+    /// <summary>
+    /// Base station device; behaviour is entirely inherited from NetworkDevice with its default
+    /// timer.
+    /// </summary>
+    internal class OMB : NetworkDevice
+    {
+        #region "Initialisierung"
+
+        public OMB(GALVONIADeviceType type, int serialNumber,     
+                                IOMCommOut output, IOMCommIn input)
+            : base(type, serialNumber, output, input)
+        {
+        }
+
+        #endregion
+    }
+}

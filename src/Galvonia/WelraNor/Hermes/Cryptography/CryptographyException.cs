@@ -1,0 +1,17 @@
+using System;
+namespace GALVONIA.WelraNor.Hermes.Cryptography
+{
+	/// <summary>
+	/// Describes an error during cryptographic operations.
+	/// </summary>
+	internal class CryptographyException : Exception
+	{
+		/// <summary>
+		/// Instantiate a CryptographyException
+		/// </summary>
+		public CryptographyException(string message) 
+			: base(message)
+		{
+		}	
+	}
+}

@@ -1,0 +1,27 @@
+using System;
+using GALVONIA.HermesApi.DataModel;
+using GALVONIA.WelraNor.Utils.Hermes;
+
+namespace GALVONIA.WelraNor.Hermes.Perform
+{
+	/// <summary>
+	/// Data is the same stream object that HermesLua keeps filling, handed over once its last chunk
+	/// has arrived.
+	/// </summary>
+	internal class DataFromHermesLuaReceivedEventArgs : EventArgs
+	{
+		private HermesDataStream _data;
+
+		private readonly IHermesDevice _device;
+
+		public IHermesDevice Device => _device;
+
+		public HermesDataStream Data => _data;
+
+		public DataFromHermesLuaReceivedEventArgs(IHermesDevice device, HermesDataStream data)
+		{
+			_device = device;
+			_data = data;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace GALVONIA.ZalmetroDRV.Hermes.Cryptography
+{
+    /// <summary>
+    /// The parts that use the cryptography service.
+    /// </summary>
+    internal enum CryptographySubsystems
+    {
+        CryptographyService,
+        MSR
+    }
+}

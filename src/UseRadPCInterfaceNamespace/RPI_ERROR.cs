@@ -1,0 +1,43 @@
+namespace UseRadPCInterfaceNamespace
+{   
+    /// <summary>
+    /// Numbered from 0 by position; insert nothing, or the codes move.
+    /// </summary>
+    internal enum RPI_ERROR
+    {
+        RPI_ERROR_SUCCESS = 0,
+        RPI_ERROR_GENERAL,
+        RPI_ERROR_DEVICE_OPEN_FAILED,
+        RPI_ERROR_DEVICE_IOCTL_FAILED,
+        RPI_ERROR_BAD_PARAMETER,
+        RPI_ERROR_EEPROM_NOT_INFUSED,
+        RPI_ERROR_EEPROM_DATA_REVISION_UNSUFFICIENT,
+        RPI_ERROR_EEPROM_DATA_INVALID,
+        RPI_ERROR_SECURITY_COOKIE_INVALID,
+        RPI_ERROR_COMMAND_INVALID,
+        RPI_ERROR_COMMAND_GET_NOT_SUPPORTED,
+        RPI_ERROR_COMMAND_SET_NOT_SUPPORTED,
+        RPI_ERROR_COMMAND_BUFFER_INVALID,
+        RPI_ERROR_TOUCH_BAD_CALIBRATION,
+        RPI_ERROR_TOUCH_CALIBRATION_WRITE_FAILED,
+        RPI_ERROR_WAIT_OBJECT_CREATION_FAILED,
+        RPI_ERROR_MSR_THREAD_EXIT,
+        RPI_ERROR_MSR_HEAD_NOT_INFUSED,
+        RPI_ERROR_MSR_ALREADY_OPEN,
+        RPI_ERROR_COMMAND_NOT_SUPPORTED_FOR_MOTHERBOARD_CLASS,
+        RPI_ERROR_END_OF_ENUM,
+        RPI_ERROR_MSR_HARDWARE_CONFIGURATION_INVALID,
+        RPI_ERROR_SENSOR_VALUE_INVALID,
+        RPI_ERROR_ENCRYPTION_SCHEME_UNSUPPORTED,
+        RPI_ERROR_ENCRYPTION_SCHEME_MISMATCH,
+        RPI_ERROR_ENCRYPTION_HRPK_MISSING,
+        RPI_ERROR_ENCRYPTION_INIT_FAILED,
+        RPI_ERROR_ENCRYPTION_MSR_NOT_PRESENT,
+        RPI_ERROR_PARAMETER_OUT_OF_RANGE,
+
+        /// <summary>
+        /// Last on purpose; it stays the upper bound of these codes.
+        /// </summary>
+        ERROR_LIMIT_RPI /* The lowest error value from other driver this driver is used to report errors from */
+    }
+}
