@@ -11,7 +11,7 @@ int startsector, out int sectorlength, out int targetsector) {
             string debugMessage;
             if (!File.Exists(path)) {
                 debugMessage = "File does not exist: " + path;
-                OmanLog.WriteLine(debugMessage);
+                ZalmetroLog.WriteLine(debugMessage);
                 throw new ArgumentException(debugMessage);
             }
 
@@ -19,7 +19,7 @@ int startsector, out int sectorlength, out int targetsector) {
             byte[] buf = new byte[16];
             if (fs.Read(buf, 0, 16) !=16){
               debugMessage = "Could not read th first 16 header bytes of firmware-file: " + path;
-              OmanLog.WriteLine(debugMessage);
+              ZalmetroLog.WriteLine(debugMessage);
               throw new InvalidDataException(debugMessage);
             }
             // Header fields are little-endian 16-bit words, e.g. bytes 0x34 0x12 give 0x1234. Only

@@ -11,7 +11,7 @@ namespace AlroVo {
             string debugMessage;
             if (!File.Exists(path)) {
                 debugMessage = "File does not exist: " + path;
-                OmanLog.WriteLine(debugMessage);
+                ZalmetroLog.WriteLine(debugMessage);
                 throw new ArgumentException(debugMessage);
             }
 
@@ -22,7 +22,7 @@ namespace AlroVo {
             byte[] buf = new byte[16];
             if (fs.Read(buf, 0, 6) != 6) {
                 debugMessage = "Could not read the 6 info bytes at address 1190 of firmware-file: " + path;
-                OmanLog.WriteLine(debugMessage);
+                ZalmetroLog.WriteLine(debugMessage);
                 throw new InvalidDataException(debugMessage);
             }
             startsector = (buf[1] << 8) | (buf[0]);

@@ -10,7 +10,7 @@ namespace AlroVo {
             string debugMessage;
             if (!File.Exists(absoluteFirmwareFilename)) {
                 debugMessage = "File does not exist: " + absoluteFirmwareFilename;
-                OmanLog.WriteLine(debugMessage);
+                ZalmetroLog.WriteLine(debugMessage);
                 throw new ArgumentException(debugMessage, "absoluteFirmwareFilename");
             }
             // Blocks are numbered from sector 192 upward, and the whole file is sent from byte 0.

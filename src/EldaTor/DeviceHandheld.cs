@@ -1,10 +1,7 @@
 using System;
 using EldaTor.Rubicon;
-using GALVONIA.ZalmetroDRV.HermesManager;
 using GALVONIA.ZalmetroDRV.Hermes;
-using GALVONIA.ZalmetroDRV.Devices.Hermes.FWUpdater;
 using GALVONIA.ZalmetroDRV.Devices.Rubicon;
-using GALVONIA.ZalmetroDRV.HermesSuccessorsAPI;
 using GALVONIA.ZalmetroDRV.Devices;
 using AlroVo;
 using Com.Fenvivia.Danube.Systemcenteragent.Protobuf;

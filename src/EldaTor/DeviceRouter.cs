@@ -1,14 +1,14 @@
 using System;
 using System.IO;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.Devices.Classic;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.Devices.Classic;
 using AlroVo;
 using EldaTor.Columbus;
 
 namespace EldaTor
 {
-    public class DeviceRouter : Device, IOmanTimerUser
+    public class DeviceRouter : Device, IZalmetroTimerUser
     {
         public const string unknownVersion = "?.?.?";
 		
@@ -97,7 +97,7 @@ namespace EldaTor
 
         internal DeviceRouter(DeviceType devicetype, IDevice iDevice, IColumbusDriver columbusDriver)
         {
-            OmanLog.WriteLine("DeviceRouter(" + iDevice.SerialNumber + ")");
+            ZalmetroLog.WriteLine("DeviceRouter(" + iDevice.SerialNumber + ")");
             SetSerialNumber = iDevice.SerialNumber;
             _devicetype = devicetype;
             _columbusDriver = columbusDriver;
@@ -249,7 +249,7 @@ namespace EldaTor
                 if (files.Length > 0)
                     fwFilename = files[0];
             }
-            OmanLog.WriteLine("Firmwarefile for " + _devicetype + ": " + fwFilename);
+            ZalmetroLog.WriteLine("Firmwarefile for " + _devicetype + ": " + fwFilename);
             return fwFilename;
         }
 
@@ -371,7 +371,7 @@ namespace EldaTor
 
         public bool isValidLicenseKey(String licensekey)
         {
-            OmanLog.WriteLine("Magic happens here: DeviceRouter::isValidLicense - to be implemented by Jordan");
+            ZalmetroLog.WriteLine("Magic happens here: DeviceRouter::isValidLicense - to be implemented by Jordan");
             return true;
         }
 
@@ -410,7 +410,7 @@ namespace EldaTor
                 }
                 catch (Exception e)
                 {
-                    OmanLog.log(OmanLog.LogType.Statechange, "Could not change state: " + e.ToString());
+                    ZalmetroLog.log(ZalmetroLog.LogType.Statechange, "Could not change state: " + e.ToString());
                     return;
                 }
                 ((IClassicDevice)_omanDRVdevice).Commands.SendSequence(telegram);
@@ -470,25 +470,25 @@ namespace EldaTor
             get { return _channel; }
             set
             {
-                OmanLog.log(OmanLog.LogType.ChannelChanging, "Kanalwechsel initialisiert");
+                ZalmetroLog.log(ZalmetroLog.LogType.ChannelChanging, "Kanalwechsel initialisiert");
                 _channel = value;
                 if (Status == Device.Stati.normal)
                 {
-                    OmanLog.log(OmanLog.LogType.ChannelChanging, "Channel::setting state to changing");
+                    ZalmetroLog.log(ZalmetroLog.LogType.ChannelChanging, "Channel::setting state to changing");
                     try
                     {
                         Status = Device.Stati.rfchannelnumber_updating;
                     }
                     catch (Exception e)
                     {
-                        OmanLog.log(OmanLog.LogType.Statechange, "Could not change state: " + e.ToString());
+                        ZalmetroLog.log(ZalmetroLog.LogType.Statechange, "Could not change state: " + e.ToString());
                         return;
                     }
                     tryToSetRFChannelNumber(value);
                 }
                 else
                 {
-                    OmanLog.log(OmanLog.LogType.ChannelChanging, "Channel::setting, mode was not 'normal'...");
+                    ZalmetroLog.log(ZalmetroLog.LogType.ChannelChanging, "Channel::setting, mode was not 'normal'...");
                 }
             }
         }
@@ -529,7 +529,7 @@ namespace EldaTor
             get { return _communicationStateX; }
             set { 
                 _communicationStateX = value;
-                OmanLog.WriteLine(Serialnumber + " Set _communicationState=" + _communicationStateX);
+                ZalmetroLog.WriteLine(Serialnumber + " Set _communicationState=" + _communicationStateX);
             }
         }
         public void setOmanDRVRouterDevice(IDevice device)
@@ -541,23 +541,23 @@ namespace EldaTor
 
         private void tryToSetRFChannelNumber(int targetChannelNumber)
         {
-            OmanLog.WriteLine("_omanDRVdevice=" + ( _omanDRVdevice == null ? "null" : _omanDRVdevice.SerialNumber.ToString()));
+            ZalmetroLog.WriteLine("_omanDRVdevice=" + ( _omanDRVdevice == null ? "null" : _omanDRVdevice.SerialNumber.ToString()));
             if (_omanDRVdevice != null)
             {
-                OmanTimer.StopWatching(this);
+                ZalmetroTimer.StopWatching(this);
                 var telegram = new byte[2];
                 telegram[0] = 0x01;
                 telegram[1] = (byte)targetChannelNumber;
                 ((IClassicDevice) _omanDRVdevice).Commands.SendSequence(telegram);
                 _omanDRVdevice.Transmit();
-                OmanTimer.Watch(this, timeoutCheckAlive, 97);
+                ZalmetroTimer.Watch(this, timeoutCheckAlive, 97);
                 initRFChannelCacheUpdate();
             }
         }
 
         public void initRFChannelCacheUpdate()
         {
-            OmanLog.WriteLine("_omanDRVdevice=" + (_omanDRVdevice == null ? "null" : _omanDRVdevice.SerialNumber.ToString()));
+            ZalmetroLog.WriteLine("_omanDRVdevice=" + (_omanDRVdevice == null ? "null" : _omanDRVdevice.SerialNumber.ToString()));
             if (_omanDRVdevice != null)
             {
                 try
@@ -566,10 +566,10 @@ namespace EldaTor
                 }
                 catch (Exception e)
                 {
-                    OmanLog.log(OmanLog.LogType.Statechange, "Could not change state: " + e.ToString());
+                    ZalmetroLog.log(ZalmetroLog.LogType.Statechange, "Could not change state: " + e.ToString());
                     return;
                 }
-                OmanLog.log(OmanLog.LogType.ChannelChanging, "Channel::setting state to changing");
+                ZalmetroLog.log(ZalmetroLog.LogType.ChannelChanging, "Channel::setting state to changing");
                 requestRFChannelNumber();
                 LibManager.EldaTorInstance.fireStateChangedEvent(this);
             }
@@ -577,16 +577,16 @@ namespace EldaTor
 
         private bool processChannelUpdating(IDevice dev, ITelegramType0 typ0)
         {
-            OmanLog.WriteLine(Serialnumber + " Instruction: " + typ0.Instruction + " typ0.Data.RawData.Length=" + typ0.Data.RawData.Length);
+            ZalmetroLog.WriteLine(Serialnumber + " Instruction: " + typ0.Instruction + " typ0.Data.RawData.Length=" + typ0.Data.RawData.Length);
             if (
                 typ0.Instruction == Type0_Instruction.XMT_ROUTER_INSTR &&
                 typ0.Data.RawData.Length == 1
                 )
             {
-                OmanLog.log(OmanLog.LogType.ChannelChanging, "deviceRouter:: THE CHANNEL OF OMB " + dev.SerialNumber + " is " + typ0.Data.RawData[0].ToString());
+                ZalmetroLog.log(ZalmetroLog.LogType.ChannelChanging, "deviceRouter:: THE CHANNEL OF OMB " + dev.SerialNumber + " is " + typ0.Data.RawData[0].ToString());
                 int newChannel = typ0.Data.RawData[0];
 
-                OmanLog.WriteLine(Serialnumber + " channel=" + _channel + " newChannel=" + newChannel);
+                ZalmetroLog.WriteLine(Serialnumber + " channel=" + _channel + " newChannel=" + newChannel);
 
                 if (_channel == 0 && newChannel > 0)
                 {
@@ -600,7 +600,7 @@ namespace EldaTor
                 }
                 catch (Exception e)
                 {
-                    OmanLog.log(OmanLog.LogType.Statechange, "Could not change state: " + e.ToString());
+                    ZalmetroLog.log(ZalmetroLog.LogType.Statechange, "Could not change state: " + e.ToString());
                     return false;
                 }
                 return true;
@@ -614,9 +614,9 @@ namespace EldaTor
             get { return "Router " + Serialnumber.ToString(); }
         }
 
-        public void OmanTimerElapsed(int callbackArg)
+        public void ZalmetroTimerElapsed(int callbackArg)
         {
-            OmanLog.WriteLine(Serialnumber + " OmanTimerElapsed(" + ((CommStates) callbackArg) + ")");
+            ZalmetroLog.WriteLine(Serialnumber + " ZalmetroTimerElapsed(" + ((CommStates) callbackArg) + ")");
             switch (callbackArg)
             {
                 case (int) CommStates.CableTest:
@@ -628,7 +628,7 @@ namespace EldaTor
                     watchdogCheckAlive_Elapsed();
                     break;
                 case (int)CommStates.RequestOMB2Type:
-                    OmanLog.WriteLine("request OMB2 type timed out -> assume old OMB2");
+                    ZalmetroLog.WriteLine("request OMB2 type timed out -> assume old OMB2");
                     Status = Stati.normal;
                     CanCheckAlive = true;
                     break;
@@ -636,7 +636,7 @@ namespace EldaTor
                     Status = Stati.communication_error;
                     break;
                 case 200:
-                    OmanLog.WriteLine("" + this + " disappeared 10 seconds ago, now removed it from OMSC");
+                    ZalmetroLog.WriteLine("" + this + " disappeared 10 seconds ago, now removed it from OMSC");
                     fireDeviceDisappearedEvent();
                     break;
                 default :
@@ -648,20 +648,20 @@ namespace EldaTor
         internal bool CanCheckAlive
         {
             set {
-                OmanLog.WriteLine("Device " + Serialnumber + " _canCheckAlive=" + _canCheckAlive + " _preventCheckAlive=" + _preventCheckAlive + " new _canCheckAlive=" + value + " _isRs232Device=" + _isRs232Device);
+                ZalmetroLog.WriteLine("Device " + Serialnumber + " _canCheckAlive=" + _canCheckAlive + " _preventCheckAlive=" + _preventCheckAlive + " new _canCheckAlive=" + value + " _isRs232Device=" + _isRs232Device);
                 if (_canCheckAlive != value)
                 {
                     _canCheckAlive = value;
                     if (_isRs232Device && _canCheckAlive && !_preventCheckAlive)
                     {
-                        OmanLog.WriteLine("Do check alive of deice " + Serialnumber);
+                        ZalmetroLog.WriteLine("Do check alive of deice " + Serialnumber);
                         _communicationState = CommStates.CheckAlive;
                         DoCheckAlive();
                     }
                     else
                     {
-                        OmanLog.WriteLine("Stop check alive of device " + Serialnumber);
-                        OmanTimer.StopWatching(this);
+                        ZalmetroLog.WriteLine("Stop check alive of device " + Serialnumber);
+                        ZalmetroTimer.StopWatching(this);
                     }
                 }
             }
@@ -669,29 +669,29 @@ namespace EldaTor
 
         private void DoCheckAlive()
         {
-            OmanLog.WriteLine("DoCheckAlive() " + Serialnumber + " isRs232Device=" + _isRs232Device + " _canCheckAlive=" + _canCheckAlive + " _communicationState=" + _communicationState);
+            ZalmetroLog.WriteLine("DoCheckAlive() " + Serialnumber + " isRs232Device=" + _isRs232Device + " _canCheckAlive=" + _canCheckAlive + " _communicationState=" + _communicationState);
             if (_isRs232Device && _canCheckAlive && (_communicationState == CommStates.CheckAlive || _communicationState == CommStates.NoComm))
             {
                 if (_devicetype == DeviceType.ROUTER)
-                    OmanTimer.Watch(this, timeoutCheckAlive, (int)CommStates.CheckAlive);
+                    ZalmetroTimer.Watch(this, timeoutCheckAlive, (int)CommStates.CheckAlive);
                 else
                     requestingVersionNumber(CommStates.CheckAlive);
             }
             else
-                OmanTimer.StopWatching(this);
+                ZalmetroTimer.StopWatching(this);
         }
 
         private void watchdogCheckAlive_Elapsed()
         {
             TimeSpan ts = DateTime.Now - _communicationHappened;
-            OmanLog.WriteLine(Serialnumber + " watchdogCheckAlive_Elapsed() - _communicationHappened=" + _communicationHappened + " nrNotAlive=" + nrNotAlive + " ts.TotalMilliseconds=" + ts.TotalMilliseconds);
+            ZalmetroLog.WriteLine(Serialnumber + " watchdogCheckAlive_Elapsed() - _communicationHappened=" + _communicationHappened + " nrNotAlive=" + nrNotAlive + " ts.TotalMilliseconds=" + ts.TotalMilliseconds);
             if (ts.TotalMilliseconds > 11000)
             {
                 if (Status != Stati.waiting_for_firmware_update)
                     Status = Stati.communication_error;
                 if (_isRs232Device)
                 {
-                    OmanLog.WriteLine(Serialnumber + " No communication with RS232-device. nrNotAlive=" + nrNotAlive);
+                    ZalmetroLog.WriteLine(Serialnumber + " No communication with RS232-device. nrNotAlive=" + nrNotAlive);
                     nrNotAlive++;
                     if (nrNotAlive > 2)
                         LibManager.EldaTorInstance.fireRs232CommunicationError(this);
@@ -707,7 +707,7 @@ namespace EldaTor
 
         internal void CheckCommunicationError()
         {
-            OmanLog.WriteLine("CheckCommunicationError: Status=" + Status + " _isRs232Device=" + _isRs232Device + " nrNotAlive=" + nrNotAlive);
+            ZalmetroLog.WriteLine("CheckCommunicationError: Status=" + Status + " _isRs232Device=" + _isRs232Device + " nrNotAlive=" + nrNotAlive);
             if (Status == Stati.communication_error)
             {
                 if (_isRs232Device)
@@ -729,7 +729,7 @@ namespace EldaTor
         {
             try
             {
-                OmanLog.WriteLine("cableTest() - " + Serialnumber);
+                ZalmetroLog.WriteLine("cableTest() - " + Serialnumber);
                 Progress = 0;
                 Status = Stati.cabletesting;
                 if (Devicetype == DeviceType.OMB_2 || Devicetype == DeviceType.OMB_3)
@@ -745,7 +745,7 @@ namespace EldaTor
 
         private void watchdogCableTest_Elapsed()
         {
-            OmanLog.WriteLine(Serialnumber + " watchdogCableTest_Elapsed");
+            ZalmetroLog.WriteLine(Serialnumber + " watchdogCableTest_Elapsed");
             Progress = 0;
             Status = Device.Stati.communication_error;
             IDCodeAvailableEvent -= new IDCodeAvailable(onIDCodeAvailableEventForCabletesting);
@@ -760,8 +760,8 @@ namespace EldaTor
 
         public void onIDCodeAvailableEventForCabletesting(object sender, EventArgs e)
         {
-            OmanLog.WriteLine(Serialnumber + " onIDCodeAvailableEventForCabletesting()");
-            OmanTimer.StopWatching((AlroVo.IOmanTimerUser)this);
+            ZalmetroLog.WriteLine(Serialnumber + " onIDCodeAvailableEventForCabletesting()");
+            ZalmetroTimer.StopWatching((AlroVo.IZalmetroTimerUser)this);
             if (Progress >= 100)
             {
                 IDCodeAvailableEvent -= new IDCodeAvailable(onIDCodeAvailableEventForCabletesting);
@@ -769,7 +769,7 @@ namespace EldaTor
                 try
                 {
                     Status = Stati.normal;
-                    OmanLog.WriteLine(Serialnumber + " cable-test finished");
+                    ZalmetroLog.WriteLine(Serialnumber + " cable-test finished");
                     if (CableTestFinishedEvent != null)
                         CableTestFinishedEvent(this, null);
                 }
@@ -780,7 +780,7 @@ namespace EldaTor
             else
             {
                 Progress += 5;
-                OmanTimer.Watch(this, LibManager.EldaTorInstance.DefaultTimeout);
+                ZalmetroTimer.Watch(this, LibManager.EldaTorInstance.DefaultTimeout);
                 requestIDCode(CommStates.CableTest);
             }
         }
@@ -826,13 +826,13 @@ namespace EldaTor
 
         private void SendRouterInstruction(byte dataByte, CommStates commState)
         {
-            OmanLog.WriteLine("Device=" + (_omanDRVdevice == null ? "null" : _omanDRVdevice.SerialNumber.ToString()) + " dataByte=" + dataByte.ToString("x") + " commState=" + commState);
+            ZalmetroLog.WriteLine("Device=" + (_omanDRVdevice == null ? "null" : _omanDRVdevice.SerialNumber.ToString()) + " dataByte=" + dataByte.ToString("x") + " commState=" + commState);
             if (_omanDRVdevice != null)
             {
                 var telegram = new byte[] { dataByte };
                 _communicationState = commState;
-                OmanTimer.StopWatching(this);
-                OmanTimer.Watch(this, timeoutCheckAlive, CurrentCommState);
+                ZalmetroTimer.StopWatching(this);
+                ZalmetroTimer.Watch(this, timeoutCheckAlive, CurrentCommState);
                 var command = ((IClassicDevice)_omanDRVdevice).Commands.SendSequence(telegram);
                 _omanDRVdevice.Transmit();
             }
@@ -853,13 +853,13 @@ namespace EldaTor
 
         private bool handleVersionNumberUpdating(IDevice dev, ITelegramType0 typ0)
         {
-            OmanTimer.StopWatching(this);
+            ZalmetroTimer.StopWatching(this);
             int deviceSerialNumber = new OmanUtilities().GetWord(typ0.TelegramData, 0);
             Version = Convert.ToString(typ0.TelegramData[1]) + "." + String.Format("{0:00}", typ0.TelegramData[0]);
-            OmanLog.WriteLine("handleVersionNumberUpdating version=" + Version + " nr=" +  deviceSerialNumber + " Serialnumber=" + Serialnumber);
+            ZalmetroLog.WriteLine("handleVersionNumberUpdating version=" + Version + " nr=" +  deviceSerialNumber + " Serialnumber=" + Serialnumber);
             if (deviceSerialNumber == Serialnumber)
             {
-                OmanLog.WriteLine(Serialnumber + " A NetworkInspection seems to have come in between");
+                ZalmetroLog.WriteLine(Serialnumber + " A NetworkInspection seems to have come in between");
                 return false;
             }
             return true;
@@ -867,17 +867,17 @@ namespace EldaTor
 
         private bool handleSpecialRouterCheck(IDevice dev, ITelegramType0 typ0)
         {
-            OmanTimer.StopWatching(this);
-            OmanLog.WriteLine(Serialnumber + " handleSpecialRouterCheck");
+            ZalmetroTimer.StopWatching(this);
+            ZalmetroLog.WriteLine(Serialnumber + " handleSpecialRouterCheck");
             bool remove = true;
             RouterType = RouterTypes.Normal;
             int specialRouterType = 0;
             byte[] b = typ0.TelegramData;
-            OmanLog.WriteLine(Serialnumber + " " + typ0.ToString() + " " + typ0.TelegramData.ToString());
+            ZalmetroLog.WriteLine(Serialnumber + " " + typ0.ToString() + " " + typ0.TelegramData.ToString());
             if (b.Length > 3)
             {
                 specialRouterType = (b[2] << 8) + b[3];
-                OmanLog.WriteLine(Serialnumber + " specialRouterType=" + specialRouterType.ToString("x4") + " " + specialRouterType);
+                ZalmetroLog.WriteLine(Serialnumber + " specialRouterType=" + specialRouterType.ToString("x4") + " " + specialRouterType);
                 if (b[2] == ((int)'X'))
                 {
                     Status = Stati.unusable;
@@ -940,7 +940,7 @@ namespace EldaTor
                         }
                         catch (InvalidOperationException ex)
                         {
-                            OmanLog.WriteLine(Serialnumber + " " + ex.Message);
+                            ZalmetroLog.WriteLine(Serialnumber + " " + ex.Message);
                         }
                     }
                     if (IsRouter2 || IsRouterP1230)
@@ -949,12 +949,12 @@ namespace EldaTor
                             _hardwareFunction = b[4];
                         if (b.Length > 5)
                             _hardwareVersion = b[5];
-                        OmanLog.WriteLine(Serialnumber + " Hardware-Function and -Version of Router: " + _hardwareFunction + " - " + _hardwareVersion);
+                        ZalmetroLog.WriteLine(Serialnumber + " Hardware-Function and -Version of Router: " + _hardwareFunction + " - " + _hardwareVersion);
                     }
                 }
             }
 
-            OmanLog.WriteLine(Serialnumber + " RouterType=" + RouterType);
+            ZalmetroLog.WriteLine(Serialnumber + " RouterType=" + RouterType);
             if (RouterTypeDetermined != null) RouterTypeDetermined(this, new DeviceEventArgs(this));
             return remove;
         }
@@ -966,7 +966,7 @@ namespace EldaTor
                 string anotherVersion = Convert.ToString(typ0.TelegramData[1]) + "." + String.Format("{0:00}", typ0.TelegramData[0]);
                 if (anotherVersion == Version)
                 {
-                    OmanLog.WriteLine(Serialnumber + " Seems a version-telegram got in between");
+                    ZalmetroLog.WriteLine(Serialnumber + " Seems a version-telegram got in between");
                     return false;
                 }
             }
@@ -985,29 +985,29 @@ namespace EldaTor
                     _ombType = OMBTypes.OMB3;
                 else
                 {
-                    OmanLog.WriteLine("Unknown OMB type: rawdata: " + typ0.Data.RawData);
+                    ZalmetroLog.WriteLine("Unknown OMB type: rawdata: " + typ0.Data.RawData);
                     return false;
                 }
             }
-            OmanTimer.StopWatching(this);
+            ZalmetroTimer.StopWatching(this);
             DeviceType deviceType = _ombType == OMBTypes.OMB1 ? DeviceType.OMB : (_ombType == OMBTypes.OMB2 ? DeviceType.OMB_2 : DeviceType.OMB_3);
             _devicetype = deviceType;
-            OmanLog.WriteLine(Serialnumber + " OMB_TYPE:" + _ombType);
+            ZalmetroLog.WriteLine(Serialnumber + " OMB_TYPE:" + _ombType);
             LibManager.EldaTorInstance.fireDeviceUpdatedEvent(this);
             return true;
         }
 
         private bool handleOmb2TypeUpdating(IDevice dev, ITelegramType0 typ0)
         {
-            OmanTimer.StopWatching(this);            
+            ZalmetroTimer.StopWatching(this);            
             _isTD145Slash5 = false;
             if (typ0.TelegramData.Length > 2)
             {
                 _isTD145Slash5 = typ0.TelegramData[2] == 0;
-                OmanLog.WriteLine("Answer to OMB2-Type request: _isTD145Slash5=" + (_isTD145Slash5 ? "new" : " old"));
+                ZalmetroLog.WriteLine("Answer to OMB2-Type request: _isTD145Slash5=" + (_isTD145Slash5 ? "new" : " old"));
             }
             else
-                OmanLog.WriteLine("Answer to OMB2-type request has only " + typ0.TelegramData.Length + " bytes");
+                ZalmetroLog.WriteLine("Answer to OMB2-type request has only " + typ0.TelegramData.Length + " bytes");
 
             return true;
         }
@@ -1022,8 +1022,8 @@ namespace EldaTor
 
         private bool handleLicenseUpdating(IDevice dev, ITelegramType0 typ0)
         {
-            OmanTimer.StopWatching(this);
-            OmanLog.WriteLine(Serialnumber + " instruction=" + typ0.Instruction + " typ0.Data.RawData.Length=" + typ0.Data.RawData.Length + " _communicationState=" + _communicationState);
+            ZalmetroTimer.StopWatching(this);
+            ZalmetroLog.WriteLine(Serialnumber + " instruction=" + typ0.Instruction + " typ0.Data.RawData.Length=" + typ0.Data.RawData.Length + " _communicationState=" + _communicationState);
             if (
                 typ0.Instruction == Type0_Instruction.XMT_ROUTER_INSTR &&
                 typ0.Data.RawData.Length == 23)
@@ -1093,7 +1093,7 @@ namespace EldaTor
             }
             catch (Exception e)
             {
-                OmanLog.log(OmanLog.LogType.Statechange, "Could not change state: " + e.ToString());
+                ZalmetroLog.log(ZalmetroLog.LogType.Statechange, "Could not change state: " + e.ToString());
                 return;
             }
             newAction(null);
@@ -1126,7 +1126,7 @@ namespace EldaTor
 
         private void onReceivedTelegram(object sender, ReceivedTelegramEventArgs e)
         {
-            OmanLog.WriteLine("DeviceRouter " + Serialnumber + " onReceivedTelegram!!!!!!!:" + e.Telegram + " _communicationHappened=" + _communicationHappened);
+            ZalmetroLog.WriteLine("DeviceRouter " + Serialnumber + " onReceivedTelegram!!!!!!!:" + e.Telegram + " _communicationHappened=" + _communicationHappened);
             if (e.Telegram is ITelegramType0)
             {
                 IDevice device = (IDevice)sender;
@@ -1149,7 +1149,7 @@ namespace EldaTor
                     return;
                 }
 
-                OmanLog.WriteLine("ROUTER_DEVICE_STATE. s/n:" + Serialnumber + " status: " + Status + " _communicationState=" + _communicationState);
+                ZalmetroLog.WriteLine("ROUTER_DEVICE_STATE. s/n:" + Serialnumber + " status: " + Status + " _communicationState=" + _communicationState);
 
                 switch (_communicationState)
                 {
@@ -1159,42 +1159,42 @@ namespace EldaTor
                         {
                             if (Version == unknownVersion)
                             {
-                                OmanLog.WriteLine(Serialnumber + " NoComm: request OMB or OMT: Request Version");
+                                ZalmetroLog.WriteLine(Serialnumber + " NoComm: request OMB or OMT: Request Version");
                                 updateAndSwitchToNextState(Stati.versionnumber_updating,
                                     actionUpdateVersionNumber);
                             }
                         }
                         break;
                     case CommStates.RequestVersionNumber:
-                        OmanLog.WriteLine(Serialnumber + "Version received: typ0.TelegramData.Length=" + typ0.TelegramData.Length + " " + typ0.ToString());
+                        ZalmetroLog.WriteLine(Serialnumber + "Version received: typ0.TelegramData.Length=" + typ0.TelegramData.Length + " " + typ0.ToString());
                         if (typ0.TelegramData.Length == 2)
                         {
                             if (handleVersionNumberUpdating(device, typ0))
                             {
                                 if (Devicetype == DeviceType.OMB || Devicetype == DeviceType.OMB_2 || Devicetype == DeviceType.OMB_SLAVE)
                                 {
-                                    OmanLog.WriteLine(Serialnumber + " Version received: request OMB or OMT: Request OMB-type");
+                                    ZalmetroLog.WriteLine(Serialnumber + " Version received: request OMB or OMT: Request OMB-type");
                                     updateAndSwitchToNextState(Stati.ombtype_updating,
                                         actionUpdateOmbType);
                                 }
                                 else
                                 {
-                                    OmanLog.WriteLine(Serialnumber + " Versionreceived: request Router: Request Router-type");
+                                    ZalmetroLog.WriteLine(Serialnumber + " Versionreceived: request Router: Request Router-type");
                                     updateAndSwitchToNextState(Stati.columbus_check,
                                                                 actionCheckSpecialRouter);
                                 }
                             }
                             else
-                                OmanLog.WriteLine(Serialnumber + " Could not evaluate version");
+                                ZalmetroLog.WriteLine(Serialnumber + " Could not evaluate version");
                         }
                         else
-                            OmanLog.WriteLine(Serialnumber + " Received invalid version-number");
+                            ZalmetroLog.WriteLine(Serialnumber + " Received invalid version-number");
                         break;
                     case CommStates.RequestSpecialRouterType:
-                        OmanLog.WriteLine(Serialnumber + " Received special router-type " + typ0.ToString());
+                        ZalmetroLog.WriteLine(Serialnumber + " Received special router-type " + typ0.ToString());
                         if (handleSpecialRouterCheck(device, typ0))
                         {
-                            OmanLog.WriteLine(Serialnumber + " Received special router-type: set normal");
+                            ZalmetroLog.WriteLine(Serialnumber + " Received special router-type: set normal");
                             updateAndSwitchToNextState(Device.Stati.normal, actionSetNormalState);
                             _communicationState = CommStates.NoComm;
                             CanCheckAlive = true;
@@ -1203,13 +1203,13 @@ namespace EldaTor
 
                         break;
                     case CommStates.RequestRFChannel:
-                        OmanLog.WriteLine(Serialnumber + " RF-channel received: " + typ0.ToString());
-                        OmanTimer.StopWatching(this);
+                        ZalmetroLog.WriteLine(Serialnumber + " RF-channel received: " + typ0.ToString());
+                        ZalmetroTimer.StopWatching(this);
                         if (processChannelUpdating(device, typ0))
                         {
                             if (!_deviceUnderstandsCommand0x8e)
                             {
-                                OmanLog.WriteLine(Serialnumber + " set normal state");
+                                ZalmetroLog.WriteLine(Serialnumber + " set normal state");
                                 updateAndSwitchToNextState(Device.Stati.normal, actionSetNormalState);
                                 _communicationState = CommStates.NoComm;
                                 _preventCheckAlive = false;
@@ -1218,44 +1218,44 @@ namespace EldaTor
                             }
                             else
                             {
-                                OmanLog.WriteLine(Serialnumber + " OMB-type received: OMB2: request RF-channel number");
+                                ZalmetroLog.WriteLine(Serialnumber + " OMB-type received: OMB2: request RF-channel number");
                                 updateAndSwitchToNextState(Device.Stati.omb2type_updating, actionUpdateOmb2Type);
                             }
                         }
                         break;
                     case CommStates.RequestOMBType:
-                        OmanLog.WriteLine(Serialnumber + " OMB-type received " + typ0.ToString());
+                        ZalmetroLog.WriteLine(Serialnumber + " OMB-type received " + typ0.ToString());
                         if (Devicetype == DeviceType.OMB ||
                                  Devicetype == DeviceType.OMB_SLAVE)
                         {
                             if (handleOmbTypeUpdating(device, typ0))
                             {
-                                OmanLog.WriteLine(Serialnumber + " OMB-type received: OMB1: request RF-channel number");
+                                ZalmetroLog.WriteLine(Serialnumber + " OMB-type received: OMB1: request RF-channel number");
                                 updateAndSwitchToNextState(Device.Stati.rfchannelnumber_updating, actionUpdateRFChannelNumber);
                             }
                         }
                         break;
                     case CommStates.RequestOMB2Type:
-                        OmanLog.WriteLine(Serialnumber + " OMB2-type received " + typ0.ToString());
+                        ZalmetroLog.WriteLine(Serialnumber + " OMB2-type received " + typ0.ToString());
                         if (handleOmb2TypeUpdating(device, typ0))
                         {
-                            OmanLog.WriteLine(Serialnumber + " set normal state");
+                            ZalmetroLog.WriteLine(Serialnumber + " set normal state");
                             updateAndSwitchToNextState(Device.Stati.normal, actionSetNormalState);
                             CanCheckAlive = true;
                         }
                         LibManager.EldaTorInstance.CheckNetworkInspection(false);      
                         break;
                     case CommStates.CableTest:
-                        OmanLog.WriteLine(Serialnumber + " Cabletest-response");
+                        ZalmetroLog.WriteLine(Serialnumber + " Cabletest-response");
                         if (Status == Stati.communication_error)
                             Status = Stati.normal;
                         handleLicenseUpdating(device, typ0);
                         break;
                     case CommStates.CheckAlive:
-                        OmanLog.WriteLine(Serialnumber + " response to check alive received");
+                        ZalmetroLog.WriteLine(Serialnumber + " response to check alive received");
                         break;
                     default:
-                        OmanLog.WriteLine(Serialnumber + " default. must be requestIdCode");
+                        ZalmetroLog.WriteLine(Serialnumber + " default. must be requestIdCode");
                         handleLicenseUpdating(device, typ0);
                         _communicationState = CommStates.NoComm;
                         break;
@@ -1286,7 +1286,7 @@ namespace EldaTor
             }
             else
             {
-                OmanLog.WriteLine(Serialnumber + " setLED(): _omanDRVDevice is not an IClassicDevice");
+                ZalmetroLog.WriteLine(Serialnumber + " setLED(): _omanDRVDevice is not an IClassicDevice");
             }
         }
         public void setLED(byte ledNumber)
@@ -1302,7 +1302,7 @@ namespace EldaTor
             }
             else
             {
-                OmanLog.WriteLine(Serialnumber + " setLED(): _omanDRVDevice is not an IClassicDevice");
+                ZalmetroLog.WriteLine(Serialnumber + " setLED(): _omanDRVDevice is not an IClassicDevice");
             }
         }
 
@@ -1326,16 +1326,16 @@ namespace EldaTor
         {
             if (Status == Stati.fwupgradefinished || EldaTor.Rs232Device == null)
                 return;
-            OmanLog.WriteLine("Delay disappearance of RS485-device " + ToString());
+            ZalmetroLog.WriteLine("Delay disappearance of RS485-device " + ToString());
             Status = Stati.communication_error;
-            OmanTimer.Watch(this, 10000, 200);
+            ZalmetroTimer.Watch(this, 10000, 200);
         }
 
         private class columbusDriverLogger : ILog
         {
             public void Write(string message)
             {
-                OmanLog.WriteLine(message);
+                ZalmetroLog.WriteLine(message);
             }
         }
     }

@@ -2,23 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.Utils;
 using System.IO;
 using AlroVo;
 using System.IO.Ports;
 using System.Reflection;
-using GALVONIA.WelraNor;
-using GALVONIA.WelraNor.Devices.Classic;
-using GALVONIA.WelraNor.Devices.Terminal;
-using GALVONIA.WelraNor.Devices.Handheld;
-using GALVONIA.WelraNor.Infrastructure;
-using GALVONIA.WelraNor.Hermes;
-using GALVONIA.WelraNor.Hermes.Camera;
-using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
+using GALVONIA.ZalmetroDRV;
+using GALVONIA.ZalmetroDRV.Devices.Classic;
+using GALVONIA.ZalmetroDRV.Hermes;
+using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 using System.Text.RegularExpressions;
 using EldaTor.States.Max;
-using GALVONIA.WelraNor.Hermes.Graphics;
 using EldaTor.States;
 using EldaTor.States.Leo2;
 using EldaTor.States.Don;
@@ -56,10 +51,10 @@ namespace EldaTor
         internal void SendActionStartedByDeviceEvent(DeviceHandheld device, bool started, bool rangeCheck, ShutDownAction shutdownAction)
         {
 
-            OmanLog.WriteLine("device " + device.Serialnumber + " started=" + started + " rangeCheck=" + rangeCheck + " shitDownAction=" + shutdownAction);
+            ZalmetroLog.WriteLine("device " + device.Serialnumber + " started=" + started + " rangeCheck=" + rangeCheck + " shitDownAction=" + shutdownAction);
             if (ActionStartedByDeviceEvent != null)
             {
-                OmanLog.WriteLine("Raise ActionStartedByDeviceEvent");
+                ZalmetroLog.WriteLine("Raise ActionStartedByDeviceEvent");
                 ActionStartedByDeviceEvent(this, new ActionStartedByDeviceEventArgs(device, started, rangeCheck));
 
                 // The shutdown event is raised only when ActionStartedByDeviceEvent has a
@@ -87,7 +82,7 @@ namespace EldaTor
 
         internal void fireRs232CommunicationError(DeviceRouter device)
         {
-            OmanLog.WriteLine("fireRs232CommunicationError(" + device.Serialnumber + ")");
+            ZalmetroLog.WriteLine("fireRs232CommunicationError(" + device.Serialnumber + ")");
             if (Rs232CommunicationError != null)
                 Rs232CommunicationError(this, new DeviceEventArgs(device));
         }
@@ -97,11 +92,11 @@ namespace EldaTor
 
         public Assembly OmanDrvAssembly
         {
-            get { return Assembly.GetAssembly(typeof(GALVONIA.WelraNor.Hermes.Forms.Button)); }
+            get { return Assembly.GetAssembly(typeof(GALVONIA.ZalmetroDRV.Hermes.Forms.Button)); }
         }
         #endregion
 
-        private GALVONIA.WelraNor.OmanDRVFacade _omanFacade;
+        private GALVONIA.ZalmetroDRV.ZalmetroDRVFacade _omanFacade;
         private int _forceUDPPortForTest = -1;
         private string _forceCOMPortForTest = String.Empty;
 
@@ -112,7 +107,7 @@ namespace EldaTor
 
         public string ForceCOMPortForTest
         {
-            set { OmanLog.WriteLine("ForceCOMPortForTest: " + value); _forceCOMPortForTest = value; }
+            set { ZalmetroLog.WriteLine("ForceCOMPortForTest: " + value); _forceCOMPortForTest = value; }
         }
 
         private bool _sfirmwareUpdateForceMode = false;
@@ -212,7 +207,7 @@ namespace EldaTor
 
         public void OnOmanDRVError(ErrorProviderEventArgs e)
         {
-            OmanLog.WriteLine("OnOmanDRVError: " + e.ErrorMessage);
+            ZalmetroLog.WriteLine("OnOmanDRVError: " + e.ErrorMessage);
             if (OmanDRVError != null)
                 OmanDRVError(this, new OmanDRVErrorEventArgs(e.Exception, _omConfig));
         }
@@ -332,14 +327,14 @@ namespace EldaTor
         {
             if (ShutdownAllowedStateChangedEvent != null)
             {
-                OmanLog.WriteLine("Raise ShutdownAllowedStateChangedEvent preventShutdown=" + preventShutdown);
+                ZalmetroLog.WriteLine("Raise ShutdownAllowedStateChangedEvent preventShutdown=" + preventShutdown);
                 ShutdownAllowedStateChangedEvent(this, new ShutdownEventArgs(preventShutdown));
             }
         }
 
         public void fireNewRouterEvent(int serialNumber)
         {
-            OmanLog.log(OmanLog.LogType.RouterDetails, "fireNewRouterEvent(). serial: " + serialNumber);
+            ZalmetroLog.log(ZalmetroLog.LogType.RouterDetails, "fireNewRouterEvent(). serial: " + serialNumber);
             foreach (Device device in this._detectedOMBs)
             {
                 if (device.Serialnumber == serialNumber)
@@ -401,7 +396,7 @@ namespace EldaTor
 
         public void FireUploadFileFailedEvent(Device device, string file, string errorMessage)
         {
-            OmanLog.WriteLine("FireUploadFileFailedEvent(" + device + ", " + file + ", " + errorMessage + ")");
+            ZalmetroLog.WriteLine("FireUploadFileFailedEvent(" + device + ", " + file + ", " + errorMessage + ")");
             if (UploadFileFailed != null)
                 UploadFileFailed(this, new UploadFileErrorEventArgs(device, file, errorMessage));
         }
@@ -426,12 +421,12 @@ namespace EldaTor
                 DeviceRouter dr = d as DeviceRouter;
                 if (dr != null)
                 {
-                    OmanLog.WriteLine("NetworkDevicesFWUpgrade.StartDeviceUpgrade(" + d.Serialnumber + ")");
+                    ZalmetroLog.WriteLine("NetworkDevicesFWUpgrade.StartDeviceUpgrade(" + d.Serialnumber + ")");
                     dr.OMNetDowngrade = omNetDowngrade;
                     NetworkDevicesFWUpgrade.StartDeviceUpgrade(dr);
                 }
                 else
-                    OmanLog.WriteLine("Device " + d.Serialnumber + " is not a router-device");
+                    ZalmetroLog.WriteLine("Device " + d.Serialnumber + " is not a router-device");
             }
         }
 
@@ -515,7 +510,7 @@ namespace EldaTor
                     string s = availableCOMPorts[i];
                     if (s.Equals(value))
                     {
-                        OmanLog.log(OmanLog.LogType.ConnectionDetails, "setComPort: " + value);
+                        ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "setComPort: " + value);
                         this._comPort = value;
                     }
                 }
@@ -536,23 +531,23 @@ namespace EldaTor
 
         public void setBaudRate(int comBaudrate)
         {
-            OmanLog.log(OmanLog.LogType.ConnectionDetails, "setbaudrate: " + comBaudrate);
+            ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "setbaudrate: " + comBaudrate);
             this._comBaudrate = comBaudrate;
         }
 
-        private static void oman_ErrorProvider(object sender, GALVONIA.WelraNor.Utils.ErrorProviderEventArgs e)
+        private static void oman_ErrorProvider(object sender, GALVONIA.ZalmetroDRV.Utils.ErrorProviderEventArgs e)
         {
             LibManager.EldaTorInstance.OnOmanDRVError(e);
 
             ConsoleColor org = Console.ForegroundColor;
 
             Console.ForegroundColor = ConsoleColor.Red;
-            OmanLog.WriteLine("***********************************************************************");
-            OmanLog.WriteLine("ERROR RECEIVED:\n" + e.ErrorMessage + "\n");
+            ZalmetroLog.WriteLine("***********************************************************************");
+            ZalmetroLog.WriteLine("ERROR RECEIVED:\n" + e.ErrorMessage + "\n");
             Console.ForegroundColor = ConsoleColor.DarkGray;
-            OmanLog.WriteLine("EXCEPTION:\n" + e.Exception.ToString());
+            ZalmetroLog.WriteLine("EXCEPTION:\n" + e.Exception.ToString());
             Console.ForegroundColor = ConsoleColor.Red;
-            OmanLog.WriteLine("***********************************************************************");
+            ZalmetroLog.WriteLine("***********************************************************************");
 
             Console.ForegroundColor = org;
         }
@@ -573,12 +568,12 @@ namespace EldaTor
         {
             if (cfg != null)
             {
-                OmanLog.WriteLine("CheckNetworkInspection(" + forceFalse + ")");
+                ZalmetroLog.WriteLine("CheckNetworkInspection(" + forceFalse + ")");
                 bool allowed = false;
                 if (forceFalse)
                 {
                     allowed = false;
-                    OmanLog.WriteLine("allowed1=" + allowed);
+                    ZalmetroLog.WriteLine("allowed1=" + allowed);
                 }
                 else
                 {
@@ -588,7 +583,7 @@ namespace EldaTor
                     {
                         foreach (DeviceRouter router in Rs485Devices)
                         {
-                            OmanLog.WriteLine("Serialnumber " + router.Serialnumber + " Status: " + router.Status);
+                            ZalmetroLog.WriteLine("Serialnumber " + router.Serialnumber + " Status: " + router.Status);
                             if (router.Status == Device.Stati.FW_updating || router.Status == Device.Stati.waiting_for_firmware_update)
                             {
                                 allowed = false;
@@ -598,7 +593,7 @@ namespace EldaTor
                     }
                 }
                 cfg.MaintenanceMode = allowed;
-                OmanLog.WriteLine("Set NetworkInspection to " + cfg.MaintenanceMode);
+                ZalmetroLog.WriteLine("Set NetworkInspection to " + cfg.MaintenanceMode);
                 if (this.NetworkInspectionChanged != null)
                     NetworkInspectionChanged(this, allowed);
             }
@@ -614,9 +609,9 @@ namespace EldaTor
             string message = string.Empty;
             try
             {
-                _omanFacade = new GALVONIA.WelraNor.OmanDRVFacade();
+                _omanFacade = new GALVONIA.ZalmetroDRV.ZalmetroDRVFacade();
                 _omanFacade.Rs232DeviceChanged += new EventHandler(_omanFacade_Rs232Changed);
-                OmanLog.log(OmanLog.LogType.ConnectionDetails, "connect");
+                ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "connect");
                 this.cfg = new OMConfig();
                 cfg.MaintenanceMode = true;
                 cfg.MachineName = Environment.MachineName;
@@ -643,11 +638,11 @@ namespace EldaTor
             }
             catch (Exception ex)
             {
-                OmanLog.WriteLine(ex.ToString());
+                ZalmetroLog.WriteLine(ex.ToString());
                 message = ex.Message;
                 erfolg = false;
             }
-            OmanLog.log(OmanLog.LogType.ConnectionDetails, "com + baud set: " + this._comPort + this._comBaudrate);
+            ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "com + baud set: " + this._comPort + this._comBaudrate);
             if (erfolg)
             {
                 try
@@ -655,53 +650,53 @@ namespace EldaTor
                     if (EldaTorStateChanged != null)
                         EldaTorStateChanged(this, new EldaTorStateChangedEventArgs(EldaTorState.StartConnecting));
 
-                    OmanLog.log(OmanLog.LogType.ConnectionDetails, "connecting to " + this._comPort);
-                    OmanLog.log(OmanLog.LogType.ConnectionDetails, "Creating a connection to " + this._comPort + ":" + this._comBaudrate);
+                    ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "connecting to " + this._comPort);
+                    ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "Creating a connection to " + this._comPort + ":" + this._comBaudrate);
 
                     //events
                     _omanFacade.ErrorProvider += oman_ErrorProvider; // is called when an error has occured
                     _omanFacade.Connected += new EventHandler(oman_Connected); // is called when the device has created the connection
                     _omanFacade.ConnectingStateChanged += new ConnectingEventHandler(_omanFacade_ConnectingStateChanged);
 
-                    OmanLog.WriteLine("_forceUDPPortForTest=" + _forceUDPPortForTest + " UDP-port: " + cfg.ServerPort);
+                    ZalmetroLog.WriteLine("_forceUDPPortForTest=" + _forceUDPPortForTest + " UDP-port: " + cfg.ServerPort);
                     // Test overrides are applied after the normal settings so they win. A value of
                     // -1 or an empty string leaves the configured value in place.
                     if (_forceUDPPortForTest > -1)
                         cfg.ServerPort = _forceUDPPortForTest;
 
-                    OmanLog.WriteLine("_forceCOMPortForTest=" + _forceCOMPortForTest + " COM-port: " + cfg.ComPort);
+                    ZalmetroLog.WriteLine("_forceCOMPortForTest=" + _forceCOMPortForTest + " COM-port: " + cfg.ComPort);
                     if (!String.IsNullOrEmpty(_forceCOMPortForTest))
                         cfg.ComPort = _forceCOMPortForTest;
 
-                    OmanLog.WriteLine("Set com-port " + cfg.ComPort);
+                    ZalmetroLog.WriteLine("Set com-port " + cfg.ComPort);
 
                     this._omConfig = this.cfg;
                     // Takes the port back from the config so that a forced test port also shows in
                     // ComPort.
                     this._comPort = this._omConfig.ComPort;
 
-                    OmanLog.log(OmanLog.LogType.ConnectionDetails, "Open " + _comPort + ":" + this._comBaudrate + " NetworkInspection allowed " + cfg.MaintenanceMode);
+                    ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "Open " + _comPort + ":" + this._comBaudrate + " NetworkInspection allowed " + cfg.MaintenanceMode);
                     _omanFacade.Open(this.cfg);
                     // The device and state machine handlers are attached after Open, because
                     // Devices may not exist before it.
                     if (_omanFacade != null && _omanFacade.Devices != null)
                     {
-                        _omanFacade.Devices.NewDevice += new EventHandler<GALVONIA.WelraNor.Devices.DeviceEventArgs>(onNewDevice); //hat man ein derat neues Devices erkannt?
-                        _omanFacade.Devices.DeviceRemoved += new EventHandler<GALVONIA.WelraNor.Devices.DeviceEventArgs>(onDeviceRemoved);//Wurde Device entfernt?
-                        OmanLog.log(OmanLog.LogType.ConnectionDetails, "NewDevice() eventhandler eingehängt");
+                        _omanFacade.Devices.NewDevice += new EventHandler<GALVONIA.ZalmetroDRV.Devices.DeviceEventArgs>(onNewDevice); //hat man ein derat neues Devices erkannt?
+                        _omanFacade.Devices.DeviceRemoved += new EventHandler<GALVONIA.ZalmetroDRV.Devices.DeviceEventArgs>(onDeviceRemoved);//Wurde Device entfernt?
+                        ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "NewDevice() eventhandler eingehängt");
 
                         _omanFacade.ClassicStateMachine.BuildDonStateMachine += new StateMachine.BuildStateMachineEventHandler<IOMState, IDon>(ClassicStateMachine_BuildDonStateMachine);
                         _omanFacade.ClassicStateMachine.BuildLeo2StateMachine += new StateMachine.BuildStateMachineEventHandler<IOMState, ILeo2>(ClassicStateMachine_BuildLeo2StateMachine);
                         _omanFacade.ClassicStateMachine.BuildLeoStateMachine += new StateMachine.BuildStateMachineEventHandler<IOMState, ILeo>(ClassicStateMachine_BuildLeoStateMachine);
                         _omanFacade.ClassicStateMachine.BuildMaxStateMachine += new StateMachine.BuildStateMachineEventHandler<IOMState, IMax>(ClassicStateMachine_BuildMaxStateMachine);
 
-                        _omanFacade.Hermes.DevicePowerOn += new EventHandler<GALVONIA.WelraNor.HermesManager.PowerOnEventArgs>(_omanFacade_Hermes_DevicePowerOn);
-                        _omanFacade.Classic.PowerOn += new EventHandler<GALVONIA.WelraNor.Classic.ReceivedTelegramEventArgs>(_omanFacade_Classic_PowerOn);
+                        _omanFacade.Hermes.DevicePowerOn += new EventHandler<GALVONIA.ZalmetroDRV.HermesManager.PowerOnEventArgs>(_omanFacade_Hermes_DevicePowerOn);
+                        _omanFacade.Classic.PowerOn += new EventHandler<GALVONIA.ZalmetroDRV.Classic.ReceivedTelegramEventArgs>(_omanFacade_Classic_PowerOn);
                     }
                 }
                 catch (Exception ex)
                 {
-                    OmanLog.log(OmanLog.LogType.ConnectionDetails, "ConnectToGalvoniaNetwork(): " + ex.ToString());
+                    ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "ConnectToGalvoniaNetwork(): " + ex.ToString());
                     message = ex.Message;
                     erfolg = false;
                 }
@@ -720,49 +715,49 @@ namespace EldaTor
 
         private void ClassicStateMachine_BuildMaxStateMachine(object sender, StateMachine.BuildStateMachineEventArgs<IOMState, IMax> e)
         {
-            OmanLog.WriteLine("Event BuildMaxStateMachine");
+            ZalmetroLog.WriteLine("Event BuildMaxStateMachine");
             e.DeviceData.PowerOn = new global::EldaTor.States.Max.MaxPowerOn(device4serial(e.Device.SerialNumber));
         }
 
         private void ClassicStateMachine_BuildLeo2StateMachine(object sender, StateMachine.BuildStateMachineEventArgs<IOMState, ILeo2> e)
         {
-            OmanLog.WriteLine("Event BuildLeo2StateMachine");
+            ZalmetroLog.WriteLine("Event BuildLeo2StateMachine");
             e.DeviceData.PowerOn = new global::EldaTor.States.Leo2.Leo2PowerOn(device4serial(e.Device.SerialNumber));
         }
 
         private void ClassicStateMachine_BuildLeoStateMachine(object sender, StateMachine.BuildStateMachineEventArgs<IOMState, ILeo> e)
         {
-            OmanLog.WriteLine("Event BuildLeoStateMachine");
+            ZalmetroLog.WriteLine("Event BuildLeoStateMachine");
             e.DeviceData.PowerOn = new global::EldaTor.States.Leo.LeoPowerOn(device4serial(e.Device.SerialNumber));
         }
 
         private void ClassicStateMachine_BuildDonStateMachine(object sender, StateMachine.BuildStateMachineEventArgs<IOMState, IDon> e)
         {
-            OmanLog.WriteLine("Event BuildDonStateMachine");
+            ZalmetroLog.WriteLine("Event BuildDonStateMachine");
             e.DeviceData.PowerOn = new global::EldaTor.States.Don.DonPowerOn(device4serial(e.Device.SerialNumber));
         }
 
-        void _omanFacade_Hermes_DevicePowerOn(object sender, GALVONIA.WelraNor.HermesManager.PowerOnEventArgs e)
+        void _omanFacade_Hermes_DevicePowerOn(object sender, GALVONIA.ZalmetroDRV.HermesManager.PowerOnEventArgs e)
         {
-            OmanLog.WriteLine("Event Hermes.DevicePowerOn");
+            ZalmetroLog.WriteLine("Event Hermes.DevicePowerOn");
 
             switch (e.Device.DeviceType)
             {
-                case GALVONIA.WelraNor.Devices.GALVONIADeviceType.SOL:
+                case GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.SOL:
                     // Cast to DeviceHermes: a non-Hermes handheld with the same serial would throw
                     // here.
                     DeviceHermes dev = (DeviceHermes)device4serial(e.Device.SerialNumber);
                     if (dev != null)
                     {
                         dev.IDevice = e.Device;
-                        OmanLog.WriteLine("Received PowerOn from Sol " + e.Device.SerialNumber + " Performance running=" + dev.IsScriptingRunning);
+                        ZalmetroLog.WriteLine("Received PowerOn from Sol " + e.Device.SerialNumber + " Performance running=" + dev.IsScriptingRunning);
                         // When a script is running, a PowerOn turns scripting off instead of
                         // starting the SolConnector handshake.
                         if (dev.IsScriptingRunning)
                         {
-                            GALVONIA.WelraNor.Hermes.Perform.ScriptingService runner = (GALVONIA.WelraNor.Hermes.Perform.ScriptingService)((GALVONIA.WelraNor.Devices.Hermes.SolDevice)e.Device).ScriptingService;
+                            GALVONIA.ZalmetroDRV.Hermes.Perform.ScriptingService runner = (GALVONIA.ZalmetroDRV.Hermes.Perform.ScriptingService)((GALVONIA.ZalmetroDRV.Devices.Hermes.SolDevice)e.Device).ScriptingService;
                             runner.TurnOffScripting();
-                            OmanLog.WriteLine("TURNED OFF SCRIPTING FOR " + dev.Serialnumber);
+                            ZalmetroLog.WriteLine("TURNED OFF SCRIPTING FOR " + dev.Serialnumber);
                         }
                         else
                         {
@@ -777,7 +772,7 @@ namespace EldaTor
             }
         }
 
-        void _omanFacade_Classic_PowerOn(object sender, GALVONIA.WelraNor.Classic.ReceivedTelegramEventArgs e)
+        void _omanFacade_Classic_PowerOn(object sender, GALVONIA.ZalmetroDRV.Classic.ReceivedTelegramEventArgs e)
         {
             if (e.Instruction == 51)
             {
@@ -799,21 +794,21 @@ namespace EldaTor
             }
         }
 
-        private void onDeviceRemoved(object sender, GALVONIA.WelraNor.Devices.DeviceEventArgs e)
+        private void onDeviceRemoved(object sender, GALVONIA.ZalmetroDRV.Devices.DeviceEventArgs e)
         {
-            OmanLog.WriteLine("onDeviceRemoved: " + e.Device.SerialNumber + " Rs232Device=" + (Rs232Device == null ? "null" : Rs232Device.Serialnumber.ToString()));
+            ZalmetroLog.WriteLine("onDeviceRemoved: " + e.Device.SerialNumber + " Rs232Device=" + (Rs232Device == null ? "null" : Rs232Device.Serialnumber.ToString()));
 
             // The watch timer is stopped before any lookup, so it no longer fires for a device
             // that is being removed.
             if (e.Device is DeviceRouter)
-                OmanTimer.StopWatching((DeviceRouter)e.Device);
+                ZalmetroTimer.StopWatching((DeviceRouter)e.Device);
 
             DeviceRouter d = router4serial(e.Device.SerialNumber);
-            OmanLog.WriteLine("found router " + (d == null ? "null" : d.Serialnumber.ToString()));
+            ZalmetroLog.WriteLine("found router " + (d == null ? "null" : d.Serialnumber.ToString()));
 
             if (d != null)
             {
-                OmanLog.WriteLine("Device disappeared " + d.Serialnumber + " NrDevice " + d.NrOfDevice);
+                ZalmetroLog.WriteLine("Device disappeared " + d.Serialnumber + " NrDevice " + d.NrOfDevice);
                 _detectedOMBs.Remove(d);
                 _devicelist.Remove(d);
             }
@@ -823,7 +818,7 @@ namespace EldaTor
             // RS485 devices searched, so a serial is taken out of at most one of the two.
             if (Rs232Device != null && Rs232Device.Serialnumber == e.Device.SerialNumber)
             {
-                OmanLog.WriteLine("Rs232-device disappeared");
+                ZalmetroLog.WriteLine("Rs232-device disappeared");
                 Rs232Device.CheckCommunicationError();
                 ombToDissappear = Rs232Device;
                 _rs232Device = null;
@@ -834,7 +829,7 @@ namespace EldaTor
                 {
                     if (Rs485Devices[i].Serialnumber == e.Device.SerialNumber)
                     {
-                        OmanLog.WriteLine(i + ". Rs485-device disappeared");
+                        ZalmetroLog.WriteLine(i + ". Rs485-device disappeared");
                         ombToDissappear = Rs485Devices[i];
                         Rs485Devices.RemoveAt(i);
                         ombToDissappear.DelayDisappearance();
@@ -844,7 +839,7 @@ namespace EldaTor
             }
             if (ombToDissappear != null)
             {
-                OmanLog.WriteLine(ombToDissappear.ToString()+ " disappeared. stop check alive.");
+                ZalmetroLog.WriteLine(ombToDissappear.ToString()+ " disappeared. stop check alive.");
                 ombToDissappear.CanCheckAlive = false;
 
                 // Only when the RS232 device is gone is a disappeared event raised here. A
@@ -852,13 +847,13 @@ namespace EldaTor
                 // immediate event.
                 if (_rs232Device == null)
                 {
-                    OmanLog.WriteLine(ombToDissappear.ToString() + " was RS232 -> inform OMSC");
+                    ZalmetroLog.WriteLine(ombToDissappear.ToString() + " was RS232 -> inform OMSC");
                     fireDeviceDisappearedEvent(ombToDissappear);
                 }
             }
             else if (d != null)
             {
-                OmanLog.WriteLine("Device " + d.ToString() + " was neither RS232 nor in list of RS485 -> disappear it without further ado");
+                ZalmetroLog.WriteLine("Device " + d.ToString() + " was neither RS232 nor in list of RS485 -> disappear it without further ado");
                 d.CanCheckAlive = false;
                 fireDeviceDisappearedEvent(d);
             }
@@ -894,7 +889,7 @@ namespace EldaTor
 
         public void disconnectFromOmanNetwork(bool closing)
         {
-            OmanLog.log(OmanLog.LogType.ConnectionDetails, "disconnect");
+            ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "disconnect");
             // Handlers are detached only when closing. On a reconnect they stay attached to the
             // old facade, which is disposed right after.
             if (closing && _omanFacade != null)
@@ -906,8 +901,8 @@ namespace EldaTor
 
                 if (_omanFacade.Devices != null)
                 {
-                    _omanFacade.Devices.NewDevice -= new EventHandler<GALVONIA.WelraNor.Devices.DeviceEventArgs>(onNewDevice);
-                    _omanFacade.Devices.DeviceRemoved -= new EventHandler<GALVONIA.WelraNor.Devices.DeviceEventArgs>(onDeviceRemoved);
+                    _omanFacade.Devices.NewDevice -= new EventHandler<GALVONIA.ZalmetroDRV.Devices.DeviceEventArgs>(onNewDevice);
+                    _omanFacade.Devices.DeviceRemoved -= new EventHandler<GALVONIA.ZalmetroDRV.Devices.DeviceEventArgs>(onDeviceRemoved);
                 }
 
                 if (_omanFacade.ClassicStateMachine != null)
@@ -920,16 +915,16 @@ namespace EldaTor
                     _omanFacade.ClassicStateMachine.BuildMaxStateMachine -= new StateMachine.BuildStateMachineEventHandler<IOMState, IMax>(ClassicStateMachine_BuildMaxStateMachine);
                 }
                 if (_omanFacade.Hermes != null)
-                    _omanFacade.Hermes.DevicePowerOn -= new EventHandler<GALVONIA.WelraNor.HermesManager.PowerOnEventArgs>(_omanFacade_Hermes_DevicePowerOn);
+                    _omanFacade.Hermes.DevicePowerOn -= new EventHandler<GALVONIA.ZalmetroDRV.HermesManager.PowerOnEventArgs>(_omanFacade_Hermes_DevicePowerOn);
             }
             this.clearDeviceList();
             this.clearOMBList();
             if (_omanFacade != null)
             {
-                OmanLog.WriteLine("Dispose of OmanFacade");
+                ZalmetroLog.WriteLine("Dispose of OmanFacade");
                 _omanFacade.Dispose();
             }
-            OmanLog.WriteLine("disconnected from GalvoniaNetwork");
+            ZalmetroLog.WriteLine("disconnected from GalvoniaNetwork");
         }
 
         public void tryToChangeRFChannelNumber(DeviceRouter device, int targetChannelNumber)
@@ -1223,11 +1218,11 @@ namespace EldaTor
 
         public DeviceRouter router4serial(int serial)
         {
-            OmanLog.WriteLine("Find " + serial + " _detectedOMBs.Count=" + _detectedOMBs.Count);
+            ZalmetroLog.WriteLine("Find " + serial + " _detectedOMBs.Count=" + _detectedOMBs.Count);
             DeviceRouter result = null;
             foreach (DeviceRouter device in this._detectedOMBs)
             {
-                OmanLog.WriteLine("device.Serialnumber=" + device.Serialnumber);
+                ZalmetroLog.WriteLine("device.Serialnumber=" + device.Serialnumber);
                 if (device.Serialnumber == serial)
                 {
                     // Both branches give the same result because DeviceTerminal is a DeviceRouter;
@@ -1294,20 +1289,20 @@ namespace EldaTor
             return null;
         }
 
-        private void onNewDevice(object sender, GALVONIA.WelraNor.Devices.DeviceEventArgs e)
+        private void onNewDevice(object sender, GALVONIA.ZalmetroDRV.Devices.DeviceEventArgs e)
         {
-            OmanLog.WriteLine("EldaTor: NEW DEVICE: onNewDevice tele=" + e.Device.SerialNumber);
+            ZalmetroLog.WriteLine("EldaTor: NEW DEVICE: onNewDevice tele=" + e.Device.SerialNumber);
             Device.DeviceType type = Device.DeviceType.UNDEFINED;
             DeviceRouter iDevice = null;
 
             switch (e.Device.DeviceType)
             {
-                case GALVONIA.WelraNor.Devices.GALVONIADeviceType.OMB: iDevice = new DeviceRouter(Device.DeviceType.OMB, e.Device);
+                case GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.OMB: iDevice = new DeviceRouter(Device.DeviceType.OMB, e.Device);
                     break;
-                case GALVONIA.WelraNor.Devices.GALVONIADeviceType.OMB_SLAVE: iDevice = new DeviceRouter(Device.DeviceType.OMB_SLAVE, e.Device);
+                case GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.OMB_SLAVE: iDevice = new DeviceRouter(Device.DeviceType.OMB_SLAVE, e.Device);
                     break;
-                case GALVONIA.WelraNor.Devices.GALVONIADeviceType.ROUTER:
-                case GALVONIA.WelraNor.Devices.GALVONIADeviceType.ROUTER_LIGHT:
+                case GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.ROUTER:
+                case GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.ROUTER_LIGHT:
                     // A router with the RS232 device's serial reuses the existing object, so its
                     // state and flags survive being reported again.
                     if (Rs232Device != null && e.Device.SerialNumber == Rs232Device.Serialnumber)
@@ -1317,11 +1312,11 @@ namespace EldaTor
                     break;
                 // A plain OMT yields no router object here and falls through to the handheld
                 // branch, where it is typed as OMT.
-                case GALVONIA.WelraNor.Devices.GALVONIADeviceType.OMT:
+                case GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.OMT:
                     break;
-                case GALVONIA.WelraNor.Devices.GALVONIADeviceType.ROUTER_OMT: iDevice = new DeviceTerminal(e.Device);
+                case GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.ROUTER_OMT: iDevice = new DeviceTerminal(e.Device);
                     break;
-                case GALVONIA.WelraNor.Devices.GALVONIADeviceType.OMT_BASE: iDevice = new DeviceTerminal(e.Device);
+                case GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.OMT_BASE: iDevice = new DeviceTerminal(e.Device);
                     break;
             }
             if (iDevice != null)
@@ -1331,7 +1326,7 @@ namespace EldaTor
                 // serial is treated as RS485.
                 if (_rs232Device == null)
                 {
-                    OmanLog.WriteLine("NEW RS232Device: " + iDevice.Serialnumber);
+                    ZalmetroLog.WriteLine("NEW RS232Device: " + iDevice.Serialnumber);
                     _rs232Device = iDevice;
                     _rs232Device.IsRs232Device = true;
                 }
@@ -1347,7 +1342,7 @@ namespace EldaTor
                 {
                     if (router.Serialnumber == iDevice.Serialnumber)
                     {
-                        OmanLog.WriteLine("Device " + iDevice.Serialnumber + " is already in list");
+                        ZalmetroLog.WriteLine("Device " + iDevice.Serialnumber + " is already in list");
                         isAlreadyInList = true;
                         break;
                     }
@@ -1355,11 +1350,11 @@ namespace EldaTor
                 if (isAlreadyInList == false)
                 {
                     _detectedOMBs.Add(iDevice);
-                    OmanLog.WriteLine("_detectedOMBs: ");
+                    ZalmetroLog.WriteLine("_detectedOMBs: ");
                     foreach (Device d in _detectedOMBs)
-                        OmanLog.WriteLine("     " + d.Category + " " + d.Serialnumber + " NrDevice "+ d.NrOfDevice);
+                        ZalmetroLog.WriteLine("     " + d.Category + " " + d.Serialnumber + " NrDevice "+ d.NrOfDevice);
                     fireNewRouterEvent(iDevice.Serialnumber);
-                    OmanLog.WriteLine("request version of router " + iDevice.Serialnumber);
+                    ZalmetroLog.WriteLine("request version of router " + iDevice.Serialnumber);
                     iDevice.requestingVersionNumber();
                 }
                 // Any new router can change whether maintenance mode is allowed, so it is
@@ -1369,27 +1364,27 @@ namespace EldaTor
             }
             else
             {
-                if (e.Device.DeviceType == GALVONIA.WelraNor.Devices.GALVONIADeviceType.MAX)
+                if (e.Device.DeviceType == GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.MAX)
                 {
                     type = Device.DeviceType.MAX;
                 }
-                if (e.Device.DeviceType == GALVONIA.WelraNor.Devices.GALVONIADeviceType.LEO)
+                if (e.Device.DeviceType == GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.LEO)
                 {
                     type = Device.DeviceType.LEO;
                 }
-                if (e.Device.DeviceType == GALVONIA.WelraNor.Devices.GALVONIADeviceType.LEO_2)
+                if (e.Device.DeviceType == GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.LEO_2)
                 {
                     type = Device.DeviceType.LEO_2;
                 }
-                if (e.Device.DeviceType == GALVONIA.WelraNor.Devices.GALVONIADeviceType.DON)
+                if (e.Device.DeviceType == GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.DON)
                 {
                     type = Device.DeviceType.DON;
                 }
-                if (e.Device.DeviceType == GALVONIA.WelraNor.Devices.GALVONIADeviceType.OMT)
+                if (e.Device.DeviceType == GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.OMT)
                 {
                     type = Device.DeviceType.OMT;
                 }
-                if (e.Device.DeviceType == GALVONIA.WelraNor.Devices.GALVONIADeviceType.SOL)
+                if (e.Device.DeviceType == GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType.SOL)
                 {
                     type = Device.DeviceType.HERMES;
                 }
@@ -1417,7 +1412,7 @@ namespace EldaTor
                 }
                 else
                 {
-                    OmanLog.WriteLine("eldaTor device UNKNOWN!! (received=" + e.Device.ToString() + ")");
+                    ZalmetroLog.WriteLine("eldaTor device UNKNOWN!! (received=" + e.Device.ToString() + ")");
                 }
             }
         }
@@ -1443,7 +1438,7 @@ namespace EldaTor
 
         public void fireDeviceAppearedEvent(Device device)
         {
-            OmanLog.WriteLine("fireDeviceAppearedEvent " + device.Serialnumber + " NrDevice " + device.NrOfDevice);
+            ZalmetroLog.WriteLine("fireDeviceAppearedEvent " + device.Serialnumber + " NrDevice " + device.NrOfDevice);
             if (device is DeviceHermes && (device.Status == Device.Stati.communication_error || device.Status == Device.Stati.normal))
             {
                 ((DeviceHermes)device).CheckAlive = true;
@@ -1454,7 +1449,7 @@ namespace EldaTor
 
         public void fireDeviceDisappearedEvent(Device device)
         {
-            OmanLog.WriteLine("fireDeviceDisappearedEvent " + device.Serialnumber + " NrDevice " + device.NrOfDevice + " DeviceDisappearedEvent="+(DeviceDisappearedEvent == null ? "null": "set"));
+            ZalmetroLog.WriteLine("fireDeviceDisappearedEvent " + device.Serialnumber + " NrDevice " + device.NrOfDevice + " DeviceDisappearedEvent="+(DeviceDisappearedEvent == null ? "null": "set"));
             if (DeviceDisappearedEvent != null)
                 DeviceDisappearedEvent(this, new DeviceEventArgs(device));
         }
@@ -1469,7 +1464,7 @@ namespace EldaTor
 
         private void oman_Connected(object sender, EventArgs e)
         {
-            OmanLog.log(OmanLog.LogType.ConnectionDetails, "We have a connection to the GALVONIA System.");
+            ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "We have a connection to the GALVONIA System.");
             // A fresh connection forgets the previous RS232/RS485 split; the next router reported
             // becomes the RS232 device in onNewDevice.
             _rs232Device = null;

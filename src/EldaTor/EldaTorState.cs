@@ -1,21 +1,8 @@
-using System.IO.Ports;
-using System.Net.Sockets;
-using AlroVo;
-
-using GALVONIA.WelraNor.Classic;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.Devices.Classic;
-using OPENMAN.OmanDRV.Classic;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor;
-using GALVONIA.WelraNor.Telegrams;
-using GALVONIA.WelraNor.Telegrams.Classic;
-
 namespace EldaTor
 {
     /// <summary>
     /// Library connection states carried by EldaTorStateChangedEventArgs; serial and IP connections
-    /// each have their own ready state.
+    /// each have their own ready state. StartConnecting to Connected are the steps of connecting.
     /// </summary>
     public enum EldaTorState
     {
@@ -24,6 +11,10 @@ namespace EldaTor
         EldaTor_ConnectingIP,
         EldaTor_ReadyIP,
         EldaTor_Disconnecting,
-        EldaTor_Disconnected
+        EldaTor_Disconnected,
+        StartConnecting,
+        TryBaudrate,
+        ResetNetwork,
+        Connected
     }
 }

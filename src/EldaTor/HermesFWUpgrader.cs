@@ -5,11 +5,6 @@ using ICSharpCode.SharpZipLib.Tar;
 
 namespace EldaTor
 {
-    interface IFWUpgrader
-    {
-        void AbortTransfer();
-    }
-
     /// <summary>
     /// Class for uploading firmware to Sol basestation
     /// </summary>

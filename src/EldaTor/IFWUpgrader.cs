@@ -1,5 +1,4 @@
 using AlroVo;
-using AlroVo.Fw;
 using Galvonia.DordaDex.GUI;
 using EldaTor.Columbus;
 using EldaTor.Rubicon;

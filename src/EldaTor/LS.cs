@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using EldaTor.CustomEventArgs;
 using GALVONIA.ZalmetroDRV.Devices;
 using GALVONIA.ZalmetroDRV.Hermes.FileIO;
 using AlroVo;

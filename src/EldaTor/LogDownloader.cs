@@ -8,7 +8,6 @@ using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using AlroVo;
 using GALVONIA.ZalmetroDRV.Hermes.FileIO;
-using EldaTor.CustomEventArgs;
 using System.IO.Ports;
 using EldaTor;
 using GALVONIA.ZalmetroDRV.Devices.Hermes;

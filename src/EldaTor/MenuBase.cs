@@ -4,13 +4,13 @@ namespace EldaTor
 {
     class MenuBase
     {
-        protected GALVONIA.WelraNor.OMCmdSequences.ICommands _cmds;
+        protected GALVONIA.ZalmetroDRV.OMCmdSequences.ICommands _cmds;
         /// <summary>
         /// Image paths start empty, not null, until a setter assigns them.
         /// </summary>
         protected String _imageA = "";
         protected String _imageB = "";
-        public MenuBase (GALVONIA.WelraNor.OMCmdSequences.ICommands cmds)
+        public MenuBase (GALVONIA.ZalmetroDRV.OMCmdSequences.ICommands cmds)
         {
             _cmds = cmds;
         }

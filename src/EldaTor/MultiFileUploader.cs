@@ -6,14 +6,12 @@ using System.IO;
 using GALVONIA.ZalmetroDRV.Hermes.FileIO;
 using AlroVo;
 using EldaTor;
-using EldaTor.CustomEventArgs;
 
 using System.IO.Ports;
 using System.Security.Cryptography;
 using GALVONIA.ZalmetroDRV.Devices.Hermes;
 using GALVONIA.ZalmetroDRV.Hermes;
 using GALVONIA.ZalmetroDRV.Hermes.Maintenance;
-using GALVONIA.Util;
 
 namespace EldaTor
 {

@@ -3,12 +3,8 @@ using System.IO;
 using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using EldaTor.Properties;
-using EldaTor.Hw;
 using AlroVo;
 using System.Globalization;
-using Zalmetro.SupportClasses.XML;
-using Zalmetro.Hardware.interfaces;
-using Zalmetro.Hardware.DataRecords;
 
 namespace EldaTor
 {

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using AlroVo;
 using System.Threading;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices.Classic;
-using GALVONIA.WelraNor.Telegrams.Classic;
-using GALVONIA.WelraNor.Devices;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices.Classic;
+using GALVONIA.ZalmetroDRV.Devices;
 
 namespace EldaTor
 {
@@ -14,7 +13,7 @@ namespace EldaTor
     /// watchdog ends the upload. Completion is reported through UpgradeFinished with Okay or
     /// Timeout.
     /// </summary>
-    class UpgradeNetworkDevice : IOmanTimerUser
+    class UpgradeNetworkDevice : IZalmetroTimerUser
     {
         private int serialNumber;
         private Device.DeviceType deviceType;
@@ -72,7 +71,7 @@ namespace EldaTor
 
         private bool SendNextBlock()
         {
-            OmanLog.WriteLine("SendNextBlock - blockInd=" + blockInd.ToString());
+            ZalmetroLog.WriteLine("SendNextBlock - blockInd=" + blockInd.ToString());
             // Advances before the bounds check. After the last block is acknowledged it returns
             // false, leaving blockInd equal to blocks.Count.
             if ((++blockInd) >= blocks.Count) return false;
@@ -85,25 +84,25 @@ namespace EldaTor
         /// </summary>
         private void SendTelegram(int index)
         {
-            OmanLog.WriteLine(this.device.Serialnumber + " SendTelegram(" + index + ") of " + blocks.Count);
+            ZalmetroLog.WriteLine(this.device.Serialnumber + " SendTelegram(" + index + ") of " + blocks.Count);
             if (index >= blocks.Count) throw new ArgumentException("index " + index + "in SendTelegram() - blockInd=" + blockInd, "index");
-            OmanLog.WriteLine("Send block " + blockInd + " length: " + blocks[blockInd].Length);
-            // Armed before sending, so a missing reply leads to OmanTimerElapsed.
-            OmanTimer.Watch(this, 5000);
+            ZalmetroLog.WriteLine("Send block " + blockInd + " length: " + blocks[blockInd].Length);
+            // Armed before sending, so a missing reply leads to ZalmetroTimerElapsed.
+            ZalmetroTimer.Watch(this, 5000);
             classicDevice.Commands.SendSequence(this.blocks[this.blockInd]);
             classicDevice.Transmit(Type0_Instruction.ROUTER_CMD_INSTR);
-            OmanLog.WriteLine("END SendTelegram");
+            ZalmetroLog.WriteLine("END SendTelegram");
         }
 
         private void device_ReceivedTelegram(Object sender, ReceivedTelegramEventArgs e)
         {
-            OmanLog.WriteLine("device_ReceivedTelegram");
+            ZalmetroLog.WriteLine("device_ReceivedTelegram");
 
             IDevice device = (IDevice)sender;
             DeviceRouter upDevice = this.device;
             ITelegramType0 teleIn = (ITelegramType0)e.Telegram;
 
-            OmanLog.WriteLine("Got " + teleIn.Instruction.ToString() + " from " + device.SerialNumber.ToString() +
+            ZalmetroLog.WriteLine("Got " + teleIn.Instruction.ToString() + " from " + device.SerialNumber.ToString() +
                 " Telegram-Nr " + teleIn.TelegramNumber + " " + teleIn.TelegramNumber.ToString("x"));
 
             // After completion or timeout, late telegrams are ignored.
@@ -115,7 +114,7 @@ namespace EldaTor
                     telnr = teleIn.TelegramNumber;
 
                         // reset timer
-                        OmanTimer.StopWatching(this);
+                        ZalmetroTimer.StopWatching(this);
 
                     // Other devices finish when the last block is acknowledged. The RS-232 device
                     // finishes as soon as its last block has been sent.
@@ -134,7 +133,7 @@ namespace EldaTor
                         // Rounded up. For example, block 1 of 3 gives ceil(33.3) = 34%.
                         int progress = (int)Math.Ceiling(100.0f * blockInd / blocks.Count);
 
-                        OmanLog.WriteLine("progress: " + blockInd + " of " + blocks.Count + " = " + progress + "%");
+                        ZalmetroLog.WriteLine("progress: " + blockInd + " of " + blocks.Count + " = " + progress + "%");
                         upDevice.Progress = progress;
                     }
                 }
@@ -145,7 +144,7 @@ namespace EldaTor
                     // For other devices a NAK leaves the running timer alone.
                     if (upDevice.IsRs232Device)
                     {
-                        OmanTimer.Watch(this, 5000);
+                        ZalmetroTimer.Watch(this, 5000);
                     }
                 }
             }
@@ -174,13 +173,13 @@ namespace EldaTor
         /// </summary>
         internal void StartFWUpgrade()
         {
-            OmanLog.WriteLine("StartFWUpgrade(" + device.Serialnumber + ")");
+            ZalmetroLog.WriteLine("StartFWUpgrade(" + device.Serialnumber + ")");
             
             LibManager.EldaTorInstance.fireShutdwonAllowedEvent(true);
             
             finished = false;
             
-                OmanLog.WriteLine("Device " + device.Serialnumber + " added device_ReceivedTelegram");
+                ZalmetroLog.WriteLine("Device " + device.Serialnumber + " added device_ReceivedTelegram");
                 device.CanCheckAlive = false;
 
                 if (device.Equals(EldaTor.Rs232Device))
@@ -208,7 +207,7 @@ namespace EldaTor
         /// </summary>
         private void OnUpgradeFinished(UpgradeNetworkDevice upgradeDevice, EldaTorActionResult result)
         {
-            OmanTimer.StopWatching(this);
+            ZalmetroTimer.StopWatching(this);
             if (classicDevice != null)
                 classicDevice.ReceivedTelegram -= device_ReceivedTelegram;
             if (upgradeDevice.Device != null && !upgradeDevice.Device.Equals(EldaTor.Rs232Device))
@@ -234,22 +233,22 @@ namespace EldaTor
         /// reset as on success, but Timeout is reported. If the device is no longer detected, only
         /// the event is raised.
         /// </summary>
-        public void OmanTimerElapsed(int callArg)
+        public void ZalmetroTimerElapsed(int callArg)
         {
             finished = true;
 
-            OmanLog.WriteLine("OmanTimerElapsed " + (device == null ? "null" : device.Serialnumber.ToString()));
+            ZalmetroLog.WriteLine("ZalmetroTimerElapsed " + (device == null ? "null" : device.Serialnumber.ToString()));
             if (device != null)
             {
-                OmanLog.WriteLine("device " + this.classicDevice.SerialNumber + " Remove eventhandler device_ReceivedTelegram");
+                ZalmetroLog.WriteLine("device " + this.classicDevice.SerialNumber + " Remove eventhandler device_ReceivedTelegram");
                 classicDevice.ReceivedTelegram -= device_ReceivedTelegram;
-                OmanLog.WriteLine("onBufferEmpty device " + device.Serialnumber);
+                ZalmetroLog.WriteLine("onBufferEmpty device " + device.Serialnumber);
                 device.AFirmwareFileUploaded();
                 device.Version = "0.00";
                 device.Progress = 0;
                 device.Status = global::EldaTor.Device.Stati.normal;
 
-                OmanLog.WriteLine("OnUpgradeFinished device " + device.Serialnumber);
+                ZalmetroLog.WriteLine("OnUpgradeFinished device " + device.Serialnumber);
             }
             OnUpgradeFinished(this, EldaTorActionResult.Timeout);       
         }

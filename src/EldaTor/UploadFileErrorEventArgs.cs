@@ -1,5 +1,4 @@
 using System;
-using EldaTor.Hw;
 using AlroVo;
 
 namespace EldaTor

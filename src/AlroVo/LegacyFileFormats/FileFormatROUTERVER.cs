@@ -55,14 +55,14 @@ namespace AlroVo.LegacyFileFormats {
             if (!deviceTypeSupported) {
                 deviceTypesSupportedList.Remove(deviceTypesSupportedList.Length - 2, 2);
                 deviceTypesSupportedList.Insert(0, "FileFormatROUTERVER expects one of the following device-types: ");
-                OmanLog.WriteLine(deviceTypesSupportedList.ToString());
+                ZalmetroLog.WriteLine(deviceTypesSupportedList.ToString());
                 throw new ArgumentException(deviceTypesSupportedList.ToString(), "deviceType");
             }
 
             string debugMessage;
             if (!File.Exists(absoluteFirmwareFilename)) {
                 debugMessage = "Firmware-file does not exist: " + absoluteFirmwareFilename;
-                OmanLog.WriteLine(debugMessage);
+                ZalmetroLog.WriteLine(debugMessage);
                 throw new ArgumentException(debugMessage, "absoluteFirmwareFilename");
             }
 	
@@ -71,7 +71,7 @@ namespace AlroVo.LegacyFileFormats {
 	        // The header is only checked to be 16 bytes long; its contents are not used.
 	        if (_fs.Read(buf, 0, 16) != 16) {
                 debugMessage = "Could not read the first 16 header bytes of firmware-file: " + absoluteFirmwareFilename;
-                OmanLog.WriteLine(debugMessage);
+                ZalmetroLog.WriteLine(debugMessage);
                 throw new InvalidDataException(debugMessage);
             }
 	        _fs.Close();

@@ -1,8 +1,6 @@
 using System;
 using GALVONIA.ZalmetroDRV.Utils;
-using GALVONIA.ZalmetroDRV.ConnectionManager;
 using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
-using EldaTor.States.Rubicon;
 
 namespace EldaTor.States.Don
 {

@@ -1,7 +1,7 @@
 using System;
 using AlroVo;
 using GALVONIA.ZalmetroDRV.Utils;
-using GALVONIA.ZalmetroDRV.HermesManager;
+using static GALVONIA.ZalmetroDRV.HermesManager;
 using GALVONIA.ZalmetroDRV.Devices.Rubicon;
 using System.Net;
 using LANSAVAN.Customers.Galvonia.Helpers;

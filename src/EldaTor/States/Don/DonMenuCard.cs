@@ -2,7 +2,6 @@ using System;
 using AlroVo;
 using GALVONIA.ZalmetroDRV.Utils;
 using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
-using GALVONIA.ZalmetroDRV.ConnectionManager;
 using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 
 namespace EldaTor.States.Don

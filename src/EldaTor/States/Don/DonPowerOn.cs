@@ -1,12 +1,8 @@
 using System;
 using AlroVo;
 using GALVONIA.ZalmetroDRV.Utils;
-using GALVONIA.ZalmetroDRV.HermesManager;
-using GALVONIA.ZalmetroDRV.Commands;
-using GALVONIA.ZalmetroDRV.MCenter;
 using GALVONIA.ZalmetroDRV.Devices.Rubicon;
 using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
-using GALVONIA.ZalmetroDRV.ConnectionManager;
 
 namespace EldaTor.States.Don
 {

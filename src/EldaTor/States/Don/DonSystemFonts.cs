@@ -1,7 +1,6 @@
 using System;
 using GALVONIA.ZalmetroDRV.Utils;
 using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
-using GALVONIA.ZalmetroDRV.ConnectionManager;
 using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 using LANSAVAN.Customers.Galvonia.Helpers;
 

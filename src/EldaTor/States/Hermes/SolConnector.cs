@@ -1,7 +1,7 @@
 using System;
 using AlroVo;
 using GALVONIA.ZalmetroDRV.Utils;
-using GALVONIA.ZalmetroDRV.HermesManager;
+using static GALVONIA.ZalmetroDRV.HermesManager;
 
 namespace EldaTor.States.Hermes
 {

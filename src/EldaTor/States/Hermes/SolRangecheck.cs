@@ -1,7 +1,6 @@
 using EldaTor;
 using AlroVo;
 using GALVONIA.ZalmetroDRV.Hermes.Forms;
-using GALVONIA.ZalmetroDRV.Tcpip;
 
 
 namespace EldaTor.States.Hermes

@@ -3,7 +3,6 @@ using System.Text;
 using AlroVo;
 using GALVONIA.ZalmetroDRV.Utils;
 using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
-using GALVONIA.ZalmetroDRV.Devices.Strategy.Leo2;
 
 namespace EldaTor.States.Leo2
 {

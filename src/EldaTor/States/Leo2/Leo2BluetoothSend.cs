@@ -7,7 +7,7 @@ namespace EldaTor.States.Leo2
     /// <summary>
     /// Represents the State of Leo2 dedicated to sending an image to Leo2 to prepade for printing it.
     /// </summary>
-    internal class Leo2BluetoothSend : Leo2SCState, AlroVo.IOmanTimerUser
+    internal class Leo2BluetoothSend : Leo2SCState, AlroVo.IZalmetroTimerUser
     {
         #region Private fields
 
@@ -36,16 +36,16 @@ namespace EldaTor.States.Leo2
         /// </summary>
         private void SendImage(int nrImage, string pathImage)
         {
-            AlroVo.OmanLog.WriteLine("Send image " + nrImage + ": " + pathImage + " _abort=" + _abort);
+            AlroVo.ZalmetroLog.WriteLine("Send image " + nrImage + ": " + pathImage + " _abort=" + _abort);
             _nrImage = (byte) nrImage;
             // DefineImage fills _sendCommands by ref; a non-empty return string is the error text
             // shown to the user.
             string err = _helper.DefineImage(_nrImage, pathImage, ref _sendCommands);
             if (!String.IsNullOrEmpty(err))
             {
-                AlroVo.OmanLog.WriteLine("beltprinter image is not valid: " + err);
+                AlroVo.ZalmetroLog.WriteLine("beltprinter image is not valid: " + err);
 
-                GALVONIA.WelraNor.FunctionLayer.OMStateMachine.IOMState newstate = new Leo2MessageBox(_eldaTorDevice, "Download Images", err, new Leo2Bluetooth(_eldaTorDevice));
+                GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.IOMState newstate = new Leo2MessageBox(_eldaTorDevice, "Download Images", err, new Leo2Bluetooth(_eldaTorDevice));
                 newstate.Execute(this);
 
                 _eldaTorDevice.Status = Device.Stati.normal;
@@ -74,14 +74,14 @@ namespace EldaTor.States.Leo2
         /// </summary>
         private void SendNext()
         {
-            AlroVo.OmanLog.WriteLine("SendNext(): _offset=" + _offset + " _sendCommands.Count=" + _sendCommands.Count);
+            AlroVo.ZalmetroLog.WriteLine("SendNext(): _offset=" + _offset + " _sendCommands.Count=" + _sendCommands.Count);
 
             while (_offset < _sendCommands.Count)
             {
                 // Abort pressed?
                 if (_abort)
                 {
-                    AlroVo.OmanLog.WriteLine("Sending beltprinter-image-data to device has been aborted by user");
+                    AlroVo.ZalmetroLog.WriteLine("Sending beltprinter-image-data to device has been aborted by user");
                     break;
                 }
 
@@ -103,7 +103,7 @@ namespace EldaTor.States.Leo2
 
                     // Image 1's status line is drawn at y 115 and image 2's at y 128, so both stay
                     // visible.
-                    Commands.Locate(0, 115 + (_nrImage - 1) * 13, GALVONIA.WelraNor.OMCmdSequences.Classic.Orientation.Graphic);
+                    Commands.Locate(0, 115 + (_nrImage - 1) * 13, GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Orientation.Graphic);
                     Commands.PrintText("Image " + _nrImage + " ... " + _percent + "%");
                     // After the last command no keyboard poll is requested, so control falls
                     // through to the completion check below.
@@ -113,20 +113,20 @@ namespace EldaTor.States.Leo2
                         Device.Transmit();
 
                         // Listen to device: event will be fired after 5s if we don't get the next signal from the device. In this case communication error will be set.
-                        AlroVo.OmanTimer.Watch(this, 5000, 1);
+                        AlroVo.ZalmetroTimer.Watch(this, 5000, 1);
                     }
                     // Leaving the loop here is what makes the transfer wait for the device between
                     // progress steps.
                     break;
                 }
             }
-            AlroVo.OmanLog.WriteLine("_offset=" + _offset + " sendCommands.Count=" + _sendCommands.Count + " _abort=" + _abort);
+            AlroVo.ZalmetroLog.WriteLine("_offset=" + _offset + " sendCommands.Count=" + _sendCommands.Count + " _abort=" + _abort);
 
             // Runs only once every command is sent. After image 1 it chains to image 2; after
             // image 2 it asks the device to push the data to the belt printer.
             if (_offset >= _sendCommands.Count && !_abort)
             {
-                AlroVo.OmanLog.WriteLine("Fully sent image " + _nrImage);
+                AlroVo.ZalmetroLog.WriteLine("Fully sent image " + _nrImage);
                 if (_nrImage == 1)
                 {
                     // transfer second image to Leo2
@@ -138,7 +138,7 @@ namespace EldaTor.States.Leo2
                 Commands.BeltPrinter.PrintOutJob("Step 2: belt printer image data to belt printer", "abort", Encoding.ASCII);
                 Device.Transmit();
                 // Listen to device: event will be fired after 100s if we don't get the next signal from the device. In this case communication error will be set.
-                AlroVo.OmanTimer.Watch(this, 100000, 2);
+                AlroVo.ZalmetroTimer.Watch(this, 100000, 2);
 
             }
         }
@@ -148,24 +148,24 @@ namespace EldaTor.States.Leo2
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        protected override void handleReceivedTelegramType0(object sender, GALVONIA.WelraNor.Utils.ReceivedTelegramType0EventArgs e)
+        protected override void handleReceivedTelegramType0(object sender, GALVONIA.ZalmetroDRV.Utils.ReceivedTelegramType0EventArgs e)
         {
             // A keyboard reply shorter than 3 bytes is the poll answer and continues sending. A
             // longer one means a key was pressed and aborts the transfer.
             if (e.Telegram.Instruction ==
-                GALVONIA.WelraNor.Utils.Type0_Instruction.KEYB_STRING_INSTR)
+                GALVONIA.ZalmetroDRV.Utils.Type0_Instruction.KEYB_STRING_INSTR)
             {
                 if (e.Telegram.Data.RawData.Length < 3)
                 {
-                    AlroVo.OmanLog.WriteLine("e.Telegram.Data.RawData.Length=" + e.Telegram.Data.RawData.Length + " - continue sending image");
+                    AlroVo.ZalmetroLog.WriteLine("e.Telegram.Data.RawData.Length=" + e.Telegram.Data.RawData.Length + " - continue sending image");
                     SendNext();
                 }
                 else
                 {
-                    AlroVo.OmanLog.WriteLine("User aborted");
+                    AlroVo.ZalmetroLog.WriteLine("User aborted");
 
                     // stop watching
-                    AlroVo.OmanTimer.StopWatching(this);
+                    AlroVo.ZalmetroTimer.StopWatching(this);
 
                     _eldaTorDevice.Status = Device.Stati.normal;
                     LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
@@ -176,25 +176,25 @@ namespace EldaTor.States.Leo2
                     Commands.BeltPrinter.ClearBuffer();
                     Device.Transmit();
 
-                    GALVONIA.WelraNor.FunctionLayer.OMStateMachine.IOMState newstate = new Leo2Bluetooth(_eldaTorDevice);
+                    GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.IOMState newstate = new Leo2Bluetooth(_eldaTorDevice);
                     newstate.Execute(this);
                 }
             }
             else if (e.Telegram.Instruction ==
-                GALVONIA.WelraNor.Utils.Type0_Instruction.BLUETOOTH_INSTR)
+                GALVONIA.ZalmetroDRV.Utils.Type0_Instruction.BLUETOOTH_INSTR)
             {
                 // Byte 3 carries the Bluetooth result: 0 means success and 1 means error.
                 if (e.Telegram.Data.RawData.Length > 3)
                 {
                     if (e.Telegram.Data.RawData[3] == 0)
                     {
-                        AlroVo.OmanLog.WriteLine("Bluetooth successfull. _didPrinting=" + _didPrinting);
+                        AlroVo.ZalmetroLog.WriteLine("Bluetooth successfull. _didPrinting=" + _didPrinting);
                         // The first success follows the image transfer and starts printing. The
                         // second follows the print job and returns to the Bluetooth menu.
                         if (_didPrinting)
                         {
-                            GALVONIA.WelraNor.FunctionLayer.OMStateMachine.IOMState newstate;
-                            AlroVo.OmanTimer.StopWatching(this);
+                            GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.IOMState newstate;
+                            AlroVo.ZalmetroTimer.StopWatching(this);
 
                             _eldaTorDevice.Status = Device.Stati.normal;
                             LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
@@ -203,7 +203,7 @@ namespace EldaTor.States.Leo2
                         }
                         else
                         {
-                            AlroVo.OmanLog.WriteLine("Step 3: Print the images");
+                            AlroVo.ZalmetroLog.WriteLine("Step 3: Print the images");
                             Commands.BeltPrinter.ClearBuffer();
                             Commands.BeltPrinter.PrintText("Stored Image 1", Encoding.ASCII);
                             // Slot numbers 1 and 2 match the _nrImage values used in DefineImage.
@@ -218,16 +218,16 @@ namespace EldaTor.States.Leo2
                             // this state.
                             _didPrinting = true;
                             _eldaTorDevice.Status = Device.Stati.printing;
-                            AlroVo.OmanTimer.Watch(this, 35000, 3);
+                            AlroVo.ZalmetroTimer.Watch(this, 35000, 3);
                         }
                     }
                     else if (e.Telegram.Data.RawData[3] == 1)
                     {
-                        AlroVo.OmanLog.WriteLine("Bluetooth-Error received.e.Telegram.Data.RawDataLength=" + e.Telegram.Data.RawDataLength);
+                        AlroVo.ZalmetroLog.WriteLine("Bluetooth-Error received.e.Telegram.Data.RawDataLength=" + e.Telegram.Data.RawDataLength);
                         // length of error-telegram is 7 - its possible that 2 error-telegrams has been merged by device therefore take only the first
                         if (e.Telegram.Data.RawDataLength > 6)
                         {
-                            AlroVo.OmanTimer.StopWatching(this);
+                            AlroVo.ZalmetroTimer.StopWatching(this);
                             _eldaTorDevice.Status = Device.Stati.normal;
                             LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
                             // The error code is little-endian: byte 5 is the low byte and byte 6
@@ -237,21 +237,21 @@ namespace EldaTor.States.Leo2
                             // box.
                             if (code == 16)
                             {
-                                AlroVo.OmanLog.WriteLine("User aborted a Blueooth-action");
-                                GALVONIA.WelraNor.FunctionLayer.OMStateMachine.IOMState newstate = new Leo2Bluetooth(_eldaTorDevice);
+                                AlroVo.ZalmetroLog.WriteLine("User aborted a Blueooth-action");
+                                GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.IOMState newstate = new Leo2Bluetooth(_eldaTorDevice);
                                 newstate.Execute(this);
                             }
                             else
                             {
                                 string errortext = _helper.GetBluetoothErrorText(code);
-                                AlroVo.OmanLog.WriteLine("Bluetooth error-text: " + errortext);
-                                GALVONIA.WelraNor.FunctionLayer.OMStateMachine.IOMState newstate = new Leo2MessageBox(_eldaTorDevice, "Download images", errortext, new Leo2Bluetooth(_eldaTorDevice));
+                                AlroVo.ZalmetroLog.WriteLine("Bluetooth error-text: " + errortext);
+                                GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.IOMState newstate = new Leo2MessageBox(_eldaTorDevice, "Download images", errortext, new Leo2Bluetooth(_eldaTorDevice));
                                 newstate.Execute(this);
                             }
                         }
                         else
                         {
-                            AlroVo.OmanLog.WriteLine("error-telegram contains no error-code - ignore it!");
+                            AlroVo.ZalmetroLog.WriteLine("error-telegram contains no error-code - ignore it!");
                         }
                     }
                 }
@@ -261,22 +261,22 @@ namespace EldaTor.States.Leo2
         protected override void On_Load(object sender, EventArgs e)
         {
             Commands.ClearScreen();
-            Commands.Locate(0, 20, GALVONIA.WelraNor.OMCmdSequences.Classic.Orientation.Graphic);
+            Commands.Locate(0, 20, GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Orientation.Graphic);
             Commands.PrintText("Step 1:   belt printer image");
-            Commands.Locate(40, 33, GALVONIA.WelraNor.OMCmdSequences.Classic.Orientation.Graphic);
+            Commands.Locate(40, 33, GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Orientation.Graphic);
             Commands.PrintText("data to Leo2");
-            Commands.Locate(0, 70, GALVONIA.WelraNor.OMCmdSequences.Classic.Orientation.Graphic);
+            Commands.Locate(0, 70, GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Orientation.Graphic);
             Commands.PrintText("Press any key to abort");
 
             Device.Transmit();
             _helper = new ClassicBluetoothHelper(ClassicBluetoothHelper.BluetoothDeviceType.Leo2, Commands);
-            AlroVo.OmanLog.WriteLine("Send the first image to device");
+            AlroVo.ZalmetroLog.WriteLine("Send the first image to device");
             _eldaTorDevice.Status = Device.Stati.beltprinterimages;
             LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_eldaTorDevice, true, false, EldaTor.ShutDownAction.Prevent);
             SendImage(1, EldaTor.printerImageA);
         }
 
-        #region IOmanTimerUser Members
+        #region IZalmetroTimerUser Members
 
         public string LogId
         {
@@ -291,9 +291,9 @@ namespace EldaTor.States.Leo2
         /// Callback args 1, 2 and 3 come from the send, transfer and print watches; all of them are
         /// treated as a lost device.
         /// </summary>
-        public void OmanTimerElapsed(int callbackArg)
+        public void ZalmetroTimerElapsed(int callbackArg)
         {
-            AlroVo.OmanLog.WriteLine("It seems device " + _eldaTorDevice.Serialnumber + " disappeared during Downloading beltprinter-images - callbackArg=" + callbackArg);
+            AlroVo.ZalmetroLog.WriteLine("It seems device " + _eldaTorDevice.Serialnumber + " disappeared during Downloading beltprinter-images - callbackArg=" + callbackArg);
             _eldaTorDevice.Status = Device.Stati.communication_error;
         }
 

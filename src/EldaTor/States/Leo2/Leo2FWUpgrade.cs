@@ -1,5 +1,5 @@
 using System;
-using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
+using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 
 namespace EldaTor.States.Leo2
 {
@@ -15,7 +15,7 @@ namespace EldaTor.States.Leo2
         {
         }
 
-        protected override void handleReceivedTelegramType0(object sender, GALVONIA.WelraNor.Utils.ReceivedTelegramType0EventArgs e)
+        protected override void handleReceivedTelegramType0(object sender, GALVONIA.ZalmetroDRV.Utils.ReceivedTelegramType0EventArgs e)
         {
            _upgradeHelper.HandleReceivedTelegramType0(sender, e);
         }
@@ -30,7 +30,7 @@ namespace EldaTor.States.Leo2
         /// Returns false when the helper refuses the upgrade; the caller then does not enter this
         /// state.
         /// </summary>
-        internal bool InitUpgrade(GALVONIA.WelraNor.Utils.ReceivedTelegramType0EventArgs e)
+        internal bool InitUpgrade(GALVONIA.ZalmetroDRV.Utils.ReceivedTelegramType0EventArgs e)
         {
             // Firmware files are looked up in the Leo_2 subfolder of the firmware path.
             return _upgradeHelper.InitUpgrade(e, _eldaTorDevice, EldaTor.getFirmwarePath() + "/Leo_2/");

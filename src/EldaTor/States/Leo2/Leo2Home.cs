@@ -1,5 +1,5 @@
 using System;
-using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
+using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 
 namespace EldaTor.States.Leo2
 {
@@ -24,7 +24,7 @@ namespace EldaTor.States.Leo2
         /// </summary>
         private void ShowMenu()
         {
-            AlroVo.OmanLog.WriteLine("Leo2Home");
+            AlroVo.ZalmetroLog.WriteLine("Leo2Home");
             if (_eldaTorDevice.HasBluetooth)
                 _menu.header(Commands, "Leo2plus Menu");
             else
@@ -46,9 +46,9 @@ namespace EldaTor.States.Leo2
 
         }
 
-        protected override void handleReceivedTelegramType0(object sender, GALVONIA.WelraNor.Utils.ReceivedTelegramType0EventArgs e)
+        protected override void handleReceivedTelegramType0(object sender, GALVONIA.ZalmetroDRV.Utils.ReceivedTelegramType0EventArgs e)
 		{
-            if ( e.Telegram.Instruction == GALVONIA.WelraNor.Utils.Type0_Instruction.KEYB_STRING_INSTR && e.Telegram.Data.RawData.Length > 2)
+            if ( e.Telegram.Instruction == GALVONIA.ZalmetroDRV.Utils.Type0_Instruction.KEYB_STRING_INSTR && e.Telegram.Data.RawData.Length > 2)
 			{
 				// Byte 1 is the key code; 18, 19, 20 and 14 are the keys for menu items 1 to 4.
 				switch (e.Telegram.Data.RawData[1])
@@ -58,11 +58,11 @@ namespace EldaTor.States.Leo2
 						newstate.Execute(this);
 						break;
 					case 19:
-						GALVONIA.WelraNor.FunctionLayer.OMStateMachine.IOMState keyboardstate = new Leo2KeyboardTest( _eldaTorDevice);
+						GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.IOMState keyboardstate = new Leo2KeyboardTest( _eldaTorDevice);
 						keyboardstate.Execute(this);
 						break;
 					case 20:
-						GALVONIA.WelraNor.FunctionLayer.OMStateMachine.IOMState fontstate = new Leo2FontViewer(_eldaTorDevice);
+						GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.IOMState fontstate = new Leo2FontViewer(_eldaTorDevice);
 						fontstate.Execute(this);
 						break;
 					case 14:

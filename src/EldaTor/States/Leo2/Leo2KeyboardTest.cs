@@ -1,5 +1,5 @@
 using System;
-using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
+using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 namespace EldaTor.States.Leo2
 {
     /// <summary>
@@ -44,7 +44,7 @@ namespace EldaTor.States.Leo2
 	        }
 	        catch(Exception ex)
 	        {
-		        AlroVo.OmanLog.log( AlroVo.OmanLog.LogType.Statechange, "Could not change state: "+ex.ToString());
+		        AlroVo.ZalmetroLog.log( AlroVo.ZalmetroLog.LogType.Statechange, "Could not change state: "+ex.ToString());
 		        return;
 	        }
 			Commands.ClearScreen();
@@ -113,7 +113,7 @@ namespace EldaTor.States.Leo2
 						column += keymapXOffset;
 						// Changing j is safe only because of the break right after.
 						j += keymapYOffset;
-						Commands.Locate(column, j, GALVONIA.WelraNor.OMCmdSequences.Classic.Orientation.Text);
+						Commands.Locate(column, j, GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Orientation.Text);
 						string txt = keyCounts[keycode] == 0 ? "." : keyCounts[keycode].ToString() + " ";
 						Commands.PrintText(txt);
 						break;
@@ -122,18 +122,18 @@ namespace EldaTor.States.Leo2
 			}
 			else
 			{
-				Commands.Locate( keymapXOffset*7, keymapYOffset*16, GALVONIA.WelraNor.OMCmdSequences.Classic.Orientation.Graphic);
+				Commands.Locate( keymapXOffset*7, keymapYOffset*16, GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Orientation.Graphic);
 				Commands.PrintText("*");
 			}
 		}
 
-		protected override void handleReceivedTelegramType0(object sender, GALVONIA.WelraNor.Utils.ReceivedTelegramType0EventArgs e)
+		protected override void handleReceivedTelegramType0(object sender, GALVONIA.ZalmetroDRV.Utils.ReceivedTelegramType0EventArgs e)
 		{
 			if (e.Telegram.Instruction ==
-				GALVONIA.WelraNor.Utils.Type0_Instruction.KEYB_INSTR &&
+				GALVONIA.ZalmetroDRV.Utils.Type0_Instruction.KEYB_INSTR &&
 				e.Telegram.Data.RawData.Length > 0)
 			{
-				AlroVo.OmanLog.WriteLine("KEYB_INSTR");
+				AlroVo.ZalmetroLog.WriteLine("KEYB_INSTR");
 				byte receivedCode = e.Telegram.Data.RawData[0];
 				updateChar(receivedCode);
             }

@@ -1,5 +1,5 @@
 using System;
-using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
+using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 
 namespace EldaTor.States.Leo2
 {
@@ -17,7 +17,7 @@ namespace EldaTor.States.Leo2
         public Leo2MessageBox(Device dev, string caption, string text, IOMState nextState)
             :base(dev)
         {
-            AlroVo.OmanLog.WriteLine("Leo2MessageBox(" + caption + ", " + text + ")");
+            AlroVo.ZalmetroLog.WriteLine("Leo2MessageBox(" + caption + ", " + text + ")");
             _caption = caption;
             _text = text;
             _nextState = nextState;
@@ -28,16 +28,16 @@ namespace EldaTor.States.Leo2
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        protected override void handleReceivedTelegramType0(object sender, GALVONIA.WelraNor.Utils.ReceivedTelegramType0EventArgs e)
+        protected override void handleReceivedTelegramType0(object sender, GALVONIA.ZalmetroDRV.Utils.ReceivedTelegramType0EventArgs e)
         {
             if (e.Telegram.Instruction ==
-                GALVONIA.WelraNor.Utils.Type0_Instruction.KEYB_STRING_INSTR
+                GALVONIA.ZalmetroDRV.Utils.Type0_Instruction.KEYB_STRING_INSTR
                 && e.Telegram.Data.RawData.Length > 2)
             {
                 // Only terminator 3 closes the box; other keys are ignored.
                 if (e.Telegram.Data.RawData[2] == 3)
                 {
-                    AlroVo.OmanLog.WriteLine("MessageBox quit by user");
+                    AlroVo.ZalmetroLog.WriteLine("MessageBox quit by user");
                     // The next state is built by the caller, so the box can return anywhere.
                     _nextState.Execute(this);
                 }
@@ -47,7 +47,7 @@ namespace EldaTor.States.Leo2
         protected override void On_Load(object sender, EventArgs e)
         {
             Commands.ClearScreen();
-            Commands.Locate(0, 0, GALVONIA.WelraNor.OMCmdSequences.Classic.Orientation.Graphic);
+            Commands.Locate(0, 0, GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Orientation.Graphic);
             Commands.MessageBox(_caption, _text);
             Device.Transmit();
         }

@@ -1,5 +1,5 @@
 using System;
-using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
+using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 namespace EldaTor.States.Leo2
 {
 	/// <summary>
@@ -12,7 +12,7 @@ namespace EldaTor.States.Leo2
 
         public Leo2PowerOn( Device dev):base( dev)
 		{
-			AlroVo.OmanLog.WriteLine("Leo2PowerOn");
+			AlroVo.ZalmetroLog.WriteLine("Leo2PowerOn");
 			// The device is reset when this state is built, before any power-on telegram arrives.
 			dev.reset();
         }
@@ -20,12 +20,12 @@ namespace EldaTor.States.Leo2
         protected override void On_Load(object sender, EventArgs e)
         {
 		}
-		protected override void handleReceivedTelegramType0(object sender, GALVONIA.WelraNor.Utils.ReceivedTelegramType0EventArgs e)
+		protected override void handleReceivedTelegramType0(object sender, GALVONIA.ZalmetroDRV.Utils.ReceivedTelegramType0EventArgs e)
         {
             if ( e.Telegram.Instruction ==
-				GALVONIA.WelraNor.Utils.Type0_Instruction.GALVONIA_POWER_ON_INSTR)
+				GALVONIA.ZalmetroDRV.Utils.Type0_Instruction.GALVONIA_POWER_ON_INSTR)
             {
-	            AlroVo.OmanLog.WriteLine("GALVONIA_POWER_ON_INSTR");
+	            AlroVo.ZalmetroLog.WriteLine("GALVONIA_POWER_ON_INSTR");
 				if (e.Telegram.Data.RawData.Length < 1)
 	        		return;
 
@@ -61,10 +61,10 @@ namespace EldaTor.States.Leo2
 				}
 		    }
 		    else if (    e.Telegram.Instruction ==
-			             GALVONIA.WelraNor.Utils.Type0_Instruction.OM_STATUS_INSTR && 
+			             GALVONIA.ZalmetroDRV.Utils.Type0_Instruction.OM_STATUS_INSTR && 
 			             e.Telegram.Data.RawData.Length >0)
 		    {
-			    AlroVo.OmanLog.WriteLine("Leo2 OM_STATUS_INSTR -> Start FW-Upgrade");
+			    AlroVo.ZalmetroLog.WriteLine("Leo2 OM_STATUS_INSTR -> Start FW-Upgrade");
 			    // Start Update
 			    if (e.Telegram.Data.RawData[0] == 0xFF)
 			    {

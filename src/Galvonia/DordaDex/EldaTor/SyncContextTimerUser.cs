@@ -1,34 +1,34 @@
 using System;
 using System.Threading;
-using Galvonia.AlroVo ;
+using AlroVo;
 
-namespace Galvonia.DordaDex.EldaTor
+namespace Galvonia.DordaDex.GUI
 {
     /// <summary>
     /// Wraps a timer user so its elapsed callback runs on the given SynchronizationContext rather
     /// than the timer's thread.
     /// </summary>
-    class SyncContextTimerUser : IOmanTimerUser
+    class SyncContextTimerUser : IZalmetroTimerUser
     {
-        IOmanTimerUser _omanTimerUser;
+        IZalmetroTimerUser _omanTimerUser;
         SynchronizationContext _context;
 
-        public SyncContextTimerUser(IOmanTimerUser omanTimerUser, SynchronizationContext context)
+        public SyncContextTimerUser(IZalmetroTimerUser omanTimerUser, SynchronizationContext context)
         {
             _context = context;
             _omanTimerUser = omanTimerUser ;
         }
 
-        #region IOmanTimerUser Members
+        #region IZalmetroTimerUser Members
 
-        public void OmanTimerElapsed(int callbackArg)
+        public void ZalmetroTimerElapsed(int callbackArg)
         {
            // Post is asynchronous, so this returns before the wrapped call runs. If the wrapped
            // call throws, ActionFinished is not raised.
            _context.Post((object o) =>
                          {
                              if (ActionStarted != null) ActionStarted(this, EventArgs.Empty);
-                             _omanTimerUser.OmanTimerElapsed((int)o);
+                             _omanTimerUser.ZalmetroTimerElapsed((int)o);
                              if (ActionFinished != null ) ActionFinished(this, EventArgs.Empty);
                          },callbackArg);
         }

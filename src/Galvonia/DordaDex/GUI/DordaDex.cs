@@ -185,11 +185,11 @@ namespace Galvonia.DordaDex.GUI
 		/// </summary>
 		private void CheckArguments(string[] args, ref int ind)
 		{
-			OmanLog.WriteLine("args.Length=" + args.Length + " ind=" + ind);
+			ZalmetroLog.WriteLine("args.Length=" + args.Length + " ind=" + ind);
 			// With fewer than two arguments left, nothing is read and ind is not changed.
 			if (args.Length > ind+1)
 			{
-				OmanLog.WriteLine("args[" + ind + "]=" + args[ind] + "   args[" + (ind+1) + "]=" + args[ind + 1]);
+				ZalmetroLog.WriteLine("args[" + ind + "]=" + args[ind] + "   args[" + (ind+1) + "]=" + args[ind + 1]);
 				try
 				{
 					if (args[ind] == "-udp")
@@ -605,7 +605,7 @@ namespace Galvonia.DordaDex.GUI
 				savePrinterImageA = EldaTor.EldaTor.printerImageA + ".save";
 				savePrinterImageB = EldaTor.EldaTor.printerImageB + ".save";
 
-				OmanLog.WriteLine("EldaTor.EldaTor.printerImageA=<" + EldaTor.EldaTor.printerImageA + "> EldaTor.EldaTor.printerImageB=<" + EldaTor.EldaTor.printerImageB + "> savePrinterImageA=<" + savePrinterImageA + "> savePrinterImageB=<" + savePrinterImageB + ">");
+				ZalmetroLog.WriteLine("EldaTor.EldaTor.printerImageA=<" + EldaTor.EldaTor.printerImageA + "> EldaTor.EldaTor.printerImageB=<" + EldaTor.EldaTor.printerImageB + "> savePrinterImageA=<" + savePrinterImageA + "> savePrinterImageB=<" + savePrinterImageB + ">");
 			}
 			else
 			{
@@ -638,7 +638,7 @@ namespace Galvonia.DordaDex.GUI
 		/// </summary>
 		private void AddDeviceToList(Device device)
 		{
-			OmanLog.WriteLine("AddDeviceToList: ADD DEVICE " + device.Category + " " + device.Serialnumber);
+			ZalmetroLog.WriteLine("AddDeviceToList: ADD DEVICE " + device.Category + " " + device.Serialnumber);
 			if (device.Category == Device.DeviceCategories.omrs_and_omts)
 			{
 				// Only routers get the type event. A Columbus C300 found by it is removed from the
@@ -676,19 +676,19 @@ namespace Galvonia.DordaDex.GUI
 		{
 			if (device.Category == Device.DeviceCategories.omrs_and_omts)
 			{
-				OmanLog.WriteLine("Remove router " + device.Serialnumber + " from list");
+				ZalmetroLog.WriteLine("Remove router " + device.Serialnumber + " from list");
 				if (device.Devicetype == Device.DeviceType.ROUTER)
 					((DeviceRouter)device).RouterTypeDetermined -= new DeviceEventHandler(device_RouterTypeDetermined);
 				lvOMRsOMTs.RemoveDevice(device.Serialnumber);
 			}
 			else if (device.Category == Device.DeviceCategories.mobile)
 			{
-				OmanLog.WriteLine("Remove hht " + device.Serialnumber + " from list");
+				ZalmetroLog.WriteLine("Remove hht " + device.Serialnumber + " from list");
 				lvHandhelds.RemoveDevice(device.Serialnumber);
 			}
 			else if (device.Category == Device.DeviceCategories.ombs)
 			{
-				OmanLog.WriteLine("Remove omb " + device.Serialnumber + " from list");
+				ZalmetroLog.WriteLine("Remove omb " + device.Serialnumber + " from list");
 				lvOMBs.RemoveDevice(device.Serialnumber);
 			}
 			else
@@ -714,7 +714,7 @@ namespace Galvonia.DordaDex.GUI
 				{
 					// The delay is configured in seconds and the timer takes milliseconds, so a
 					// delay of 5 waits 5000 ms.
-					OmanTimer.Watch(_upgradeManagerSyncTimer, config.NetworkConfigurationDelay * 1000);
+					ZalmetroTimer.Watch(_upgradeManagerSyncTimer, config.NetworkConfigurationDelay * 1000);
 					// The pending flag is cleared only once a timer has really been started, so a
 					// request made while busy is never lost.
 					_networkCheckTimerPending = false;
@@ -905,15 +905,15 @@ namespace Galvonia.DordaDex.GUI
 						// File.Copy both fail when the target already exists.
 						if (File.Exists(saveImage))
 						{
-							OmanLog.WriteLine("Delete <" + saveImage + ">");
+							ZalmetroLog.WriteLine("Delete <" + saveImage + ">");
 							File.Delete(saveImage);
 						}
 						if (File.Exists(destImage))
 						{
-							OmanLog.WriteLine("Copy <" + destImage + ">, <" + saveImage + ">");
+							ZalmetroLog.WriteLine("Copy <" + destImage + ">, <" + saveImage + ">");
 							File.Move(destImage, saveImage);
 						}
-						OmanLog.WriteLine("Copy <" + ofd.FileName + ">, <" + destImage + ">");
+						ZalmetroLog.WriteLine("Copy <" + ofd.FileName + ">, <" + destImage + ">");
 						File.Copy(ofd.FileName, destImage);
 						SetBeltprinterImage(panel, lblImage, destImage);
 					}
@@ -954,11 +954,11 @@ namespace Galvonia.DordaDex.GUI
 			{
 				try
 				{
-					OmanLog.WriteLine("OMSC IS CLOSING");
+					ZalmetroLog.WriteLine("OMSC IS CLOSING");
 					// The events are removed before disconnecting, so that no handler posts to the
 					// form while it is closing.
 					EldaTorEvents(false);
-					OmanLog.WriteLine("no more events from EldaTor");
+					ZalmetroLog.WriteLine("no more events from EldaTor");
 					this.Cursor = Cursors.WaitCursor;
 
 					_eldaTor.disconnectFromOmanNetwork(true);
@@ -967,7 +967,7 @@ namespace Galvonia.DordaDex.GUI
 					// replaces the restored size.
 					if (this.WindowState != FormWindowState.Minimized)
 					{
-						OmanLog.WriteLine("Save main-form-properties");
+						ZalmetroLog.WriteLine("Save main-form-properties");
 						config.Maximized = this.WindowState == FormWindowState.Maximized;
 						if (this.WindowState == FormWindowState.Normal)
 							config.FormBounds = this.Bounds;
@@ -980,15 +980,15 @@ namespace Galvonia.DordaDex.GUI
 				catch (Exception ex)
 				{
 					this.Cursor = Cursors.Default;
-					OmanLog.WriteLine(ex.ToString());
+					ZalmetroLog.WriteLine(ex.ToString());
 					System.Windows.Forms.MessageBox.Show(ex.Message);
 				}
 				finally
 				{
-					OmanLog.WriteLine("Go on closing");
+					ZalmetroLog.WriteLine("Go on closing");
 					this.Cursor = Cursors.Default;
 					base.OnClosing(e);
-					OmanLog.WriteLine("END OnCLosing");
+					ZalmetroLog.WriteLine("END OnCLosing");
 				}
 
 				// Close external tools
@@ -1005,7 +1005,7 @@ namespace Galvonia.DordaDex.GUI
 						}
 						catch (Exception ex)
 						{
-							OmanLog.WriteLine("Trying to close process " + mnuItem.Text + ": " + ex.ToString());
+							ZalmetroLog.WriteLine("Trying to close process " + mnuItem.Text + ": " + ex.ToString());
 						}
 					}
 				}
@@ -1144,7 +1144,7 @@ namespace Galvonia.DordaDex.GUI
 
 		private void chkExtendedRangeCheck_CheckedChanged(object sender, EventArgs e)
 		{
-			OmanLog.WriteLine("xxx extended range check changed: " + chkExtendedRangeCheck.Checked);
+			ZalmetroLog.WriteLine("xxx extended range check changed: " + chkExtendedRangeCheck.Checked);
 			LibManager.EldaTorInstance.DoExtendedRangeCheck = chkExtendedRangeCheck.Checked;
 		}
 
@@ -1193,7 +1193,7 @@ namespace Galvonia.DordaDex.GUI
 			// handler alone.
 			if (_breakDown)
 			{
-				OmanLog.WriteLine("COM-port " + dropDownComPort.Text + " was not accepted");
+				ZalmetroLog.WriteLine("COM-port " + dropDownComPort.Text + " was not accepted");
 				dropDownComPort.Text = ResourcesLocalized.COM_Port;
 				dropDownComPort.ForeColor = Color.Red;
 				dropDownComPort.Font = new Font(dropDownComPort.Font, FontStyle.Bold);
@@ -1244,7 +1244,7 @@ namespace Galvonia.DordaDex.GUI
 
 		private void mnuFileExit_Click(object sender, EventArgs e)
 		{
-			OmanLog.WriteLine("Exit Menu clicked");
+			ZalmetroLog.WriteLine("Exit Menu clicked");
 			this.Close();
 		}
 
@@ -1380,7 +1380,7 @@ namespace Galvonia.DordaDex.GUI
 				// When the rescue tool fails to start, the connection dropped above is rebuilt.
 				if (e.ClickedItem.Equals(mnuToolsOmanRescue))
 					this.StartConnectingToGalvoniaNetwork();
-				OmanLog.WriteLine("Could not start " + toolNameDescription + ": <" + startInfo.FileName + ">");
+				ZalmetroLog.WriteLine("Could not start " + toolNameDescription + ": <" + startInfo.FileName + ">");
 				System.Windows.Forms.MessageBox.Show("Sorry, could not start the " + toolNameDescription + "!");
 			}
 		}
@@ -1424,7 +1424,7 @@ namespace Galvonia.DordaDex.GUI
 						lvOMRsOMTs.RemoveDevice(router.Serialnumber);
 					else
 					{
-						OmanLog.WriteLine("router " + router.Serialnumber + " iscolumbus=" + router.IsColumbus);
+						ZalmetroLog.WriteLine("router " + router.Serialnumber + " iscolumbus=" + router.IsColumbus);
 						lvOMRsOMTs.RefreshView();
 					}
 				}
@@ -1444,7 +1444,7 @@ namespace Galvonia.DordaDex.GUI
 				// then do nothing.
 				if (this.IsDisposed)
 					return;
-				OmanLog.WriteLine("ERROR=" + e.Error);
+				ZalmetroLog.WriteLine("ERROR=" + e.Error);
 				System.Windows.Forms.MessageBox.Show(e.Error, ResourcesLocalized.error, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
@@ -1459,7 +1459,7 @@ namespace Galvonia.DordaDex.GUI
 			{
 				if (this.IsDisposed)
 					return;
-				OmanLog.WriteLine("ERROR=" + e.Message + " omanDrvError=" + omanDrvError);
+				ZalmetroLog.WriteLine("ERROR=" + e.Message + " omanDrvError=" + omanDrvError);
 				// The dialog is shown on the first driver error, and on any later error once
 				// initialization is over. During initialization, repeated driver errors are only
 				// logged, so the user gets a single prompt.
@@ -1519,8 +1519,8 @@ namespace Galvonia.DordaDex.GUI
 		{
 			if (InvokeRequired)
 			{
-				OmanLog.WriteLine("eldaTor_ActionStartedByDeviceEvent: " + e.Device.Serialnumber + " rangecheck=" + e.RangeCheck + " started=" + e.Started +
-				                  (e.Device.Category == Device.DeviceCategories.mobile ? "\nStack-Trace:" + OmanLog.GetStackTrace() : String.Empty));
+				ZalmetroLog.WriteLine("eldaTor_ActionStartedByDeviceEvent: " + e.Device.Serialnumber + " rangecheck=" + e.RangeCheck + " started=" + e.Started +
+				                  (e.Device.Category == Device.DeviceCategories.mobile ? "\nStack-Trace:" + ZalmetroLog.GetStackTrace() : String.Empty));
 				ActionStartedByDeviceEventHandler handler = new ActionStartedByDeviceEventHandler(eldaTor_ActionStartedByDeviceEvent);
 				BeginInvoke(handler, new object[] { sender, e });
 			}
@@ -1612,7 +1612,7 @@ namespace Galvonia.DordaDex.GUI
 				}
 
 				Device device = deviceEventArgs.device;
-				OmanLog.WriteLine("Device Appeared: " + deviceEventArgs.device.Devicetype + " " + deviceEventArgs.device.Serialnumber);
+				ZalmetroLog.WriteLine("Device Appeared: " + deviceEventArgs.device.Devicetype + " " + deviceEventArgs.device.Serialnumber);
 				AddDeviceToList(device);
 				// Every device whose network status changed through the new device is refreshed in
 				// all three lists.
@@ -1636,7 +1636,7 @@ namespace Galvonia.DordaDex.GUI
 				IList<Device> changed = _upgradeManager.CheckNetworkStatus();
 				RefreshView(changed);
 
-				OmanLog.WriteLine("Device " + deviceEventArgs.device.Serialnumber + " disappeared");
+				ZalmetroLog.WriteLine("Device " + deviceEventArgs.device.Serialnumber + " disappeared");
 				RemoveDeviceFromList(deviceEventArgs.device);
 				CheckEnableDisableItems(true);
 			}
@@ -1656,7 +1656,7 @@ namespace Galvonia.DordaDex.GUI
 				// A null device means "refresh everything". All three lists are redrawn.
 				if (deviceEventArgs.device == null)
 				{
-					OmanLog.WriteLine("Received a DeviceUpdated-Event with device=null");
+					ZalmetroLog.WriteLine("Received a DeviceUpdated-Event with device=null");
 					lvHandhelds.RefreshView();
 					lvOMBs.RefreshView();
 					lvOMRsOMTs.RefreshView();
@@ -1764,22 +1764,22 @@ namespace Galvonia.DordaDex.GUI
 			}
 			else
 			{
-				OmanLog.WriteLine("dlgRs232Error=" + (this.dlgRs232Error == null ? "null" : "created") +
+				ZalmetroLog.WriteLine("dlgRs232Error=" + (this.dlgRs232Error == null ? "null" : "created") +
 				                  " device-status=" + e.device.Status);
 
 				// Only one RS-232 dialog exists at a time. ShowDialog blocks, but later events
 				// still arrive through the message loop and take the else branch.
 				if (dlgRs232Error == null)   // Do this only once!!
 				{
-					OmanLog.WriteLine("e.device.Status=" + e.device.Status);
+					ZalmetroLog.WriteLine("e.device.Status=" + e.device.Status);
 					if (e.device.Status == Device.Stati.communication_error)
 					{
-						OmanLog.WriteLine("Show dialog Rs232");
+						ZalmetroLog.WriteLine("Show dialog Rs232");
 						dlgRs232Error = new DialogRS232CommunicationError(e.device);
 						switch (dlgRs232Error.ShowDialog(this))
 						{
 							case DialogResult.Abort:
-								OmanLog.WriteLine("Abort");
+								ZalmetroLog.WriteLine("Abort");
 								this.Close();
 								break;
 							case DialogResult.Retry:
@@ -1788,7 +1788,7 @@ namespace Galvonia.DordaDex.GUI
 								break;
 							default:
 								// CANCEL, No, ...
-								OmanLog.WriteLine("Do nothing");
+								ZalmetroLog.WriteLine("Do nothing");
 								((DeviceRouter)e.device).ResetCheckAliveCounter();
 								break;		// Reset AlivaCounter and do nothing
 						}
@@ -1804,7 +1804,7 @@ namespace Galvonia.DordaDex.GUI
 					if (e.device.Status == Device.Stati.normal)
 					{
 						// DisplayerTester is back
-						OmanLog.WriteLine("Device-status is normal - close dialog");
+						ZalmetroLog.WriteLine("Device-status is normal - close dialog");
 						dlgRs232Error.Visible = false;
 						dlgRs232Error.Dispose();
 						dlgRs232Error = null;
@@ -1834,7 +1834,7 @@ namespace Galvonia.DordaDex.GUI
 			if (this.IsDisposed)
 				return;
 			string s = "Changed state of ";
-			OmanLog.WriteLine(s + ((deviceEventArgs.device != null) ?
+			ZalmetroLog.WriteLine(s + ((deviceEventArgs.device != null) ?
 			                       deviceEventArgs.device.Category + " " + deviceEventArgs.device.Serialnumber + " to " + deviceEventArgs.device.Status :
 			                       "device is null!"));
 			// Devices whose network status changed are refreshed before the device itself is
@@ -1864,7 +1864,7 @@ namespace Galvonia.DordaDex.GUI
 					// status bar.
 					if (deviceEventArgs.device == EldaTor.EldaTor.Rs232Device)
 					{
-						OmanLog.WriteLine("Rs232Device -> set connected-state: " + deviceEventArgs.device.Status);
+						ZalmetroLog.WriteLine("Rs232Device -> set connected-state: " + deviceEventArgs.device.Status);
 						if (deviceEventArgs.device.Status == Device.Stati.communication_error)
 							statusLabelStatus.Text = ResourcesLocalized.notconnected;
 						else
@@ -1873,7 +1873,7 @@ namespace Galvonia.DordaDex.GUI
 					break;
 				default:
 					string s2 = "Unknown device category: <" + deviceEventArgs.device.Category + ">!";
-					OmanLog.WriteLine(s2);
+					ZalmetroLog.WriteLine(s2);
 					System.Windows.Forms.MessageBox.Show(s2);
 					break;
 			}
@@ -1901,7 +1901,7 @@ namespace Galvonia.DordaDex.GUI
 			{
 				if (this.IsDisposed)
 					return;
-				OmanLog.WriteLine("PreventOrAllowShutdown(" + e.PreventShutdown + ")");
+				ZalmetroLog.WriteLine("PreventOrAllowShutdown(" + e.PreventShutdown + ")");
 				PreventOrAllowShutdown(e.PreventShutdown);
 			}
 		}
@@ -1938,7 +1938,7 @@ namespace Galvonia.DordaDex.GUI
 				_actionInprogress = true;
 
 				// Remember, if a network-check was pending
-				_networkCheckTimerPending = OmanTimer.StopWatching(_upgradeManagerSyncTimer);
+				_networkCheckTimerPending = ZalmetroTimer.StopWatching(_upgradeManagerSyncTimer);
 			}
 			else
 			{

@@ -153,7 +153,7 @@ namespace Galvonia.DordaDex.GUI
 
           catch (Exception e)
           {
-            OmanLog.WriteLine("ValidateLicensekey: " + e.ToString());
+            ZalmetroLog.WriteLine("ValidateLicensekey: " + e.ToString());
             res = false;
           }
         }
@@ -311,7 +311,7 @@ namespace Galvonia.DordaDex.GUI
     protected override void OnTextChanged(EventArgs e)
     {
       base.OnTextChanged(e);
-      OmanLog.WriteLine("OnTextChanged 1: length " + Text.Length);
+      ZalmetroLog.WriteLine("OnTextChanged 1: length " + Text.Length);
 
       // Setting Text raises this handler again; it stops once the text no longer changes.
       Text = Text.Trim().Replace(" ", "");
@@ -319,7 +319,7 @@ namespace Galvonia.DordaDex.GUI
       Text = Text.Trim().Replace(".", "");
       Text = Text.Trim().Replace(",", "");
       Text = Text.ToUpper();
-      OmanLog.WriteLine("OnTextChanged 2: length " + Text.Length);
+      ZalmetroLog.WriteLine("OnTextChanged 2: length " + Text.Length);
     }
 
 

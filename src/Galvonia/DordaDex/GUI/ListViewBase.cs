@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using AlroVo;
 using EldaTor;
-using DordaDex.Helpers;
 
 namespace Galvonia.DordaDex.GUI
 {

@@ -172,7 +172,7 @@ namespace Galvonia.DordaDex.GUI
                     // later drops them from the tracking list.
                     if (handheld.Status == Device.Stati.FW_updating)
                     {
-                        OmanLog.WriteLine("Abort FW-update of Hermes " + handheld.Serialnumber);
+                        ZalmetroLog.WriteLine("Abort FW-update of Hermes " + handheld.Serialnumber);
                         handheld.fwUpdater.AbortTransfer();
                     }
                 }
@@ -376,9 +376,9 @@ namespace Galvonia.DordaDex.GUI
                 }
                 catch (Exception ex)
                 {
-                    OmanLog.WriteLine(ex.ToString());
+                    ZalmetroLog.WriteLine(ex.ToString());
                     string msg = string.Format(ResourcesLocalized.menucard_export_error, ofdMenucard.FileName) + Environment.NewLine + ex.Message;
-                    OmanLog.WriteLine(msg);
+                    ZalmetroLog.WriteLine(msg);
                     MessageBox.Show(msg);
                 }
                 finally
@@ -418,7 +418,7 @@ namespace Galvonia.DordaDex.GUI
                 foreach (ListViewItemHandheld item in SelectedItems)
                 {
                     DeviceHermes hermes = (DeviceHermes)((GuiDevice)item.Tag)._device;
-                    OmanLog.WriteLine("starting logfile download for device: " + hermes.Serialnumber);
+                    ZalmetroLog.WriteLine("starting logfile download for device: " + hermes.Serialnumber);
                     hermes.logFileDownload(compressed);
                     // The handler is removed before it is added, so repeated requests for the same
                     // device leave exactly one subscription and one completion callback.
@@ -641,7 +641,7 @@ namespace Galvonia.DordaDex.GUI
 
             if (e.Result == EldaTorActionResult.Timeout)
             {
-                OmanLog.WriteLine(device.Serialnumber + " upload timed out");
+                ZalmetroLog.WriteLine(device.Serialnumber + " upload timed out");
                 MessageBox.Show(timeoutMessage + Environment.NewLine + e.Text + Environment.NewLine + ResourcesLocalized.check_service_station);
             }
             this.DordaDex.CheckEnableDisableItems(true);
@@ -669,7 +669,7 @@ namespace Galvonia.DordaDex.GUI
                     device.Status = Device.Stati.normal;
                     device.Progress = 0;
                 }
-                OmanLog.WriteLine(device.Serialnumber + " hermes_DownbOrUploadFinishedEvent result=" + e.Result);
+                ZalmetroLog.WriteLine(device.Serialnumber + " hermes_DownbOrUploadFinishedEvent result=" + e.Result);
                 base.StopProgress(device);
                 // Completion handlers run on the UI thread but RequestLogFiles, UpgradeFirmware
                 // and UpdateBeltprinterImages add to this list under the same lock. The summaries
@@ -703,7 +703,7 @@ namespace Galvonia.DordaDex.GUI
                     {
                         if (timedOutMobileDevices.Length > 0)
                         {
-                            OmanLog.WriteLine(string.Format(ResourcesLocalized.device_timed_out, LibManager.EldaTorInstance.DefaultTimeout / 1000) + Environment.NewLine + timedOutMobileDevices + ":" + Environment.NewLine + ResourcesLocalized.check_service_station);
+                            ZalmetroLog.WriteLine(string.Format(ResourcesLocalized.device_timed_out, LibManager.EldaTorInstance.DefaultTimeout / 1000) + Environment.NewLine + timedOutMobileDevices + ":" + Environment.NewLine + ResourcesLocalized.check_service_station);
                         }
                         if (!String.IsNullOrEmpty(errorMobileDevices))
                             MessageBox.Show(errorMobileDevices);

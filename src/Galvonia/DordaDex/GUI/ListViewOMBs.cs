@@ -267,7 +267,7 @@ namespace Galvonia.DordaDex.GUI
                     }
                 }
             }
-            AlroVo.OmanLog.WriteLine("foundUpdatableDevice=" + foundUpdatableDevice);
+            AlroVo.ZalmetroLog.WriteLine("foundUpdatableDevice=" + foundUpdatableDevice);
             if (onlyNormal)
                 onlyNormal = this.AllDevicesEnabled && this.DordaDex.LvHandhelds.AllNormalOrCommunicationError && this.DordaDex.LvOMRsOMTs.AllNormal;
             // Actions also require every device in the other two lists to be idle, so no action
@@ -342,7 +342,7 @@ namespace Galvonia.DordaDex.GUI
                 this.BeginInvoke(new EldaTor.EldaTorActionEventHandler(omb_CableTestFinished), new object[] { sender, e });
             else
             {
-                AlroVo.OmanLog.WriteLine("omb_CableTestFinished");
+                AlroVo.ZalmetroLog.WriteLine("omb_CableTestFinished");
                 ((EldaTor.DeviceRouter)sender).CableTestFinishedEvent -= new EldaTor.EldaTorActionEventHandler(omb_CableTestFinished);
                 string serial = "";
                 if (sender is EldaTor.DeviceRouter)

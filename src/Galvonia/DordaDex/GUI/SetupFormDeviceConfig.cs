@@ -1,5 +1,4 @@
 using System;
-using Galvonia.DordaDex.EldaTor;
 using System.Net;
 using System.ComponentModel;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Galvonia.DordaDex.EldaTor;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;

@@ -11,7 +11,7 @@ namespace Galvonia.DordaDex.GUI
     /// Decides which upgrade or downgrade fits the mix of network 1.0 and 1.1 devices. It also
     /// re-checks the network on every timer tick.
     /// </summary>
-    internal sealed class UpgradeManager : IOmanTimerUser
+    internal sealed class UpgradeManager : IZalmetroTimerUser
     {
         private IDeviceList _routerList;
         private IDeviceList _ombList;
@@ -381,7 +381,7 @@ namespace Galvonia.DordaDex.GUI
         /// <summary>
         /// Called whenever the timer elapses.
         /// </summary>
-        public void OmanTimerElapsed(int callbackArg)
+        public void ZalmetroTimerElapsed(int callbackArg)
         {       
             // Each tick re-checks silently; the "no action needed" notice is suppressed.
             CheckNetwork(false);

@@ -2,8 +2,8 @@ using System;
 using System.Net;
 using System.Collections.Generic;
 using NLog;
-using GALVONIA.WelraNor.Utils.Hermes;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Utils.Hermes;
+using GALVONIA.ZalmetroDRV.Utils;
 
 namespace GALVONIA.Ethernet.Hermes
 {
@@ -35,7 +35,7 @@ namespace GALVONIA.Ethernet.Hermes
         void _udpEndpoint_ClientConnected(object sender, ClientConnectedEventArgs e)
         {
             if (ClientConnected != null)
-                ClientConnected(this, new WelraNor.Utils.Hermes.ClientConnectedEventArgs(int.Parse(e.Client.Name)));
+                ClientConnected(this, new ZalmetroDRV.Utils.Hermes.ClientConnectedEventArgs(int.Parse(e.Client.Name)));
         }
 
         void _udpEndpoint_ReceivedClientPacket(object sender, ClientPacketReceivedEventArgs e)
@@ -62,7 +62,7 @@ namespace GALVONIA.Ethernet.Hermes
             // Client names hold the numeric device id; a name that is not a number makes int.Parse
             // throw.
             int deviceId = int.Parse(name);
-            IList<WelraNor.Utils.Hermes.RawCommandBlock> commandBlocks = RawCommandBlock.GetCommandBlocks(data, 0, data.Count, sensitive);
+            IList<ZalmetroDRV.Utils.Hermes.RawCommandBlock> commandBlocks = RawCommandBlock.GetCommandBlocks(data, 0, data.Count, sensitive);
             // Blocks are posted only when there is a listener and at least one block; an empty
             // packet raises nothing.
             if (Received != null && commandBlocks.Count > 0)
@@ -73,12 +73,12 @@ namespace GALVONIA.Ethernet.Hermes
             }
         }
 
-        void OnReceived(int serialNumber, IEnumerable<WelraNor.Utils.Hermes.RawCommandBlock> blocks)
+        void OnReceived(int serialNumber, IEnumerable<ZalmetroDRV.Utils.Hermes.RawCommandBlock> blocks)
         {
             Received(this, new CommandBlocksReceivedEventArgs(serialNumber, blocks));
         }
 
-        public void Send(int receiverId, IEnumerable<WelraNor.Utils.Hermes.RawCommandBlock> commandBlocks)
+        public void Send(int receiverId, IEnumerable<ZalmetroDRV.Utils.Hermes.RawCommandBlock> commandBlocks)
         {
             Client client = _udpEndpoint.GetClientByName(receiverId.ToString());
             // Sends to an unknown or disconnected receiver are silently dropped.
@@ -110,7 +110,7 @@ namespace GALVONIA.Ethernet.Hermes
             }
         }
 
-        public event EventHandler<WelraNor.Utils.Hermes.CommandBlocksReceivedEventArgs> Received;
+        public event EventHandler<ZalmetroDRV.Utils.Hermes.CommandBlocksReceivedEventArgs> Received;
 
         #endregion
 
@@ -154,7 +154,7 @@ namespace GALVONIA.Ethernet.Hermes
         #region IHermesCommChannel Members
 
 
-        public event EventHandler<WelraNor.Utils.Hermes.ClientConnectedEventArgs> ClientConnected;
+        public event EventHandler<ZalmetroDRV.Utils.Hermes.ClientConnectedEventArgs> ClientConnected;
 
         #endregion
 

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using GALVONIA.WelraNor.Devices.Classic;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.OMCmdSequences;
-using GALVONIA.WelraNor.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Devices.Classic;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.OMCmdSequences;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
 
-namespace GALVONIA.WelraNor.Classic
+namespace GALVONIA.ZalmetroDRV.Classic
 {
     /// <summary>
     /// Routes power-on and status telegrams from classic devices to one handler per serial number
@@ -16,7 +16,7 @@ namespace GALVONIA.WelraNor.Classic
     /// </summary>
     internal class ClassicManager : IDisposable, IDefaultEncodingProvider
     {
-        private static NLog.Logger _logger = NLog.LogManager.GetLogger("GALVONIA.WelraNor.ClassicManager");
+        private static NLog.Logger _logger = NLog.LogManager.GetLogger("GALVONIA.ZalmetroDRV.ClassicManager");
 
         /// <summary>
         /// Occurs when a PowerOn or PowerOff telegram was received.

@@ -2,19 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Utils;
 
 // Device classes
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.OMCmdSequences;
-using GALVONIA.WelraNor.Devices.Classic;
-using GALVONIA.WelraNor.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.OMCmdSequences;
+using GALVONIA.ZalmetroDRV.Devices.Classic;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
 using System.Diagnostics;
-using GALVONIA.WelraNor.Devices.Hermes;
+using GALVONIA.ZalmetroDRV.Devices.Hermes;
 
 
 
-namespace GALVONIA.WelraNor.Classic
+namespace GALVONIA.ZalmetroDRV.Classic
 {
     /// <summary>
     /// This class is newly derived from ICommonClassicDevice to support text/extended encoding.
@@ -31,7 +31,7 @@ namespace GALVONIA.WelraNor.Classic
 
         private Thread _eventThread = null;
 
-        private static NLog.Logger _logger = NLog.LogManager.GetLogger("GALVONIA.WelraNor.Classic.CommonClassicDevice");
+        private static NLog.Logger _logger = NLog.LogManager.GetLogger("GALVONIA.ZalmetroDRV.Classic.CommonClassicDevice");
 
 
         /// <summary>
@@ -420,7 +420,7 @@ namespace GALVONIA.WelraNor.Classic
             VerifyThread();
 
             // The text is only recorded here. It is sent by the next Transmit.
-            _classicDev.Commands.CommandList.Add(new GALVONIA.WelraNor.OMCmdSequences.Classic.PrintText(text, UsedEncoding));
+            _classicDev.Commands.CommandList.Add(new GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.PrintText(text, UsedEncoding));
 
         }
 
@@ -467,7 +467,7 @@ namespace GALVONIA.WelraNor.Classic
             _eventPending.Set();
         }
 
-        public void SendInternal(WelraNor.Utils.ITelegramType0 telegram)
+        public void SendInternal(ZalmetroDRV.Utils.ITelegramType0 telegram)
         {
             _classicDev.SendInternal(telegram);
         }

@@ -1,4 +1,4 @@
-namespace GALVONIA.WelraNor.Classic
+namespace GALVONIA.ZalmetroDRV.Classic
 {
     /// <summary>
     /// One unit of work queued for a device's event thread: a telegram plus whether it is a

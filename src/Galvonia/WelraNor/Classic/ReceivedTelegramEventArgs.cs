@@ -1,6 +1,6 @@
 using System;
 
-namespace GALVONIA.WelraNor.Classic
+namespace GALVONIA.ZalmetroDRV.Classic
 {
     /// <summary>
     /// The same type is used for ReceivedTelegram and ReceivedPowerOn. Data refers to the

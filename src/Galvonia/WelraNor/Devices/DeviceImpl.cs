@@ -1,20 +1,20 @@
 using System;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.OMCmdSequences;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.OMCmdSequences;
 using NLog;
 
 
 
 
 
-namespace GALVONIA.WelraNor.Devices
+namespace GALVONIA.ZalmetroDRV.Devices
 {
     /// <summary>
     /// Implementation of IDevice.
     /// </summary>
     internal abstract class DeviceImpl : IDevice
     {
-        private static NLog.Logger _logger = NLog.LogManager.GetLogger("GALVONIA.WelraNor.OMDeviceManagement.DeviceImpl");
+        private static NLog.Logger _logger = NLog.LogManager.GetLogger("GALVONIA.ZalmetroDRV.OMDeviceManagement.DeviceImpl");
 
         protected GALVONIADeviceType _deviceType;
 
@@ -22,7 +22,7 @@ namespace GALVONIA.WelraNor.Devices
 
         public abstract bool Transmit();
 
-        private GALVONIA.WelraNor.OMCmdSequences.ICommands _commands = null;
+        private GALVONIA.ZalmetroDRV.OMCmdSequences.ICommands _commands = null;
 
         private int _serialNumber = 0;
         private System.Version _version = null;
@@ -33,7 +33,7 @@ namespace GALVONIA.WelraNor.Devices
         /// This internal setter lets the owning code install the command set. Commands returns null
         /// until it is assigned.
         /// </summary>
-        internal GALVONIA.WelraNor.OMCmdSequences.ICommands CommandsInterface
+        internal GALVONIA.ZalmetroDRV.OMCmdSequences.ICommands CommandsInterface
         {
             get
             {
@@ -46,7 +46,7 @@ namespace GALVONIA.WelraNor.Devices
         }
 
 
-        public GALVONIA.WelraNor.OMCmdSequences.ICommands Commands
+        public GALVONIA.ZalmetroDRV.OMCmdSequences.ICommands Commands
         {
             get
             {

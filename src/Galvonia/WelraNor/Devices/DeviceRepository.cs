@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices.Classic;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Utils.Hermes;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices.Classic;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Utils.Hermes;
 
-using GALVONIA.WelraNor.Hermes;
-using GALVONIA.WelraNor.Devices.Hermes;
-using GALVONIA.WelraNor.OMCmdSequences;
+using GALVONIA.ZalmetroDRV.Hermes;
+using GALVONIA.ZalmetroDRV.Devices.Hermes;
+using GALVONIA.ZalmetroDRV.OMCmdSequences;
 
-namespace GALVONIA.WelraNor.Devices
+namespace GALVONIA.ZalmetroDRV.Devices
 {
     /// <summary>
     /// Holds a collection of references to all known devices.
@@ -322,7 +322,7 @@ namespace GALVONIA.WelraNor.Devices
                     {
                         // A device of one of these types is replaced when a later telegram shows a
                         // different, defined type; an UNDEFINED result keeps the existing device.
-                        GALVONIADeviceType newType = WelraNor.Devices.DeviceFactory.GetDeviceType(e.Telegram);
+                        GALVONIADeviceType newType = ZalmetroDRV.Devices.DeviceFactory.GetDeviceType(e.Telegram);
                         if (newType != GALVONIADeviceType.UNDEFINED
                             && newType != dev.DeviceType
                             )
@@ -346,7 +346,7 @@ namespace GALVONIA.WelraNor.Devices
 
                         ClassicDeviceImpl classic = dev as ClassicDeviceImpl;    
                         if(classic!=null)                    
-                            classic.ReProcessPowerOnTele(e.Telegram as WelraNor.Utils.ITelegramType0);
+                            classic.ReProcessPowerOnTele(e.Telegram as ZalmetroDRV.Utils.ITelegramType0);
                     }
                 }
             }

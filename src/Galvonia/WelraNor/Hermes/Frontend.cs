@@ -2,25 +2,25 @@ using System;
 using System.Text;
 using System.IO;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Hermes.Resources;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.Hermes.Forms;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices.Hermes;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Resources;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.Hermes.Forms;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices.Hermes;
 using NLog;
 
 
-namespace GALVONIA.WelraNor.Hermes
+namespace GALVONIA.ZalmetroDRV.Hermes
 {
     /// <summary>
     /// Service for screen forms on one terminal: keeps attached forms by ID and by name, and queues
     /// create, destroy and form command blocks for sending.
     /// </summary>
-    internal class Frontend : ServiceBase, IFrontend, GALVONIA.WelraNor.Hermes.Forms.IWidgetContainer
+    internal class Frontend : ServiceBase, IFrontend, GALVONIA.ZalmetroDRV.Hermes.Forms.IWidgetContainer
     {
-        private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.Hermes.Frontend");
+        private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.Hermes.Frontend");
 
         private IMacros   _macroService = null;
         /// <summary>

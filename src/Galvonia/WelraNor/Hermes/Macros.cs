@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Devices.Hermes;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Devices.Hermes;
 
 
-namespace GALVONIA.WelraNor.Hermes
+namespace GALVONIA.ZalmetroDRV.Hermes
 {
 	/// <summary>
 	/// This class implements the Macros Interface

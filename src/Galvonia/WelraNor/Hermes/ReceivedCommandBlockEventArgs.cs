@@ -1,8 +1,8 @@
 using System;
-using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 
 
-namespace GALVONIA.WelraNor.Hermes
+namespace GALVONIA.ZalmetroDRV.Hermes
 {
     /// <summary>
     /// Carries one command block received from the device; Frontend routes it to a widget by block

@@ -1,8 +1,8 @@
 using System;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Utils.Hermes;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Utils.Hermes;
 
-namespace GALVONIA.WelraNor.Hermes
+namespace GALVONIA.ZalmetroDRV.Hermes
 {
     /// <summary>
     /// Base for Hermes services: routes incoming blocks whose service id matches this service to
@@ -63,7 +63,7 @@ namespace GALVONIA.WelraNor.Hermes
 				return false;
         }
 
-		protected void AddCommand(GALVONIA.WelraNor.Utils.ICommand cmd)
+		protected void AddCommand(GALVONIA.ZalmetroDRV.Utils.ICommand cmd)
 		{
 			// Always addressed to target id 0 of this service, carrying the command's own
 			// Sensitive flag.
@@ -72,7 +72,7 @@ namespace GALVONIA.WelraNor.Hermes
 
 		protected void AddCommand(System.Collections.Generic.IList<byte> data)
 		{
-			AddCommand(GALVONIA.WelraNor.ProtocolLayer.ProtocolFactory.CreateCommand(data));
+			AddCommand(GALVONIA.ZalmetroDRV.ProtocolLayer.ProtocolFactory.CreateCommand(data));
 		}
 
 		#region Dispose

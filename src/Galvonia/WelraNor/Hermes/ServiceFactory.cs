@@ -1,15 +1,14 @@
 using NLog;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Tools;
-using GALVONIA.WelraNor.Devices.Hermes;
-using GALVONIA.WelraNor.Hermes.Bluetooth;
-using GALVONIA.WelraNor.Hermes.Diagnostics;
-using GALVONIA.WelraNor.Hermes.Maintenance;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices.Hermes;
+using GALVONIA.ZalmetroDRV.Hermes.Bluetooth;
+using GALVONIA.ZalmetroDRV.Hermes.Diagnostics;
+using GALVONIA.ZalmetroDRV.Hermes.Maintenance;
 
 
 
-namespace GALVONIA.WelraNor.Hermes
+namespace GALVONIA.ZalmetroDRV.Hermes
 {
 	/// <summary>
 	/// This class encapsulates methods to create services.
@@ -40,9 +39,9 @@ namespace GALVONIA.WelraNor.Hermes
         /// Returns an Fileservice object, to access the files of the catalogue.
         /// </summary>
         /// <returns>The created FileIOService</returns>
-        internal static GALVONIA.WelraNor.Hermes.FileIO.FileIOService CreateFileIO(IHermesDevice device)
+        internal static GALVONIA.ZalmetroDRV.Hermes.FileIO.FileIOService CreateFileIO(IHermesDevice device)
         {
-            return new GALVONIA.WelraNor.Hermes.FileIO.FileIOService(device);
+            return new GALVONIA.ZalmetroDRV.Hermes.FileIO.FileIOService(device);
         }
 
         internal static IBluetooth CreateBluetooth(ISol device)

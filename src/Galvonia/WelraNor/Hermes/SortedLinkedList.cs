@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace GALVONIA.WelraNor.Hermes
+namespace GALVONIA.ZalmetroDRV.Hermes
 {
     /// <summary>
     /// Keeps values in ascending order, duplicates allowed, so First is the minimum and Last the

@@ -1,21 +1,20 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.Devices.Sol;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.OMCmdSequences.Classic;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.Drawing;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.Files;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.Legic;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.List;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Drawing;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Files;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Legic;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.List;
 
-using GALVONIA.WelraNor.OMCmdSequences.Classic.IsoTXP;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.BeltPrinter;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.IsoTXP;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.BeltPrinter;
 
-using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 
-namespace GALVONIA.WelraNor.OMCmdSequences
+namespace GALVONIA.ZalmetroDRV.OMCmdSequences
 {
     /// <summary>
     /// OMMC Builder classes
@@ -35,13 +34,13 @@ namespace GALVONIA.WelraNor.OMCmdSequences
             // Picks the command builder that matches the device type; classic devices also supply
             // options for their optional command groups.
             ICommands builder = null;
-            GALVONIA.WelraNor.Devices.GALVONIADeviceType devType = device.DeviceType;
+            GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType devType = device.DeviceType;
             System.Version devVersion = device.Version;
             IDeviceOptions options = null;
             // Only classic devices carry options, so options stays null for all other devices.
-            GALVONIA.WelraNor.Devices.Classic.IClassicDevice classicDevice = device as GALVONIA.WelraNor.Devices.Classic.IClassicDevice;
+            GALVONIA.ZalmetroDRV.Devices.Classic.IClassicDevice classicDevice = device as GALVONIA.ZalmetroDRV.Devices.Classic.IClassicDevice;
             if (classicDevice != null)
-                options = ((GALVONIA.WelraNor.Devices.Classic.IClassicDevice)device).Options;
+                options = ((GALVONIA.ZalmetroDRV.Devices.Classic.IClassicDevice)device).Options;
 
             switch (device.DeviceType)
             {
@@ -64,7 +63,7 @@ namespace GALVONIA.WelraNor.OMCmdSequences
             return builder;
         }
 
-        static public IDonCommands CreateDONCommandBuilder(GALVONIA.WelraNor.Devices.GALVONIADeviceType deviceType, System.Version deviceVersion)
+        static public IDonCommands CreateDONCommandBuilder(GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType deviceType, System.Version deviceVersion)
         {
             // The factory returns the interface, but the sub-builders are attached through the
             // concrete CommandBuilder, so the cast must hold for any overriding factory.
@@ -98,7 +97,7 @@ namespace GALVONIA.WelraNor.OMCmdSequences
                 cmdBuilder.BeltPrinter = _factory.CreateBeltPrinterCommands(cmdBuilder);
         }
 
-        static public ILeo2Commands CreateLEO2CommandBuilder(GALVONIA.WelraNor.Devices.GALVONIADeviceType deviceType, System.Version deviceVersion, IDeviceOptions deviceOptions)
+        static public ILeo2Commands CreateLEO2CommandBuilder(GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType deviceType, System.Version deviceVersion, IDeviceOptions deviceOptions)
         {
             Classic.CommandBuilder builder = (Classic.CommandBuilder)_factory.CreateLEO2CommandBuilder();
             builder.File = _factory.CreateFileCommands(builder);
@@ -108,7 +107,7 @@ namespace GALVONIA.WelraNor.OMCmdSequences
             return builder;
         }
 
-        static public IMaxCommands CreateMAXCommandBuilder(GALVONIA.WelraNor.Devices.GALVONIADeviceType deviceType, System.Version deviceVersion,
+        static public IMaxCommands CreateMAXCommandBuilder(GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType deviceType, System.Version deviceVersion,
                                                            IDeviceOptions deviceOptions)
         {
             Classic.CommandBuilder builder = (Classic.CommandBuilder)_factory.CreateMAXCommandBuilder();

@@ -1,14 +1,14 @@
 using System.Collections.Generic;
 using System.Xml;
 using System.Collections;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Utils;
 
 
 
-namespace GALVONIA.WelraNor.ProtocolLayer
+namespace GALVONIA.ZalmetroDRV.ProtocolLayer
 {
     using System.Collections.Generic;
-    using GALVONIA.WelraNor.Serialization;
+    using GALVONIA.ZalmetroDRV.Serialization;
     using NLog;
 
     /// <summary>
@@ -19,7 +19,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         /// <summary>
         /// Base class for telegrams: holds the serial number and a lazily created command list.
         /// </summary>
-        private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.ProtocolLayer.TelegramImpl");
+        private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.ProtocolLayer.TelegramImpl");
 
         #region ITelegram Members
         public abstract byte[] BuildTelegram();

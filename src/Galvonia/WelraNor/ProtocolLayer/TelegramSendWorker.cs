@@ -1,10 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Utils;
 using NLog;
 
-namespace GALVONIA.WelraNor.ProtocolLayer
+namespace GALVONIA.ZalmetroDRV.ProtocolLayer
 {
     /// <summary>
     /// Thread class for TelegramSenders.
@@ -12,7 +12,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
     /// </summary>
     internal class TelegramSendWorker
     {
-        private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.ProtocolLayer.ProtocolHandler");
+        private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.ProtocolLayer.ProtocolHandler");
 
         private volatile bool _quit = false;
         

@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Utils;
 
-namespace GALVONIA.WelraNor.ProtocolLayer
+namespace GALVONIA.ZalmetroDRV.ProtocolLayer
 {
     // Position:    1   2   3 4   5     6
     // Contents:    s   s   t n   i     data

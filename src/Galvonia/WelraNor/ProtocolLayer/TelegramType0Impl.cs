@@ -3,11 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.PrintCoding;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.PrintCoding;
 using NLog;
 
-namespace GALVONIA.WelraNor.ProtocolLayer
+namespace GALVONIA.ZalmetroDRV.ProtocolLayer
 {
     /// <summary>
     /// default implementation for GALVONIA Telegram Type 0 (User Data Telegram).
@@ -24,7 +24,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
 
         #region Members
         private byte _type0InstructionValue;
-        private GALVONIA.WelraNor.Utils.Type0_Instruction _type0Instruction = ((GALVONIA.WelraNor.Utils.Type0_Instruction)Type0_Instruction.UNKNOWN);
+        private GALVONIA.ZalmetroDRV.Utils.Type0_Instruction _type0Instruction = ((GALVONIA.ZalmetroDRV.Utils.Type0_Instruction)Type0_Instruction.UNKNOWN);
         private byte _telegramNumber = 0;
         private byte[] _telegramData = new byte[0];
 
@@ -54,7 +54,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         /// <summary>
         /// Instruction in Telegram
         /// </summary>
-        public GALVONIA.WelraNor.Utils.Type0_Instruction Instruction
+        public GALVONIA.ZalmetroDRV.Utils.Type0_Instruction Instruction
         {
             get
             {
@@ -225,7 +225,7 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         {
             sb.Append("Data: ");
             // Sensitive or encoded payloads are not printed in hex, so logs hide their content.
-            if (Type0InstructionAsValue == (byte)WelraNor.Utils.Type0_Instruction.UpdateUserInformation_8 &&
+            if (Type0InstructionAsValue == (byte)ZalmetroDRV.Utils.Type0_Instruction.UpdateUserInformation_8 &&
                 (data[0] & (byte)CodingFlag.SensitiveData) == (byte)CodingFlag.SensitiveData)
             {
                 AppendSensitiveDataToStrBuilder(sb,data[0]);
@@ -393,6 +393,6 @@ namespace GALVONIA.WelraNor.ProtocolLayer
         }
 
         #endregion
-        private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.ProtocolLayer.TelegramType0Impl");
+        private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.ProtocolLayer.TelegramType0Impl");
     }
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 
-namespace GALVONIA.WelraNor.Serialization
+namespace GALVONIA.ZalmetroDRV.Serialization
 {
     internal class Helper
     {

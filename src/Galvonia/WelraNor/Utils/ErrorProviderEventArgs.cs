@@ -1,6 +1,6 @@
 using System;
 
-namespace GALVONIA.WelraNor.Utils
+namespace GALVONIA.ZalmetroDRV.Utils
 {
     public class ErrorProviderEventArgs : EventArgs
     {

@@ -2,7 +2,7 @@ using System;
 using System.Net;
 using GALVONIA.Utils;
 
-namespace GALVONIA.WelraNor.Utils
+namespace GALVONIA.ZalmetroDRV.Utils
 {
     /// <summary>
     /// Holds all the configuration properties for the OMDrv.

@@ -1,6 +1,6 @@
 using System;
 
-namespace GALVONIA.WelraNor.Utils
+namespace GALVONIA.ZalmetroDRV.Utils
 {
     /// <summary>
     /// Telegram may stay null when the parameterless constructor is used.

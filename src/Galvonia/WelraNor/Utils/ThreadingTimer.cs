@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace GALVONIA.WelraNor.Utils
+namespace GALVONIA.ZalmetroDRV.Utils
 {
     /// <summary>
     /// Timer, which raises events using System.Threading.Timer        

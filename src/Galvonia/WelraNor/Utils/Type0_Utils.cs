@@ -1,4 +1,4 @@
-namespace GALVONIA.WelraNor.Utils
+namespace GALVONIA.ZalmetroDRV.Utils
 {
     internal class Type0_Utils
     {

@@ -1,7 +1,6 @@
 using GALVONIA.ZalmetroDRV.Utils;
 using System;
 using AlroVo;
-using AlroVo.Boot;
 
 namespace GALVONIA.ZalmetroDRV.ProtocolLayer {
     /// <summary>

@@ -5,7 +5,7 @@ using System;
 
  
 
-namespace GALVONIA.WelraNor.CMC.MIME
+namespace GALVONIA.ZalmetroDRV.CMC.MIME
 
 {
     class Base64

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 
  
 
-namespace GALVONIA.WelraNor.CMC.MIME
+namespace GALVONIA.ZalmetroDRV.CMC.MIME
 
 {
 

@@ -6,7 +6,7 @@ using System.Text;
 
  
 
-namespace GALVONIA.WelraNor.CMC.MIME
+namespace GALVONIA.ZalmetroDRV.CMC.MIME
 
 {
 

@@ -4,7 +4,7 @@ using System.Net;
 
  
 
-namespace GALVONIA.WelraNor.CMC.REST
+namespace GALVONIA.ZalmetroDRV.CMC.REST
 
 {
 

@@ -18,13 +18,13 @@ using System.Net;
 
  
 
-using GALVONIA.WelraNor.CMC.REST.Attributes;
+using GALVONIA.ZalmetroDRV.CMC.REST.Attributes;
 
-using GALVONIA.WelraNor.CMC.HTTPd;
+using GALVONIA.ZalmetroDRV.CMC.HTTPd;
 
  
 
-namespace GALVONIA.WelraNor.CMC.REST
+namespace GALVONIA.ZalmetroDRV.CMC.REST
 
 {
 

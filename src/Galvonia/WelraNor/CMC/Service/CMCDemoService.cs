@@ -2,10 +2,10 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Net;
 
-using GALVONIA.WelraNor.CMC.REST;
-using GALVONIA.WelraNor.CMC.REST.Attributes;
+using GALVONIA.ZalmetroDRV.CMC.REST;
+using GALVONIA.ZalmetroDRV.CMC.REST.Attributes;
 
-namespace GALVONIA.WelraNor.CMC.Service {
+namespace GALVONIA.ZalmetroDRV.CMC.Service {
 	using Proxy;
 
 	/// <summary>

@@ -6,19 +6,19 @@ using System.Threading;
 using System.Text;
 using System.IO;
 
-using GALVONIA.WelraNor.CMC.REST;
-using GALVONIA.WelraNor.CMC.REST.Attributes;
-using GALVONIA.WelraNor.CMC.HTTPd;
-using GALVONIA.WelraNor.CMC.MIME;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.Devices.Classic;
-using GALVONIA.WelraNor.Devices.Classic.Commands;
-using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.CMC.REST;
+using GALVONIA.ZalmetroDRV.CMC.REST.Attributes;
+using GALVONIA.ZalmetroDRV.CMC.HTTPd;
+using GALVONIA.ZalmetroDRV.CMC.MIME;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.Devices.Classic;
+using GALVONIA.ZalmetroDRV.Devices.Classic.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 
-namespace GALVONIA.WelraNor.CMC.Service {
+namespace GALVONIA.ZalmetroDRV.CMC.Service {
 	using Proxy;
-	using Hermes = GALVONIA.WelraNor.Devices.Hermes;
+	using Hermes = GALVONIA.ZalmetroDRV.Devices.Hermes;
 
 	/// <summary>
 	/// A Singleton-Implementation for OMComm-specific REST Services
@@ -310,7 +310,7 @@ namespace GALVONIA.WelraNor.CMC.Service {
 			// These fixed bytes are sent through a raw command block and are not checked against
 			// the device.
 			IList<byte> calTele = new byte[] { 1, 0x11, 2 };
-			var cmd = new GALVONIA.WelraNor.Utils.Hermes.RawCommandBlock(15, 2, false, calTele);
+			var cmd = new GALVONIA.ZalmetroDRV.Utils.Hermes.RawCommandBlock(15, 2, false, calTele);
 			HermesCommProxy.InjectCommandBlocksForDevice(snr, new[] {cmd});
 			
 			// 204 only means the block was handed to the proxy, not that the device carried out

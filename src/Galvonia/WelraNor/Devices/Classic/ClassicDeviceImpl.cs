@@ -1,11 +1,11 @@
 using System;
-using GALVONIA.WelraNor.OMCmdSequences.Classic;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices.Classic.Commands;
-using GALVONIA.WelraNor.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices.Classic.Commands;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
 using NLog;
 
-namespace GALVONIA.WelraNor.Devices.Classic
+namespace GALVONIA.ZalmetroDRV.Devices.Classic
 {
 	/// <summary>
 	/// Implementation of Device.
@@ -16,7 +16,7 @@ namespace GALVONIA.WelraNor.Devices.Classic
 	internal class ClassicDeviceImpl : DeviceImpl, IClassicDevice
 	{
 		//logger for logging data to a protokoll file (especially byte[]-casting is logged)
-		private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.OMDeviceManagement.ClassicDeviceImpl");
+		private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.OMDeviceManagement.ClassicDeviceImpl");
 
 		//callback 
 		private EventHandler<ReceivedTelegramEventArgs> hw = null;

@@ -1,10 +1,10 @@
 using System.Xml.Serialization;
-using GALVONIA.WelraNor.OMCmdSequences.Classic;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices.Classic.Commands;
-using GALVONIA.WelraNor.Devices.Rubicon;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices.Classic.Commands;
+using GALVONIA.ZalmetroDRV.Devices.Rubicon;
 
-namespace GALVONIA.WelraNor.Devices.Classic
+namespace GALVONIA.ZalmetroDRV.Devices.Classic
 {
     /// <summary>
     /// Classic device whose power-on telegram also provides options and the emulation flag.

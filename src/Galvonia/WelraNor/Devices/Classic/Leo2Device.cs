@@ -1,7 +1,7 @@
-using GALVONIA.WelraNor.OMCmdSequences.Classic;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
+using GALVONIA.ZalmetroDRV.Utils;
 
-namespace GALVONIA.WelraNor.Devices.Classic
+namespace GALVONIA.ZalmetroDRV.Devices.Classic
 {
     /// <summary>
     /// Classic device type LEO_2; power-on data decoded the same way as the other classic devices.
@@ -20,7 +20,7 @@ namespace GALVONIA.WelraNor.Devices.Classic
             base.DecodePowerOnTele(powerOnTele);
             // Replaced on every power-on or printer status telegram, so Options always reflect the
             // latest one.
-            PowerOnData = new GALVONIA.WelraNor.Devices.Classic.Commands.PowerOnInstruction(powerOnTele);
+            PowerOnData = new GALVONIA.ZalmetroDRV.Devices.Classic.Commands.PowerOnInstruction(powerOnTele);
         }
 
         #region ILeo2 Members

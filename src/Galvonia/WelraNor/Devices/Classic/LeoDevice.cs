@@ -1,7 +1,7 @@
-using GALVONIA.WelraNor.OMCmdSequences.Classic;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
+using GALVONIA.ZalmetroDRV.Utils;
 
-namespace GALVONIA.WelraNor.Devices.Classic
+namespace GALVONIA.ZalmetroDRV.Devices.Classic
 {
     /// <summary>
     /// Constructed without a power-on telegram, so Options stay null until one is received.
@@ -19,7 +19,7 @@ namespace GALVONIA.WelraNor.Devices.Classic
             base.DecodePowerOnTele(powerOnTele);
             // The base part of decoding sets the version; this adds the options from the same
             // telegram.
-            PowerOnData = new GALVONIA.WelraNor.Devices.Classic.Commands.PowerOnInstruction(powerOnTele);
+            PowerOnData = new GALVONIA.ZalmetroDRV.Devices.Classic.Commands.PowerOnInstruction(powerOnTele);
         }
 
 		#region ILeo Members

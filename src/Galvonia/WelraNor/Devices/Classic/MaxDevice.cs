@@ -1,9 +1,9 @@
-using GALVONIA.WelraNor.OMCmdSequences.Classic;
-using GALVONIA.WelraNor.Devices.Classic.Commands;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices.Rubicon;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
+using GALVONIA.ZalmetroDRV.Devices.Classic.Commands;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices.Rubicon;
 
-namespace GALVONIA.WelraNor.Devices.Classic
+namespace GALVONIA.ZalmetroDRV.Devices.Classic
 {
 	/// <summary>
 	/// Classic device type MAX that can report whether it runs as an emulation.

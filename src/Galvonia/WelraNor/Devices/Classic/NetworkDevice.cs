@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.OMCmdSequences.Classic;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
+using GALVONIA.ZalmetroDRV.Utils;
 using System.Threading;
-using GALVONIA.WelraNor.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
 
-namespace GALVONIA.WelraNor.Devices.Classic
+namespace GALVONIA.ZalmetroDRV.Devices.Classic
 {
     /// <summary>
     /// Implementiert die Gemeinsamkeiten der Routing fähigen Geräte OMT und OMR
@@ -99,7 +99,7 @@ namespace GALVONIA.WelraNor.Devices.Classic
 
                     switch (currentCmd.RouterSubCommand)
                     {
-                        case GALVONIA.WelraNor.ProtocolLayer.TelegramType0.RouterSubCommand.GET_BASE_STATIONS_SNR:
+                        case GALVONIA.ZalmetroDRV.ProtocolLayer.TelegramType0.RouterSubCommand.GET_BASE_STATIONS_SNR:
                             handled = HandleOMBSNRAnswer(data, cb);
                             break;
                         case TelegramType0.RouterSubCommand.GET_CHANNEL_NR:
@@ -165,7 +165,7 @@ namespace GALVONIA.WelraNor.Devices.Classic
         /// <param name="callback">CallBack</param>
         public virtual void GetChannelNumber(GetChannelNumberCallback callback)
         {
-            EnqueueRouterCmdInstr(GALVONIA.WelraNor.ProtocolLayer.TelegramType0.RouterSubCommand.GET_CHANNEL_NR, callback, true);
+            EnqueueRouterCmdInstr(GALVONIA.ZalmetroDRV.ProtocolLayer.TelegramType0.RouterSubCommand.GET_CHANNEL_NR, callback, true);
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace GALVONIA.WelraNor.Devices.Classic
             // Die Netzwerk-Prozedur kann zu diesem Zeitpunkt echte Preload Tabelle + OM-Repository für diesen Router abgleichen                    
             if (_hostLoginReceived)
             {
-                EnqueueRouterCmdInstr(GALVONIA.WelraNor.ProtocolLayer.TelegramType0.RouterSubCommand.GET_BASE_STATIONS_SNR, callback, timeout, true);
+                EnqueueRouterCmdInstr(GALVONIA.ZalmetroDRV.ProtocolLayer.TelegramType0.RouterSubCommand.GET_BASE_STATIONS_SNR, callback, timeout, true);
                 return true;
             }
             return false;
@@ -233,11 +233,11 @@ namespace GALVONIA.WelraNor.Devices.Classic
         /// </summary>
         private struct RouterCmdInstrQueueItem
         {
-            public GALVONIA.WelraNor.ProtocolLayer.TelegramType0.RouterSubCommand RouterSubCommand;
+            public GALVONIA.ZalmetroDRV.ProtocolLayer.TelegramType0.RouterSubCommand RouterSubCommand;
             public Delegate Callback;
             public bool Timeout;
 
-            public RouterCmdInstrQueueItem(GALVONIA.WelraNor.ProtocolLayer.TelegramType0.RouterSubCommand routerSubInstruction, Delegate callback, bool timeout)
+            public RouterCmdInstrQueueItem(GALVONIA.ZalmetroDRV.ProtocolLayer.TelegramType0.RouterSubCommand routerSubInstruction, Delegate callback, bool timeout)
             {
                 RouterSubCommand = routerSubInstruction;
                 Callback = callback;

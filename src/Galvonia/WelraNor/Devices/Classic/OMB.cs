@@ -1,8 +1,8 @@
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.Devices.Classic;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.Devices.Classic;
 
-namespace GALVONIA.WelraNor.Devices.Classic
+namespace GALVONIA.ZalmetroDRV.Devices.Classic
 {
     /// <summary>
     /// Base station device; behaviour is entirely inherited from NetworkDevice with its default

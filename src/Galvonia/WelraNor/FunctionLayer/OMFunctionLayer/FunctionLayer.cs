@@ -1,33 +1,16 @@
 using System;
 using NLog;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.DataTypes;
-using GALVONIA.WelraNor.DataLayer;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.OMCmdSequences;
-using GALVONIA.WelraNor.FunctionLayer.OMStateMachine;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.DataLayer;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.OMCmdSequences;
+using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 
-using GALVONIA.WelraNor.Utils.Hermes;
+using GALVONIA.ZalmetroDRV.Utils.Hermes;
 
 
-namespace GALVONIA.WelraNor.FunctionLayer.OMFunctionLayer
+namespace GALVONIA.ZalmetroDRV.FunctionLayer.OMFunctionLayer
 {
-    /// <summary>
-	/// This interface abstracts the main components of the GALVONIADrv library.
-	/// </summary>
-	internal interface IFunctionLayer : IDisposable, IStartable
-	{
-		/// <summary>
-		/// Connection to the handhelds; each implementation decides what it returns here.
-		/// </summary>
-		IOMComm Comm {get;}
-
-		/// <summary>
-		/// Gateway connection; an implementation may return null when it has none.
-		/// </summary>
-		IHermesComm HermesComm {get;}
-	}
-
     /// <summary>
 	/// This class implements the main components of the GALVONIADrv library.
 	/// </summary>

@@ -2,27 +2,25 @@ using System;
 using System.Xml.XPath;
 
 using GALVONIA.State.GenericStateMachine;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.DataTypes;
-using GALVONIA.WelraNor.OMCmdSequences;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.Devices.Classic;
-using GALVONIA.WelraNor.OMCmdSequences.Classic;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.OMCmdSequences;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.Devices.Classic;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
 
 using NLog;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace GALVONIA.WelraNor.FunctionLayer.OMStateMachine
+namespace GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine
 {
-    delegate void ReceivedTelegramType0EventHandler(object sender, ReceivedTelegramType0EventArgs e);
 
     internal abstract class OMStateImpl : GenericState, IOMState
     {
         /// <summary>
         /// Static logger shared by every state instance of this base type.
         /// </summary>
-        private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.FunctionLayer.OMStateMachine.OMStateImpl");
+        private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.OMStateImpl");
 
         protected event ReceivedTelegramType0EventHandler ReceivedTelegramType0;
 
@@ -111,7 +109,7 @@ namespace GALVONIA.WelraNor.FunctionLayer.OMStateMachine
 
     internal class DeviceNotSupportedState : OMStateImpl
     {
-        private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.FunctionLayer.OMStateMachine");
+        private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine");
 
         public DeviceNotSupportedState()
         {
@@ -163,7 +161,7 @@ namespace GALVONIA.WelraNor.FunctionLayer.OMStateMachine
 
     internal abstract class Leo2State : OMStateImpl
     {
-        private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.FunctionLayer.OMStateMachine.LEO2OMStateImpl");
+        private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.LEO2OMStateImpl");
 
         public Leo2State()
         {
@@ -247,7 +245,6 @@ namespace GALVONIA.WelraNor.FunctionLayer.OMStateMachine
         }
     }
 
-    delegate IState BuildInitialStateDelegate(IClassicDevice device, IOMStateContext stateContext);
 
     /// <summary>
     /// Manages the state execution.

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Utils;
 using GALVONIA.Hermes.Basic;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Hermes.FileIO;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Hermes.FileIO;
 
 
-namespace GALVONIA.WelraNor.Hermes.Bluetooth
+namespace GALVONIA.ZalmetroDRV.Hermes.Bluetooth
 {
     /// <summary>
     /// Klasse, die es ermöglicht Kommandos an den Bondrucker zu versenden.

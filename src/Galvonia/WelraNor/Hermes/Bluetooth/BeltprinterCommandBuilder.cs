@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using GALVONIA.Hermes.Basic;
-using GALVONIA.WelraNor.Hermes.FileIO;
+using GALVONIA.ZalmetroDRV.Hermes.FileIO;
 
-namespace GALVONIA.WelraNor.Hermes.Bluetooth
+namespace GALVONIA.ZalmetroDRV.Hermes.Bluetooth
 {
     /// <summary>
     /// Klasse, welche die Kodierer vom Hermes-Protokoll zum Beltprinter auf die verschiedenen Befehle enthält

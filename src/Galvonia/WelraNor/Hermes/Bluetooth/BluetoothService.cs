@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-namespace GALVONIA.WelraNor.Hermes.Bluetooth
+namespace GALVONIA.ZalmetroDRV.Hermes.Bluetooth
 {
-    delegate void BluetoothServiceListReceived();
 
     /// <summary>
     /// Ein Klasse, die einen Bluetooth-Service repräsentiert.
@@ -14,7 +13,7 @@ namespace GALVONIA.WelraNor.Hermes.Bluetooth
         /// <summary>
         /// Static logger shared by all instances; received blocks are dumped here at debug level.
         /// </summary>
-        private static NLog.Logger _logger = NLog.LogManager.GetLogger("GALVONIA.WelraNor.Hermes.Bluetooth.BluetoothService");
+        private static NLog.Logger _logger = NLog.LogManager.GetLogger("GALVONIA.ZalmetroDRV.Hermes.Bluetooth.BluetoothService");
         private ISol _device;
         private BluetoothServiceListReceived _blueToothServiceListReceivedCallback = null;
         /// <summary>
@@ -29,12 +28,12 @@ namespace GALVONIA.WelraNor.Hermes.Bluetooth
         /// </summary>
         /// <param name="target">Zugehöriges Hermes-Device(SOL)</param>
         public BluetoothService(ISol target)
-            : base(target, GALVONIA.WelraNor.Hermes.Commands.HermesService.BLUETOOTH)
+            : base(target, GALVONIA.ZalmetroDRV.Hermes.Commands.HermesService.BLUETOOTH)
         {
             // Subscribes before any request can be sent, so the service list reply cannot arrive
             // without a handler.
             this.ReceivedCommandBlock +=new EventHandler<ReceivedCommandBlockEventArgs>(bluetooth_ReceivedCommandBlock);
-            ((GALVONIA.WelraNor.Devices.Hermes.HermesDevice)target).PreSaveCommandBlocks += new EventHandler(target_PreSaveCommandBlocks);
+            ((GALVONIA.ZalmetroDRV.Devices.Hermes.HermesDevice)target).PreSaveCommandBlocks += new EventHandler(target_PreSaveCommandBlocks);
             _device = target;
         }
 
@@ -86,8 +85,8 @@ namespace GALVONIA.WelraNor.Hermes.Bluetooth
                 {
                     _printerProgressEnabled = value;
                     this.Device.Commands.CommandList.Add(
-                        GALVONIA.WelraNor.Hermes.Commands.HermesCommandBuilder.CreateCMDBlock(
-                        GALVONIA.WelraNor.Hermes.Commands.HermesService.BLUETOOTH,
+                        GALVONIA.ZalmetroDRV.Hermes.Commands.HermesCommandBuilder.CreateCMDBlock(
+                        GALVONIA.ZalmetroDRV.Hermes.Commands.HermesService.BLUETOOTH,
                         0, new byte[]{2, (byte)(_printerProgressEnabled ? 1 : 0 ) }));
                 }
             }
@@ -120,8 +119,8 @@ namespace GALVONIA.WelraNor.Hermes.Bluetooth
 
             // Hermes-Service-List abfragen;
             Device.Commands.CommandList.Add(
-                GALVONIA.WelraNor.Hermes.Commands.HermesCommandBuilder.CreateCMDBlock(
-                GALVONIA.WelraNor.Hermes.Commands.HermesService.BLUETOOTH,
+                GALVONIA.ZalmetroDRV.Hermes.Commands.HermesCommandBuilder.CreateCMDBlock(
+                GALVONIA.ZalmetroDRV.Hermes.Commands.HermesService.BLUETOOTH,
                 0, new byte[] { 1 }));
         }
 

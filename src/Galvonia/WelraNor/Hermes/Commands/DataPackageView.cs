@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace GALVONIA.WelraNor.Hermes.Commands
+namespace GALVONIA.ZalmetroDRV.Hermes.Commands
 {
     /// <summary>
     /// A view on a list of data without any copying.

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.OMCmdSequences;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.OMCmdSequences;
 
-namespace GALVONIA.WelraNor.Hermes.Commands
+namespace GALVONIA.ZalmetroDRV.Hermes.Commands
 {
 	internal class HermesCommandBuilder : CommandBuilderBase, IHermes
 	{

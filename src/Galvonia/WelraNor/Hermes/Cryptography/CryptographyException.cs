@@ -1,5 +1,5 @@
 using System;
-namespace GALVONIA.WelraNor.Hermes.Cryptography
+namespace GALVONIA.ZalmetroDRV.Hermes.Cryptography
 {
 	/// <summary>
 	/// Describes an error during cryptographic operations.

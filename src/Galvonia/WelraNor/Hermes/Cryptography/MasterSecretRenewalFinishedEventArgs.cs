@@ -1,8 +1,7 @@
 using System;
 
-namespace GALVONIA.WelraNor.Hermes.Cryptography
+namespace GALVONIA.ZalmetroDRV.Hermes.Cryptography
 {
-	using GALVONIA.WelraNor.Hermes.Threading;
 
 	/// <summary>
 	/// Provides a data for the <see cref="ProtocolLayer.CryptographyServiceApplication.MasterSecretRenewalFinished"/> event.

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security;
 
-namespace GALVONIA.WelraNor.Hermes.Cryptography
+namespace GALVONIA.ZalmetroDRV.Hermes.Cryptography
 {
     /// <summary>
     /// Provides Indexer to an array of bytes, the bytes are being stored in two SecureStrings

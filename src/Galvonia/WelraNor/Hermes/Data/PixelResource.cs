@@ -1,6 +1,6 @@
-using GALVONIA.WelraNor.Hermes.Resources;
+using GALVONIA.ZalmetroDRV.Hermes.Resources;
 
-namespace GALVONIA.WelraNor.Hermes.Data
+namespace GALVONIA.ZalmetroDRV.Hermes.Data
 {
     public struct PixelResource
     {

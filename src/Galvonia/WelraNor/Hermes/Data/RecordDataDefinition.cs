@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-namespace GALVONIA.WelraNor.Hermes.Data
+namespace GALVONIA.ZalmetroDRV.Hermes.Data
 {
 	/// <summary>
 	/// Represents the definition of the data for a RecordSet.

@@ -4,9 +4,9 @@ using System.Text;
 using System.Xml;
 using System.IO;
 using System.Windows.Forms;
-using GALVONIA.WelraNor.Hermes.Forms;
+using GALVONIA.ZalmetroDRV.Hermes.Forms;
 
-namespace GALVONIA.WelraNor.Hermes.Data
+namespace GALVONIA.ZalmetroDRV.Hermes.Data
 {
 	/// <summary>
 	/// Describes one record layout: its cell definitions and the display templates that must match

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Collections.ObjectModel;
-using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 
-namespace GALVONIA.WelraNor.Hermes.Data
+namespace GALVONIA.ZalmetroDRV.Hermes.Data
 {
 	/// <summary>
 	/// Represents a set of records having the same <see cref="RecordDataDefinition"/>.

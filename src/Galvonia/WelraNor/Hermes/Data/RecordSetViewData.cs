@@ -1,4 +1,4 @@
-namespace GALVONIA.WelraNor.Hermes.Data
+namespace GALVONIA.ZalmetroDRV.Hermes.Data
 {
 	/// <summary>
 	/// Represents an object which contains RecordSet-definition and RecordSet for one RecordSetView.

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
 
-namespace GALVONIA.WelraNor.Hermes.DeviceService
+namespace GALVONIA.ZalmetroDRV.Hermes.DeviceService
 {
 	/// <summary>
 	/// Turns on battery notifications on the device and raises BatteryEvent when the device reports

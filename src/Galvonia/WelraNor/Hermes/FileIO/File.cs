@@ -5,13 +5,12 @@ using System.Text;
 
 using NLog;
 
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Hermes.Diagnostics;
-using GALVONIA.WelraNor.Hermes.Status;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Devices.Hermes;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Diagnostics;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Devices.Hermes;
 
-namespace GALVONIA.WelraNor.Hermes.FileIO
+namespace GALVONIA.ZalmetroDRV.Hermes.FileIO
 {
     internal class File : IFile, IComparable, IDisposable
     {
@@ -673,7 +672,7 @@ namespace GALVONIA.WelraNor.Hermes.FileIO
         #endregion
 
 
-        private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.Hermes.FileIO");
+        private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.Hermes.FileIO");
     }
 
 

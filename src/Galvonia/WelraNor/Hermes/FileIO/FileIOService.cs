@@ -5,14 +5,14 @@ using System.Drawing.Imaging;
 using System.IO;
 using Ionic.Zip;
 using NLog;
-using GALVONIA.WelraNor.Devices.Hermes;
-using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Devices.Hermes;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 
-namespace GALVONIA.WelraNor.Hermes.FileIO
+namespace GALVONIA.ZalmetroDRV.Hermes.FileIO
 {
 	internal class FileIOService : ServiceBase, IFileIO
 	{
-		private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.Hermes.FileIO.FileIO");
+		private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.Hermes.FileIO.FileIO");
 
 		private const string defaultScreenshotTargetSubDirectory = "Galvonia\\Screenshots";
 		private const string tempScreenshotsZipFile = "ss.zip";

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Drawing;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Serialization;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Serialization;
 
 using GALVONIA.Utils;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
 	/// <summary>
 	/// Device-side button that raises Click or Gesture when the handheld reports them, and tracks
@@ -29,7 +29,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 		public Button(IWidgetContainer parent)
 			: base(parent)
 		{
-			this._icon = new ObjectChangeMonitor<GALVONIA.WelraNor.Hermes.Resources.Image>(new ObjectChangeMonitor<GALVONIA.WelraNor.Hermes.Resources.Image>.ModifiedDelegate(OnModifiedObject), null);
+			this._icon = new ObjectChangeMonitor<GALVONIA.ZalmetroDRV.Hermes.Resources.Image>(new ObjectChangeMonitor<GALVONIA.ZalmetroDRV.Hermes.Resources.Image>.ModifiedDelegate(OnModifiedObject), null);
 			this._eventType = new ObjectChangeMonitor<ButtonEventType>(ButtonEventType.CLICK);
 			
 			// Starts out not attached to any list; only the list sets this through the internal
@@ -40,7 +40,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 		internal Button(IWidgetContainer parent, int id, string name)
 			: base(parent, id, name)
 		{
-			this._icon = new ObjectChangeMonitor<GALVONIA.WelraNor.Hermes.Resources.Image>(new ObjectChangeMonitor<GALVONIA.WelraNor.Hermes.Resources.Image>.ModifiedDelegate(OnModifiedObject), null);
+			this._icon = new ObjectChangeMonitor<GALVONIA.ZalmetroDRV.Hermes.Resources.Image>(new ObjectChangeMonitor<GALVONIA.ZalmetroDRV.Hermes.Resources.Image>.ModifiedDelegate(OnModifiedObject), null);
 			this._eventType = new ObjectChangeMonitor<ButtonEventType>(ButtonEventType.CLICK);
 
 			this.ListWhereListActionButton = null;
@@ -61,7 +61,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 		/// <summary>
 		/// Set or return the icon of the button
 		/// </summary>
-		public GALVONIA.WelraNor.Hermes.Resources.Image Icon
+		public GALVONIA.ZalmetroDRV.Hermes.Resources.Image Icon
 		{
 			get { return this._icon.Value; }
 			set { this._icon.Value = value; }
@@ -194,7 +194,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 					switch ((HermesFrontendCommand)data[endPos++])
 					{
 						case HermesFrontendCommand.SET_ICON :
-							Icon = new GALVONIA.WelraNor.Hermes.Resources.Image(CommandBlock.GetUShort(data, ref endPos));
+							Icon = new GALVONIA.ZalmetroDRV.Hermes.Resources.Image(CommandBlock.GetUShort(data, ref endPos));
 							bParsed = true;
 							break;
 						case HermesFrontendCommand.ADD_CLICKED_EVENT_BLOCK  :

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using GALVONIA.Utils;
-using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
 	/// <summary>
 	/// Check box whose state may be UNCHECKED, checked or, only outside NORMAL mode, INDETERMINATE.

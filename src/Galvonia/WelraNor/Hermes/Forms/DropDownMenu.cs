@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using GALVONIA.Utils;
-using GALVONIA.WelraNor.Hermes;
-using GALVONIA.WelraNor.Hermes.Resources;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Hermes.Data;
-using GALVONIA.WelraNor.Hermes.Forms;
+using GALVONIA.ZalmetroDRV.Hermes;
+using GALVONIA.ZalmetroDRV.Hermes.Resources;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Data;
+using GALVONIA.ZalmetroDRV.Hermes.Forms;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
 	/// <summary>
 	/// Drop-down menu whose items are built either one by one or from a record set with an image
@@ -135,7 +135,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 							// can be addressed.
 							byte itemIndex = data[endPos++];
 							item = MenuItems[itemIndex];
-							item.Icon = new GALVONIA.WelraNor.Hermes.Resources.Image(CommandBlock.GetUShort(data, ref endPos));
+							item.Icon = new GALVONIA.ZalmetroDRV.Hermes.Resources.Image(CommandBlock.GetUShort(data, ref endPos));
 							bParsed = true;
 							break;
 						case HermesFrontendCommand.CLEAR_ICON:
@@ -357,7 +357,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 			return item;
 		}
 
-		public MenuItem Add(string caption, GALVONIA.WelraNor.Hermes.Resources.Image icon)
+		public MenuItem Add(string caption, GALVONIA.ZalmetroDRV.Hermes.Resources.Image icon)
 		{
 			MenuItem item = new MenuItem(parent, menuItems.Count, caption, icon);
 			menuItems.Add(item);
@@ -374,7 +374,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 				((r.Definition.Cells[1].Type == CellType.TextOrId) && (r.Cells[1].Value is string)))
 			{
 				caption = (string)r.Cells[1].Value;
-				item = new MenuItem(parent, menuItems.Count, caption, (GALVONIA.WelraNor.Hermes.Resources.Image)r.Cells[0].Value, false);
+				item = new MenuItem(parent, menuItems.Count, caption, (GALVONIA.ZalmetroDRV.Hermes.Resources.Image)r.Cells[0].Value, false);
 			}
 			else
 				if (r.Definition.Cells[1].Type == CellType.TextOrId)
@@ -382,7 +382,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 				// Unboxes as int first, so the cell must hold an int; values above 0xFFFF are cut
 				// to the low 16 bits.
 				ushort textId = (ushort)(int)r.Cells[1].Value;
-				item = new MenuItem(parent, menuItems.Count, textId, (GALVONIA.WelraNor.Hermes.Resources.Image)r.Cells[0].Value);
+				item = new MenuItem(parent, menuItems.Count, textId, (GALVONIA.ZalmetroDRV.Hermes.Resources.Image)r.Cells[0].Value);
 			}
 			menuItems.Add(item);
 			return item;

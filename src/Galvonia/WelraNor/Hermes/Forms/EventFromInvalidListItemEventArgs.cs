@@ -1,6 +1,6 @@
 using System;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// Holds the group ID and item ID reported with an event from an invalid list item.

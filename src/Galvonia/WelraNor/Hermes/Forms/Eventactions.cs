@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// Keeps the list of event actions for one widget and writes it out as a reset command followed

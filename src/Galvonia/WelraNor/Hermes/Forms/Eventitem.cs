@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Utils;
 using GALVONIA.Utils;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// One event action: a command block whose raw data goes out behind an add action command and a
@@ -34,7 +34,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             _target = new ObjectChangeMonitor<EventTarget>(OnModified, EventTarget.Client);
         }
 
-        public EventItem(HermesService service, int id, GALVONIA.WelraNor.Utils.ICommandList cmds)
+        public EventItem(HermesService service, int id, GALVONIA.ZalmetroDRV.Utils.ICommandList cmds)
         {
             _cmdList = ProtocolFactory.CreateCommandList((byte)HermesService.EVENT_ACTIONS);
             ID = id;
@@ -61,7 +61,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             IsModified = true;
         }
 
-        internal WelraNor.Utils.ICommand GetCommands(HermesFrontendCommand addActionCmd)
+        internal ZalmetroDRV.Utils.ICommand GetCommands(HermesFrontendCommand addActionCmd)
         {
             // The layout is: add command, target byte, then the block's raw data.
             List<byte> cmdList = new List<byte>(RawDataLength + 1);
@@ -70,7 +70,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             cmdList.Add((byte)Target);
             cmdList.AddRange(RawData);
 
-            return WelraNor.ProtocolLayer.ProtocolFactory.CreateCommand(cmdList);
+            return ZalmetroDRV.ProtocolLayer.ProtocolFactory.CreateCommand(cmdList);
         }
     }
 }

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Hermes.Resources;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Hermes.Resources;
 using BitMiracle.LibTiff.Classic;
 using System.IO;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// Holds a fax or scan image received from the terminal in packets and decodes it into a bitmap

@@ -1,4 +1,4 @@
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /* Changes to this list must be accompanied with changes to design time form type list in
      * 'Forms\HermesForms\FormsDesignerMarker.cs'!

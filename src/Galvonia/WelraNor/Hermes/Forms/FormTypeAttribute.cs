@@ -1,6 +1,6 @@
 using System;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     class FormTypeAttribute: Attribute
     {

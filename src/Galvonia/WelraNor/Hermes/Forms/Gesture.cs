@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// Represents a Hermes gesture

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// Hands out frontend widget IDs, keeping a separate set of allocated and marked IDs for each

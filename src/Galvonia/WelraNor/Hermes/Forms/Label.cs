@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Utils;
 using GALVONIA.Utils;
-using GALVONIA.WelraNor.Hermes.Resources;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Hermes.Resources;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     [WidgetType(WidgetType.LABEL)]
     class Label : TextWidgetBase

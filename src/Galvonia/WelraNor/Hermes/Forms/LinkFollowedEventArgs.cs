@@ -1,7 +1,7 @@
 using System;
-using GALVONIA.WelraNor.Hermes.Data;
+using GALVONIA.ZalmetroDRV.Hermes.Data;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// Reports which record and cell index a followed link came from.

@@ -5,16 +5,16 @@ using System.Drawing;
 using System.Drawing.Imaging;
 
 using GALVONIA.Utils;
-using GALVONIA.WelraNor.Hermes.Data;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Hermes.Resources;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Utils;
-using DataPackageView = GALVONIA.WelraNor.Hermes.Commands.DataPackageView;
-using ICommandBlock = GALVONIA.WelraNor.Hermes.Commands.ICommandBlock;
+using GALVONIA.ZalmetroDRV.Hermes.Data;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Resources;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Utils;
+using DataPackageView = GALVONIA.ZalmetroDRV.Hermes.Commands.DataPackageView;
+using ICommandBlock = GALVONIA.ZalmetroDRV.Hermes.Commands.ICommandBlock;
 
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     [WidgetType(WidgetType.LIST)]
     internal class List : Widget
@@ -171,7 +171,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         /// Only the latest request is kept. It is sent and discarded on the next
         /// GetCommandsInternal call.
         /// </summary>
-        void _rootGroup_SetTopInternal(object sender, GALVONIA.WelraNor.Hermes.Data.ListGroup.EnsureVisibleInternalEventArgs e)
+        void _rootGroup_SetTopInternal(object sender, GALVONIA.ZalmetroDRV.Hermes.Data.ListGroup.EnsureVisibleInternalEventArgs e)
         {
             _newTopRecord = new ListGroup.ItemSnapshotEntry(e.Record);
         }
@@ -1014,7 +1014,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
             // group id is ignored and the id indexes the record set.
             if(_linkedRecordSet == null)
             {
-                GALVONIA.WelraNor.Hermes.Data.ListGroup tmpgroup;
+                GALVONIA.ZalmetroDRV.Hermes.Data.ListGroup tmpgroup;
                 if(_groups.TryGetValue(groupId, out tmpgroup))
                     record = tmpgroup.GetById(recordId);
             }
@@ -1074,7 +1074,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
             if(_linkedRecordSet == null)
             {
-                GALVONIA.WelraNor.Hermes.Data.ListGroup recGrp;
+                GALVONIA.ZalmetroDRV.Hermes.Data.ListGroup recGrp;
                 if(_groups.TryGetValue(groupId, out recGrp))
                     record = recGrp.GetById(recordId);
             }
@@ -1097,7 +1097,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
 
             if(_linkedRecordSet == null)
             {
-                GALVONIA.WelraNor.Hermes.Data.ListGroup recGrp;
+                GALVONIA.ZalmetroDRV.Hermes.Data.ListGroup recGrp;
                 if(_groups.TryGetValue(groupId, out recGrp))
                     record = recGrp.GetById(recordId);
             }

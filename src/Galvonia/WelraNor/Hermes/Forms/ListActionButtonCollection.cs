@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// Pairs one button with the single action it triggers. Both are fixed at construction and

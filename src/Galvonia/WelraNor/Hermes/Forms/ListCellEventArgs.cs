@@ -1,9 +1,9 @@
 using System;
 using System.Drawing;
 
-using GALVONIA.WelraNor.Hermes.Data;
+using GALVONIA.ZalmetroDRV.Hermes.Data;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// Event arguments to the events invoked on generell list item events which are not related

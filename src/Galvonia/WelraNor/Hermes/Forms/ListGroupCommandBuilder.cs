@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.Hermes.Data;
+using GALVONIA.ZalmetroDRV.Hermes.Data;
 using System.Collections;
 using GALVONIA.Utils;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Utils;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
    /// <summary>
    /// Manages a ListGroup.
@@ -143,9 +143,9 @@ namespace GALVONIA.WelraNor.Hermes.Forms
       }
 
       /// <summary>
-      /// Gets or sets the <see cref="GALVONIA.WelraNor.Hermes.Data.RecordDefinition"/> of the <see cref="ListGroup"/>.
+      /// Gets or sets the <see cref="GALVONIA.ZalmetroDRV.Hermes.Data.RecordDefinition"/> of the <see cref="ListGroup"/>.
       /// </summary>
-      /// <value>The <see cref="GALVONIA.WelraNor.Hermes.Data.RecordDefinition"/> of the <see cref="ListGroup"/>.</value>
+      /// <value>The <see cref="GALVONIA.ZalmetroDRV.Hermes.Data.RecordDefinition"/> of the <see cref="ListGroup"/>.</value>
       public RecordDefinition RecordDefinition
       {
          get

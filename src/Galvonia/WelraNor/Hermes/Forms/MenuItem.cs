@@ -1,7 +1,7 @@
 using System;
-using GALVONIA.WelraNor.Hermes.Resources;
+using GALVONIA.ZalmetroDRV.Hermes.Resources;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// Represents an item of a DropDownMenu.

@@ -3,17 +3,15 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Hermes.Resources;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Serialization;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Hermes.Exceptions;
-using GALVONIA.WelraNor.Exceptions;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Resources;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Serialization;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
 using GALVONIA.Utils;
-using Image = GALVONIA.WelraNor.Hermes.Resources.Image;
+using Image = GALVONIA.ZalmetroDRV.Hermes.Resources.Image;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     /// <summary>
     /// Class to draw on HERMES.
@@ -1003,7 +1001,7 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         /// A command holding a single fixed byte. RawData cannot be replaced, so the same bytes are
         /// always sent.
         /// </summary>
-        internal class TouchRectClickedCommand : GALVONIA.WelraNor.Utils.ICommand, GALVONIA.WelraNor.Serialization.ISerialization
+        internal class TouchRectClickedCommand : GALVONIA.ZalmetroDRV.Utils.ICommand, GALVONIA.ZalmetroDRV.Serialization.ISerialization
         {
             // Clicked command send from frontend to HERMES
             const byte _clickedCmd = 1;
@@ -1070,4 +1068,4 @@ namespace GALVONIA.WelraNor.Hermes.Forms
         }
 
     } // class PaintTouch    
-} // namespace GALVONIA.WelraNor.Hermes.Forms
+} // namespace GALVONIA.ZalmetroDRV.Hermes.Forms

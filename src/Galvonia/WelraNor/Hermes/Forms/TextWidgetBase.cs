@@ -1,14 +1,14 @@
 using System;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Hermes.Resources;
-using GALVONIA.WelraNor.Hermes.Data;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Hermes.Resources;
+using GALVONIA.ZalmetroDRV.Hermes.Data;
 using System.Drawing;
 using GALVONIA.Utils;
 using BitMiracle.LibTiff.Classic;
 
-namespace GALVONIA.WelraNor.Hermes.Forms
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 {
     [WidgetType(WidgetType.FIELD)]
     [WidgetType(WidgetType.LABEL)]

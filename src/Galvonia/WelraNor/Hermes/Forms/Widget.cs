@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using GALVONIA.WelraNor.Utils;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 using GALVONIA.Utils;
-using GALVONIA.WelraNor.Hermes.Resources;
+using GALVONIA.ZalmetroDRV.Hermes.Resources;
 
-namespace GALVONIA.WelraNor.Hermes.Forms {
+namespace GALVONIA.ZalmetroDRV.Hermes.Forms {
   /// <summary>
   /// The <code>Widget</code> class serves as the base class for all the controls in the UI framework.
   /// <para>

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Hermes.Maintenance;
-using GALVONIA.WelraNor.Hermes.BaseTypes;
-using GALVONIA.WelraNor.Hermes;
-using GALVONIA.WelraNor.Hermes.Data;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Maintenance;
+using GALVONIA.ZalmetroDRV.Hermes;
+using GALVONIA.ZalmetroDRV.Hermes.Data;
 
 
-namespace GALVONIA.WelraNor.Hermes.Maintenance
+namespace GALVONIA.ZalmetroDRV.Hermes.Maintenance
 {
     /// <summary>
     /// Wrapper for the maintenance service which takes care of parameter value ranges

@@ -1,9 +1,9 @@
 using System;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.Hermes;
-using GALVONIA.WelraNor.Hermes.Maintenance;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes;
+using GALVONIA.ZalmetroDRV.Hermes.Maintenance;
 
-namespace GALVONIA.WelraNor.Hermes.Maintenance
+namespace GALVONIA.ZalmetroDRV.Hermes.Maintenance
 {
     /// <summary>
     /// Carries the exit mode and restart flag reported when a setup dialog on the device is closed.

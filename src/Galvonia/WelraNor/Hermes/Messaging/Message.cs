@@ -1,5 +1,5 @@
 using System;
-namespace GALVONIA.WelraNor.Hermes.Messaging
+namespace GALVONIA.ZalmetroDRV.Hermes.Messaging
 {
 	/// <summary>
 	/// A text message with optional device confirmation. An instance can be attached to a device

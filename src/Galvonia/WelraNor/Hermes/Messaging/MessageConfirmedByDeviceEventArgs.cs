@@ -1,5 +1,5 @@
 using System;
-namespace GALVONIA.WelraNor.Hermes.Messaging
+namespace GALVONIA.ZalmetroDRV.Hermes.Messaging
 {
 	/// <summary>
 	/// Carries the device and the 16-bit id that the device returned when it confirmed a message.

@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using GALVONIA.WelraNor.Hermes.Maintenance;
+using GALVONIA.ZalmetroDRV.Hermes.Maintenance;
 using System.Collections.Generic;
-namespace GALVONIA.WelraNor.Hermes.Messaging
+namespace GALVONIA.ZalmetroDRV.Hermes.Messaging
 {
 	/// <summary>
 	/// Adds size checks, ids for confirmed messages and device-level events on top of the

@@ -1,5 +1,5 @@
 using System;
-namespace GALVONIA.WelraNor.Hermes.Messaging
+namespace GALVONIA.ZalmetroDRV.Hermes.Messaging
 {
 	/// <summary>
 	/// Carries a received text message together with the device it came from.

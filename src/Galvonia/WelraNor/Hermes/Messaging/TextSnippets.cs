@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using GALVONIA.WelraNor.Hermes.Data;
+using GALVONIA.ZalmetroDRV.Hermes.Data;
 using System.IO;
 using System.Collections.ObjectModel;
 
-namespace GALVONIA.WelraNor.Hermes.Messaging
+namespace GALVONIA.ZalmetroDRV.Hermes.Messaging
 {
     /// <summary>
     /// Holds a list of snippets that can be used in device menu messaging

@@ -1,7 +1,7 @@
 using System;
-using GALVONIA.WelraNor.Devices.Hermes;
+using GALVONIA.ZalmetroDRV.Devices.Hermes;
 
-namespace GALVONIA.WelraNor.Hermes.Ordercard
+namespace GALVONIA.ZalmetroDRV.Hermes.Ordercard
 {
     /// <summary>
     /// Forwards order-card reading to the device service and re-raises its result events with this

@@ -1,6 +1,6 @@
 using System;
 
-namespace GALVONIA.WelraNor.Hermes.Ordercard
+namespace GALVONIA.ZalmetroDRV.Hermes.Ordercard
 {
     /// <summary>
     /// EventArgs for ResultReceived event

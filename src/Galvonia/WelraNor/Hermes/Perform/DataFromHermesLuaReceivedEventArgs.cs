@@ -1,8 +1,7 @@
 using System;
-using GALVONIA.HermesApi.DataModel;
-using GALVONIA.WelraNor.Utils.Hermes;
+using GALVONIA.ZalmetroDRV.Utils.Hermes;
 
-namespace GALVONIA.WelraNor.Hermes.Perform
+namespace GALVONIA.ZalmetroDRV.Hermes.Perform
 {
 	/// <summary>
 	/// Data is the same stream object that HermesLua keeps filling, handed over once its last chunk

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using GALVONIA.HermesApi.DataModel;
-using GALVONIA.WelraNor.Hermes.Commands;
-using GALVONIA.WelraNor.ProtocolLayer;
-using GALVONIA.WelraNor.Utils.Hermes;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Utils.Hermes;
 
-namespace GALVONIA.WelraNor.Hermes.Perform
+namespace GALVONIA.ZalmetroDRV.Hermes.Perform
 {
 	internal class HermesLua
 	{

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
-using GALVONIA.HermesApi.DataModel;
-using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 
-namespace GALVONIA.WelraNor.Hermes.Perform
+namespace GALVONIA.ZalmetroDRV.Hermes.Perform
 {
 	internal class ScriptingService : ServiceBase, IScripting
 	{

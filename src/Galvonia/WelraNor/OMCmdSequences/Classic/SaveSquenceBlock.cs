@@ -1,11 +1,11 @@
 using System;
 
-namespace GALVONIA.WelraNor.OMCmdSequences.Classic
+namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic
 {
     /// <summary>
     ///  Command to save sequence blocks
     /// </summary>
-    internal class SaveSquenceBlock : GALVONIA.WelraNor.ProtocolLayer.CommandImpl, ISaveSequenceBlockCommand
+    internal class SaveSquenceBlock : GALVONIA.ZalmetroDRV.ProtocolLayer.CommandImpl, ISaveSequenceBlockCommand
     {
 
         public override bool Sensitive

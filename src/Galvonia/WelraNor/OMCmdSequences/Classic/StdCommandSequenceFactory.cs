@@ -1,12 +1,12 @@
-using GALVONIA.WelraNor.OMCmdSequences.Classic.Drawing;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.Files;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.List;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.Legic;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.IsoTXP;
-using GALVONIA.WelraNor.OMCmdSequences.Classic.BeltPrinter;
-using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Drawing;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Files;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.List;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Legic;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.IsoTXP;
+using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.BeltPrinter;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 
-namespace GALVONIA.WelraNor.OMCmdSequences.Classic
+namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic
 {
 	/// <summary>
 	/// Summary description for StdCommandSequenceFactory.

@@ -1,4 +1,4 @@
-namespace GALVONIA.WelraNor.OMCmdSequences.Classic
+namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic
 {
     using System;
     using NLog;
@@ -7,9 +7,9 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic
     /// Command that prints a text; the bytes stored in RawData are the text encoded by the chosen
     /// encoding.
     /// </summary>
-    internal class PrintText : WelraNor.ProtocolLayer.CommandImpl
+    internal class PrintText : ZalmetroDRV.ProtocolLayer.CommandImpl
     {
-        private static Logger _logger = LogManager.GetLogger("GALVONIA.WelraNor.OMCmdSequences.Classic.PrintText");
+        private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.PrintText");
 
         public PrintText()
         {

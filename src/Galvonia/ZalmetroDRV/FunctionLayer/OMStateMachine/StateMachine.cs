@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GALVONIA.ZalmetroDRV.State;
 using GALVONIA.ZalmetroDRV.Devices;
 using GALVONIA.ZalmetroDRV.Devices.Classic;
 using GALVONIA.ZalmetroDRV.Utils;
@@ -8,7 +7,6 @@ using GALVONIA.ZalmetroDRV.ProtocolLayer;
 using System.Windows.Forms;
 using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 using GALVONIA.State.GenericStateMachine;
-using GALVONIA.ZalmetroDRV.State.OMConfig;
 using NLog;
 
 namespace GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine

@@ -6,7 +6,6 @@ using GALVONIA.ZalmetroDRV.Devices;
 using NLog;
 using GALVONIA.ZalmetroDRV.Devices.Classic;
 using GALVONIA.ZalmetroDRV.ProtocolLayer;
-using GALVONIA.ZalmetroDRV.ProtocolLayer.NetworkProtocol;
 using GALVONIA.ZalmetroDRV.Hermes.FileIO;
 
 namespace GALVONIA.ZalmetroDRV.Hermes.Bluetooth

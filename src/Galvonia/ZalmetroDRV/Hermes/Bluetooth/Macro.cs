@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GALVONIA.ZalmetroDRV.Utils;
-using GALVONIA.ZalmetroDRV.ProtocolLayer.NetworkProtocol;
 using GALVONIA.ZalmetroDRV.Devices;
 using GALVONIA.ZalmetroDRV.Hermes.Commands;
 using GALVONIA.ZalmetroDRV.Hermes.FileIO;

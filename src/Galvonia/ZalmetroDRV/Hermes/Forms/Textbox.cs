@@ -3,10 +3,8 @@ using System.Collections.Generic;
 
 using GALVONIA.ZalmetroDRV.Hermes.Resources;
 using GALVONIA.ZalmetroDRV.Hermes.Commands;
-using GALVONIA.ZalmetroDRV.Hermes.Events;
 using GALVONIA.ZalmetroDRV.Utils;
 using GALVONIA.ZalmetroDRV.Serialization;
-using GALVONIA.ZalmetroDRV.Hermes.Extensions;
 using GALVONIA.Utils;
 
 namespace GALVONIA.ZalmetroDRV.Hermes.Forms

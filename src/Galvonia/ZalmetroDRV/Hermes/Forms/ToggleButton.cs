@@ -4,10 +4,8 @@ using System.Xml;
 
 using GALVONIA.ZalmetroDRV.Hermes.Resources;
 using GALVONIA.ZalmetroDRV.Hermes.Commands;
-using GALVONIA.ZalmetroDRV.Hermes.Events;
 using GALVONIA.ZalmetroDRV.Utils;
 using GALVONIA.ZalmetroDRV.Serialization;
-using GALVONIA.ZalmetroDRV.Hermes.Extensions;
 using GALVONIA.ZalmetroDRV.ProtocolLayer;
 
 using GALVONIA.Utils;

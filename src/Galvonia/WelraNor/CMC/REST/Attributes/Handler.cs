@@ -2,7 +2,7 @@ using System;
 
  
 
-namespace GALVONIA.WelraNor.CMC.REST.Attributes
+namespace GALVONIA.ZalmetroDRV.CMC.REST.Attributes
 
 {
 

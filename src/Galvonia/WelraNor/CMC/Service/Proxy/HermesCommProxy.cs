@@ -6,15 +6,15 @@ using System.Collections.Generic;
 
 using System.Net;
 
-using GALVONIA.WelraNor.Utils.Hermes;
+using GALVONIA.ZalmetroDRV.Utils.Hermes;
 
-using GALVONIA.WelraNor.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Utils;
 
  
 
-namespace GALVONIA.WelraNor.CMC.Service.Proxy
+namespace GALVONIA.ZalmetroDRV.CMC.Service.Proxy
 
 {
     /// <summary>

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using GALVONIA.WelraNor;
-using GALVONIA.WelraNor.Devices;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.Utils;
 
-namespace GALVONIA.WelraNor.CMC.Service.Proxy {
+namespace GALVONIA.ZalmetroDRV.CMC.Service.Proxy {
 	/// <summary>
 	/// This is a proxy class to wrap OMComm.
 	/// We proxy for it for all the basic features which we want the CMService to support.

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Utils;
 
-namespace GALVONIA.WelraNor.Devices.Classic.Commands
+namespace GALVONIA.ZalmetroDRV.Devices.Classic.Commands
 {
     /// <summary>
     /// Represents the payload of a OMT
@@ -19,7 +19,7 @@ namespace GALVONIA.WelraNor.Devices.Classic.Commands
         /// <summary>
         /// Gets the type of device now connected.
         /// </summary>
-        public GALVONIA.WelraNor.Devices.GALVONIADeviceType DeviceType;
+        public GALVONIA.ZalmetroDRV.Devices.GALVONIADeviceType DeviceType;
 
         /// <summary>
         /// Gets version of device from telegram.
@@ -115,7 +115,7 @@ namespace GALVONIA.WelraNor.Devices.Classic.Commands
             {
                 // Byte 20 bit 0x20 marks emulation. The guard asks for 22 bytes although only
                 // index 20 is read.
-                this.IsEmulation = GALVONIA.WelraNor.Utils.ByteUtils.GetFlag(values[20], 0x20);
+                this.IsEmulation = GALVONIA.ZalmetroDRV.Utils.ByteUtils.GetFlag(values[20], 0x20);
             }
 
 

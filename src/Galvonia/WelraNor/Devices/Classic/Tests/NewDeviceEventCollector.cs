@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Utils;
 
-namespace GALVONIA.WelraNor.Devices.Classic.Tests
+namespace GALVONIA.ZalmetroDRV.Devices.Classic.Tests
 {
     /// <summary>
     /// A helperclass that stores new devices into a list when raised by. a device repository.

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace GALVONIA.WelraNor.Hermes.Cryptography.Crypto
+namespace GALVONIA.ZalmetroDRV.Hermes.Cryptography.Crypto
 {
 	/// <summary>
 	/// Helper class to calculate session keys

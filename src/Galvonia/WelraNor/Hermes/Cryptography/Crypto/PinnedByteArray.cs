@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace GALVONIA.WelraNor.Hermes.Cryptography.Crypto
+namespace GALVONIA.ZalmetroDRV.Hermes.Cryptography.Crypto
 {
 	/// <summary>
 	/// Helper class to create byte array with pinned memory

@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using GALVONIA.WelraNor.Utils;
+using GALVONIA.ZalmetroDRV.Utils;
 
-namespace GALVONIA.WelraNor.OMCmdSequences.Classic.BeltPrinter
+namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.BeltPrinter
 {
     /// <summary>
     /// Wrapper for a ICommandBuilder to add Hermes commands
@@ -329,7 +329,7 @@ namespace GALVONIA.WelraNor.OMCmdSequences.Classic.BeltPrinter
         }
 
         #region Implementation variables
-        private static NLog.Logger _logger = NLog.LogManager.GetLogger("GALVONIA.WelraNor.OMCmdSequences.Classic.BeltPrinter.BeltPrinterCommandBuilder");
+        private static NLog.Logger _logger = NLog.LogManager.GetLogger("GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.BeltPrinter.BeltPrinterCommandBuilder");
         #endregion
     }
 }
