@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 
 using GALVONIA.ZalmetroDRV.Utils;
-using Hermes = GALVONIA.ZalmetroDRV.Utils.Hermes;
 using NLog;
 
 namespace GALVONIA.ZalmetroDRV.ProtocolLayer
 {
+	using Hermes = GALVONIA.ZalmetroDRV.Utils.Hermes;
 	internal class TeleProcessingImpl :IOMComm, Utils.Hermes.IHermesCommChannel
 	{	
 		private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.ProtocolLayer.TeleProcessingImpl");

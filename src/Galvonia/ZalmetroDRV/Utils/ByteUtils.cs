@@ -3,7 +3,7 @@ using System;
 namespace GALVONIA.ZalmetroDRV.Utils
 {
     [CLSCompliant(false)]
-    class ByteUtils
+    static class ByteUtils
     {
         public static byte HighByte(UInt16 x)
         {
@@ -60,7 +60,7 @@ namespace GALVONIA.ZalmetroDRV.Utils
             return _areSame;
         }
 
-        public static byte SetFlag(byte flagByte, byte mask, bool value)
+        public static byte SetFlag(this byte flagByte, byte mask, bool value)
         {
             return (value ? (byte)(flagByte | mask) : (byte)(flagByte & ~mask));
         }
@@ -68,7 +68,7 @@ namespace GALVONIA.ZalmetroDRV.Utils
         /// <summary>
         /// True only when every bit of the mask is set, not just any one of them.
         /// </summary>
-        public static bool GetFlag(byte flagByte, byte mask)
+        public static bool GetFlag(this byte flagByte, byte mask)
         {
             return ((flagByte & mask) == mask);
         }

@@ -6,6 +6,7 @@ namespace GALVONIA.ZalmetroDRV.Utils
     internal enum Type0_Instruction
     {
         HERMES_DATA_INSTR               = 0x08,
+        UpdateUserInformation_8         = 0x08,
 		ASCII_SCREEN_INSTR              = 0x10,
         KEYB_INSTR                      = 0x20,
 		KEYB_STRING_INSTR               = 0x21,

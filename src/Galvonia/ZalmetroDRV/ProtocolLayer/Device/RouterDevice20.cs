@@ -3,6 +3,7 @@ using System.Threading;
 using System.IO.Ports;
 
 using GALVONIA.ZalmetroDRV.Utils;
+using GALVONIA.ZalmetroDRV.ProtocolLayer.Compression;
 using GALVONIA.Utils.Statistics;
 
 namespace GALVONIA.ZalmetroDRV.ProtocolLayer.Device
@@ -280,7 +281,7 @@ namespace GALVONIA.ZalmetroDRV.ProtocolLayer.Device
                             }
 
                             break;
-                        case (byte) Type0_Instruction.CMD_END_INSTR:
+                        case (byte) Type0_Instruction.HOST_LOGIN_INSTR:
                             _serialNumber = data.SerialNumber;
 
                             // Login counts only when the port already runs at the configured rate;
