@@ -161,7 +161,7 @@ namespace GALVONIA.ZalmetroDRV.Classic
             
 
             Byte[] data = e.Telegram.Data.RawData;
-            ITelegramType0 tele = e.Telegram;
+            ITelegramType0 tele = (ITelegramType0)e.Telegram;
 
             switch (tele.Instruction)
             {
@@ -199,7 +199,7 @@ namespace GALVONIA.ZalmetroDRV.Classic
                                 case (byte)GALVONIADeviceType.MAX:
                                     _logger.Debug("Power On from MAX");
                                     break;
-                                case (byte)GALVONIADeviceType.LEO2:
+                                case (byte)GALVONIADeviceType.LEO_2:
                                     _logger.Debug("Power On from LEO2");
                                     break;
                                 default:
