@@ -27,12 +27,12 @@ namespace EldaTor.Columbus
             switch (columbusType)
             {
                 case UseRadPCInterfaceNamespace.ColumbusType.CT300:
-                    return EldaTor.Columbus.ColumbusType.C300;
+                    return global::EldaTor.Columbus.ColumbusType.C300;
                 case UseRadPCInterfaceNamespace.ColumbusType.CT500:
-                    return EldaTor.Columbus.ColumbusType.C500;
+                    return global::EldaTor.Columbus.ColumbusType.C500;
                 case UseRadPCInterfaceNamespace.ColumbusType.CT700:
                     // Only the 700 distinguishes routing mode; the 300 and 500 ignore the flag.
-                    return isColumbusRoutingMode ? EldaTor.Columbus.ColumbusType.C700MASTER : EldaTor.Columbus.ColumbusType.C700;
+                    return isColumbusRoutingMode ? global::EldaTor.Columbus.ColumbusType.C700MASTER : global::EldaTor.Columbus.ColumbusType.C700;
                 default:
                     // Reached only for types the interface reports that are not mapped here;
                     // Unknown is already rejected inside GetColumbusType().

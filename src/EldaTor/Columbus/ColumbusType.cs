@@ -8,5 +8,9 @@ namespace EldaTor.Columbus {
         C500,
         C700,
         C700R,
+        /// <summary>
+        /// The 700 in routing mode, as the driver names it.
+        /// </summary>
+        C700MASTER = C700R,
     };
 }
