@@ -55,6 +55,11 @@ namespace EldaTor.Rubicon
 			}
 		}
 
+		public RubiconUpgrader(DeviceHandheld device, string sourcePath, string destPath, RubiconUpgradeType upgradeType)
+			:this(device, new string[] { sourcePath }, new string[] { destPath }, upgradeType)
+		{
+		}
+
 		#region IFWUpgrader implementation
 
 		private void ShowProgress(int progress)

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace GALVONIA.ZalmetroDRV.Devices.Rubicon
@@ -5,7 +6,7 @@ namespace GALVONIA.ZalmetroDRV.Devices.Rubicon
     /// <summary>
     /// Two separate streams, one for requests and one for responses.
     /// </summary>
-    internal interface IRubiconChannel
+    internal interface IRubiconChannel : IDisposable
     {
         Stream GetRequestStream();
         Stream GetResponseStream();
