@@ -1,0 +1,287 @@
+// Stand-in for the radio base station (a device, not rebuilt): it sits on the far end of a
+// serial line and plays the router that the program logs into, the network devices (OMB) in
+// its serial list and the handhelds it is told to power on. It frames telegrams as the
+// program does: DLE STX | snrLo snrHi 0 telNr instr data | DLE ETX | checksum (little endian),
+// DLE doubled inside, checksum CRC-16 (0x8408, start 0) or byte sum over the unstuffed bytes.
+// Commands, on the console or through Execute:
+//   omb <snr> | omt <snr> | max <snr> | don <snr> | leo <snr> | leo2 <snr> | drop <snr>
+//   send <snr> <instr> <data bytes...>     (hex bytes)
+using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Linq;
+using System.Threading;
+
+namespace BaseStation
+{
+    public class Device
+    {
+        public int SerialNumber;
+        public byte Major = 3, Minor = 1, Channel = 1;
+        public byte TypeHigh = 0x55, TypeLow = 0xAA;   // 0x84 reply bytes 2..3, e.g. 0x55 0xAA = OMB2
+        public int FlashBlocks;
+        internal byte TelegramNumber;
+    }
+
+    public class Telegram
+    {
+        public int SerialNumber;
+        public byte TelegramNumber, Instruction;
+        public byte[] Data;
+        public bool Crc;
+        public override string ToString()
+        {
+            return string.Format("snr={0} telNr={1} instr={2:X2} data={3}", SerialNumber, TelegramNumber, Instruction,
+                BitConverter.ToString(Data));
+        }
+    }
+
+    public class Station
+    {
+        const byte DLE = 0x10, STX = 0x02, ETX = 0x03;
+        const byte ROUTER_CMD = 0x70, XMT_ROUTER = 0x71, HOST_LOGIN = 0x60, ACK = 0x40, NAK = 0x41, POWER_ON = 0x30, POWER_OFF = 0x34;
+
+        readonly SerialPort _port;
+        readonly List<byte> _buffer = new List<byte>();
+        readonly object _lock = new object();
+        Thread _reader;
+        public readonly Device Router;
+        public readonly Dictionary<int, Device> Devices = new Dictionary<int, Device>();
+        public readonly List<Telegram> Received = new List<Telegram>();
+        public bool LoggedIn { get; private set; }
+        public event Action<Telegram> TelegramReceived;
+
+        public Station(string portName, int routerSerialNumber)
+        {
+            _port = new SerialPort(portName, 115200, Parity.None, 8, StopBits.One);
+            _port.ReadTimeout = 500;
+            Router = new Device { SerialNumber = routerSerialNumber, TypeHigh = 0x56, TypeLow = 0xAB };
+            Devices[routerSerialNumber] = Router;
+        }
+
+        public void Start()
+        {
+            _port.Open();
+            _reader = new Thread(ReadLoop) { IsBackground = true, Name = "base station" };
+            _reader.Start();
+        }
+
+        public void Stop()
+        {
+            _port.Close();
+            if (_reader != null) _reader.Join();
+        }
+
+        void ReadLoop()
+        {
+            byte[] chunk = new byte[512];
+            while (_port.IsOpen)
+            {
+                int n;
+                try { n = _port.Read(chunk, 0, chunk.Length); }
+                catch (TimeoutException) { continue; }
+                catch (Exception) { return; }
+                _buffer.AddRange(chunk.Take(n));
+                Telegram t;
+                while ((t = NextTelegram()) != null)
+                    Handle(t);
+            }
+        }
+
+        /// <summary>
+        /// Cuts the next whole frame out of the buffer; bytes before DLE STX are dropped.
+        /// </summary>
+        Telegram NextTelegram()
+        {
+            while (true)
+            {
+                int start = -1;
+                for (int i = 0; i + 1 < _buffer.Count; i++)
+                    if (_buffer[i] == DLE && _buffer[i + 1] == STX) { start = i; break; }
+                if (start < 0) return null;
+                _buffer.RemoveRange(0, start);
+                List<byte> body = new List<byte>();
+                int end = -1;
+                for (int i = 2; i + 1 < _buffer.Count; i++)
+                {
+                    if (_buffer[i] != DLE) { body.Add(_buffer[i]); continue; }
+                    if (_buffer[i + 1] == DLE) { body.Add(DLE); i++; continue; }
+                    if (_buffer[i + 1] == ETX) { end = i + 2; break; }
+                    break;
+                }
+                if (end < 0 || end + 2 > _buffer.Count) return null;
+                ushort sum = (ushort)(_buffer[end] | (_buffer[end + 1] << 8));
+                _buffer.RemoveRange(0, end + 2);
+                if (body.Count < 5 || body[2] != 0) continue;
+                bool crc = sum == Crc(body);
+                if (!crc && sum != Sum(body)) continue;
+                return new Telegram
+                {
+                    SerialNumber = body[0] | (body[1] << 8), TelegramNumber = body[3], Instruction = body[4],
+                    Data = body.Skip(5).ToArray(), Crc = crc
+                };
+            }
+        }
+
+        public static ushort Crc(IList<byte> data)
+        {
+            uint rc = 0;
+            foreach (byte b in data)
+            {
+                uint x = b;
+                for (int j = 0; j < 8; j++, x >>= 1)
+                {
+                    uint mix = x ^ rc;
+                    rc >>= 1;
+                    if ((mix & 1) != 0) rc ^= 0x8408;
+                }
+            }
+            return (ushort)rc;
+        }
+
+        public static ushort Sum(IList<byte> data)
+        {
+            int sum = 0;
+            foreach (byte b in data) sum += b;
+            return (ushort)sum;
+        }
+
+        public static byte[] Frame(int snr, byte telNr, byte instr, byte[] data, bool crc)
+        {
+            List<byte> body = new List<byte> { (byte)snr, (byte)(snr >> 8), 0, telNr, instr };
+            body.AddRange(data);
+            ushort sum = crc ? Crc(body) : Sum(body);
+            List<byte> frame = new List<byte> { DLE, STX };
+            foreach (byte b in body)
+            {
+                if (b == DLE) frame.Add(DLE);
+                frame.Add(b);
+            }
+            frame.AddRange(new byte[] { DLE, ETX, (byte)sum, (byte)(sum >> 8) });
+            return frame.ToArray();
+        }
+
+        void Write(int snr, byte telNr, byte instr, byte[] data, bool crc)
+        {
+            byte[] frame = Frame(snr, telNr, instr, data, crc);
+            lock (_lock) _port.Write(frame, 0, frame.Length);
+        }
+
+        /// <summary>
+        /// Sends a new telegram from the device with the serial number.
+        /// </summary>
+        public void Send(int snr, byte instr, params byte[] data)
+        {
+            Device device;
+            byte telNr;
+            lock (_lock)
+            {
+                if (!Devices.TryGetValue(snr, out device)) Devices[snr] = device = new Device { SerialNumber = snr };
+                telNr = ++device.TelegramNumber;
+            }
+            Write(snr, telNr, instr, data, true);
+        }
+
+        void Handle(Telegram t)
+        {
+            lock (_lock) Received.Add(t);
+            Console.WriteLine("rx " + t);
+            if (t.Instruction == ACK || t.Instruction == NAK) return;
+            Write(t.SerialNumber, t.TelegramNumber, ACK, new byte[0], t.Crc);
+            if (t.Instruction == ROUTER_CMD && t.Data.Length > 0)
+                RouterCommand(t);
+            if (TelegramReceived != null) TelegramReceived(t);
+        }
+
+        void RouterCommand(Telegram t)
+        {
+            Device device;
+            int snr = t.SerialNumber == 0 ? Router.SerialNumber : t.SerialNumber;
+            lock (_lock)
+                if (!Devices.TryGetValue(snr, out device)) return;
+            switch (t.Data[0])
+            {
+                case 0x00: // system reset: the router logs in again
+                    if (t.SerialNumber == Router.SerialNumber && !LoggedIn && t.Crc)
+                    {
+                        LoggedIn = true;
+                        ThreadPool.QueueUserWorkItem(delegate { Thread.Sleep(200); Send(Router.SerialNumber, HOST_LOGIN); });
+                    }
+                    break;
+                case 0x01: device.Channel = t.Data[1]; break;
+                case 0x80: device.FlashBlocks++; break;
+                case 0x81: Send(snr, XMT_ROUTER, SerialList()); break;
+                case 0x82: Send(snr, XMT_ROUTER, device.Minor, device.Major); break;
+                case 0x83: Send(snr, XMT_ROUTER, device.Channel); break;
+                case 0x84:
+                    byte[] id = new byte[23];
+                    id[0] = device.Minor; id[1] = device.Major; id[2] = device.TypeHigh; id[3] = device.TypeLow;
+                    id[20] = 0x20 | 8;
+                    Send(snr, XMT_ROUTER, id);
+                    break;
+                case 0x8E: Send(snr, XMT_ROUTER, device.Minor, device.Major, 0); break;
+            }
+        }
+
+        /// <summary>
+        /// The router first, then the OMBs, each 16 bit little endian.
+        /// </summary>
+        byte[] SerialList()
+        {
+            List<byte> list = new List<byte>();
+            lock (_lock)
+                foreach (Device d in new[] { Router }.Concat(Devices.Values.Where(d => d != Router && d.SerialNumber >= 50000 && d.SerialNumber <= 58999)))
+                    list.AddRange(new[] { (byte)d.SerialNumber, (byte)(d.SerialNumber >> 8) });
+            return list.ToArray();
+        }
+
+        static readonly Dictionary<string, byte> HandheldTypes = new Dictionary<string, byte>
+        {
+            { "leo", 0x00 }, { "leo2", 0x20 }, { "max", 0x40 }, { "don", 0x80 }
+        };
+
+        public void Execute(string line)
+        {
+            string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length < 2) return;
+            int snr = int.Parse(words[1]);
+            switch (words[0])
+            {
+                case "omb":
+                    lock (_lock) Devices[snr] = new Device { SerialNumber = snr };
+                    break;
+                case "omt":
+                    Send(snr, POWER_ON, 3, 1, 0, 0, 0);
+                    break;
+                case "drop":
+                    lock (_lock) Devices.Remove(snr);
+                    break;
+                case "send":
+                    Send(snr, Convert.ToByte(words[2], 16), words.Skip(3).Select(w => Convert.ToByte(w, 16)).ToArray());
+                    break;
+                default:
+                    byte type;
+                    if (!HandheldTypes.TryGetValue(words[0], out type)) return;
+                    byte[] powerOn = new byte[24];
+                    powerOn[0] = 3; powerOn[1] = 1; powerOn[2] = type;
+                    Send(snr, POWER_ON, powerOn);
+                    break;
+            }
+        }
+
+        public static void Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.WriteLine("usage: BaseStation.exe <serial port> [router serial number]");
+                return;
+            }
+            Station station = new Station(args[0], args.Length > 1 ? int.Parse(args[1]) : 60001);
+            station.Start();
+            string line;
+            while ((line = Console.ReadLine()) != null)
+                station.Execute(line);
+            station.Stop();
+        }
+    }
+}
