@@ -74,5 +74,24 @@ namespace DordaDex.Tests
                 Assert.Equal(Rectangle.Empty, config.FormBounds);
             });
         }
+
+        [Fact]
+        public void HandheldSetupWithoutDhcpRefusesBadAddresses()
+        {
+            SetupFormDeviceConfig config = new SetupFormDeviceConfig { IsDhcpEnabled = false, IpAddress = "192.168.1.20", SubnetMask = "255.255.255.0" };
+            string message;
+            int errors;
+            Assert.True(config.IsValidSettings(out message, out errors));
+
+            config.IpAddress = "192.168.1.255";
+            Assert.False(config.IsValidSettings(out message, out errors));
+            Assert.Equal(1, errors);
+            Assert.Contains("broadcast", message);
+
+            config.SubnetMask = "255.0.255.0";
+            config.IpAddress = "127.0.0.1";
+            Assert.False(config.IsValidSettings(out message, out errors));
+            Assert.Equal(2, errors);
+        }
     }
 }

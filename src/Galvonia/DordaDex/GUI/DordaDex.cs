@@ -180,14 +180,15 @@ namespace Galvonia.DordaDex.GUI
 
 		/// <summary>
 		/// Reads one "-option value" pair. An unknown option with a value is skipped silently. A
-		/// lone trailing argument is not consumed here, but the loop condition ends the loop
-		/// anyway.
+		/// lone trailing argument is skipped.
 		/// </summary>
 		private void CheckArguments(string[] args, ref int ind)
 		{
 			ZalmetroLog.WriteLine("args.Length=" + args.Length + " ind=" + ind);
-			// With fewer than two arguments left, nothing is read and ind is not changed.
-			if (args.Length > ind+1)
+			// With fewer than two arguments left, the lone trailing argument is skipped.
+			if (args.Length <= ind+1)
+				ind = args.Length;
+			else
 			{
 				ZalmetroLog.WriteLine("args[" + ind + "]=" + args[ind] + "   args[" + (ind+1) + "]=" + args[ind + 1]);
 				try
@@ -1420,7 +1421,7 @@ namespace Galvonia.DordaDex.GUI
 				if (router != null)
 				{
 					// Remove Columbus-300's immediately
-					if (router.IsColumbus && router.ColumbusType == Columbus.ColumbusType.C300)
+					if (router.IsColumbus && router.ColumbusType == EldaTor.Columbus.ColumbusType.C300)
 						lvOMRsOMTs.RemoveDevice(router.Serialnumber);
 					else
 					{

@@ -42,7 +42,7 @@ namespace Galvonia.DordaDex.GUI
               EldaTor.DeviceRouter Router = (EldaTor.DeviceRouter)_device;
               // All generic, Router2 and P1230 modes share one picture; only N3000 and the two
               // Columbus modes have their own.
-              if (Router.RouterType == EldaTor.DeviceRouter.RouterTypes.GenericRouter ||
+              if (Router.RouterType == EldaTor.DeviceRouter.RouterTypes.Normal ||
                   Router.RouterType == EldaTor.DeviceRouter.RouterTypes.Router2FullMode ||
                   Router.RouterType == EldaTor.DeviceRouter.RouterTypes.Router2SingleMode ||
                   Router.RouterType == EldaTor.DeviceRouter.RouterTypes.Router2LightMode ||
@@ -110,7 +110,7 @@ namespace Galvonia.DordaDex.GUI
         // Setting the current channel again is a no-op and raises no warning.
         if (value != ((EldaTor.DeviceRouter)_device).Channel)
         {
-          EldaTor.Channel chan = new Galvonia.EldaTor.Channel(value);
+          EldaTor.Channel chan = new EldaTor.Channel(value);
           // A channel outside the EU list needs the user's OK; Cancel or closing the dialog keeps
           // the old channel.
           if (!chan.ChannelAllowedWithinEuropeanUnion)

@@ -200,7 +200,7 @@ namespace Galvonia.DordaDex.GUI
 		{
 			EldaTor.Device device = this.Device;
             AlroVo.ZalmetroLog.WriteLine("HIDE PROGRESS: " + device.Serialnumber + " progressType=" + progressType + 
-                (device.Category == EldaTor.Device.Category.omc ? " Stack-Trace:\n" + AlroVo.ZalmetroLog.GetStackTrace() : ""));
+                (device.Category == EldaTor.Device.DeviceCategories.ombs ? " Stack-Trace:\n" + AlroVo.ZalmetroLog.GetStackTrace() : ""));
             if (this.progressType != DordaDexProgressType.None)
 			{
 				this.progressType = DordaDexProgressType.None;

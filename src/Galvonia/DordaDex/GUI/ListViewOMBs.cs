@@ -355,9 +355,9 @@ namespace Galvonia.DordaDex.GUI
                 // A null event argument selects message OmanGui_04 and a non-null one selects
                 // OmanGui_05. Either way the next queued test follows.
                 if (e == null)
-                    this.cableTestMessage.AppendLine(String.Format(Galvonia.DordaDex.ResourcesLocalized.OmanGui_04, serial));
+                    this.cableTestMessage.AppendLine(String.Format(ResourcesLocalized.OmanGui_04, serial));
                 else
-                    this.cableTestMessage.AppendLine(String.Format(Galvonia.DordaDex.ResourcesLocalized.OmanGui_05, serial));
+                    this.cableTestMessage.AppendLine(String.Format(ResourcesLocalized.OmanGui_05, serial));
                 DoNextCableTest();
             }
         }

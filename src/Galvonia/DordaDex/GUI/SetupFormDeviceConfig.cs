@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.ComponentModel;
+using EldaTor;
 
 namespace Galvonia.DordaDex.GUI
 {

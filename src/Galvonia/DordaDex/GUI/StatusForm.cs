@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing;
+using EldaTor;
 
 namespace Galvonia.DordaDex.GUI
 {
