@@ -1,0 +1,9 @@
+namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.IsoTXP
+{
+    /// <summary>
+    /// The ISO transponder commands of a classic device.
+    /// </summary>
+    internal interface IIsoTxpCommands
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic
+{
+    /// <summary>
+    /// How Locate reads its coordinates: text columns and rows, or graphic pixels.
+    /// </summary>
+    internal enum Orientation
+    {
+        Text,
+        Graphic
+    }
+}
