@@ -1,6 +1,11 @@
 using System;
 using System.Text;
 using GALVONIA.ZalmetroDRV.Utils;
+// The printer's modes, sizes, font types and rotations are the ones the Hermes belt printer sends.
+using PaperMode = GALVONIA.ZalmetroDRV.Hermes.Bluetooth.PrintMode;
+using TextSize = GALVONIA.ZalmetroDRV.Hermes.Bluetooth.BeltPrinterFontSize;
+using Font = GALVONIA.ZalmetroDRV.Hermes.Bluetooth.BeltPrinterFontType;
+using Rotation = GALVONIA.ZalmetroDRV.Hermes.Bluetooth.BeltPrinterFontRotation;
 
 namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.BeltPrinter
 {
