@@ -7,7 +7,7 @@ using GALVONIA.ZalmetroDRV.Utils;
 
 namespace GALVONIA.Ethernet.Hermes
 {
-    internal class CommunicationManager : IHermesCommChannel
+    internal class CommunicationManager : IHermesCommChannel, IStartable
     {
         UdpEndpoint _udpEndpoint;
         readonly IInputDataSynchronizationContext _inputContext;

@@ -680,8 +680,6 @@ namespace GALVONIA.ZalmetroDRV.Hermes
             else
             {
                 Widget w = this[block.ID];
-                if (AllowScreenDesignerFix && w is List)
-                    ((List)w).AllowScreenDesignerFix = true;
                
                 if (w != null)
                     w.Parse(block.CommandData, _resources);

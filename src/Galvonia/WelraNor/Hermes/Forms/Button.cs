@@ -21,7 +21,6 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 		public event EventHandler Click;
 		public event EventHandler<ButtonGestureEventArgs> Gesture;
 
-		private List _listWhereListActionButton = null;
 		private ObjectChangeMonitor<Resources.Image> _icon;
 		private ObjectChangeMonitor<ButtonEventType> _eventType;
 
@@ -31,10 +30,6 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 		{
 			this._icon = new ObjectChangeMonitor<GALVONIA.ZalmetroDRV.Hermes.Resources.Image>(new ObjectChangeMonitor<GALVONIA.ZalmetroDRV.Hermes.Resources.Image>.ModifiedDelegate(OnModifiedObject), null);
 			this._eventType = new ObjectChangeMonitor<ButtonEventType>(ButtonEventType.CLICK);
-			
-			// Starts out not attached to any list; only the list sets this through the internal
-			// setter.
-			this.ListWhereListActionButton = null;
 		}
 
 		internal Button(IWidgetContainer parent, int id, string name)
@@ -42,20 +37,8 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 		{
 			this._icon = new ObjectChangeMonitor<GALVONIA.ZalmetroDRV.Hermes.Resources.Image>(new ObjectChangeMonitor<GALVONIA.ZalmetroDRV.Hermes.Resources.Image>.ModifiedDelegate(OnModifiedObject), null);
 			this._eventType = new ObjectChangeMonitor<ButtonEventType>(ButtonEventType.CLICK);
-
-			this.ListWhereListActionButton = null;
 		}
 		#endregion // constructor
-
-		public override void Destroy()
-		{
-			// The owning list is told before base teardown so it can drop its reference to this
-			// button.
-			if (this.ListWhereListActionButton != null)
-				ListWhereListActionButton.HandleButtonDestroyed(this);
-
-			base.Destroy();
-		}
 
 	  #region "Properties"
 		/// <summary>
@@ -79,22 +62,6 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 			}
 		}
 
-		/// <summary>
-		/// Returns true if the Button is used as a List Action
-		/// </summary>
-		public bool UsedAsListActionButton
-		{
-			get { return (this._listWhereListActionButton != null); }
-		}
-
-		/// <summary>
-		/// Return the parent List if this button is used as List Action
-		/// </summary>
-		public List ListWhereListActionButton
-		{
-			get { return _listWhereListActionButton; }
-			internal set { this._listWhereListActionButton = value; }
-		}
 		#endregion // properties
 
 		internal override bool DecodeReceivedCommandBlock(ICommandBlock data)
@@ -197,13 +164,6 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 							Icon = new GALVONIA.ZalmetroDRV.Hermes.Resources.Image(CommandBlock.GetUShort(data, ref endPos));
 							bParsed = true;
 							break;
-						case HermesFrontendCommand.ADD_CLICKED_EVENT_BLOCK  :
-							EventActions ev= new EventActions(HermesFrontendCommand.RESET_CLICKED_EVENT, HermesFrontendCommand.ADD_CLICKED_EVENT_BLOCK);
-							// The parsed event block is not kept; receiving it only switches the
-							// button to POSTBACK, and the success flag is overwritten to true.
-							bParsed = ev.Parse(data, endPos, new EventItem(),out endPos);
-							EventType = ButtonEventType.POSTBACK;
-							bParsed = true;
 							break;
 						case HermesFrontendCommand.CLEAR_ICON :
 							Icon = null;

@@ -32,6 +32,9 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
         /// <summary>
         /// two fields for input and one large field for scan/fax reports
         /// </summary>
-        INSCAN
+        INSCAN,
+        Form,
+        Popup,
+        MessageBox
     }
 }

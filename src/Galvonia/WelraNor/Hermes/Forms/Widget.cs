@@ -1008,29 +1008,8 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms {
         case WidgetType.PROGRESSBAR:
           widget = new ProgressBar(parent, id, name);
           break;
-        case WidgetType.DROP_DOWN_MENU:
-          widget = new DropDownMenu(parent, id, name);
-          break;
-        case WidgetType.LIST:
-          widget = new List(parent, id, name);
-          break;
-        case WidgetType.PAINT_AND_TOUCH:
-          widget = new PaintTouch(parent, id, name);
-          break;
-        case WidgetType.TABWIDGET:
-          widget = new TabWidget(parent, id, name);
-          break;
-        case WidgetType.TOGGLEBUTTON:
-          widget = new ToggleButton(parent, id, name);
-          break;
-        case WidgetType.KEYBOARD:
-          widget = new Keyboard(parent, id, name);
-          break;
         case WidgetType.CHECKBOX:
           widget = new CheckBox(parent, id, name);
-          break;
-        case WidgetType.RADIOBUTTON:
-          widget = new RadioButton(parent, id, name);
           break;
         case WidgetType.FAX:
           widget = new Fax(parent, id, name);

@@ -102,7 +102,7 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Perform
 				{
 					array[j + 3] = data.ReadByte();
 				}
-				_device.Commands.AddCMDBlock(14, 1, isSynchron: false, ProtocolFactory.CreateCommand(array));
+				_device.Commands.AddCMDBlock(14, 1, sensitive: false, ProtocolFactory.CreateCommand(array));
 				// Only the first chunk carries FIRST; later chunks restart from MIDDLE before LAST
 				// may be added.
 				transparentChannelPackage = TransparentChannelPackage.MIDDLE;

@@ -72,8 +72,8 @@ namespace GALVONIA.ZalmetroDRV.Devices.Hermes
         {
             foreach (RawCommandBlock block in blocks)
             {
-                if (block.ServiceId == (int)ServiceId.DEVICE
-                    && block.Data[0] == (int)EventDataType.POWER_ON)
+                if (block.ServiceId == (int)HermesService.DEVICE
+                    && block.Data[0] == (int)DeviceEvent.POWER_ON)
                     return true;
             }
             return false;
@@ -182,7 +182,6 @@ namespace GALVONIA.ZalmetroDRV.Devices.Hermes
             {
                 DisposeServices();
                 _resources = GALVONIA.ZalmetroDRV.Hermes.Resources.ResourcesImpl.GetRessources(this);
-                _data = new GALVONIA.ZalmetroDRV.Hermes.Data.DataImpl(this);
                 // The old file service is asked to check its open file before being replaced; it
                 // was already disposed by DisposeServices just above.
                 if (_fileIO != null) _fileIO.CheckOpenFileOnHost("new PowerOn new session");

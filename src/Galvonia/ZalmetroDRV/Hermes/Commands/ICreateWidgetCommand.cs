@@ -5,7 +5,7 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Commands
     /// <summary>
     /// Describes a widget to create, by name, type and id.
     /// </summary>
-    internal interface ICreateWidgetCommand
+    internal interface ICreateWidgetCommand : GALVONIA.ZalmetroDRV.Utils.ICommand
     {
         string Name { get; set; }
         WidgetType Type { get; set; }

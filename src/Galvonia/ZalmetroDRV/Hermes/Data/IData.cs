@@ -10,7 +10,6 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Data
     public interface IData : IDisposable
     {
         void Download(IDataObject obj);
-        void SetStringTable(RecordSet recSet);
         void GetChecksum(ChecksumCallback callback);
     }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using NLog;
 
 using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
 
 namespace GALVONIA.ZalmetroDRV.Hermes.Diagnostics
 {

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using File = System.IO.File;
+using GALVONIA.Ethernet.Hermes;
+using GALVONIA.ZalmetroDRV;
+using GALVONIA.ZalmetroDRV.Devices;
+using GALVONIA.ZalmetroDRV.Devices.Hermes;
+using GALVONIA.ZalmetroDRV.Hermes.Commands;
+using GALVONIA.ZalmetroDRV.Hermes.FileIO;
+using GALVONIA.ZalmetroDRV.Hermes.Forms;
+using GALVONIA.ZalmetroDRV.ProtocolLayer;
+using GALVONIA.ZalmetroDRV.Utils;
+using SolStandIn;
+using Xunit;
+
+namespace DordaDex.Tests
+{
+    // The driver's Hermes services, joined as the facade joins them for Ethernet: the device repository creates a
+    // SolDevice for the Sol stand-in (stubs/Sol) that powers on, and the jobs run on the device's event thread.
+    public class HermesServiceTests : IDisposable
+    {
+        private const int Serial = 4712;
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "solsvc-" + Guid.NewGuid().ToString("N"));
+        private readonly InputDataSynchronizationContext _context = new InputDataSynchronizationContext();
+        private readonly CommunicationManager _comm;
+        private readonly DeviceRepository _repository;
+        private readonly Handheld _sol;
+        private readonly SolDevice _device;
+
+        public HermesServiceTests()
+        {
+            int port;
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            _comm = new CommunicationManager(new IPEndPoint(IPAddress.Loopback, port), "host", _context);
+            _repository = new DeviceRepository(null, null, _comm, _context);
+            HermesManager hermes = new HermesManager(_repository);
+            ManualResetEvent powerOn = new ManualResetEvent(false);
+            hermes.DevicePowerOn += (s, e) => powerOn.Set();
+            ((IStartable)_comm).Start();
+            _sol = new Handheld(Path.Combine(_dir, "sol"), Serial, port);
+            _sol.Start();
+            Assert.True(powerOn.WaitOne(10000));
+            _device = (SolDevice)_repository[Serial];
+        }
+
+        public void Dispose()
+        {
+            _sol.Stop();
+            _repository.Dispose();
+            _comm.Dispose();
+            Directory.Delete(_dir, true);
+        }
+
+        private T OnDevice<T>(Action<Action<T>> job)
+        {
+            T result = default(T);
+            ManualResetEvent done = new ManualResetEvent(false);
+            _device.BeginInvoke(new Action(() => job(r => { result = r; done.Set(); })));
+            Assert.True(done.WaitOne(10000));
+            return result;
+        }
+
+        private string SolFile(string name)
+        {
+            return Path.Combine(_dir, "sol", name);
+        }
+
+        [Fact]
+        public void PowerOnStartsTheSession()
+        {
+            Assert.Equal(new Version(1, 1), _device.Version);
+            Assert.Equal(HermesManager.ConnectionType.IP, _device.ConnectionType);
+            Assert.False(_device.FirmwareUpgradeFailed);
+            for (int i = 0; i < 50 && _sol.StartedSession == 0; i++)
+                Thread.Sleep(100);
+            Assert.Equal(_sol.SessionId, _device.SessionID);
+            Assert.Equal(_sol.SessionId, _sol.StartedSession);
+        }
+
+        [Fact]
+        public void PingIsAnswered()
+        {
+            byte[] echo = OnDevice<byte[]>(done =>
+            {
+                _device.Diagnostics.EchoReplyReceived += (s, e) => done(e.Data.ToArray());
+                _device.Diagnostics.Ping(new byte[] { 0xBB, 7 });
+            });
+            Assert.Equal(new byte[] { 0xBB, 7 }, echo);
+        }
+
+        [Fact]
+        public void FileWrittenToTheSolReadsBack()
+        {
+            byte[] content = new byte[700];
+            new Random(1).NextBytes(content);
+            string local = Path.Combine(_dir, "up.bin");
+            File.WriteAllBytes(local, content);
+
+            OnDevice<object>(done => _device.FileIO.CopyFileToDeviceAsync(local, "data/up.bin", a => done(a), null, (a, p) => { }, null));
+            Assert.Equal(content, File.ReadAllBytes(SolFile("data/up.bin")));
+
+            string back = Path.Combine(_dir, "back.bin");
+            OnDevice<object>(done => _device.FileIO.CopyFileFromDevice("data/up.bin", back, a => done(a), null));
+            Assert.Equal(content, File.ReadAllBytes(back));
+        }
+
+        [Fact]
+        public void DirectoryIsListed()
+        {
+            Directory.CreateDirectory(SolFile("data/sub"));
+            File.WriteAllBytes(SolFile("data/a.txt"), new byte[300]);
+
+            DirectoryEntry[] entries = OnDevice<DirectoryEntry[]>(done =>
+                _device.FileIO.LsDir("data", LsDirMode.ListSize, (e, a) => done(e), null));
+
+            Assert.Equal(new[] { "a.txt", "sub" }, entries.Select(e => e.Name));
+            Assert.Equal(300, entries[0].Size);
+            Assert.Equal(DirEntryType.Directory, entries[1].Type);
+        }
+
+        [Fact]
+        public void StatusIsRead()
+        {
+            StatusEntry[] status = OnDevice<StatusEntry[]>(done => _device.FileIO.GetStatus((e, a) => done(e), null));
+            Assert.Equal(Serial.ToString(), status.Single(e => e.Key == "Serial").Value);
+        }
+
+        [Fact]
+        public void LogArchiveIsDownloaded()
+        {
+            Directory.CreateDirectory(SolFile("log"));
+            File.WriteAllText(SolFile("log/sol.log"), "started");
+            string zip = Path.Combine(_dir, "logs", "sol.zip");
+
+            OnDevice<object>(done => _device.FileIO.DownloadLogs(zip, a => done(a), null, (a, p) => { }, null));
+
+            using (System.IO.Compression.ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(zip))
+                Assert.Equal("sol.log", archive.Entries.Single().Name);
+        }
+
+        [Fact]
+        public void FormPostbackReturns()
+        {
+            bool complete = OnDevice<bool>(done =>
+            {
+                Form form = new Form(_device);
+                new Label(form).Text = "Status";
+                form.PostbackComplete += (s, e) => done(true);
+                form.Show();
+                form.DoPostback();
+            });
+            Assert.True(complete);
+        }
+    }
+
+    // Command blocks as the services build them.
+    public class CommandBlockTests
+    {
+        [Fact]
+        public void BlockCarriesServiceLengthAddressAndCommands()
+        {
+            ICommandList commands = ProtocolFactory.CreateCommandList();
+            commands.Add(ProtocolFactory.CreateCommand(new byte[] { 0x12, 1, 0xAA }));
+            commands.Add(ProtocolFactory.CreateCommand(new byte[] { 0x14 }));
+
+            Assert.Equal(new byte[] { 1, 6, 3, 1, 0x12, 1, 0xAA, 0x14 }, new CommandBlock(1, 259, commands).RawData);
+        }
+
+        [Fact]
+        public void LongCommandListsAreSplitIntoBlocksOfAtMost233Bytes()
+        {
+            ICommandList commands = ProtocolFactory.CreateCommandList();
+            for (int i = 0; i < 3; i++)
+                commands.Add(ProtocolFactory.CreateCommand(new byte[100]));
+
+            ICommandList blocks = (ICommandList)HermesCommandBuilder.CreateCMDBlock(2, 5, commands);
+
+            Assert.Equal(new[] { 200, 100 }, blocks.Cast<ICommandBlock>().Select(b => b.Commands.RawDataLength));
+            commands.Add(ProtocolFactory.CreateCommand(new byte[234]));
+            Assert.Throws<ArgumentOutOfRangeException>(() => HermesCommandBuilder.CreateCMDBlock(2, 5, commands));
+        }
+
+        [Fact]
+        public void TextsAreLengthPrefixedUtf8()
+        {
+            List<byte> data = new List<byte> { 0xFF };
+            CommandBlock.AddText(data, "Grüße");
+            int end;
+            Assert.Equal("Grüße", CommandBlock.GetText(data, 1, out end));
+            Assert.Equal(data.Count, end);
+            Assert.Equal(7, data[1]);
+        }
+    }
+}
