@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using File = System.IO.File;
-using GALVONIA.Ethernet.Hermes;
 using GALVONIA.ZalmetroDRV;
 using GALVONIA.ZalmetroDRV.Devices;
 using GALVONIA.ZalmetroDRV.Devices.Hermes;
@@ -20,40 +19,41 @@ using Xunit;
 
 namespace DordaDex.Tests
 {
-    // The driver's Hermes services, joined as the facade joins them for Ethernet: the device repository creates a
-    // SolDevice for the Sol stand-in (stubs/Sol) that powers on, and the jobs run on the device's event thread.
+    // The driver's Hermes services as the facade joins them when it is opened for Ethernet only: the Sol stand-in
+    // (stubs/Sol) finds the host port, powers on, and the jobs run on the device's event thread.
     public class HermesServiceTests : IDisposable
     {
         private const int Serial = 4712;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "solsvc-" + Guid.NewGuid().ToString("N"));
-        private readonly InputDataSynchronizationContext _context = new InputDataSynchronizationContext();
-        private readonly CommunicationManager _comm;
-        private readonly DeviceRepository _repository;
+        private readonly ZalmetroDRVFacade _facade = new ZalmetroDRVFacade();
         private readonly Handheld _sol;
         private readonly SolDevice _device;
+        private IDevice _appeared;
 
         public HermesServiceTests()
         {
             int port;
             using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
                 port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
-            _comm = new CommunicationManager(new IPEndPoint(IPAddress.Loopback, port), "host", _context);
-            _repository = new DeviceRepository(null, null, _comm, _context);
-            HermesManager hermes = new HermesManager(_repository);
+            OMConfig config = new OMConfig("host");
+            config.EnableRadio = false;
+            config.LocalIpAddress = IPAddress.Loopback;
+            config.ServerPort = port;
+            _facade.Open(config);
+            _facade.Devices.NewDevice += (s, e) => _appeared = e.Device;
+            SolDevice device = null;
             ManualResetEvent powerOn = new ManualResetEvent(false);
-            hermes.DevicePowerOn += (s, e) => powerOn.Set();
-            ((IStartable)_comm).Start();
+            _facade.Hermes.DevicePowerOn += (s, e) => { device = (SolDevice)e.Device; powerOn.Set(); };
             _sol = new Handheld(Path.Combine(_dir, "sol"), Serial, port);
             _sol.Start();
             Assert.True(powerOn.WaitOne(10000));
-            _device = (SolDevice)_repository[Serial];
+            _device = device;
         }
 
         public void Dispose()
         {
             _sol.Stop();
-            _repository.Dispose();
-            _comm.Dispose();
+            _facade.Dispose();
             Directory.Delete(_dir, true);
         }
 
@@ -72,8 +72,10 @@ namespace DordaDex.Tests
         }
 
         [Fact]
-        public void PowerOnStartsTheSession()
+        public void SolAppearsAndPowersOn()
         {
+            Assert.Same(_device, _appeared);
+            Assert.Equal(Serial, _device.SerialNumber);
             Assert.Equal(new Version(1, 1), _device.Version);
             Assert.Equal(HermesManager.ConnectionType.IP, _device.ConnectionType);
             Assert.False(_device.FirmwareUpgradeFailed);
