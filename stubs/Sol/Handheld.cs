@@ -2,8 +2,9 @@
 // HELLO_CLIENT from the host, then GO with its TCP port), lets the host connect by TCP and powers on. Then it echoes
 // diagnostics pings byte for byte, serves FileIO on a folder of its own (open, read, write, seek, close, directory
 // listing, status "/config/status", checksum, delete, the log archive "<<getlog>>" zipped from <folder>/log and the
-// update log "<<getupdatelog>>"), takes the maintenance update steps and restarts (a new handshake and power-on with a
-// new session), and answers form postbacks. Opcodes and layouts: README (Sol stand-in).
+// update log "<<getupdatelog>>"), takes the maintenance update steps, restarts after an update and on request (a new
+// handshake and power-on with a new session; the power-on tells whether the update file was there), and answers form
+// postbacks. Opcodes and layouts: README (Sol stand-in).
 // Start: mono SolStandIn.exe <folder> [serial] [host port]
 using System;
 using System.Collections.Generic;
@@ -324,9 +325,13 @@ namespace SolStandIn
             public int Position;
         }
 
+        /// <summary>
+        /// A device path in the folder; "/" and paths above it are the folder itself.
+        /// </summary>
         private string DevicePath(string path)
         {
-            return Path.Combine(_folder, path.TrimStart('/'));
+            string full = Path.GetFullPath(Path.Combine(_folder, path.TrimStart('/')));
+            return full.StartsWith(_folder) ? full : _folder;
         }
 
         private void FileService(byte[] c)
@@ -499,7 +504,11 @@ namespace SolStandIn
                 case 255: Console.WriteLine("update download started"); UpdateProgress = 0; break;
                 case 252: UpdateProgress = c[1]; Console.WriteLine("update download " + c[1] + "%"); break;
                 case 253: Console.WriteLine("update download aborted, reason " + c[1]); break;
-                case 254: UpdatePath = GetText(c, 1, out end); Console.WriteLine("update download finished: " + UpdatePath); break;
+                case 254:                               // the update is installed: the Sol restarts
+                    UpdatePath = GetText(c, 1, out end);
+                    Console.WriteLine("update download finished: " + UpdatePath);
+                    _restart = true;
+                    break;
                 case 241: Console.WriteLine("erase user data"); break;
                 case 240: _restart = true; break;
             }

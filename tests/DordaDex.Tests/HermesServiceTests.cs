@@ -147,6 +147,24 @@ namespace DordaDex.Tests
         }
 
         [Fact]
+        public void FinishedUpdateRestartsTheSolInANewSession()
+        {
+            int session = _device.SessionID;
+            ManualResetEvent powerOn = new ManualResetEvent(false);
+            _facade.Hermes.DevicePowerOn += (s, e) => powerOn.Set();
+
+            _device.BeginInvoke(new Action(() =>
+            {
+                _device.Maintenance.StartUpdateDownload();
+                _device.Maintenance.UpdateDownloadFinished("update.bin");
+            }));
+
+            Assert.True(powerOn.WaitOne(10000));
+            Assert.NotEqual(session, _device.SessionID);
+            Assert.True(_device.FirmwareUpgradeFailed);     // no update.bin in the Sol's folder
+        }
+
+        [Fact]
         public void FormPostbackReturns()
         {
             bool complete = OnDevice<bool>(done =>
