@@ -107,20 +107,19 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
         }
     }
 
+    /// <summary>
+    /// A widget command that cannot be parsed.
+    /// </summary>
     internal class ParseWidgetException : Exception
     {
-        private readonly Widget _widget;
-
         internal ParseWidgetException(Widget widget, string message)
             : base(message)
         {
-            _widget = widget;
         }
 
         internal ParseWidgetException(Widget widget, string message, Exception innerException)
             : base(message, innerException)
         {
-            _widget = widget;
         }
     }
 
