@@ -156,9 +156,11 @@ namespace SolStandIn
                 IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
                 return Encoding.ASCII.GetString(_udp.Receive(ref from));
             }
-            catch (SocketException)
+            catch (SocketException e)
             {
-                // No host yet (timeout or port unreachable): try again.
+                // No host yet (timeout, or the port is unreachable): try again.
+                if (e.SocketErrorCode != SocketError.TimedOut)
+                    Thread.Sleep(1000);
                 return string.Empty;
             }
         }
