@@ -21,7 +21,10 @@ namespace GALVONIA.ZalmetroDRV.OMCmdSequences
             set { _commandList = value; }
         }
 
-        protected void CommandCreated(ICommand command)
+        /// <summary>
+        /// Adds a built command to CommandList; the sub-builders add theirs here too.
+        /// </summary>
+        internal void CommandCreated(ICommand command)
         {
             CommandList.Add(command);
         }

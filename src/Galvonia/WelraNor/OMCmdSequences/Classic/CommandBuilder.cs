@@ -43,11 +43,9 @@ namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic
     /// (BeltPrinterCommandBuilder), save sequence blocks ESC 0xB8 (SaveSquenceBlock), firmware ESC 0xFB/0xFC/0xFD
     /// (ZaldaVo), font download ESC 0x9A, backlight ESC 0x97 and the menu frame ESC 'B', ESC 'X' (States).
     /// </remarks>
-    internal class CommandBuilder : IDonCommands, ILeoCommands, ILeo2Commands, IMaxCommands, IOmtCommands
+    internal class CommandBuilder : CommandBuilderBase, IDonCommands, ILeoCommands, ILeo2Commands, IMaxCommands, IOmtCommands
     {
         private const byte ESC = 0x1B;
-
-        private ICommandList _commandList;
 
         public CommandBuilder()
         {
@@ -75,41 +73,6 @@ namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic
         {
             get { return (IDrawingCommands20)Drawing; }
             set { Drawing = value; }
-        }
-
-        IDrawingCommands20 IMaxCommands.Drawing
-        {
-            get { return (IDrawingCommands20)Drawing; }
-            set { Drawing = value; }
-        }
-
-        /// <summary>
-        /// The commands built so far. The device sets it to null after sending; the next use starts a new list.
-        /// </summary>
-        public ICommandList CommandList
-        {
-            get
-            {
-                if (_commandList == null)
-                    _commandList = ProtocolFactory.CreateCommandList();
-                return _commandList;
-            }
-            set { _commandList = value; }
-        }
-
-        /// <summary>
-        /// Adds a built command to CommandList; the sub-builders add theirs here too.
-        /// </summary>
-        public void CommandCreated(ICommand cmd)
-        {
-            CommandList.Add(cmd);
-        }
-
-        public ICommand SendSequence(byte[] sequence)
-        {
-            ICommand cmd = ProtocolFactory.CreateCommand(sequence);
-            CommandCreated(cmd);
-            return cmd;
         }
 
         public ICommand PrintText(string text)
