@@ -1,4 +1,5 @@
 using GALVONIA.ZalmetroDRV.Devices.Classic;
+using GALVONIA.ZalmetroDRV.OMCmdSequences;
 using GALVONIA.ZalmetroDRV.Utils;
 
 namespace GALVONIA.ZalmetroDRV.Devices
@@ -18,14 +19,13 @@ namespace GALVONIA.ZalmetroDRV.Devices
             if (tele.Instruction == Type0_Instruction.HOST_LOGIN_INSTR || tele.Instruction == Type0_Instruction.XMT_ROUTER_INSTR)
                 return CreateDevice(GALVONIADeviceType.ROUTER, tele.SerialNumber, output, input);
 
-            GALVONIADeviceType type = GetDeviceType(tele);
-            switch (type)
+            switch (GetDeviceType(tele))
             {
-                case GALVONIADeviceType.LEO: return new LeoDevice(tele.SerialNumber, output, input);
-                case GALVONIADeviceType.LEO_2: return new Leo2Device(tele.SerialNumber, output, input, tele);
-                case GALVONIADeviceType.MAX: return new MaxDevice(tele.SerialNumber, output, input, tele);
-                case GALVONIADeviceType.DON: return new DonDevice(tele.SerialNumber, output, input, tele);
-                case GALVONIADeviceType.OMT: return new OmtDevice(tele.SerialNumber, output, input);
+                case GALVONIADeviceType.LEO: return WithCommands(new LeoDevice(tele.SerialNumber, output, input));
+                case GALVONIADeviceType.LEO_2: return WithCommands(new Leo2Device(tele.SerialNumber, output, input, tele));
+                case GALVONIADeviceType.MAX: return WithCommands(new MaxDevice(tele.SerialNumber, output, input, tele));
+                case GALVONIADeviceType.DON: return WithCommands(new DonDevice(tele.SerialNumber, output, input, tele));
+                case GALVONIADeviceType.OMT: return WithCommands(new OmtDevice(tele.SerialNumber, output, input));
                 default: return null;
             }
         }
@@ -34,15 +34,24 @@ namespace GALVONIA.ZalmetroDRV.Devices
         {
             switch (devType)
             {
-                case GALVONIADeviceType.ROUTER: return new Router(serialnumber, output, input);
-                case GALVONIADeviceType.ROUTER_LIGHT: return new RouterLight(serialnumber, output, input);
-                case GALVONIADeviceType.ROUTER_OMT: return new RouterOMT(serialnumber, output, input);
+                case GALVONIADeviceType.ROUTER: return WithCommands(new Router(serialnumber, output, input));
+                case GALVONIADeviceType.ROUTER_LIGHT: return WithCommands(new RouterLight(serialnumber, output, input));
+                case GALVONIADeviceType.ROUTER_OMT: return WithCommands(new RouterOMT(serialnumber, output, input));
                 case GALVONIADeviceType.OMB:
-                case GALVONIADeviceType.OMB_SLAVE: return new OMB(devType, serialnumber, output, input);
-                case GALVONIADeviceType.OMT_BASE: return new SlaveOMT(serialnumber, output, input);
-                case GALVONIADeviceType.OMT: return new OmtDevice(serialnumber, output, input);
+                case GALVONIADeviceType.OMB_SLAVE: return WithCommands(new OMB(devType, serialnumber, output, input));
+                case GALVONIADeviceType.OMT_BASE: return WithCommands(new SlaveOMT(serialnumber, output, input));
+                case GALVONIADeviceType.OMT: return WithCommands(new OmtDevice(serialnumber, output, input));
                 default: return null;
             }
+        }
+
+        /// <summary>
+        /// Hands the device the command builder for its type, as the repository does for a Sol.
+        /// </summary>
+        private static IDevice WithCommands(DeviceImpl device)
+        {
+            device.CommandsInterface = CommandSequenceBuilder.CreateCommandBuilder(device);
+            return device;
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace GALVONIA.ZalmetroDRV.Devices.Classic
                 // the default 3000 ms the first poll runs 3 s after starting.
                 _timerNetInspection = new System.Threading.Timer(
                     new System.Threading.TimerCallback(DoNetworkInspection),
-                    interval, 0, interval);
+                    null, interval, interval);
             }
         }
 
