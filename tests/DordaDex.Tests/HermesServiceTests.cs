@@ -21,6 +21,7 @@ namespace DordaDex.Tests
 {
     // The driver's Hermes services as the facade joins them when it is opened for Ethernet only: the Sol stand-in
     // (stubs/Sol) finds the host port, powers on, and the jobs run on the device's event thread.
+    [Collection("Driver")]
     public class HermesServiceTests : IDisposable
     {
         private const int Serial = 4712;

@@ -14,7 +14,9 @@ using Xunit;
 namespace DordaDex.Tests
 {
     // The driver opened on a serial port whose far end is the base-station stand-in (stubs/BaseStation), joined by a
-    // socat pseudo-terminal pair that is listed like a USB serial adapter.
+    // socat pseudo-terminal pair that is listed like a USB serial adapter. The driver's configuration is static,
+    // as the program has one driver at a time: the classes that open one run one after another.
+    [Collection("Driver")]
     public class RadioLinkTests : IDisposable
     {
         private const string Port = "/dev/ttyUSB91";
@@ -72,9 +74,11 @@ namespace DordaDex.Tests
             _station.Execute("omb 50001");
             _station.Execute("max 1234");
             _station.Execute("leo2 1235");
+            _station.Execute("omt 1300");
             Assert.Equal(GALVONIADeviceType.OMB_SLAVE, Device(50001).DeviceType);
             Assert.IsAssignableFrom<IMax>(Device(1234));
             Assert.IsAssignableFrom<ILeo2>(Device(1235));
+            Assert.IsAssignableFrom<IOmt>(Device(1300));
 
             _station.Execute("drop 50001");
             Assert.True(Wait(() => { lock (_devices) return _removed.Contains(50001); }));
