@@ -142,7 +142,7 @@ namespace EldaTor
                             var fwv = new FirmwareVersion()
                             {
                                 _deviceType = devType.Value,
-                                _networkDeviceType = nwDevType,
+                                _networkDeviceType = nwDevType.Value,
                             };
                             fwv.setFirmwareVersionNumber(nwDevVer);
                             fwv._firmwareVersionType = FirmwareVersion.firmwareVersionTypes.Online;

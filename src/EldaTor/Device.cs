@@ -25,6 +25,8 @@ namespace EldaTor
 			Allowed,		// Standard (DEVICE can be updated to the firmware supplied by OMSC)
 			OnlyForced,		// It's only possible to update the device if there is a downgrade ("3.0" -> "2.0" -> "3.1")
 			NoUpdate,		// It's not possible to update the device either by force or normally ("forbidden")
+			Update_TD145Slash5,	// an OMB2 of hardware TD145/5, whose firmware file is not one for it
+			Update_Normal = Allowed,
 		}
 
         public enum StatiUpgradeNetwork
@@ -73,7 +75,8 @@ namespace EldaTor
             beltprinterimages,
             unusable,
             fwupgradefinished,
-            waiting_for_cabletest
+            waiting_for_cabletest,
+            timeout_retry
 		}
 
         public int NrOfDevice = 0;

@@ -859,7 +859,7 @@ namespace EldaTor
             }
         }
 
-        public void sendMessage2SolDevice(int serial, Connector.MessageReceiver[] receiver, string[] msg)
+        public void sendMessage2SolDevice(int serial, Connector.MessageReceiver[] receiver, params string[] msg)
         {
             Device device = device4serial(serial);
             if (device != null)

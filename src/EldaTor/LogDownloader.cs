@@ -11,6 +11,7 @@ using GALVONIA.ZalmetroDRV.Hermes.FileIO;
 using System.IO.Ports;
 using EldaTor;
 using GALVONIA.ZalmetroDRV.Devices.Hermes;
+using File = System.IO.File;
 
 
 namespace EldaTor

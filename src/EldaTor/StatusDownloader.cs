@@ -26,7 +26,7 @@ namespace EldaTor
 		public StatusDownloader(Device dev)
 		{
 			_device = (DeviceHermes)dev;
-			_fioService = (FileIOService)_device.IDevice.FileIO;
+			_fioService = (FileIOService)((ISol)_device.IDevice).FileIO;
 		}
 
 		public void start()
@@ -38,7 +38,7 @@ namespace EldaTor
 				ZalmetroTimer.Watch(this, LibManager.EldaTorInstance.HermesGetStatusTimeout);
 				// Runs on the device's invoke context; the result handle is kept so the worker can
 				// end its own invocation.
-				result = _device.IDevice.BeginInvoke(new TransmitCallerGetStatus(EventThreadGetStatus), _device.IDevice, _fioService);
+				result = ((IHermesDevice)_device.IDevice).BeginInvoke(new TransmitCallerGetStatus(EventThreadGetStatus), _device.IDevice, _fioService);
 
 			}
 			catch (Exception ex)
@@ -52,7 +52,7 @@ namespace EldaTor
 			// Queues the status request; GotStatus is called back after Transmit sends it.
 			fioService.GetStatus(GotStatus, null);
 			iDevice.Transmit();
-			_device.IDevice.EndInvoke(result);
+			((IHermesDevice)_device.IDevice).EndInvoke(result);
 		}
 
 		private void OnStatusDownloadFinished(EldaTorActionResult result)

@@ -5,6 +5,8 @@ using GALVONIA.ZalmetroDRV.Hermes;
 using GALVONIA.ZalmetroDRV.Hermes.FileIO;
 using ICSharpCode.SharpZipLib.Zip;
 using AlroVo;
+using static EldaTor.EldaTor;
+using File = System.IO.File;
 
 namespace EldaTor
 {
@@ -38,7 +40,7 @@ namespace EldaTor
 		{
 			ZalmetroLog.WriteLine(_device.Serialnumber + " Abort");
 			ZalmetroTimer.StopWatching(this);
-			_device.IDevice.BeginInvoke(new DownloadAction(AbortDownloadInvoke));
+			((IHermesDevice)_device.IDevice).BeginInvoke(new DownloadAction(AbortDownloadInvoke));
 			ZalmetroLog.WriteLine(_device.Serialnumber + " download aborted");
 			_device.CheckAlive = true;
 			if (Done != null)
@@ -61,7 +63,7 @@ namespace EldaTor
 			// The first watch allows three minutes for compression; once progress arrives the
 			// shorter 15 second progress timeout takes over.
 			ZalmetroTimer.Watch(this, (int)TimeSpan.FromMinutes(3).TotalMilliseconds);
-			_device.IDevice.BeginInvoke(new DownloadAction(StartDownloadInvoke));
+			((IHermesDevice)_device.IDevice).BeginInvoke(new DownloadAction(StartDownloadInvoke));
 		}
 
 		public static bool LogCompressionPossible(DeviceHermes dev)
@@ -182,18 +184,18 @@ namespace EldaTor
 		#region private methods - set in thread context
 		private void AbortDownloadInvoke()
 		{
-			_device.IDevice.FileIO.AbortDownloadLogs();
+			((ISol)_device.IDevice).FileIO.AbortDownloadLogs();
 			if (Directory.Exists(_outDir))
 				Directory.Delete(_outDir, true);
 			// EndInvoke(null) closes the invocation started by BeginInvoke in AbortDownload or the
 			// watchdog.
-			_device.IDevice.EndInvoke(null);
+			((IHermesDevice)_device.IDevice).EndInvoke(null);
 		}
 
 		private void StartDownloadInvoke()
 		{
-			_device.IDevice.FileIO.DownloadLogs(Path.Combine(_outDir, _zipFileName), LogDownloadFinished, null, LogDownloadProgress, null);
-			_device.IDevice.EndInvoke(null);
+			((ISol)_device.IDevice).FileIO.DownloadLogs(Path.Combine(_outDir, _zipFileName), LogDownloadFinished, null, LogDownloadProgress, null);
+			((IHermesDevice)_device.IDevice).EndInvoke(null);
 		}
 
 		#endregion

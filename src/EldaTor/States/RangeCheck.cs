@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using AlroVo;
+using static EldaTor.EldaTor;
 
 namespace EldaTor.States
 {
@@ -143,7 +144,7 @@ namespace EldaTor.States
 				ZalmetroLog.WriteLine("Stopped range-check " + _device.Serialnumber + " nrRunningRangeChecks=" + RangeCheck.runningRangeChecks.Count);
 				_device.Status = Device.Stati.normal;
 				// Shutdown is allowed only when no other range check is still running.
-				LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_device, false, true, (runningRangeChecks.Count == 0) ? ShutDownAction.Allow : ShutDownAction.DoNotTouch);
+				LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_device, false, true, (runningRangeChecks.Count == 0) ? ShutDownAction.Allow : ShutDownAction.None);
 			}
 		}
 		internal void CalculateProgress()

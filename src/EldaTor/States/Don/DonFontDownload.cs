@@ -2,6 +2,7 @@ using System;
 using GALVONIA.ZalmetroDRV.Utils;
 using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
 using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
+using static EldaTor.EldaTor;
 
 namespace EldaTor.States.Don
 {
@@ -29,7 +30,7 @@ namespace EldaTor.States.Don
         /// </summary>
         override protected void On_Load(object sender, System.EventArgs e)
         {
-            _eldaTorDevice.Status = Device.Stati.fonts_updating;
+            _eldaTorDevice.Status = global::EldaTor.Device.Stati.fonts_updating;
             
             LibManager.EldaTorInstance.SendActionStartedByDeviceEvent((DeviceHandheld)_eldaTorDevice,true, false, ShutDownAction.Prevent);
             menu();
@@ -44,7 +45,7 @@ namespace EldaTor.States.Don
 
         private void openFontFile()
         {
-            _fup = _olib.uploadFont(_eldaTorDevice.SerialNumber);
+            _fup = _olib.uploadFont(_eldaTorDevice.Serialnumber);
         }
 
         private void menu()
@@ -87,7 +88,7 @@ namespace EldaTor.States.Don
             }
             else
             {
-                _eldaTorDevice.Status = Device.Stati.normal;
+                _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
                 LibManager.EldaTorInstance.SendActionStartedByDeviceEvent((DeviceHandheld)_eldaTorDevice, false, false, ShutDownAction.Allow);
                 _eldaTorDevice.Progress = 0;
                 IOMState state = new DonHome(_eldaTorDevice);            
@@ -105,7 +106,7 @@ namespace EldaTor.States.Don
                     // Shutdown is allowed again here as well, so the device is not left blocked
                     // after an abort.
                     _fup.abort();
-                    _eldaTorDevice.Status = Device.Stati.normal;
+                    _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
                     LibManager.EldaTorInstance.SendActionStartedByDeviceEvent((DeviceHandheld)_eldaTorDevice, false, false, ShutDownAction.Allow);
                     state = new DonFileFonts(_eldaTorDevice);
                     state.Execute(this);

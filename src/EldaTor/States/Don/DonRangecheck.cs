@@ -78,7 +78,7 @@ namespace EldaTor.States.Don
             // started.
             try
             {
-                _eldaTorDevice.Status = Device.Stati.rangechecking;
+                _eldaTorDevice.Status = global::EldaTor.Device.Stati.rangechecking;
             }
             catch (Exception ex)
             {

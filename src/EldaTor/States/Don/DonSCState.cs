@@ -42,7 +42,7 @@ namespace EldaTor.States.Don
                 if (_eldaTorDevice.firmwareVersionsPending != null && _eldaTorDevice.firmwareVersionsPending.Count > 0 && e.Telegram.Data.RawDataLength > 3)
                 {
                     _eldaTorDevice.firmwareVersionsPending.Clear();
-                    _eldaTorDevice.Status = Device.Stati.normal;
+                    _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
                 }
 
                 // Unlike the power-off branch, this assumes the device is not null.

@@ -16,7 +16,7 @@ namespace EldaTor.States.Hermes
         private Device _eldaTorDevice;
         private ProgressBar _stateProgress;
 
-        public SolHome(Device dev) : base(dev.IDevice)
+        public SolHome(Device dev) : base((GALVONIA.ZalmetroDRV.Hermes.IHermesDevice)dev.IDevice)
         {
             _eldaTorDevice = dev;
 

@@ -22,7 +22,7 @@ namespace EldaTor.States.Hermes
 
 		private RangeCheck rangeCheck = null;
 
-        public SolRangecheck(Device dev) : base(dev.IDevice)
+        public SolRangecheck(Device dev) : base((GALVONIA.ZalmetroDRV.Hermes.IHermesDevice)dev.IDevice)
         {
             _eldaTorDevice = dev;
             rangeCheck = new RangeCheck(dev);
@@ -139,13 +139,13 @@ namespace EldaTor.States.Hermes
         private void _btnStart_Click(object sender, System.EventArgs e)
         {
             // A second Start while the check is running would start a second postback chain.
-            if (_eldaTorDevice.Status == Device.Stati.rangechecking)
+            if (_eldaTorDevice.Status == global::EldaTor.Device.Stati.rangechecking)
                 return;
 
             try
             {
                 ZalmetroLog.WriteLine("START RANGECHECK for Sol " + _eldaTorDevice.Serialnumber);
-                _eldaTorDevice.Status = Device.Stati.rangechecking;
+                _eldaTorDevice.Status = global::EldaTor.Device.Stati.rangechecking;
                 ((DeviceHermes)_eldaTorDevice).CheckAlive = false;
 
                 _btnStart.Enabled = false;

@@ -53,7 +53,7 @@ namespace EldaTor.States.Leo2
                     case 50:
                         if (Commands.BeltPrinter != null)
                         {
-                            _eldaTorDevice.Status = Device.Stati.printing;
+                            _eldaTorDevice.Status = global::EldaTor.Device.Stati.printing;
                             // If no Bluetooth result arrives within 35000 ms, ZalmetroTimerElapsed
                             // marks a communication error.
                             ZalmetroTimer.Watch(this, 35000);
@@ -79,7 +79,7 @@ namespace EldaTor.States.Leo2
                 // ignored.
                 if (e.Telegram.Data.RawData[3] == 0)
                 {
-                    _eldaTorDevice.Status = Device.Stati.normal;
+                    _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
                     ZalmetroTimer.StopWatching(this);
                     ZalmetroLog.WriteLine("Received Bluetooth okay");
                     IOMState state = new Leo2Bluetooth(_eldaTorDevice);
@@ -92,7 +92,7 @@ namespace EldaTor.States.Leo2
                     // 7 bytes are needed. For example, 0x10, 0x00 gives 16.
                     if (e.Telegram.Data.RawDataLength > 6)
                     {
-                        _eldaTorDevice.Status = Device.Stati.normal;
+                        _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
                         ZalmetroTimer.StopWatching(this);
                         int errorCode = e.Telegram.Data.RawData[5] + (e.Telegram.Data.RawData[6] << 8);
                         // Code 16 is treated as a user abort, so the menu is shown again with no
@@ -148,7 +148,7 @@ namespace EldaTor.States.Leo2
         public void ZalmetroTimerElapsed(int callbackArg)
         {
             ZalmetroLog.WriteLine("It seems device " + _eldaTorDevice.Serialnumber + " disappeared during Print-Test");
-            _eldaTorDevice.Status = Device.Stati.communication_error;
+            _eldaTorDevice.Status = global::EldaTor.Device.Stati.communication_error;
         }
         #endregion
     }

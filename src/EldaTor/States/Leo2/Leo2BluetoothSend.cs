@@ -48,8 +48,8 @@ namespace EldaTor.States.Leo2
                 GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.IOMState newstate = new Leo2MessageBox(_eldaTorDevice, "Download Images", err, new Leo2Bluetooth(_eldaTorDevice));
                 newstate.Execute(this);
 
-                _eldaTorDevice.Status = Device.Stati.normal;
-                LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
+                _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
+                LibManager.EldaTorInstance.SendActionStartedByDeviceEvent((DeviceHandheld)_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
             }
             else if (!_abort)
             {
@@ -167,8 +167,8 @@ namespace EldaTor.States.Leo2
                     // stop watching
                     AlroVo.ZalmetroTimer.StopWatching(this);
 
-                    _eldaTorDevice.Status = Device.Stati.normal;
-                    LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
+                    _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
+                    LibManager.EldaTorInstance.SendActionStartedByDeviceEvent((DeviceHandheld)_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
                     // Set before the state change so any SendNext still running stops at its abort
                     // check.
                     _abort = true;
@@ -196,8 +196,8 @@ namespace EldaTor.States.Leo2
                             GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine.IOMState newstate;
                             AlroVo.ZalmetroTimer.StopWatching(this);
 
-                            _eldaTorDevice.Status = Device.Stati.normal;
-                            LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
+                            _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
+                            LibManager.EldaTorInstance.SendActionStartedByDeviceEvent((DeviceHandheld)_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
                             newstate = new Leo2Bluetooth(_eldaTorDevice);
                             newstate.Execute(this);
                         }
@@ -217,7 +217,7 @@ namespace EldaTor.States.Leo2
                             // Marks that the print job was sent, so the next success telegram ends
                             // this state.
                             _didPrinting = true;
-                            _eldaTorDevice.Status = Device.Stati.printing;
+                            _eldaTorDevice.Status = global::EldaTor.Device.Stati.printing;
                             AlroVo.ZalmetroTimer.Watch(this, 35000, 3);
                         }
                     }
@@ -228,8 +228,8 @@ namespace EldaTor.States.Leo2
                         if (e.Telegram.Data.RawDataLength > 6)
                         {
                             AlroVo.ZalmetroTimer.StopWatching(this);
-                            _eldaTorDevice.Status = Device.Stati.normal;
-                            LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
+                            _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
+                            LibManager.EldaTorInstance.SendActionStartedByDeviceEvent((DeviceHandheld)_eldaTorDevice, false, false, EldaTor.ShutDownAction.Allow);
                             // The error code is little-endian: byte 5 is the low byte and byte 6
                             // the high byte.
                             int code = e.Telegram.Data.RawData[5] + (e.Telegram.Data.RawData[6] << 8);
@@ -271,8 +271,8 @@ namespace EldaTor.States.Leo2
             Device.Transmit();
             _helper = new ClassicBluetoothHelper(ClassicBluetoothHelper.BluetoothDeviceType.Leo2, Commands);
             AlroVo.ZalmetroLog.WriteLine("Send the first image to device");
-            _eldaTorDevice.Status = Device.Stati.beltprinterimages;
-            LibManager.EldaTorInstance.SendActionStartedByDeviceEvent(_eldaTorDevice, true, false, EldaTor.ShutDownAction.Prevent);
+            _eldaTorDevice.Status = global::EldaTor.Device.Stati.beltprinterimages;
+            LibManager.EldaTorInstance.SendActionStartedByDeviceEvent((DeviceHandheld)_eldaTorDevice, true, false, EldaTor.ShutDownAction.Prevent);
             SendImage(1, EldaTor.printerImageA);
         }
 
@@ -294,7 +294,7 @@ namespace EldaTor.States.Leo2
         public void ZalmetroTimerElapsed(int callbackArg)
         {
             AlroVo.ZalmetroLog.WriteLine("It seems device " + _eldaTorDevice.Serialnumber + " disappeared during Downloading beltprinter-images - callbackArg=" + callbackArg);
-            _eldaTorDevice.Status = Device.Stati.communication_error;
+            _eldaTorDevice.Status = global::EldaTor.Device.Stati.communication_error;
         }
 
         #endregion

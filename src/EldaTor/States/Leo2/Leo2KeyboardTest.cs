@@ -40,7 +40,7 @@ namespace EldaTor.States.Leo2
 	        try
 	        {
 		        // If setting the status throws, the screen is not drawn at all.
-		        _eldaTorDevice.Status = Device.Stati.keyboard_testing; // must be set after global refresh!
+		        _eldaTorDevice.Status = global::EldaTor.Device.Stati.keyboard_testing; // must be set after global refresh!
 	        }
 	        catch(Exception ex)
 	        {

@@ -4,6 +4,7 @@ using GALVONIA.ZalmetroDRV;
 using GALVONIA.ZalmetroDRV.Devices;
 using GALVONIA.ZalmetroDRV.FunctionLayer;
 using GALVONIA.ZalmetroDRV.Utils;
+using OMStateMachine = GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 
 namespace EldaTor.States.Leo2
 {

@@ -49,7 +49,7 @@ namespace EldaTor.States.Leo2
                     if (e.Telegram.Data.RawDataLength > 3)
                     {
                         _eldaTorDevice.firmwareVersionsPending.Clear();
-                        _eldaTorDevice.Status = Device.Stati.normal;
+                        _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
                     }
                 }
                 _eldaTorDevice.fireDeviceAppearedEvent();

@@ -2,6 +2,7 @@ using AlroVo;
 using GALVONIA.ZalmetroDRV.FunctionLayer;
 using GALVONIA.ZalmetroDRV.OMCmdSequences;
 using GALVONIA.ZalmetroDRV.Utils;
+using OMStateMachine = GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 
 namespace EldaTor.States.Max
 {

@@ -8,6 +8,7 @@ using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 using GALVONIA.ZalmetroDRV.OMCmdSequences;
 using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic;
 using GALVONIA.ZalmetroDRV.Utils;
+using OMStateMachine = GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 
 
 namespace EldaTor.States.Max

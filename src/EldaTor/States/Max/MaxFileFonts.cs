@@ -3,6 +3,7 @@ using GALVONIA.ZalmetroDRV;
 using GALVONIA.ZalmetroDRV.FunctionLayer;
 using GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 using GALVONIA.ZalmetroDRV.Utils;
+using OMStateMachine = GALVONIA.ZalmetroDRV.FunctionLayer.OMStateMachine;
 
 namespace EldaTor.States.Max
 {

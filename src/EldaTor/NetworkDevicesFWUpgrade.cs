@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using System.Linq;
+using AlroVo;
+using AlroVo.LegacyFileFormats;
+
+namespace EldaTor
+{
+    /// <summary>
+    /// Firmware upgrades of network devices (OMB, router, OMT), one device after the other: the
+    /// flash telegrams of the device's firmware file go out block by block (UpgradeNetworkDevice).
+    /// The RS232 device is upgraded last, as its reboot ends the connection; it reboots through the
+    /// telegram appended to its blocks, the others when their upgrade has finished.
+    /// </summary>
+    internal static class NetworkDevicesFWUpgrade
+    {
+        private static readonly Queue<DeviceRouter> _waiting = new Queue<DeviceRouter>();
+        private static UpgradeNetworkDevice _running;
+        private static bool _networkUpgrade;
+
+        public static bool UpgradesRunning
+        {
+            get { lock (_waiting) return _running != null || _waiting.Count > 0; }
+        }
+
+        public static void StartDeviceUpgrade(DeviceRouter device)
+        {
+            lock (_waiting)
+                _waiting.Enqueue(device);
+            StartNext();
+        }
+
+        /// <summary>
+        /// Upgrades every network device whose available firmware is newer than its own, the
+        /// RS232 device last; NetworkUpdateFinishedEvent follows the last one.
+        /// </summary>
+        public static void StartNetworkUpgrade(bool omNetDowngrade)
+        {
+            List<DeviceRouter> devices = new List<DeviceRouter>(EldaTor.Rs485Devices);
+            if (EldaTor.Rs232Device != null)
+                devices.Add(EldaTor.Rs232Device);
+            lock (_waiting)
+            {
+                _networkUpgrade = true;
+                foreach (DeviceRouter device in devices.Where(d => NeedsUpgrade(d)))
+                {
+                    device.OMNetDowngrade = omNetDowngrade;
+                    _waiting.Enqueue(device);
+                }
+            }
+            StartNext();
+        }
+
+        internal static bool NeedsUpgrade(DeviceRouter device)
+        {
+            return device.CanUpdateFirmware && device.FWFileExists && device.AvailableFirmwareVersion > device.DeviceVersion;
+        }
+
+        /// <summary>
+        /// The flash telegrams for the device: the builder that fits its type and firmware file.
+        /// </summary>
+        internal static List<byte[]> GetBlocks(DeviceRouter device)
+        {
+            string path = device.GetAbsoulteFirmwarePathname(device.OMNetDowngrade);
+            bool reboot = device.Equals(EldaTor.Rs232Device);
+            switch (device.Devicetype)
+            {
+                case Device.DeviceType.OMB_2:
+                    return Omb2Update.getWriteFlashTelegrams(path, reboot).ToList();
+                case Device.DeviceType.OMB_3:
+                    return Omb3Update.getWriteFlashTelegrams(path, reboot).ToList();
+                case Device.DeviceType.ROUTER:
+                    if (device.IsRouter2)
+                        return Omr2Update.getWriteFlashTelegrams(path, reboot).ToList();
+                    return new FileFormatROUTERVER(path, DeviceType.ROUTER).getUpdateTelegrams(reboot, false).ToList();
+                case Device.DeviceType.OMT:
+                    return new FileFormatROUTERVER(path, DeviceType.OMT).getUpdateTelegrams(reboot, true).ToList();
+                default:
+                    return new FileFormatROUTERVER(path, DeviceType.OMB).getUpdateTelegrams(reboot, false).ToList();
+            }
+        }
+
+        private static void StartNext()
+        {
+            DeviceRouter device;
+            bool finished = false;
+            lock (_waiting)
+            {
+                if (_running != null)
+                    return;
+                if (_waiting.Count == 0)
+                {
+                    finished = _networkUpgrade;
+                    _networkUpgrade = false;
+                    device = null;
+                }
+                else
+                    device = _waiting.Dequeue();
+            }
+            if (finished)
+                LibManager.EldaTorInstance.fireNetworkUpdateFinishedEvent();
+            if (device == null)
+                return;
+
+            ZalmetroLog.WriteLine("NetworkDevicesFWUpgrade: upgrading " + device.Serialnumber);
+            UpgradeNetworkDevice upgrade;
+            try
+            {
+                upgrade = new UpgradeNetworkDevice(device, GetBlocks(device));
+            }
+            catch (System.Exception ex)
+            {
+                ZalmetroLog.WriteLine("NetworkDevicesFWUpgrade: " + device.Serialnumber + " " + ex.Message);
+                StartNext();
+                return;
+            }
+            upgrade.UpgradeFinished += Upgrade_Finished;
+            lock (_waiting)
+                _running = upgrade;
+            device.Status = Device.Stati.FW_updating;
+            upgrade.StartFWUpgrade();
+        }
+
+        private static void Upgrade_Finished(object sender, EldaTorActionEventArgs e)
+        {
+            lock (_waiting)
+                _running = null;
+            StartNext();
+        }
+    }
+}
