@@ -4,7 +4,7 @@
 // program does: DLE STX | snrLo snrHi 0 telNr instr data | DLE ETX | checksum (little endian),
 // DLE doubled inside, checksum CRC-16 (0x8408, start 0) or byte sum over the unstuffed bytes.
 // Commands, on the console or through Execute:
-//   omb <snr> | omt <snr> | max <snr> | don <snr> | leo <snr> | leo2 <snr> | drop <snr>
+//   omb <snr> | omt <snr> (59000..59999: an OMT on the bus, else a power-on) | max <snr> | don <snr> | leo <snr> | leo2 <snr> | drop <snr>
 //   send <snr> <instr> <data bytes...>     (hex bytes)
 using System;
 using System.Collections.Generic;
@@ -224,13 +224,13 @@ namespace BaseStation
         }
 
         /// <summary>
-        /// The router first, then the OMBs, each 16 bit little endian.
+        /// The router first, then the OMBs and OMTs on its bus, each 16 bit little endian.
         /// </summary>
         byte[] SerialList()
         {
             List<byte> list = new List<byte>();
             lock (_lock)
-                foreach (Device d in new[] { Router }.Concat(Devices.Values.Where(d => d != Router && d.SerialNumber >= 50000 && d.SerialNumber <= 58999)))
+                foreach (Device d in new[] { Router }.Concat(Devices.Values.Where(d => d != Router && d.SerialNumber >= 50000 && d.SerialNumber <= 59999)))
                     list.AddRange(new[] { (byte)d.SerialNumber, (byte)(d.SerialNumber >> 8) });
             return list.ToArray();
         }
@@ -251,7 +251,10 @@ namespace BaseStation
                     lock (_lock) Devices[snr] = new Device { SerialNumber = snr };
                     break;
                 case "omt":
-                    Send(snr, POWER_ON, 3, 1, 0, 0, 0);
+                    if (snr >= 59000 && snr <= 59999)
+                        lock (_lock) Devices[snr] = new Device { SerialNumber = snr };
+                    else
+                        Send(snr, POWER_ON, 3, 1, 0, 0, 0);
                     break;
                 case "drop":
                     lock (_lock) Devices.Remove(snr);

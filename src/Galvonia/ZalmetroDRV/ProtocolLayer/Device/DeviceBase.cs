@@ -8,7 +8,7 @@ namespace GALVONIA.ZalmetroDRV.ProtocolLayer.Device
     /// The link to one serial number: stop and wait. Telegrams to the device queue up and only the
     /// first one is on the way; it is repeated on the timer until an ACK for its number comes, or
     /// a NAK tells to drop it. Received telegrams go on to the protocol handler once; a repeated
-    /// telegram number is dropped.
+    /// telegram number is dropped (ACK and NAK always go on).
     /// </summary>
     internal abstract class DeviceBase : ITelegramSender
     {
@@ -53,14 +53,16 @@ namespace GALVONIA.ZalmetroDRV.ProtocolLayer.Device
         public virtual void ReceivedTelegramType0(ITelegramType0 tele)
         {
             LogTele(tele);
-            if (tele.Instruction == Type0_Instruction.ACK_INSTR || tele.Instruction == Type0_Instruction.NAK_INSTR)
-                return;
-            if (tele.TelegramNumber == _lastReceivedTelegramNumber)
+            // ACK and NAK carry the number of the telegram they answer: they go on without the repeat check.
+            if (tele.Instruction != Type0_Instruction.ACK_INSTR && tele.Instruction != Type0_Instruction.NAK_INSTR)
             {
-                _logger.Debug("snr={0}: telegram number {1} repeated, dropped", tele.SerialNumber, tele.TelegramNumber);
-                return;
+                if (tele.TelegramNumber == _lastReceivedTelegramNumber)
+                {
+                    _logger.Debug("snr={0}: telegram number {1} repeated, dropped", tele.SerialNumber, tele.TelegramNumber);
+                    return;
+                }
+                _lastReceivedTelegramNumber = tele.TelegramNumber;
             }
-            _lastReceivedTelegramNumber = tele.TelegramNumber;
             _protocolHandler.RiseReceivedTelegram_Event(new ReceivedTelegram_EventArgs(tele));
         }
 

@@ -1,0 +1,186 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using BaseStation;
+using EldaTor;
+using Xunit;
+using Device = EldaTor.Device;
+
+namespace DordaDex.Tests
+{
+    // The OMB and OMR/OMT menus' jobs through EldaTor as the program connects it (ComPort, baud rate, then
+    // ConnectToGalvoniaNetwork), against the base-station stand-in on a socat pseudo-terminal pair.
+    [Collection("Driver")]
+    public class NetworkDeviceTests : IDisposable
+    {
+        private const string Port = "/dev/ttyUSB96";
+        private readonly string _far = Path.Combine(Path.GetTempPath(), "basestation-" + Guid.NewGuid().ToString("N"));
+        private readonly string _firmware = Path.Combine(Path.GetTempPath(), "firmware-" + Guid.NewGuid().ToString("N"));
+        private readonly Process _socat;
+        private readonly Station _station;
+        private readonly global::EldaTor.EldaTor _eldaTor = LibManager.EldaTorInstance;
+
+        public NetworkDeviceTests()
+        {
+            _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
+            Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
+            _station = new Station(_far, 60001);
+            _station.Start();
+            Directory.CreateDirectory(_firmware);
+            global::EldaTor.EldaTor.setFirmwarePath(_firmware);
+            ClassicFWUpdater._availableFirmwareVersions.Clear();
+            _eldaTor.ComPort = Port;
+            _eldaTor.setBaudRate(115200);
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                _eldaTor.ServerPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            Assert.True(_eldaTor.ConnectToGalvoniaNetwork());
+        }
+
+        public void Dispose()
+        {
+            _eldaTor.disconnectFromOmanNetwork(true);
+            _station.Stop();
+            _socat.Kill();
+            _socat.WaitForExit();
+            File.Delete(Port);
+            File.Delete(_far);
+            Directory.Delete(_firmware, true);
+        }
+
+        private static bool Wait(Func<bool> condition, int seconds = 15)
+        {
+            for (int i = 0; i < seconds * 20 && !condition(); i++) Thread.Sleep(50);
+            return condition();
+        }
+
+        /// <summary>
+        /// The network device once it is identified (status normal).
+        /// </summary>
+        private DeviceRouter Identified(int serialNumber)
+        {
+            DeviceRouter device = null;
+            Wait(() => (device = _eldaTor.router4serial(serialNumber)) != null && device.Status == Device.Stati.normal, 30);
+            Assert.NotNull(device);
+            Assert.Equal(Device.Stati.normal, device.Status);
+            return device;
+        }
+
+        /// <summary>
+        /// An OMB2 on the bus with firmware 7.60, which understands the 0x8E request.
+        /// </summary>
+        private DeviceRouter Omb2(int serialNumber)
+        {
+            _station.Execute("omb " + serialNumber);
+            _station.Devices[serialNumber].Major = 7;
+            _station.Devices[serialNumber].Minor = 60;
+            return Identified(serialNumber);
+        }
+
+        /// <summary>
+        /// An OMB2 firmware file (Omb2Update format) of the given number of 128-byte sectors, made for a TD145/5
+        /// (image starts with 0x22 0x10), with the version list beside it.
+        /// </summary>
+        private void Omb2Firmware(int sectors, string version)
+        {
+            byte[] file = new byte[128 * (sectors + 1)];
+            file[8] = 1; file[10] = (byte)sectors; file[12] = 0x10;
+            file[128] = 0x22; file[129] = 0x10;
+            Directory.CreateDirectory(Path.Combine(_firmware, "OMB_2"));
+            File.WriteAllBytes(Path.Combine(_firmware, "OMB_2", "router2.ver"), file);
+            File.WriteAllText(Path.Combine(_firmware, "nw_devices_versions.txt"), "OMB2:" + version + Environment.NewLine);
+            string errors = null;
+            ClassicFWUpdater.initAvailableFirmwareVersions(_firmware, ref errors);
+        }
+
+        [Fact]
+        public void RouterOmbAndOmtAreIdentified()
+        {
+            _station.Execute("omt 59001");
+            DeviceRouter router = Identified(60001);
+            DeviceRouter omb = Omb2(50001);
+            DeviceRouter omt = Identified(59001);
+
+            Assert.Equal("3.01", router.Version);
+            Assert.Equal(DeviceRouter.RouterTypes.Router2SingleMode, router.RouterType);
+            Assert.Same(router, global::EldaTor.EldaTor.Rs232Device);
+
+            Assert.Equal("7.60", omb.Version);
+            Assert.Equal(Device.DeviceType.OMB_2, omb.Devicetype);
+            Assert.Equal(1, omb.Channel);
+            Assert.Contains(_station.Received, t => t.SerialNumber == 50001 && t.Data.SequenceEqual(new byte[] { 0x8E }));
+
+            Assert.IsType<DeviceTerminal>(omt);
+            Assert.Equal(DeviceTerminal.BusTypes.Slave, ((DeviceTerminal)omt).BusType);
+            Assert.Equal("3.01", omt.Version);
+            Assert.Equal(Device.DeviceType.OMT, omt.Devicetype);
+        }
+
+        [Fact]
+        public void ChannelChangeReachesTheBaseStationAndCableTestEnds()
+        {
+            DeviceRouter omb = Omb2(50002);
+            omb.Channel = 9;
+            Assert.True(Wait(() => _station.Devices[50002].Channel == 9));
+            Assert.True(Wait(() => omb.Status == Device.Stati.normal && omb.Channel == 9));
+
+            EldaTorActionEventArgs result = new EldaTorActionEventArgs(EldaTorActionResult.Timeout);
+            ManualResetEvent finished = new ManualResetEvent(false);
+            omb.CableTestFinishedEvent += (s, e) => { result = e; finished.Set(); };
+            omb.cableTest();
+            Assert.True(finished.WaitOne(30000));
+            Assert.Null(result);                    // null: the test passed (the GUI's OmanGui_04)
+            Assert.Equal(Device.Stati.normal, omb.Status);
+        }
+
+        [Fact]
+        public void FirmwareUpgradeSendsEveryBlockAndFinishes()
+        {
+            Omb2Firmware(5, "7.70");
+            DeviceRouter omb = Omb2(50003);
+            ManualResetEvent updated = new ManualResetEvent(false);
+            global::EldaTor.EldaTor.DeviceUpdated handler = (s, e) => { if (e.device == omb && omb.Version == "0.00") updated.Set(); };
+            _eldaTor.DeviceUpdatedEvent += handler;
+            try
+            {
+                _eldaTor.StartRouterDeviceUpgrade(new[] { (Device)omb }.ToList(), false);
+                Assert.True(updated.WaitOne(30000));
+            }
+            finally
+            {
+                _eldaTor.DeviceUpdatedEvent -= handler;
+            }
+            Assert.Equal(6, _station.Devices[50003].FlashBlocks);   // the start telegram and 5 sectors
+            Assert.True(Wait(() => !_eldaTor.NetworkUpdateRunning));
+            Assert.True(Wait(() => _station.Received.Last(t => t.SerialNumber == 50003).Data.SequenceEqual(new byte[] { 0x00 })));
+        }
+
+        [Fact]
+        public void NetworkUpdateRunsToFinished()
+        {
+            Omb2Firmware(2, "7.70");
+            DeviceRouter omb = Omb2(50004);
+            DeviceRouter router = Identified(60001);
+            Assert.Same(router, _eldaTor.CheckNetworkupdate());     // its firmware file is missing
+            Directory.CreateDirectory(Path.Combine(_firmware, "ROUTER2"));
+            File.WriteAllBytes(Path.Combine(_firmware, "ROUTER2", "router_2.ver"), new byte[128]);
+            Assert.Null(_eldaTor.CheckNetworkupdate());
+            ManualResetEvent finished = new ManualResetEvent(false);
+            global::EldaTor.EldaTor.NetworkUpdateFinished handler = (s, e) => finished.Set();
+            _eldaTor.NetworkUpdateFinishedEvent += handler;
+            try
+            {
+                _eldaTor.NetworkUpdate();
+                Assert.True(finished.WaitOne(30000));
+            }
+            finally
+            {
+                _eldaTor.NetworkUpdateFinishedEvent -= handler;
+            }
+            Assert.Equal(3, _station.Devices[50004].FlashBlocks);
+        }
+    }
+}
