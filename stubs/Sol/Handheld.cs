@@ -41,6 +41,8 @@ namespace SolStandIn
         /// no such file is in the folder.</summary>
         public string UpdatePath { get; private set; }
         public int UpdateProgress { get; private set; }
+        /// <summary>Firmware version the power-on reports (major, minor).</summary>
+        public Version Version { get; set; } = new Version(1, 1);
 
         public Handheld(string folder, int serial, int hostPort)
         {
@@ -173,7 +175,7 @@ namespace SolStandIn
         {
             SessionId = _random.Next(1, int.MaxValue);
             bool updateFailed = UpdatePath != null && !File.Exists(DevicePath(UpdatePath));
-            List<byte> data = new List<byte> { 0x01, 0x00, 1, 1, 0x00, 0x00, 1 };
+            List<byte> data = new List<byte> { 0x01, 0x00, (byte)Version.Major, (byte)Version.Minor, 0x00, 0x00, 1 };
             AddInt(data, SessionId);
             data.Add((byte)(updateFailed ? 0x01 : 0x00));
             AddInt(data, 0);        // resource checksum

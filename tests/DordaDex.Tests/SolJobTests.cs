@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using EldaTor;
+using ICSharpCode.SharpZipLib.Tar;
+using SolStandIn;
+using Xunit;
+using Device = EldaTor.Device;
+
+namespace DordaDex.Tests
+{
+    // The mobile-device menu's Sol jobs through EldaTor connected for Ethernet only (COM port "none"), against the
+    // Sol stand-in on loopback.
+    [Collection("Driver")]
+    public class SolJobTests : IDisposable
+    {
+        private readonly int _serial = new Random().Next(20000, 29999);
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "soljobs-" + Guid.NewGuid().ToString("N"));
+        private readonly global::EldaTor.EldaTor _eldaTor = LibManager.EldaTorInstance;
+        private Handheld _sol;
+        private DeviceHermes _hermes;
+
+        public SolJobTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "Firmwares"));
+            global::EldaTor.EldaTor.setFirmwarePath(Path.Combine(_dir, "Firmwares"));
+            string errors = null;
+            _eldaTor.readAvailableFWVersions(ref errors);       // as the window does before the Sol's version is read
+            _eldaTor.ComPort = "none";
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                _eldaTor.ServerPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            Assert.True(_eldaTor.ConnectToGalvoniaNetwork());
+            StartSol(new Version(1, 1));
+        }
+
+        private void StartSol(Version version)
+        {
+            if (_sol != null) _sol.Stop();
+            _sol = new Handheld(SolFile(""), _serial, _eldaTor.ServerPort) { Version = version };
+            _sol.Start();
+            _hermes = Normal();
+        }
+
+        public void Dispose()
+        {
+            _sol.Stop();
+            _eldaTor.disconnectFromOmanNetwork(true);
+            Directory.Delete(_dir, true);
+            foreach (string logs in Directory.GetDirectories(AlroVo.Support.SystemCenterInMyDocuments, "HERMES_" + _serial + "_*"))
+                Directory.Delete(logs, true);
+        }
+
+        private string SolFile(string name)
+        {
+            return Path.Combine(_dir, "sol", name);
+        }
+
+        private static bool Wait(Func<bool> condition)
+        {
+            for (int i = 0; i < 400 && !condition(); i++) Thread.Sleep(50);
+            return condition();
+        }
+
+        /// <summary>
+        /// The Sol once it is powered on and back in normal status.
+        /// </summary>
+        private DeviceHermes Normal()
+        {
+            DeviceHermes hermes = null;
+            Assert.True(Wait(() => (hermes = _eldaTor.device4serial(_serial) as DeviceHermes) != null
+                && hermes.Version == _sol.Version.ToString() && hermes.Status == Device.Stati.normal));
+            return hermes;
+        }
+
+        private static EldaTorActionEventArgs Finished(Action<EldaTorActionEventHandler> start)
+        {
+            EldaTorActionEventArgs result = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            start((s, e) => { result = e; done.Set(); });
+            Assert.True(done.WaitOne(30000));
+            return result;
+        }
+
+        [Fact]
+        public void LogsDownloadIntoAFolder()
+        {
+            Directory.CreateDirectory(SolFile("log"));
+            File.WriteAllText(SolFile("log/sol.log"), "started");
+            File.WriteAllText(SolFile("om_version"), "1.1");
+
+            foreach (Version version in new[] { new Version(1, 1), new Version(2, 0) })     // file by file, zipped
+            {
+                if (version != _sol.Version) StartSol(version);
+                EldaTorActionEventArgs e = Finished(done =>
+                {
+                    _hermes.LogFilesReadFinishedEvent += done;
+                    _hermes.logFileDownload(true);
+                });
+                Assert.Equal(EldaTorActionResult.Okay, e.Result);
+                string folder = Directory.GetDirectories(AlroVo.Support.SystemCenterInMyDocuments, "HERMES_" + _serial + "_*").Single();
+                using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(folder, "logfile.zip")))
+                {
+                    Assert.Contains(zip.Entries, z => z.Name == "sol.log");
+                    Assert.Contains(zip.Entries, z => z.Name == "status.txt");
+                }
+                Directory.Delete(folder, true);
+                Normal();
+            }
+        }
+
+        [Fact]
+        public void StatusReadsAsKeyValuePairs()
+        {
+            StatusDownloader status = new StatusDownloader(_hermes);
+            EldaTorActionEventArgs e = Finished(done => { status.StatusDownloadFinished += done; status.start(); });
+            Assert.Equal(EldaTorActionResult.Okay, e.Result);
+            Assert.Contains(new KeyValuePair<string, string>("Serial", _serial.ToString()), status.Status);
+            Assert.Equal(Device.Stati.normal, _hermes.Status);
+        }
+
+        [Fact]
+        public void SetupReadsAndWritesBack()
+        {
+            Directory.CreateDirectory(SolFile("system"));
+            File.WriteAllText(SolFile("system/hermes_setup.ini"), "channels=11\nHostname=host\n# note\n");
+
+            EldaTorActionEventArgs e = Finished(done => { _hermes.HermesSetupDownloadFinishedEvent += done; _hermes.RequestFHermesSetup2(); });
+            Assert.Equal(EldaTorActionResult.Okay, e.Result);
+            Assert.Equal("11", _hermes.SolSetup.GetSetupValue(HermesSetup.HermesSetupEntryTypes.Channels));
+
+            _hermes.SolSetup.SetSetupValue(HermesSetup.HermesSetupEntryTypes.Channels, "7");
+            int session = _sol.SessionId;
+            _hermes.WriteHermesSetup();
+            Assert.True(Wait(() => _sol.SessionId != session));     // restarted with the new setup
+            Assert.Contains("channels=7", File.ReadAllText(SolFile("system/hermes_setup.ini")));
+            Normal();
+        }
+
+        [Fact]
+        public void FirmwareArchiveUploads()
+        {
+            string folder = Path.Combine(_dir, "Firmwares", "Sol");
+            Directory.CreateDirectory(folder);
+            string archive = Path.Combine(folder, "update_caesar_sol_9.1.0.0.tar.gz");
+            using (TarOutputStream tar = new TarOutputStream(new GZipStream(File.Create(archive), CompressionMode.Compress), Encoding.ASCII))
+            {
+                byte[] version = Encoding.ASCII.GetBytes("9.1.0.0\n");
+                TarEntry entry = TarEntry.CreateTarEntry("om_version");
+                entry.Size = version.Length;
+                tar.PutNextEntry(entry);
+                tar.Write(version, 0, version.Length);
+                tar.CloseEntry();
+            }
+            HermesFWVersion.InitAvailableVersion(_eldaTor.getHermesArchiveFileName(), _eldaTor.getVersionInArchiveFilename());
+            Assert.True(HermesFWVersion.DeviceCanBeUpdated(_hermes));
+
+            HermesFWUpgrader upgrader = new HermesFWUpgrader(_hermes, "update");
+            EldaTorActionEventArgs e = Finished(done => { upgrader.FileUploadFinishedEvent += done; upgrader.Start(); });
+            Assert.Equal(EldaTorActionResult.Okay, e.Result);
+            Assert.Equal(File.ReadAllBytes(archive), File.ReadAllBytes(SolFile("update")));
+            Assert.True(Wait(() => _sol.UpdatePath == "update"));
+        }
+
+        [Fact]
+        public void TwoBeltPrinterImagesUpload()
+        {
+            string a = Path.Combine(_dir, "A.bmp"), b = Path.Combine(_dir, "B.bmp");
+            File.WriteAllBytes(a, Enumerable.Repeat((byte)0xA5, 600).ToArray());
+            File.WriteAllBytes(b, Enumerable.Repeat((byte)0x5A, 300).ToArray());
+            MultiFileUploader uploader = new MultiFileUploader(_hermes, new[] { a, b },
+                new[] { "system/beltprinter/PrinterImageA", "system/beltprinter/PrinterImageB" });
+
+            EldaTorActionEventArgs e = Finished(done => { uploader.FileUploadFinishedEvent += done; uploader.Start(); });
+            Assert.Equal(EldaTorActionResult.Okay, e.Result);
+            Assert.Equal(File.ReadAllBytes(a), File.ReadAllBytes(SolFile("system/beltprinter/PrinterImageA")));
+            Assert.Equal(File.ReadAllBytes(b), File.ReadAllBytes(SolFile("system/beltprinter/PrinterImageB")));
+            Assert.True(Wait(() => _hermes.Status == Device.Stati.normal));
+        }
+    }
+}
