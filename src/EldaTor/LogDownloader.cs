@@ -192,10 +192,9 @@ namespace EldaTor
 
                 string outpath = Path.Combine(tmpDir, tmpP);
                 // Top-level files are listed under "..", so their path carries "../"; removing it
-                // keeps them inside _outDir. The pattern is a regex, where '.' matches any
-                // character.
+                // keeps them inside _outDir.
                 if (_lsState == LS_STATE.lsTopDir)
-                    outpath = Regex.Replace(outpath, @"../" , "");
+                    outpath = Regex.Replace(outpath, @"\.\./" , "");
 
                 ZalmetroLog.WriteLine(_device + " download_FILE completed..............:" + outpath);
 

@@ -20,6 +20,7 @@ namespace BaseStation
         public byte Major = 3, Minor = 1, Channel = 1;
         public byte TypeHigh = 0x55, TypeLow = 0xAA;   // 0x84 reply bytes 2..3, e.g. 0x55 0xAA = OMB2
         public int FlashBlocks;
+        public bool Silent;                             // out of the air: neither acknowledges nor answers
         internal byte TelegramNumber;
     }
 
@@ -168,6 +169,14 @@ namespace BaseStation
         }
 
         /// <summary>
+        /// The telegrams received so far for the serial number.
+        /// </summary>
+        public Telegram[] ReceivedFor(int snr)
+        {
+            lock (_lock) return Received.Where(t => t.SerialNumber == snr).ToArray();
+        }
+
+        /// <summary>
         /// Sends a new telegram from the device with the serial number.
         /// </summary>
         public void Send(int snr, byte instr, params byte[] data)
@@ -187,6 +196,8 @@ namespace BaseStation
             lock (_lock) Received.Add(t);
             Console.WriteLine("rx " + t);
             if (t.Instruction == ACK || t.Instruction == NAK) return;
+            lock (_lock)
+                if (Devices.ContainsKey(t.SerialNumber) && Devices[t.SerialNumber].Silent) return;
             Write(t.SerialNumber, t.TelegramNumber, ACK, new byte[0], t.Crc);
             if (t.Instruction == ROUTER_CMD && t.Data.Length > 0)
                 RouterCommand(t);

@@ -330,12 +330,15 @@ namespace SolStandIn
         }
 
         /// <summary>
-        /// A device path in the folder; "/" and paths above it are the folder itself.
+        /// A device path in the folder, which is "/"; ".." at the top stays at the top, as "/.." does.
         /// </summary>
         private string DevicePath(string path)
         {
-            string full = Path.GetFullPath(Path.Combine(_folder, path.TrimStart('/')));
-            return full.StartsWith(_folder) ? full : _folder;
+            string full = _folder;
+            foreach (string part in path.Split('/'))
+                if (part == "..") { if (full != _folder) full = Path.GetDirectoryName(full); }
+                else if (part != "" && part != ".") full = Path.Combine(full, part);
+            return full;
         }
 
         private void FileService(byte[] c)

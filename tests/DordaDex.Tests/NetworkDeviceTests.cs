@@ -111,7 +111,7 @@ namespace DordaDex.Tests
             Assert.Equal("7.60", omb.Version);
             Assert.Equal(Device.DeviceType.OMB_2, omb.Devicetype);
             Assert.Equal(1, omb.Channel);
-            Assert.Contains(_station.Received, t => t.SerialNumber == 50001 && t.Data.SequenceEqual(new byte[] { 0x8E }));
+            Assert.Contains(_station.ReceivedFor(50001), t => t.Data.SequenceEqual(new byte[] { 0x8E }));
 
             Assert.IsType<DeviceTerminal>(omt);
             Assert.Equal(DeviceTerminal.BusTypes.Slave, ((DeviceTerminal)omt).BusType);
@@ -155,7 +155,7 @@ namespace DordaDex.Tests
             }
             Assert.Equal(6, _station.Devices[50003].FlashBlocks);   // the start telegram and 5 sectors
             Assert.True(Wait(() => !_eldaTor.NetworkUpdateRunning));
-            Assert.True(Wait(() => _station.Received.Last(t => t.SerialNumber == 50003).Data.SequenceEqual(new byte[] { 0x00 })));
+            Assert.True(Wait(() => _station.ReceivedFor(50003).Last().Data.SequenceEqual(new byte[] { 0x00 })));
         }
 
         [Fact]
@@ -181,6 +181,58 @@ namespace DordaDex.Tests
                 _eldaTor.NetworkUpdateFinishedEvent -= handler;
             }
             Assert.Equal(3, _station.Devices[50004].FlashBlocks);
+        }
+
+        [Fact]
+        public void OnlyDevicesWithANewerFirmwareMadeForThemNeedAnUpdate()
+        {
+            Omb2Firmware(1, "7.70");
+            DeviceRouter older = Omb2(50021);
+            _station.Execute("omb 50022");
+            _station.Devices[50022].Major = 7;
+            _station.Devices[50022].Minor = 70;
+            DeviceRouter same = Identified(50022);
+
+            Assert.True(NetworkDevicesFWUpgrade.NeedsUpgrade(older));
+            Assert.False(NetworkDevicesFWUpgrade.NeedsUpgrade(same));
+            Assert.False(NetworkDevicesFWUpgrade.NeedsUpgrade(Identified(60001)));     // no version for it
+
+            // a TD145/5 (0x8E reply byte 2 = 0) with a firmware file that is not for it
+            string file = Path.Combine(_firmware, "OMB_2", "router2.ver");
+            byte[] content = File.ReadAllBytes(file);
+            content[128] = 0;
+            File.WriteAllBytes(file, content);
+            Assert.Equal(Device.UpdateModes.Update_TD145Slash5, older.UpdateMode);
+            Assert.False(NetworkDevicesFWUpgrade.NeedsUpgrade(older));
+        }
+
+        [Fact]
+        public void BlocksGoInOrderAndADeviceThatStopsAcknowledgingTimesOut()
+        {
+            Omb2Firmware(3, "7.70");
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(_firmware, "ROUTER2")).FullName, "router_2.ver"), new byte[128]);
+            DeviceRouter first = Omb2(50031);
+            DeviceRouter silent = Omb2(50032);
+            _station.Devices[50032].Silent = true;
+            ManualResetEvent finished = new ManualResetEvent(false);
+            global::EldaTor.EldaTor.NetworkUpdateFinished handler = (s, e) => finished.Set();
+            _eldaTor.NetworkUpdateFinishedEvent += handler;
+            try
+            {
+                _eldaTor.NetworkUpdate();
+                Assert.True(finished.WaitOne(30000));
+            }
+            finally
+            {
+                _eldaTor.NetworkUpdateFinishedEvent -= handler;
+            }
+
+            byte[][] blocks = _station.ReceivedFor(50031).Where(t => t.Data.Length > 0 && t.Data[0] == 0x80).Select(t => t.Data).ToArray();
+            Assert.Equal(new byte[] { 0x80, 0x55, 0xAA }, blocks[0]);
+            Assert.Equal(new[] { 0x10, 0x11, 0x12 }, blocks.Skip(1).Select(b => (int)b[1]));
+            Assert.Equal(0, _station.Devices[50032].FlashBlocks);
+            Assert.Equal(Device.Stati.normal, silent.Status);
+            Assert.Equal("0.00", silent.Version);       // reset as after a finished upgrade
         }
     }
 }

@@ -182,5 +182,38 @@ namespace DordaDex.Tests
             Assert.Equal(File.ReadAllBytes(b), File.ReadAllBytes(SolFile("system/beltprinter/PrinterImageB")));
             Assert.True(Wait(() => _hermes.Status == Device.Stati.normal));
         }
+
+        [Fact]
+        public void LogDownloadTakesTheLogFoldersAndTheTopFilesOnly()
+        {
+            foreach (string file in new[] { "system/a.txt", "data/sub/b.txt", "other/c.txt", "om_version", "junk.txt" })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(SolFile(file)));
+                File.WriteAllText(SolFile(file), file);
+            }
+
+            EldaTorActionEventArgs e = Finished(done => { _hermes.LogFilesReadFinishedEvent += done; _hermes.logFileDownload(false); });
+            Assert.Equal(EldaTorActionResult.Okay, e.Result);
+            string folder = Directory.GetDirectories(AlroVo.Support.SystemCenterInMyDocuments, "HERMES_" + _serial + "_*").Single();
+            using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(folder, "logfile.zip")))
+                Assert.Equal(new[] { "a.txt", "b.txt", "om_version", "status.txt" }, zip.Entries.Select(z => z.Name).OrderBy(n => n, StringComparer.Ordinal));
+        }
+    }
+
+    public class HermesSetupTests
+    {
+        [Fact]
+        public void SetupIniRoundTripKeepsOtherLinesAndAppendsNewKeys()
+        {
+            HermesSetup setup = new HermesSetup("channels=11\r\n# note\r\nHostname=\r\nPort=25000\r\n\r\n");
+            Assert.Equal("11", setup.GetSetupValue(HermesSetup.HermesSetupEntryTypes.Channels));
+            Assert.Equal("", setup.GetSetupValue(HermesSetup.HermesSetupEntryTypes.Hostname));     // "Hostname=" stays a bare line
+            Assert.Equal("", setup.GetSetupValue(HermesSetup.HermesSetupEntryTypes.DHCP));
+
+            setup.SetSetupValue(HermesSetup.HermesSetupEntryTypes.Channels, "7");
+            setup.SetSetupValue(HermesSetup.HermesSetupEntryTypes.DHCP, "1");
+            Assert.Equal("channels=7\n# note\nHostname=\nPort=25000\nDHCP=1\n", setup.WriteToString());
+            Assert.Equal("1", new HermesSetup(setup.WriteToString()).GetSetupValue(HermesSetup.HermesSetupEntryTypes.DHCP));
+        }
     }
 }
