@@ -84,14 +84,14 @@ namespace DordaDex.Tests
         /// An OMB2 firmware file (Omb2Update format) of the given number of 128-byte sectors, made for a TD145/5
         /// (image starts with 0x22 0x10), with the version list beside it.
         /// </summary>
-        private void Omb2Firmware(int sectors, string version)
+        private void Omb2Firmware(int sectors, string version, string moreVersions = "")
         {
             byte[] file = new byte[128 * (sectors + 1)];
             file[8] = 1; file[10] = (byte)sectors; file[12] = 0x10;
             file[128] = 0x22; file[129] = 0x10;
             Directory.CreateDirectory(Path.Combine(_firmware, "OMB_2"));
             File.WriteAllBytes(Path.Combine(_firmware, "OMB_2", "router2.ver"), file);
-            File.WriteAllText(Path.Combine(_firmware, "nw_devices_versions.txt"), "OMB2:" + version + Environment.NewLine);
+            File.WriteAllText(Path.Combine(_firmware, "nw_devices_versions.txt"), "OMB2:" + version + Environment.NewLine + moreVersions);
             string errors = null;
             ClassicFWUpdater.initAvailableFirmwareVersions(_firmware, ref errors);
         }
@@ -161,13 +161,15 @@ namespace DordaDex.Tests
         [Fact]
         public void NetworkUpdateRunsToFinished()
         {
-            Omb2Firmware(2, "7.70");
+            Omb2Firmware(2, "7.70", "Router2:3.05" + Environment.NewLine);
             DeviceRouter omb = Omb2(50004);
             DeviceRouter router = Identified(60001);
             Assert.Same(router, _eldaTor.CheckNetworkupdate());     // its firmware file is missing
             Directory.CreateDirectory(Path.Combine(_firmware, "ROUTER2"));
-            File.WriteAllBytes(Path.Combine(_firmware, "ROUTER2", "router_2.ver"), new byte[128]);
+            File.WriteAllBytes(Path.Combine(_firmware, "ROUTER2", "router_2.ver"), new byte[256]);
             Assert.Null(_eldaTor.CheckNetworkupdate());
+            int ombBlocksBeforeTheRouters = -1;
+            _station.TelegramReceived += t => { if (t.SerialNumber == 60001 && t.Data.Length > 0 && t.Data[0] == 0x80 && ombBlocksBeforeTheRouters < 0) ombBlocksBeforeTheRouters = _station.Devices[50004].FlashBlocks; };
             ManualResetEvent finished = new ManualResetEvent(false);
             global::EldaTor.EldaTor.NetworkUpdateFinished handler = (s, e) => finished.Set();
             _eldaTor.NetworkUpdateFinishedEvent += handler;
@@ -181,6 +183,9 @@ namespace DordaDex.Tests
                 _eldaTor.NetworkUpdateFinishedEvent -= handler;
             }
             Assert.Equal(3, _station.Devices[50004].FlashBlocks);
+            Assert.Equal(3, ombBlocksBeforeTheRouters);                 // the RS232 router comes last
+            Assert.Equal(3, _station.Devices[60001].FlashBlocks);
+            Assert.True(Wait(() => _station.ReceivedFor(60001).SkipWhile(t => t.Data.Length == 0 || t.Data[0] != 0x80).Any(t => t.Data.SequenceEqual(new byte[] { 0x00 }))));     // it reboots itself
         }
 
         [Fact]
