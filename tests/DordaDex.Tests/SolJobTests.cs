@@ -157,6 +157,7 @@ namespace DordaDex.Tests
                 tar.Write(version, 0, version.Length);
                 tar.CloseEntry();
             }
+            File.WriteAllBytes(Path.Combine(folder, "update_caesar_sol_9.1.0.0_1.sig"), new byte[] { 1, 2, 3 });
             HermesFWVersion.InitAvailableVersion(_eldaTor.getHermesArchiveFileName(), _eldaTor.getVersionInArchiveFilename());
             Assert.True(HermesFWVersion.DeviceCanBeUpdated(_hermes));
 
@@ -164,6 +165,7 @@ namespace DordaDex.Tests
             EldaTorActionEventArgs e = Finished(done => { upgrader.FileUploadFinishedEvent += done; upgrader.Start(); });
             Assert.Equal(EldaTorActionResult.Okay, e.Result);
             Assert.Equal(File.ReadAllBytes(archive), File.ReadAllBytes(SolFile("update")));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(SolFile("update.sig")));
             Assert.True(Wait(() => _sol.UpdatePath == "update"));
         }
 
