@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -23,9 +24,12 @@ namespace DordaDex.Tests
         private readonly Process _socat;
         private readonly Station _station;
         private readonly global::EldaTor.EldaTor _eldaTor = LibManager.EldaTorInstance;
+        private readonly ConcurrentDictionary<int, DeviceRouter> _appeared = new ConcurrentDictionary<int, DeviceRouter>();
 
         public NetworkDeviceTests()
         {
+            // as the window learns of them: the device lists themselves are filled on the driver's thread
+            _eldaTor.DeviceAppearedEvent += Appeared;
             _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
             Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
             _station = new Station(_far, 60001);
@@ -40,8 +44,14 @@ namespace DordaDex.Tests
             Assert.True(_eldaTor.ConnectToGalvoniaNetwork());
         }
 
+        private void Appeared(object sender, DeviceEventArgs e)
+        {
+            if (e.device is DeviceRouter) _appeared[e.device.Serialnumber] = (DeviceRouter)e.device;
+        }
+
         public void Dispose()
         {
+            _eldaTor.DeviceAppearedEvent -= Appeared;
             _eldaTor.disconnectFromOmanNetwork(true);
             _station.Stop();
             _socat.Kill();
@@ -63,7 +73,7 @@ namespace DordaDex.Tests
         private DeviceRouter Identified(int serialNumber)
         {
             DeviceRouter device = null;
-            Wait(() => (device = _eldaTor.router4serial(serialNumber)) != null && device.Status == Device.Stati.normal, 30);
+            Wait(() => _appeared.TryGetValue(serialNumber, out device) && device.Status == Device.Stati.normal, 30);
             Assert.NotNull(device);
             Assert.Equal(Device.Stati.normal, device.Status);
             return device;
@@ -162,8 +172,8 @@ namespace DordaDex.Tests
         public void NetworkUpdateRunsToFinished()
         {
             Omb2Firmware(2, "7.70", "Router2:3.05" + Environment.NewLine);
-            DeviceRouter omb = Omb2(50004);
             DeviceRouter router = Identified(60001);
+            Omb2(50004);
             Assert.Same(router, _eldaTor.CheckNetworkupdate());     // its firmware file is missing
             Directory.CreateDirectory(Path.Combine(_firmware, "ROUTER2"));
             File.WriteAllBytes(Path.Combine(_firmware, "ROUTER2", "router_2.ver"), new byte[256]);
@@ -192,6 +202,7 @@ namespace DordaDex.Tests
         public void OnlyDevicesWithANewerFirmwareMadeForThemNeedAnUpdate()
         {
             Omb2Firmware(1, "7.70");
+            DeviceRouter router = Identified(60001);
             DeviceRouter older = Omb2(50021);
             _station.Execute("omb 50022");
             _station.Devices[50022].Major = 7;
@@ -200,7 +211,7 @@ namespace DordaDex.Tests
 
             Assert.True(NetworkDevicesFWUpgrade.NeedsUpgrade(older));
             Assert.False(NetworkDevicesFWUpgrade.NeedsUpgrade(same));
-            Assert.False(NetworkDevicesFWUpgrade.NeedsUpgrade(Identified(60001)));     // no version for it
+            Assert.False(NetworkDevicesFWUpgrade.NeedsUpgrade(router));     // no version for it
 
             // a TD145/5 (0x8E reply byte 2 = 0) with a firmware file that is not for it
             string file = Path.Combine(_firmware, "OMB_2", "router2.ver");

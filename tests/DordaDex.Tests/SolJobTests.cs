@@ -25,6 +25,7 @@ namespace DordaDex.Tests
         private readonly global::EldaTor.EldaTor _eldaTor = LibManager.EldaTorInstance;
         private Handheld _sol;
         private DeviceHermes _hermes;
+        private volatile DeviceHermes _appeared;
 
         public SolJobTests()
         {
@@ -32,6 +33,7 @@ namespace DordaDex.Tests
             global::EldaTor.EldaTor.setFirmwarePath(Path.Combine(_dir, "Firmwares"));
             string errors = null;
             _eldaTor.readAvailableFWVersions(ref errors);       // as the window does before the Sol's version is read
+            _eldaTor.DeviceAppearedEvent += Appeared;      // as the window learns of it
             _eldaTor.ComPort = "none";
             using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
                 _eldaTor.ServerPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
@@ -47,8 +49,14 @@ namespace DordaDex.Tests
             _hermes = Normal();
         }
 
+        private void Appeared(object sender, DeviceEventArgs e)
+        {
+            if (e.device is DeviceHermes && e.device.Serialnumber == _serial) _appeared = (DeviceHermes)e.device;
+        }
+
         public void Dispose()
         {
+            _eldaTor.DeviceAppearedEvent -= Appeared;
             _sol.Stop();
             _eldaTor.disconnectFromOmanNetwork(true);
             Directory.Delete(_dir, true);
@@ -73,7 +81,7 @@ namespace DordaDex.Tests
         private DeviceHermes Normal()
         {
             DeviceHermes hermes = null;
-            Assert.True(Wait(() => (hermes = _eldaTor.device4serial(_serial) as DeviceHermes) != null
+            Assert.True(Wait(() => (hermes = _appeared) != null
                 && hermes.Version == _sol.Version.ToString() && hermes.Status == Device.Stati.normal));
             return hermes;
         }
