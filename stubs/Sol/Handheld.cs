@@ -4,7 +4,7 @@
 // listing, status "/config/status", checksum, delete, the log archive "<<getlog>>" zipped from <folder>/log and the
 // update log "<<getupdatelog>>"), takes the maintenance update steps, restarts after an update and on request (a new
 // handshake and power-on with a new session; the power-on tells whether the update file was there), and answers form
-// postbacks. Opcodes and layouts: README (Sol stand-in).
+// postbacks; it keeps which forms and widgets the host created. Opcodes and layouts: README (Sol stand-in).
 // Start: mono SolStandIn.exe <folder> [serial] [host port]
 using System;
 using System.Collections.Generic;
@@ -41,6 +41,9 @@ namespace SolStandIn
         /// no such file is in the folder.</summary>
         public string UpdatePath { get; private set; }
         public int UpdateProgress { get; private set; }
+        /// <summary>Ids of the forms the host created on the screen, and the types of the widgets it created.</summary>
+        public readonly List<int> Forms = new List<int>();
+        public readonly List<byte> Widgets = new List<byte>();
 
         public Handheld(string folder, int serial, int hostPort)
         {
@@ -310,6 +313,10 @@ namespace SolStandIn
                     Maintenance(c);
                     break;
                 case FRONTEND:
+                    if (c[0] == 0x01)
+                        lock (Forms) Forms.Add(c[1] | (c[2] << 8));
+                    if (c[0] == 0x10)
+                        lock (Widgets) Widgets.Add(c[3]);
                     if (c[0] == 0x19)
                         SendBlock(FRONTEND, address, c);
                     break;
