@@ -5,6 +5,7 @@
 // DLE doubled inside, checksum CRC-16 (0x8408, start 0) or byte sum over the unstuffed bytes.
 // Commands, on the console or through Execute:
 //   omb <snr> | omt <snr> | max <snr> | don <snr> | leo <snr> | leo2 <snr> | drop <snr>
+//   max <snr> <ip> | don <snr> <ip>        (an emulated handheld; it answers 0x98 with the address)
 //   send <snr> <instr> <data bytes...>     (hex bytes)
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,7 @@ namespace BaseStation
         public byte Major = 3, Minor = 1, Channel = 1;
         public byte TypeHigh = 0x55, TypeLow = 0xAA;   // 0x84 reply bytes 2..3, e.g. 0x55 0xAA = OMB2
         public int FlashBlocks;
+        public byte[] Address = new byte[4];          // answered to 0x98; 0.0.0.0 = reached by radio
         internal byte TelegramNumber;
     }
 
@@ -39,7 +41,8 @@ namespace BaseStation
     public class Station
     {
         const byte DLE = 0x10, STX = 0x02, ETX = 0x03;
-        const byte ROUTER_CMD = 0x70, XMT_ROUTER = 0x71, HOST_LOGIN = 0x60, ACK = 0x40, NAK = 0x41, POWER_ON = 0x30, POWER_OFF = 0x34;
+        const byte ROUTER_CMD = 0x70, XMT_ROUTER = 0x71, HOST_LOGIN = 0x60, ACK = 0x40, NAK = 0x41, POWER_ON = 0x30, POWER_OFF = 0x34,
+            GET_IP = 0x98;
 
         readonly SerialPort _port;
         readonly List<byte> _buffer = new List<byte>();
@@ -190,6 +193,10 @@ namespace BaseStation
             Write(t.SerialNumber, t.TelegramNumber, ACK, new byte[0], t.Crc);
             if (t.Instruction == ROUTER_CMD && t.Data.Length > 0)
                 RouterCommand(t);
+            Device device;
+            lock (_lock) Devices.TryGetValue(t.SerialNumber, out device);
+            if (t.Instruction == GET_IP && device != null)
+                Send(t.SerialNumber, GET_IP, new byte[] { 0 }.Concat(device.Address).ToArray());
             if (TelegramReceived != null) TelegramReceived(t);
         }
 
@@ -264,6 +271,11 @@ namespace BaseStation
                     if (!HandheldTypes.TryGetValue(words[0], out type)) return;
                     byte[] powerOn = new byte[24];
                     powerOn[0] = 3; powerOn[1] = 1; powerOn[2] = type;
+                    if (words.Length > 2)       // an emulated (Rubicon) handheld at this IP address
+                    {
+                        powerOn[20] = 0x20;
+                        lock (_lock) Devices[snr] = new Device { SerialNumber = snr, Address = System.Net.IPAddress.Parse(words[2]).GetAddressBytes() };
+                    }
                     Send(snr, POWER_ON, powerOn);
                     break;
             }

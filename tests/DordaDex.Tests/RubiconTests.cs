@@ -1,9 +1,13 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
-using System.Text;
+using System.Net.Sockets;
+using System.Threading;
+using BaseStation;
 using Com.Fenvivia.Danube.Systemcenteragent.Protobuf;
+using EldaTor;
 using EldaTor.Rubicon;
 using GALVONIA.ZalmetroDRV.Devices.Rubicon;
 using RubiconStandIn;
@@ -12,6 +16,7 @@ using Xunit;
 namespace DordaDex.Tests
 {
     // An emulated handheld (stubs/Rubicon) on loopback port 7005, the device address a discovered handheld would have.
+    [Collection("Driver")]
     public class RubiconTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "rubicon-" + Guid.NewGuid().ToString("N"));
@@ -44,44 +49,58 @@ namespace DordaDex.Tests
             return bytes;
         }
 
-        private static Result Send(RubiconApiModel model, string file, string devicePath)
+        private static void Zip(string path, string version, int size)
         {
-            using (FileStream stream = File.OpenRead(file))
-                return model.SendFile(stream, devicePath, p => { }).Result;
+            using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                using (StreamWriter w = new StreamWriter(zip.CreateEntry("system/build.prop").Open()))
+                    w.Write("ro.build.version=" + version + "\n");
+                using (Stream s = zip.CreateEntry("blob.bin", CompressionLevel.NoCompression).Open())
+                    s.Write(Noise(size), 0, size);
+            }
         }
 
-        [Fact]
-        public void FirmwareMenucardAndImagesArriveWhole()
+        private static EldaTorActionResult Run(RubiconUpgrader upgrader)
         {
-            string zipPath = Path.Combine(_dir, "pc", "fw.zip");
-            using (ZipArchive zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
-            {
-                using (Stream s = zip.CreateEntry("system/build.prop").Open())
-                    s.Write(Encoding.ASCII.GetBytes("ro.build.version=7.1.2.3\n"), 0, 25);
-                using (Stream s = zip.CreateEntry("blob.bin", CompressionLevel.NoCompression).Open())
-                    s.Write(Noise(200000), 0, 200000);
-            }
+            EldaTorActionResult result = EldaTorActionResult.Error;
+            ManualResetEvent done = new ManualResetEvent(false);
+            upgrader.FileUploadFinishedEvent += (s, e) => { result = e.Result; done.Set(); };
+            upgrader.Start();
+            Assert.True(done.WaitOne(20000));
+            return result;
+        }
+
+        // The emulated Max announced by the base station tells its address (127.0.0.1) when the program asks for it;
+        // the upgrader sends the highest Galvonia7 zip, a menucard and the two belt-printer images there.
+        [Fact]
+        public void UpgraderSendsFirmwareMenucardAndImagesToTheDiscoveredHandheld()
+        {
+            Directory.CreateDirectory(Path.Combine(_dir, "fw", "Galvonia7"));
+            Zip(Path.Combine(_dir, "fw", "Galvonia7", "a.zip"), "7.1.10.0", 200000);
+            Zip(Path.Combine(_dir, "fw", "Galvonia7", "b.zip"), "7.1.9.0", 1000);
+            File.WriteAllText(Path.Combine(_dir, "fw", "Galvonia7", "c.zip"), "no zip");
+            global::EldaTor.EldaTor.setFirmwarePath(Path.Combine(_dir, "fw"));
             string menucard = PcFile("menucard.mem", Noise(1000));
             string imageA = PcFile("A.bmp", Noise(3000)), imageB = PcFile("B.bmp", new byte[0]);
 
-            using (RubiconChannel channel = new RubiconChannel(IPAddress.Loopback))
+            using (EldaTorOnBaseStation network = new EldaTorOnBaseStation())
             {
-                RubiconApiModel model = new RubiconApiModel(channel);
-                Assert.Equal("1.0.0.0", model.GetDeviceInfo().FenviviaReleaseVersion);
+                network.Connect();
+                network.Station.Execute("max 1240 127.0.0.1");
+                DeviceHandheld max = null;
+                Assert.True(EldaTorOnBaseStation.Wait(() => (max = (DeviceHandheld)network.EldaTor.device4serial(1240)) != null && max.Version != null));
+                Assert.True(max.IsEmulation && max.isConnectedViaIP());
+                Assert.Equal("1.0.0.0", max.Version);
+                Assert.Equal("7.1.10.0", max.AvailableVersion);
+                string firmware = network.EldaTor.getRubiconArchiveFileName();
 
-                int lastProgress = 0;
-                using (FileStream stream = File.OpenRead(zipPath))
-                    Assert.False(model.SendFile(stream, "/data/incoming/firmware.zip", p => lastProgress = p).Result.Error);
-                Assert.Equal(100, lastProgress);
-                Assert.False(model.InstallFirmware("/data/incoming/firmware.zip").Result.Error);
-                Assert.False(Send(model, menucard, "/sdcard/menucard.mem").Error);
-                Assert.False(model.SetMenucard("/sdcard/menucard.mem").Result.Error);
-                Assert.False(Send(model, imageA, "/sdcard/PrinterImageA").Error);
-                Assert.False(Send(model, imageB, "/sdcard/PrinterImageB").Error);
-                Assert.False(model.SetBeltprinterImage("/sdcard/PrinterImageB", 2).Result.Error);
+                Assert.Equal(EldaTorActionResult.Okay, Run(new RubiconUpgrader(max, firmware, "/data/incoming/firmware.zip", RubiconUpgradeType.Firmware)));
+                Assert.Equal(EldaTorActionResult.Okay, Run(new RubiconUpgrader(max, menucard, "/sdcard/menucard.mem", RubiconUpgradeType.Menucard)));
+                Assert.Equal(EldaTorActionResult.Okay, Run(new RubiconUpgrader(max, new[] { imageA, imageB },
+                    new[] { "/sdcard/PrinterImageA", "/sdcard/PrinterImageB" }, RubiconUpgradeType.BeltprinterImages)));
             }
             string device = Path.Combine(_dir, "device");
-            Assert.Equal(File.ReadAllBytes(zipPath), File.ReadAllBytes(Path.Combine(device, "data/incoming/firmware.zip")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(_dir, "fw", "Galvonia7", "a.zip")), File.ReadAllBytes(Path.Combine(device, "data/incoming/firmware.zip")));
             Assert.Equal(File.ReadAllBytes(menucard), File.ReadAllBytes(Path.Combine(device, "sdcard/menucard.mem")));
             Assert.Equal(File.ReadAllBytes(imageA), File.ReadAllBytes(Path.Combine(device, "sdcard/PrinterImageA")));
             Assert.Empty(File.ReadAllBytes(Path.Combine(device, "sdcard/PrinterImageB")));
@@ -99,6 +118,53 @@ namespace DordaDex.Tests
                 Assert.True(new FileInfo(Path.Combine(_dir, "device/data/incoming/firmware.zip")).Length < 300000);
                 Assert.True(model.SetMenucard("/sdcard/none.mem").Result.Error);
             }
+        }
+    }
+
+    // EldaTor connected as the program connects it to a COM port (here a socat pseudo terminal listed like a USB
+    // adapter) whose far end is the base-station stand-in (stubs/BaseStation) with router 60097.
+    internal sealed class EldaTorOnBaseStation : IDisposable
+    {
+        private const string Port = "/dev/ttyUSB97";
+        private readonly string _far = Path.Combine(Path.GetTempPath(), "basestation-" + Guid.NewGuid().ToString("N"));
+        private readonly Process _socat;
+        public readonly Station Station;
+        public readonly global::EldaTor.EldaTor EldaTor = LibManager.EldaTorInstance;
+
+        public EldaTorOnBaseStation()
+        {
+            _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
+            Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
+            Station = new Station(_far, 60097);
+        }
+
+        public static bool Wait(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(50);
+            return condition();
+        }
+
+        public void Connect()
+        {
+            Station.Start();
+            EldaTor.ComPort = Port;
+            Assert.Equal(Port, EldaTor.ComPort);
+            EldaTor.setBaudRate(115200);
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                EldaTor.ServerPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            Assert.True(EldaTor.ConnectToGalvoniaNetwork());
+            Assert.True(Wait(() => EldaTor.getDetectedOMBs().Count > 0));
+        }
+
+        public void Dispose()
+        {
+            EldaTor.disconnectFromOmanNetwork(true);
+            EldaTor.ComPort = global::EldaTor.EldaTor.NULLCOMPORT;
+            Station.Stop();
+            _socat.Kill();
+            _socat.WaitForExit();
+            File.Delete(Port);
+            File.Delete(_far);
         }
     }
 }
