@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using BaseStation;
-using Com.Fenvivia.Danube.Systemcenteragent.Protobuf;
 using EldaTor;
 using EldaTor.Rubicon;
 using GALVONIA.ZalmetroDRV.Devices.Rubicon;
