@@ -6,6 +6,9 @@
 // Commands, on the console or through Execute:
 //   omb <snr> | omt <snr> | max <snr> | don <snr> | leo <snr> | leo2 <snr> | drop <snr>
 //   send <snr> <instr> <data bytes...>     (hex bytes)
+//   touch <snr> <button id> | key <snr> <key code> | press <snr> <key code> | status <snr> <data bytes...> (hex)
+// A handheld shows what its screen telegrams carry (text, touch buttons, message boxes, the other ESC
+// commands by name), decoded as CommandBuilder encodes them, and answers each keyboard-buffer request.
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
@@ -20,6 +23,7 @@ namespace BaseStation
         public byte Major = 3, Minor = 1, Channel = 1;
         public byte TypeHigh = 0x55, TypeLow = 0xAA;   // 0x84 reply bytes 2..3, e.g. 0x55 0xAA = OMB2
         public int FlashBlocks;
+        public readonly List<string> Screen = new List<string>();
         internal byte TelegramNumber;
     }
 
@@ -40,6 +44,15 @@ namespace BaseStation
     {
         const byte DLE = 0x10, STX = 0x02, ETX = 0x03;
         const byte ROUTER_CMD = 0x70, XMT_ROUTER = 0x71, HOST_LOGIN = 0x60, ACK = 0x40, NAK = 0x41, POWER_ON = 0x30, POWER_OFF = 0x34;
+        const byte ASCII_SCREEN = 0x10, KEYB = 0x20, KEYB_STRING = 0x21, OM_STATUS = 0x91, ESC = 0x1B;
+
+        // Parameter bytes after ESC and the command byte (CommandBuilder's table and the menu frame of the states).
+        static readonly Dictionary<byte, int> EscLengths = new Dictionary<byte, int>
+        {
+            { (byte)'C', 0 }, { (byte)'J', 1 }, { (byte)'P', 3 }, { 0x94, 0 }, { (byte)'U', 3 }, { (byte)'u', 5 },
+            { (byte)'K', 0 }, { (byte)'M', 0 }, { (byte)'T', 0 }, { (byte)'O', 0 }, { 0x95, 0 }, { (byte)'W', 4 },
+            { (byte)'F', 11 }, { 0x97, 1 }, { (byte)'B', 2 }, { (byte)'X', 12 }
+        };
 
         readonly SerialPort _port;
         readonly List<byte> _buffer = new List<byte>();
@@ -190,6 +203,8 @@ namespace BaseStation
             Write(t.SerialNumber, t.TelegramNumber, ACK, new byte[0], t.Crc);
             if (t.Instruction == ROUTER_CMD && t.Data.Length > 0)
                 RouterCommand(t);
+            if (t.Instruction == ASCII_SCREEN)
+                Show(t);
             if (TelegramReceived != null) TelegramReceived(t);
         }
 
@@ -224,6 +239,70 @@ namespace BaseStation
         }
 
         /// <summary>
+        /// Puts the screen telegram's text, buttons and commands on the handheld's screen list; a command
+        /// not in the table ends the decoding and is shown with its length (firmware, fonts, belt printer).
+        /// </summary>
+        void Show(Telegram t)
+        {
+            Device device;
+            lock (_lock)
+                if (!Devices.TryGetValue(t.SerialNumber, out device)) return;
+            List<string> lines = new List<string>();
+            byte[] d = t.Data;
+            int i = 0;
+            while (i < d.Length)
+            {
+                if (d[i] != ESC)
+                {
+                    int end = Array.IndexOf(d, ESC, i);
+                    if (end < 0) end = d.Length;
+                    lines.Add("text " + Text(d, i, end));
+                    i = end;
+                    continue;
+                }
+                if (i + 1 >= d.Length) break;
+                byte cmd = d[i + 1];
+                int length;
+                if (cmd == 0x8E && i + 5 < d.Length)
+                {
+                    int end = Zero(d, i + 5);
+                    lines.Add("button " + d[i + 3] + " " + Text(d, i + 5, end));
+                    i = end + 1;
+                }
+                else if (cmd == 0x92 && i + 3 < d.Length)
+                {
+                    int caption = Zero(d, i + 3), end = Zero(d, caption + 1);
+                    lines.Add("message " + Text(d, i + 3, caption) + ": " + Text(d, caption + 1, end));
+                    i = end + 1;
+                }
+                else if (EscLengths.TryGetValue(cmd, out length))
+                {
+                    lines.Add("esc " + (cmd < 0x80 ? ((char)cmd).ToString() : cmd.ToString("X2")));
+                    if (cmd == 'K') Send(t.SerialNumber, KEYB_STRING, 0);   // the keyboard buffer, empty
+                    i += 2 + length;
+                }
+                else
+                {
+                    lines.Add("esc " + cmd.ToString("X2") + " " + (d.Length - i - 2) + " bytes");
+                    break;
+                }
+            }
+            lock (_lock) device.Screen.AddRange(lines);
+            foreach (string line in lines) Console.WriteLine(t.SerialNumber + " shows " + line);
+        }
+
+        static int Zero(byte[] d, int start)
+        {
+            int end = Array.IndexOf(d, (byte)0, Math.Min(start, d.Length));
+            return end < 0 ? d.Length : end;
+        }
+
+        static string Text(byte[] d, int start, int end)
+        {
+            return System.Text.Encoding.Default.GetString(d, start, Math.Max(0, end - start));
+        }
+
+        /// <summary>
         /// The router first, then the OMBs, each 16 bit little endian.
         /// </summary>
         byte[] SerialList()
@@ -255,6 +334,18 @@ namespace BaseStation
                     break;
                 case "drop":
                     lock (_lock) Devices.Remove(snr);
+                    break;
+                case "touch":   // a touch button: the string ends with the button id
+                    Send(snr, KEYB_STRING, 0, 0, byte.Parse(words[2]));
+                    break;
+                case "key":     // one key typed into a string, ended by return
+                    Send(snr, KEYB_STRING, 0, byte.Parse(words[2]), 13);
+                    break;
+                case "press":   // one key in transparent key mode
+                    Send(snr, KEYB, byte.Parse(words[2]));
+                    break;
+                case "status":
+                    Send(snr, OM_STATUS, words.Skip(2).Select(w => Convert.ToByte(w, 16)).ToArray());
                     break;
                 case "send":
                     Send(snr, Convert.ToByte(words[2], 16), words.Skip(3).Select(w => Convert.ToByte(w, 16)).ToArray());

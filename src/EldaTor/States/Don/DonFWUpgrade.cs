@@ -44,11 +44,11 @@ namespace EldaTor.States.Don
 
         /// <summary>
         /// Called by DonPowerOn before Execute; the state is only entered if this returns true.
-        /// Firmware comes from the "Don" subfolder.
+        /// Firmware comes from the "DON" subfolder.
         /// </summary>
         internal bool InitUpgrade(ReceivedTelegramType0EventArgs e)
 		{
-            return _upgradeHelper.InitUpgrade(e, _eldaTorDevice, EldaTor.getFirmwarePath() + "/Don/");
+            return _upgradeHelper.InitUpgrade(e, _eldaTorDevice, EldaTor.getFirmwarePath() + "/DON/");
         }
 		
 		#endregion

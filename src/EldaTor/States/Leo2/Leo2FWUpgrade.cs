@@ -32,8 +32,8 @@ namespace EldaTor.States.Leo2
         /// </summary>
         internal bool InitUpgrade(GALVONIA.ZalmetroDRV.Utils.ReceivedTelegramType0EventArgs e)
         {
-            // Firmware files are looked up in the Leo_2 subfolder of the firmware path.
-            return _upgradeHelper.InitUpgrade(e, _eldaTorDevice, EldaTor.getFirmwarePath() + "/Leo_2/");
+            // Firmware files are looked up in the LEO_2 subfolder of the firmware path.
+            return _upgradeHelper.InitUpgrade(e, _eldaTorDevice, EldaTor.getFirmwarePath() + "/LEO_2/");
         }
     }
 }

@@ -26,11 +26,11 @@ namespace EldaTor.States.Max
 
         /// <summary>
         /// This must run before Execute. The caller only enters this state when it returns true,
-        /// and firmware is taken from the "/Max/" subfolder.
+        /// and firmware is taken from the "/MAX/" subfolder.
         /// </summary>
         internal bool InitUpgrade(ReceivedTelegramType0EventArgs e)
         {
-            return _upgradeHelper.InitUpgrade(e, _eldaTorDevice, EldaTor.getFirmwarePath() + "/Max/");
+            return _upgradeHelper.InitUpgrade(e, _eldaTorDevice, EldaTor.getFirmwarePath() + "/MAX/");
         }
     }
 }

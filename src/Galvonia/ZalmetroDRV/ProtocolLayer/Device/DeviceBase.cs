@@ -53,14 +53,15 @@ namespace GALVONIA.ZalmetroDRV.ProtocolLayer.Device
         public virtual void ReceivedTelegramType0(ITelegramType0 tele)
         {
             LogTele(tele);
-            if (tele.Instruction == Type0_Instruction.ACK_INSTR || tele.Instruction == Type0_Instruction.NAK_INSTR)
-                return;
-            if (tele.TelegramNumber == _lastReceivedTelegramNumber)
+            // ACK and NAK go up too (the firmware upgrades send their next block on each ACK); they carry the
+            // number of the host's telegram, so they are not checked against the device's own numbers.
+            bool ackOrNak = tele.Instruction == Type0_Instruction.ACK_INSTR || tele.Instruction == Type0_Instruction.NAK_INSTR;
+            if (!ackOrNak && tele.TelegramNumber == _lastReceivedTelegramNumber)
             {
                 _logger.Debug("snr={0}: telegram number {1} repeated, dropped", tele.SerialNumber, tele.TelegramNumber);
                 return;
             }
-            _lastReceivedTelegramNumber = tele.TelegramNumber;
+            if (!ackOrNak) _lastReceivedTelegramNumber = tele.TelegramNumber;
             _protocolHandler.RiseReceivedTelegram_Event(new ReceivedTelegram_EventArgs(tele));
         }
 

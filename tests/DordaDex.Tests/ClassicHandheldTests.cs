@@ -1,0 +1,147 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BaseStation;
+using EldaTor;
+using Device = EldaTor.Device;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace DordaDex.Tests
+{
+    // Classic handhelds powered on by the base-station stand-in, driven by EldaTor's state machines as the program
+    // connects them (EldaTor.ConnectToGalvoniaNetwork on a serial port).
+    [Collection("Driver")]
+    public class ClassicHandheldTests : IDisposable
+    {
+        private const string Port = "/dev/ttyUSB95";
+        private readonly string _far = Path.Combine(Path.GetTempPath(), "basestation95-" + Guid.NewGuid().ToString("N"));
+        private readonly Process _socat;
+        private readonly Station _station;
+        private readonly EldaTor.EldaTor _eldaTor = LibManager.EldaTorInstance;
+        private readonly ITestOutputHelper _out;
+
+        public ClassicHandheldTests(ITestOutputHelper output)
+        {
+            _out = output;
+            _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
+            Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
+            _station = new Station(_far, 60095);
+            _station.Start();
+            _eldaTor.ComPort = Port;
+            _eldaTor.setBaudRate(115200);
+            _eldaTor.ServerPort = 25095;
+            Assert.True(_eldaTor.ConnectToGalvoniaNetwork());
+            Assert.True(Wait(() => _eldaTor.getDetectedOMBs().Any(d => d.Serialnumber == 60095)));
+        }
+
+        public void Dispose()
+        {
+            _eldaTor.disconnectFromOmanNetwork(true);
+            _station.Stop();
+            _socat.Kill();
+            _socat.WaitForExit();
+            File.Delete(Port);
+            File.Delete(_far);
+        }
+
+        private static bool Wait(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++) Thread.Sleep(50);
+            return condition();
+        }
+
+        private bool Shows(int serialNumber, string line)
+        {
+            return Wait(() => { return _station.Devices[serialNumber].Screen.Contains(line); });
+        }
+
+        [Fact]
+        public void HandheldsThatPowerOnGetTheirHomeScreen()
+        {
+            _station.Execute("max 9501");
+            _station.Execute("don 9502");
+            _station.Execute("leo2 9503");
+            _station.Execute("leo 9504");
+            Assert.True(Shows(9501, "text MAX Menu"));
+            Assert.True(Shows(9501, "button 101 Rangecheck"));
+            Assert.True(Shows(9502, "text Don Menu"));
+            Assert.True(Shows(9502, "button 105 System Fonts"));
+            Assert.True(Shows(9503, "text Leo2 Menu"));
+            Assert.True(Shows(9503, "text 1 ... Rangecheck"));
+            Assert.True(Shows(9504, "text Leo not supported in Galvonia System Center. Please use legacy zalmetro.exe tool in Galvonia Servicepackage."));
+        }
+    
+        [Fact]
+        public void RangeCheckCountsTheAnswersIntoTheRangeLogUntilExit()
+        {
+            _station.Execute("max 9511");
+            Assert.True(Shows(9511, "button 101 Rangecheck"));
+            _station.Execute("touch 9511 101");
+            Assert.True(Shows(9511, "text <range check>"));
+            Assert.True(Shows(9511, "text   5  "));
+            Assert.True(Shows(9511, "button 100  Exit "));
+            _station.Devices[9511].Screen.Clear();
+            _station.Execute("touch 9511 100");
+            Assert.True(Shows(9511, "text MAX Menu"));
+            string[] log = File.ReadAllLines(AlroVo.Support.RangelogFile);
+            Assert.Contains(log, l => l.StartsWith("RangeLog started for snr 9511"));
+            Assert.True(log.Count(l => l.StartsWith("9511, ")) >= 5);
+            Assert.Contains(log, l => l.StartsWith("RangeLog stopped for snr 9511"));
+        }
+    
+        // A desktop image in a firmware folder: version 3.02 in bytes 0..1, the signature, the kind of image in
+        // every second byte from 9, then bytes with more than 16 values in each 128, so no block is packed.
+        private static byte[] MakeFirmwareFolder(string folder)
+        {
+            byte[] image = Enumerable.Range(0, 4096).Select(i => (byte)(i * 7 % 251)).ToArray();
+            new byte[] { 3, 2, 0x55, 0xAA, 0xA5, 0x5A }.CopyTo(image, 0);
+            for (int i = 0; i < "Desktop".Length; i++) image[9 + 2 * i] = (byte)"Desktop"[i];
+            Directory.CreateDirectory(Path.Combine(folder, "MAX"));
+            File.WriteAllBytes(Path.Combine(folder, "MAX", "mdesktop.bin"), image);
+            return image;
+        }
+
+        [Fact]
+        public void HandheldAskingForAnUpdateGetsEveryBlockAckByAck()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "firmware95-" + Guid.NewGuid().ToString("N"));
+            byte[] image = MakeFirmwareFolder(folder);
+            try
+            {
+                Assert.True(EldaTor.EldaTor.setFirmwarePath(folder));
+                string errors = null;
+                _eldaTor.readAvailableFWVersions(ref errors);
+                // the loader's power-on (0x80, a MAX), then the versions: setup 9.0, desktop 1.0, online 9.0, font 9.0
+                _station.Execute("send 9521 30 80 0 40");
+                _station.Execute("status 9521 FF 0 0 0 9 0 1 0 9 9 0 54 3");
+                Assert.True(Shows(9521, "esc FC 6 bytes"));
+                byte[] received = new byte[image.Length];
+                int blocks = 0;
+                lock (_station.Received)
+                    foreach (Telegram t in _station.Received.Where(t => t.SerialNumber == 9521 && t.Instruction == 0x10 && t.Data[1] == 0xFB))
+                    {
+                        for (int i = 7; i < t.Data.Length; i++) received[BitConverter.ToInt32(t.Data, 2) + (i - 7 ^ 1)] = t.Data[i];
+                        blocks++;
+                    }
+                Assert.Equal(32, blocks);
+                Assert.Equal(image, received);
+                // the write datagram last: one 4096-byte block, the sum of the big-endian words, the desktop's target
+                int sum = Enumerable.Range(0, image.Length / 2).Sum(i => image[2 * i] * 256 + image[2 * i + 1]) % 65536;
+                Assert.Equal(new byte[] { 0x1B, 0xFC, 1, 0, (byte)sum, (byte)(sum >> 8), 0x10, 0 }, _station.Received.Last(t => t.SerialNumber == 9521 && t.Instruction == 0x10).Data);
+                _station.Execute("send 9521 30 80 0 40");
+                _station.Execute("status 9521 FF 0 0 0 9 2 3 0 9 9 0 54 3");
+                Assert.True(Shows(9521, "esc FD 0 bytes"));
+                Device max = _eldaTor.getDevices().Single(d => d.Serialnumber == 9521);
+                Assert.True(Wait(() => max.Status == Device.Stati.normal));
+                Assert.Empty(max.firmwareVersionsPending);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
