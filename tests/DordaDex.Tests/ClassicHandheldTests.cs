@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using BaseStation;
 using EldaTor;
+using EldaTor.States;
 using Device = EldaTor.Device;
 using Xunit;
 using Xunit.Abstractions;
@@ -142,6 +143,122 @@ namespace DordaDex.Tests
             {
                 Directory.Delete(folder, true);
             }
+        }
+    }
+
+    // The rules the classic jobs rest on: which files a handheld gets, how the firmware datagrams are built and
+    // packed, and how the range check counts. They use EldaTor's static lists, so they run with the driver classes.
+    [Collection("Driver")]
+    public class ClassicUpdateRuleTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "firmware95-" + Guid.NewGuid().ToString("N"));
+
+        public ClassicUpdateRuleTests()
+        {
+            Directory.CreateDirectory(_folder);
+            ClassicFWUpdater._availableFirmwareVersions.Clear();
+        }
+
+        public void Dispose()
+        {
+            ClassicFWUpdater._availableFirmwareVersions.Clear();
+            ClassicFWUpdater.UploadEntity = ClassicFWUpdater.UploadEntities.Firmware;
+            Directory.Delete(_folder, true);
+        }
+
+        private static FirmwareVersion Version(Device.DeviceType device, FirmwareVersion.firmwareVersionTypes type, byte major, byte minor)
+        {
+            FirmwareVersion version = new FirmwareVersion { _deviceType = device, _firmwareVersionType = type };
+            version.setFirmwareVersionNumber(major, minor);
+            return version;
+        }
+
+        private void Image(string device, string file, byte major, byte minor, string kind, int length, byte signature = 0x55)
+        {
+            byte[] image = new byte[length];
+            new byte[] { major, minor, signature, 0xAA, 0xA5, 0x5A }.CopyTo(image, 0);
+            for (int i = 0; i < kind.Length; i++) image[9 + 2 * i] = (byte)kind[i];
+            Directory.CreateDirectory(Path.Combine(_folder, device));
+            File.WriteAllBytes(Path.Combine(_folder, device, file), image);
+        }
+
+        [Fact]
+        public void OnlyNewerFilesOfTheChosenEntityAreSent()
+        {
+            const Device.DeviceType MAX = Device.DeviceType.MAX;
+            ClassicFWUpdater._availableFirmwareVersions.AddRange(new[]
+            {
+                Version(MAX, FirmwareVersion.firmwareVersionTypes.Desktop, 4, 0), Version(MAX, FirmwareVersion.firmwareVersionTypes.Online, 3, 10),
+                Version(MAX, FirmwareVersion.firmwareVersionTypes.Font, 1, 5), Version(MAX, FirmwareVersion.firmwareVersionTypes.BLYMenuCard, 0, 0),
+                Version(Device.DeviceType.DON, FirmwareVersion.firmwareVersionTypes.Setup, 9, 0)
+            });
+            DeviceHandheld max = new DeviceHandheld(MAX, 1, 0);
+            max.addFirmwareVersion(Version(MAX, FirmwareVersion.firmwareVersionTypes.Desktop, 3, 99));
+            max.addFirmwareVersion(Version(MAX, FirmwareVersion.firmwareVersionTypes.Online, 3, 9));
+            max.addFirmwareVersion(Version(MAX, FirmwareVersion.firmwareVersionTypes.Font, 1, 5));
+            max.addFirmwareVersion(Version(MAX, FirmwareVersion.firmwareVersionTypes.Setup, 0, 1));
+            Assert.Equal(new[] { FirmwareVersion.firmwareVersionTypes.Desktop, FirmwareVersion.firmwareVersionTypes.Online,
+                FirmwareVersion.firmwareVersionTypes.Online2, FirmwareVersion.firmwareVersionTypes.Online3 }, max.updateable().ToArray());
+
+            ClassicFWUpdater.UploadEntity = ClassicFWUpdater.UploadEntities.Codepage;
+            Assert.Empty(max.updateable());
+            ClassicFWUpdater.UploadEntity = ClassicFWUpdater.UploadEntities.Menucard;
+            Assert.Equal(new[] { FirmwareVersion.firmwareVersionTypes.BLYMenuCard }, max.updateable().ToArray());
+        }
+
+        [Fact]
+        public void TheFolderScanRegistersSignedImagesByKindAndFontsByTheirLastBytes()
+        {
+            Image("MAX", "mdesktop.bin", 3, 2, "Desktop", 64);
+            Image("MAX", "maxonl.bin", 3, 3, "Online", 64, 0);   // no signature
+            Image("DON", "dononl.bin", 2, 7, "Online", 64);
+            byte[] font = new byte[49152];
+            new byte[] { 0x54, 0x03, 0, 4, 1 }.CopyTo(font, font.Length - 5);
+            File.WriteAllBytes(Path.Combine(_folder, "MAX", "term1.852"), font);
+            string errors = null;
+            ClassicFWUpdater.initAvailableFirmwareVersions(_folder, ref errors);
+
+            Assert.Equal(new[] { "MAX Font 1.04 codepage 852", "MAX Desktop 3.02", "DON Online 2.07" },
+                ClassicFWUpdater._availableFirmwareVersions.Select(v => v.ToString().Split(new[] { " " + _folder }, StringSplitOptions.None)[0]));
+            Assert.Contains("ROUTER - router.ver", errors);
+        }
+
+        [Fact]
+        public void FirmwareDatagramsArePackedAndEndWithTheWriteDatagram()
+        {
+            DeviceHandheld max = new DeviceHandheld(Device.DeviceType.MAX, 2, 0);
+            ZaldaVo.FirmwareUpdate update = new ZaldaVo.FirmwareUpdate(max, _folder, false, EldaTor.EldaTor.Codepages.CODEPAGE_852);
+            File.WriteAllBytes(Path.Combine(_folder, "mdesktop.bin"), new byte[8192]);
+            byte[][] blocks = update.doitjimmy(max, FirmwareVersion.firmwareVersionTypes.Desktop).ToArray();
+            // 64 records of one value each: the first header, then (1, value) per record, up to 128 bytes a block
+            Assert.Equal(3, blocks.Length);
+            Assert.Equal(new byte[] { 0x1B, 0xFB, 0, 0, 0, 0 }.Concat(Enumerable.Repeat(new byte[] { 1, 0 }, 61).SelectMany(b => b)), blocks[0]);
+            Assert.Equal(new byte[] { 0x1B, 0xFB, 0x80, 0x1E, 0, 0, 1, 0, 1, 0, 1, 0 }, blocks[1]);
+            Assert.Equal(new byte[] { 0x1B, 0xFC, 2, 0, 0, 0, 0x10, 0 }, blocks[2]);
+
+            File.WriteAllBytes(Path.Combine(_folder, "mdesktop.bin"), new byte[25 * 4096]);
+            Assert.Empty(update.doitjimmy(max, FirmwareVersion.firmwareVersionTypes.Desktop));
+            Assert.Equal(new byte[] { 0x1B, 0xFD }, update.doitjimmy(max, FirmwareVersion.firmwareVersionTypes.FirmwareUpdatedSuccessfullyMessage).Single());
+        }
+
+        [Fact]
+        public void RangeCheckCountsAnswersAndRestartsAfterADropout()
+        {
+            DeviceHandheld leo2 = new DeviceHandheld(Device.DeviceType.LEO_2, 9531, 0);
+            RangeCheck check = new RangeCheck(leo2);
+            check.Start();
+            for (int i = 0; i < 12; i++) check.CalculateProgress();
+            Assert.Equal(" 12  ", check.CountAsText);
+
+            check.ZalmetroTimerElapsed(0);   // a window with an answer rearms the timer
+            Assert.Equal(Device.Stati.normal, leo2.Status);
+            check.ZalmetroTimerElapsed(0);   // a window without one: the handheld dropped out
+            Assert.Equal(Device.Stati.communication_error, leo2.Status);
+            check.CalculateProgress();
+            Assert.Equal(Device.Stati.rangechecking, leo2.Status);
+            Assert.Equal(" 13  ", check.CountAsText);
+            check.Stop();
+            Assert.Equal(Device.Stati.normal, leo2.Status);
         }
     }
 }
