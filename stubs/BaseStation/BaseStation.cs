@@ -275,6 +275,12 @@ namespace BaseStation
                     lines.Add("message " + Text(d, i + 3, caption) + ": " + Text(d, caption + 1, end));
                     i = end + 1;
                 }
+                else if (cmd == 0x9A && i + 3 < d.Length)   // font file: 4 name 5 1 opens it, 5 length data is a block
+                {
+                    length = d[i + 2] == 5 ? 2 + d[i + 3] : 7;
+                    lines.Add(d[i + 2] == 5 ? "font block " + d[i + 3] + " bytes" : "font open " + Text(d, i + 3, i + 3 + d[i + 2]));
+                    i += 2 + length;
+                }
                 else if (EscLengths.TryGetValue(cmd, out length))
                 {
                     lines.Add("esc " + (cmd < 0x80 ? ((char)cmd).ToString() : cmd.ToString("X2")));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -93,6 +94,76 @@ namespace DordaDex.Tests
             Assert.Contains(log, l => l.StartsWith("RangeLog stopped for snr 9511"));
         }
     
+        [Fact]
+        public void SystemFontsPageThroughToTheHomeScreen()
+        {
+            _station.Execute("don 9512");
+            Assert.True(Shows(9512, "button 105 System Fonts"));
+            _station.Execute("touch 9512 105");
+            Assert.True(Shows(9512, "text Font #0 (6x8)"));
+            _station.Execute("touch 9512 103");
+            Assert.True(Shows(9512, "text characters 0  to 127"));
+            _station.Execute("touch 9512 103");
+            Assert.True(Shows(9512, "text characters 128  to 255"));
+            _station.Devices[9512].Screen.Clear();
+            _station.Execute("touch 9512 103");
+            Assert.True(Shows(9512, "text Don Menu"));
+        }
+
+        [Fact]
+        public void KeyboardTestCountsEachKey()
+        {
+            _station.Execute("leo2 9513");
+            Assert.True(Shows(9513, "text 2 ... Keyboardtest"));
+            _station.Execute("key 9513 19");
+            Assert.True(Shows(9513, "text                 Keyboard   Test"));
+            _station.Execute("press 9513 5");
+            Assert.True(Shows(9513, "text 1 "));
+            _station.Execute("press 9513 5");
+            Assert.True(Shows(9513, "text 2 "));
+        }
+
+        [Fact]
+        public void FontDownloadSendsTheFontFileBlockByBlock()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "firmware95-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "MAX"));
+            File.WriteAllBytes(Path.Combine(folder, "MAX", "CHFONT.DON"), new byte[3 * 128]);
+            try
+            {
+                Assert.True(EldaTor.EldaTor.setFirmwarePath(folder));
+                _station.Execute("max 9514");
+                Assert.True(Shows(9514, "button 104 File Fonts"));
+                _station.Execute("touch 9514 104");
+                Assert.True(Wait(() => _station.Devices[9514].Screen.Any(l => l.StartsWith("esc 53"))));   // the demo screen
+                _station.Devices[9514].Screen.Clear();
+                _station.Execute("touch 9514 49");
+                Assert.True(Shows(9514, "text MAX Menu"));
+                List<string> screen = _station.Devices[9514].Screen;
+                Assert.Equal(3, screen.Count(l => l == "font block 128 bytes"));
+                Assert.True(screen.IndexOf("font open FONT") < screen.IndexOf("font block 128 bytes"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void MenucardModeShowsTheMenucardScreen()
+        {
+            _eldaTor.MCDownloaderMode = true;
+            try
+            {
+                _station.Execute("max 9515");
+                Assert.True(Shows(9515, "text MAX MaxMenuCard"));
+            }
+            finally
+            {
+                _eldaTor.MCDownloaderMode = false;
+            }
+        }
+
         // A desktop image in a firmware folder: version 3.02 in bytes 0..1, the signature, the kind of image in
         // every second byte from 9, then bytes with more than 16 values in each 128, so no block is packed.
         private static byte[] MakeFirmwareFolder(string folder)

@@ -44,6 +44,7 @@ namespace EldaTor.States.Don
                 {
                     Commands.EnablePowerOff();
                     IRubiconEmulable rubi = _eldaTorDevice.IDevice as IRubiconEmulable;
+                    GALVONIA.State.GenericStateMachine.IStateContext context = Context;   // kept: this state leaves it for home
                     if (rubi != null && rubi.IsEmulation)
                     {
                         IOMState state = new DonGetIpAddress(_eldaTorDevice);
@@ -69,7 +70,7 @@ namespace EldaTor.States.Don
                     if (LibManager.EldaTorInstance.MCDownloaderMode == true)
                     {
                         IOMState state2 = new DonMenuCard(_eldaTorDevice);
-                        state2.Execute(this);
+                        context.ExecuteTransition(state2);
                     }
                 }
             }

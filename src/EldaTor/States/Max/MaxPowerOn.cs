@@ -49,6 +49,7 @@ namespace EldaTor.States.Max
                 }                
 
                 IRubiconEmulable rubEmul = _eldaTorDevice.IDevice as IRubiconEmulable;
+                GALVONIA.State.GenericStateMachine.IStateContext context = Context;   // kept: this state leaves it for home
 
                 if (rubEmul != null && rubEmul.IsEmulation == true)
                 {
@@ -73,7 +74,7 @@ namespace EldaTor.States.Max
                 {
                     MaxMenuCard nextState = new MaxMenuCard(_eldaTorDevice);
                     IOMState state = nextState;
-                    state.Execute(this);
+                    context.ExecuteTransition(state);
                 }
                 else
                 {
