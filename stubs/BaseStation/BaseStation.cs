@@ -275,6 +275,21 @@ namespace BaseStation
                     lines.Add("message " + Text(d, i + 3, caption) + ": " + Text(d, caption + 1, end));
                     i = end + 1;
                 }
+                else if (cmd == 0xAE)   // belt printer: open, status and data pairs
+                {
+                    lines.Add("printer open");
+                    i += 6;
+                }
+                else if (cmd == 0xAF && i + 3 < d.Length)   // belt printer: command, length, data
+                {
+                    byte sub = d[i + 2];
+                    int end = Math.Min(d.Length, i + 4 + d[i + 3]);
+                    if (sub == 2) lines.Add("printer job " + Text(d, i + 4, Zero(d, i + 4)));
+                    else if (sub == 3) lines.Add("printer text " + Text(d, i + 4, end));
+                    else if (sub == 6 && i + 6 < d.Length) lines.Add("printer image " + d[i + 6] + " line " + d[i + 5]);
+                    else lines.Add("printer " + sub.ToString("X2") + " " + (end - i - 4) + " bytes");
+                    i = end;
+                }
                 else if (cmd == 0x9A && i + 3 < d.Length)   // font file: 4 name 5 1 opens it, 5 length data is a block
                 {
                     length = d[i + 2] == 5 ? 2 + d[i + 3] : 7;

@@ -164,6 +164,66 @@ namespace DordaDex.Tests
             }
         }
 
+        [Fact]
+        public void AnEmulatedHandheldIsAskedForItsAddressBeforeItsHomeScreen()
+        {
+            // a Max power-on with the emulation flag (byte 20, 0x20)
+            _station.Execute("send 9516 30 3 1 40 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 20 0 0 0");
+            Assert.True(Wait(() => { lock (_station.Received) return _station.Received.Any(t => t.SerialNumber == 9516 && t.Instruction == 0x98); }));
+            _station.Execute("send 9516 98 0 7F 0 0 1");
+            Assert.True(Shows(9516, "text MAX Menu"));
+            Device max = _eldaTor.getDevices().Single(d => d.Serialnumber == 9516);
+            Assert.Equal("127.0.0.1", max.IPAddress.ToString());
+            Assert.Equal(GALVONIA.ZalmetroDRV.HermesManager.ConnectionType.IP, max.ConnectionType);
+        }
+
+        // A 1-bit bitmap, 16 x 4 pixels: file and info headers, two palette entries, rows of 4 bytes.
+        private static void Bitmap(string path)
+        {
+            byte[] bmp = new byte[62 + 16];
+            bmp[0] = (byte)'B'; bmp[1] = (byte)'M'; bmp[2] = (byte)bmp.Length; bmp[10] = 62;
+            bmp[14] = 40; bmp[0x12] = 16; bmp[0x16] = 4; bmp[0x1A] = 1; bmp[0x1C] = 1;
+            bmp[0x3A] = bmp[0x3B] = bmp[0x3C] = 0xFF;
+            File.WriteAllBytes(path, bmp);
+        }
+
+        [Fact]
+        public void BeltPrinterImagesGoOverBluetoothAndArePrinted()
+        {
+            string a = EldaTor.EldaTor.printerImageA, b = EldaTor.EldaTor.printerImageB;
+            EldaTor.EldaTor.printerImageA = Path.GetTempFileName();
+            EldaTor.EldaTor.printerImageB = Path.GetTempFileName();
+            Bitmap(EldaTor.EldaTor.printerImageA);
+            Bitmap(EldaTor.EldaTor.printerImageB);
+            try
+            {
+                // a Max with Bluetooth (power-on byte 2: type 0x40, Bluetooth 0x08)
+                _station.Execute("send 9517 30 3 1 48 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0");
+                Assert.True(Shows(9517, "button 102 Bluetooth"));
+                _station.Execute("touch 9517 102");
+                Assert.True(Shows(9517, "button 100 Download Images"));
+                _station.Execute("touch 9517 100");
+                Assert.True(Shows(9517, "printer job Step 2: belt printer image data to belt printer"));
+                List<string> screen = _station.Devices[9517].Screen;
+                Assert.Equal(8, screen.Count(l => l.StartsWith("printer image ")));
+                Assert.Contains("printer image 2 line 4", screen);
+                _station.Execute("send 9517 24 0 0 0 0");   // the belt printer has the images
+                Assert.True(Shows(9517, "printer job Printing images..."));
+                Assert.Contains("printer text Stored Image 2", screen);
+                screen.Clear();
+                _station.Execute("send 9517 24 0 0 0 0");   // printed
+                Assert.True(Shows(9517, "text MAX Bluetooth"));
+                Assert.Equal(Device.Stati.normal, _eldaTor.getDevices().Single(d => d.Serialnumber == 9517).Status);
+            }
+            finally
+            {
+                File.Delete(EldaTor.EldaTor.printerImageA);
+                File.Delete(EldaTor.EldaTor.printerImageB);
+                EldaTor.EldaTor.printerImageA = a;
+                EldaTor.EldaTor.printerImageB = b;
+            }
+        }
+
         // A desktop image in a firmware folder: version 3.02 in bytes 0..1, the signature, the kind of image in
         // every second byte from 9, then bytes with more than 16 values in each 128, so no block is packed.
         private static byte[] MakeFirmwareFolder(string folder)
