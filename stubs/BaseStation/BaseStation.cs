@@ -7,8 +7,9 @@
 //   omb <snr> | omt <snr> | max <snr> | don <snr> | leo <snr> | leo2 <snr> | drop <snr>
 //   send <snr> <instr> <data bytes...>     (hex bytes)
 //   touch <snr> <button id> | key <snr> <key code> | press <snr> <key code> | status <snr> <data bytes...> (hex)
-// A handheld shows what its screen telegrams carry (text, touch buttons, message boxes, the other ESC
-// commands by name), decoded as CommandBuilder encodes them, and answers each keyboard-buffer request.
+// A handheld shows what its screen telegrams carry (text, touch buttons, message boxes, belt-printer data,
+// the other ESC commands by name), decoded as CommandBuilder encodes them, and answers each keyboard-buffer
+// request (an empty buffer). It ACKs every telegram, so a firmware update gets an ACK for each block.
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
@@ -239,8 +240,9 @@ namespace BaseStation
         }
 
         /// <summary>
-        /// Puts the screen telegram's text, buttons and commands on the handheld's screen list; a command
-        /// not in the table ends the decoding and is shown with its length (firmware, fonts, belt printer).
+        /// Puts the screen telegram's text, buttons, belt-printer and font-file commands and the other commands
+        /// on the handheld's screen list; a command it does not know (e.g. a firmware block) ends the decoding
+        /// and is shown with the length of the rest.
         /// </summary>
         void Show(Telegram t)
         {

@@ -9,7 +9,6 @@ using EldaTor;
 using EldaTor.States;
 using Device = EldaTor.Device;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace DordaDex.Tests
 {
@@ -23,18 +22,16 @@ namespace DordaDex.Tests
         private readonly Process _socat;
         private readonly Station _station;
         private readonly EldaTor.EldaTor _eldaTor = LibManager.EldaTorInstance;
-        private readonly ITestOutputHelper _out;
 
-        public ClassicHandheldTests(ITestOutputHelper output)
+        public ClassicHandheldTests()
         {
-            _out = output;
             _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
             Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
             _station = new Station(_far, 60095);
             _station.Start();
             _eldaTor.ComPort = Port;
             _eldaTor.setBaudRate(115200);
-            _eldaTor.ServerPort = 25095;
+            _eldaTor.ServerPort = 25095;   // the Ethernet side opens too; a port of its own
             Assert.True(_eldaTor.ConnectToGalvoniaNetwork());
             Assert.True(Wait(() => _eldaTor.getDetectedOMBs().Any(d => d.Serialnumber == 60095)));
         }
@@ -57,7 +54,7 @@ namespace DordaDex.Tests
 
         private bool Shows(int serialNumber, string line)
         {
-            return Wait(() => { return _station.Devices[serialNumber].Screen.Contains(line); });
+            return Wait(() => _station.Devices[serialNumber].Screen.Contains(line));
         }
 
         [Fact]
@@ -75,10 +72,11 @@ namespace DordaDex.Tests
             Assert.True(Shows(9503, "text 1 ... Rangecheck"));
             Assert.True(Shows(9504, "text Leo not supported in Galvonia System Center. Please use legacy zalmetro.exe tool in Galvonia Servicepackage."));
         }
-    
+
         [Fact]
         public void RangeCheckCountsTheAnswersIntoTheRangeLogUntilExit()
         {
+            int before = File.Exists(AlroVo.Support.RangelogFile) ? File.ReadAllLines(AlroVo.Support.RangelogFile).Length : 0;
             _station.Execute("max 9511");
             Assert.True(Shows(9511, "button 101 Rangecheck"));
             _station.Execute("touch 9511 101");
@@ -88,12 +86,12 @@ namespace DordaDex.Tests
             _station.Devices[9511].Screen.Clear();
             _station.Execute("touch 9511 100");
             Assert.True(Shows(9511, "text MAX Menu"));
-            string[] log = File.ReadAllLines(AlroVo.Support.RangelogFile);
+            string[] log = File.ReadAllLines(AlroVo.Support.RangelogFile).Skip(before).ToArray();
             Assert.Contains(log, l => l.StartsWith("RangeLog started for snr 9511"));
             Assert.True(log.Count(l => l.StartsWith("9511, ")) >= 5);
             Assert.Contains(log, l => l.StartsWith("RangeLog stopped for snr 9511"));
         }
-    
+
         [Fact]
         public void SystemFontsPageThroughToTheHomeScreen()
         {
@@ -169,7 +167,7 @@ namespace DordaDex.Tests
         {
             // a Max power-on with the emulation flag (byte 20, 0x20)
             _station.Execute("send 9516 30 3 1 40 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 0 20 0 0 0");
-            Assert.True(Wait(() => { lock (_station.Received) return _station.Received.Any(t => t.SerialNumber == 9516 && t.Instruction == 0x98); }));
+            Assert.True(Wait(() => _station.Received.ToArray().Any(t => t.SerialNumber == 9516 && t.Instruction == 0x98)));
             _station.Execute("send 9516 98 0 7F 0 0 1");
             Assert.True(Shows(9516, "text MAX Menu"));
             Device max = _eldaTor.getDevices().Single(d => d.Serialnumber == 9516);
@@ -246,23 +244,22 @@ namespace DordaDex.Tests
                 Assert.True(EldaTor.EldaTor.setFirmwarePath(folder));
                 string errors = null;
                 _eldaTor.readAvailableFWVersions(ref errors);
-                // the loader's power-on (0x80, a MAX), then the versions: setup 9.0, desktop 1.0, online 9.0, font 9.0
+                // the loader's power-on (0x80, a MAX), then the versions; each block goes on the stand-in's ACK of the one before: setup 9.0, desktop 1.0, online 9.0, font 9.0
                 _station.Execute("send 9521 30 80 0 40");
                 _station.Execute("status 9521 FF 0 0 0 9 0 1 0 9 9 0 54 3");
                 Assert.True(Shows(9521, "esc FC 6 bytes"));
                 byte[] received = new byte[image.Length];
                 int blocks = 0;
-                lock (_station.Received)
-                    foreach (Telegram t in _station.Received.Where(t => t.SerialNumber == 9521 && t.Instruction == 0x10 && t.Data[1] == 0xFB))
-                    {
-                        for (int i = 7; i < t.Data.Length; i++) received[BitConverter.ToInt32(t.Data, 2) + (i - 7 ^ 1)] = t.Data[i];
-                        blocks++;
-                    }
+                foreach (Telegram t in _station.Received.ToArray().Where(t => t.SerialNumber == 9521 && t.Instruction == 0x10 && t.Data[1] == 0xFB))
+                {
+                    for (int i = 7; i < t.Data.Length; i++) received[BitConverter.ToInt32(t.Data, 2) + (i - 7 ^ 1)] = t.Data[i];
+                    blocks++;
+                }
                 Assert.Equal(32, blocks);
                 Assert.Equal(image, received);
                 // the write datagram last: one 4096-byte block, the sum of the big-endian words, the desktop's target
                 int sum = Enumerable.Range(0, image.Length / 2).Sum(i => image[2 * i] * 256 + image[2 * i + 1]) % 65536;
-                Assert.Equal(new byte[] { 0x1B, 0xFC, 1, 0, (byte)sum, (byte)(sum >> 8), 0x10, 0 }, _station.Received.Last(t => t.SerialNumber == 9521 && t.Instruction == 0x10).Data);
+                Assert.Equal(new byte[] { 0x1B, 0xFC, 1, 0, (byte)sum, (byte)(sum >> 8), 0x10, 0 }, _station.Received.ToArray().Last(t => t.SerialNumber == 9521 && t.Instruction == 0x10).Data);
                 _station.Execute("send 9521 30 80 0 40");
                 _station.Execute("status 9521 FF 0 0 0 9 2 3 0 9 9 0 54 3");
                 Assert.True(Shows(9521, "esc FD 0 bytes"));
@@ -272,6 +269,7 @@ namespace DordaDex.Tests
             }
             finally
             {
+                ClassicFWUpdater._availableFirmwareVersions.Clear();
                 Directory.Delete(folder, true);
             }
         }
