@@ -4,7 +4,7 @@
 // program does: DLE STX | snrLo snrHi 0 telNr instr data | DLE ETX | checksum (little endian),
 // DLE doubled inside, checksum CRC-16 (0x8408, start 0) or byte sum over the unstuffed bytes.
 // Commands, on the console or through Execute:
-//   omb <snr> | omt <snr> (59000..59999: an OMT on the bus, else a power-on) | max <snr> | don <snr> | leo <snr> | leo2 <snr> | drop <snr>
+//   omb <snr> | omt <snr> (58000..58999: an OMT on the bus, else a power-on) | max <snr> | don <snr> | leo <snr> | leo2 <snr> | drop <snr>
 //   max <snr> <ip> | don <snr> <ip>        (an emulated handheld; it answers 0x98 with the address)
 //   send <snr> <instr> <data bytes...>     (hex bytes)
 //   touch <snr> <button id> | key <snr> <key code> | press <snr> <key code> | status <snr> <data bytes...> (hex)
@@ -350,7 +350,7 @@ namespace BaseStation
         {
             List<byte> list = new List<byte>();
             lock (_lock)
-                foreach (Device d in new[] { Router }.Concat(Devices.Values.Where(d => d != Router && d.SerialNumber >= 50000 && d.SerialNumber <= 59999)))
+                foreach (Device d in new[] { Router }.Concat(Devices.Values.Where(d => d != Router && d.SerialNumber >= 50000 && d.SerialNumber <= 58999)))
                     list.AddRange(new[] { (byte)d.SerialNumber, (byte)(d.SerialNumber >> 8) });
             return list.ToArray();
         }
@@ -371,7 +371,7 @@ namespace BaseStation
                     lock (_lock) Devices[snr] = new Device { SerialNumber = snr };
                     break;
                 case "omt":
-                    if (snr >= 59000 && snr <= 59999)
+                    if (snr >= 58000 && snr <= 58999)
                         lock (_lock) Devices[snr] = new Device { SerialNumber = snr };
                     else
                         Send(snr, POWER_ON, 3, 1, 0, 0, 0);

@@ -109,10 +109,10 @@ namespace DordaDex.Tests
         [Fact]
         public void RouterOmbAndOmtAreIdentified()
         {
-            _station.Execute("omt 59001");
+            _station.Execute("omt 58001");
             DeviceRouter router = Identified(60001);
             DeviceRouter omb = Omb2(50001);
-            DeviceRouter omt = Identified(59001);
+            DeviceRouter omt = Identified(58001);
 
             Assert.Equal("3.01", router.Version);
             Assert.Equal(DeviceRouter.RouterTypes.Router2SingleMode, router.RouterType);

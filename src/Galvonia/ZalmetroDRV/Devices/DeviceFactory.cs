@@ -9,7 +9,8 @@ namespace GALVONIA.ZalmetroDRV.Devices
     /// device that the router lists.
     /// The type comes from the power-on (bits 7..5 of data byte 2; a power-on of 5 to 10 bytes is an
     /// OMT) and from the serial number of a network device:
-    ///   50000..58999 OMB, 59000..59999 OMT at a router (ROUTER_OMT), 60000..65279 router.
+    ///   50000..57999 OMB, 58000..58999 OMT at a router (ROUTER_OMT), 60000..65279 router; the link layer
+    /// creates the devices of 50000..58999 when it first sends to them (ProtocolHandler).
     /// </summary>
     internal class DeviceFactory : IDeviceFactory
     {
@@ -102,8 +103,8 @@ namespace GALVONIA.ZalmetroDRV.Devices
 
         public static GALVONIADeviceType GetNetworkDeviceType(int serialNumber)
         {
-            if (serialNumber >= 50000 && serialNumber <= 58999) return GALVONIADeviceType.OMB;
-            if (serialNumber >= 59000 && serialNumber <= 59999) return GALVONIADeviceType.ROUTER_OMT;
+            if (serialNumber >= 50000 && serialNumber <= 57999) return GALVONIADeviceType.OMB;
+            if (serialNumber >= 58000 && serialNumber <= 58999) return GALVONIADeviceType.ROUTER_OMT;
             if (serialNumber >= 60000 && serialNumber <= 65279) return GALVONIADeviceType.ROUTER;
             return GALVONIADeviceType.UNDEFINED;
         }

@@ -155,10 +155,10 @@ namespace GALVONIA.ZalmetroDRV.ProtocolLayer
                 DeviceBase tmpDevice = GetDevice(tele.SerialNumber);
                 if(tmpDevice == null)
                 {
-                    // Serial numbers 50000 to 59999 (inclusive) are devices on a router's bus (OMB, OMT),
-                    // which are created on first send instead of on a power-on telegram; any other
-                    // unknown number is reported as an error and the telegram is dropped.
-                    if(tele.SerialNumber >= 50000 && tele.SerialNumber <= 59999) // create new OMB device
+                    // Serial numbers 50000 to 58999 (inclusive) are OMB devices, which are created
+                    // on first send instead of on a power-on telegram; any other unknown number is
+                    // reported as an error and the telegram is dropped.
+                    if(tele.SerialNumber >= 50000 && tele.SerialNumber <= 58999) // create new OMB device
                     {
 					    tmpDevice = new OMBDevice(tele.SerialNumber, _protocolFramer, this);
 					    _logger.Debug("ProtocolHandler.Send - adding new OMB Device");
