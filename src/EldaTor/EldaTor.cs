@@ -672,8 +672,9 @@ namespace EldaTor
 
                     this._omConfig = this.cfg;
                     // Takes the port back from the config so that a forced test port also shows in
-                    // ComPort.
-                    this._comPort = this._omConfig.ComPort;
+                    // ComPort. Without radio the config keeps its default port, and "none" stays.
+                    if (cfg.EnableRadio)
+                        this._comPort = this._omConfig.ComPort;
 
                     ZalmetroLog.log(ZalmetroLog.LogType.ConnectionDetails, "Open " + _comPort + ":" + this._comBaudrate + " NetworkInspection allowed " + cfg.MaintenanceMode);
                     _omanFacade.Open(this.cfg);

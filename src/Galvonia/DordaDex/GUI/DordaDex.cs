@@ -576,7 +576,7 @@ namespace Galvonia.DordaDex.GUI
 		{
 			string appBasePath = System.AppDomain.CurrentDomain.BaseDirectory;
 			string folderName = "Firmwares";
-			if (EldaTor.EldaTor.setFirmwarePath(appBasePath + folderName))
+			if (EldaTor.EldaTor.setFirmwarePath(Path.Combine(appBasePath, folderName)))
 			{
 				// Reading the firmware versions runs in the background. Until it completes,
 				// _fwVersionsAreInitialized stays false, and the menus are enabled with that
