@@ -133,8 +133,8 @@ namespace DordaDex.Tests
         public void ChannelChangeReachesTheBaseStationAndCableTestEnds()
         {
             DeviceRouter omb = Omb2(50002);
-            omb.Channel = 9;
-            Assert.True(Wait(() => _station.Devices[50002].Channel == 9));
+            // the setter only acts while the OMB is in normal state (a check-alive round may be running)
+            Assert.True(Wait(() => { if (omb.Status == Device.Stati.normal) omb.Channel = 9; return _station.Devices[50002].Channel == 9; }));
             Assert.True(Wait(() => omb.Status == Device.Stati.normal && omb.Channel == 9));
 
             EldaTorActionEventArgs result = new EldaTorActionEventArgs(EldaTorActionResult.Timeout);
