@@ -29,6 +29,7 @@ namespace BaseStation
         public byte[] Address = new byte[4];          // answered to 0x98; 0.0.0.0 = reached by radio
         public readonly List<string> Screen = new List<string>();
         internal byte TelegramNumber;
+        internal int LastReceived = -1;               // a repeated telegram number is ACKed again, not handled
     }
 
     public class Telegram
@@ -210,6 +211,17 @@ namespace BaseStation
 
         void Handle(Telegram t)
         {
+            if (t.Instruction != ACK && t.Instruction != NAK)
+                lock (_lock)
+                {
+                    Device d;
+                    if (Devices.TryGetValue(t.SerialNumber, out d) && !d.Silent && d.LastReceived == t.TelegramNumber)
+                    {
+                        Write(t.SerialNumber, t.TelegramNumber, ACK, new byte[0], t.Crc);
+                        return;
+                    }
+                    if (d != null) d.LastReceived = t.TelegramNumber;
+                }
             lock (_lock) Received.Add(t);
             Console.WriteLine("rx " + t);
             if (t.Instruction == ACK || t.Instruction == NAK) return;
