@@ -248,7 +248,7 @@ namespace BaseStation
             switch (t.Data[0])
             {
                 case 0x00: // system reset: the router logs in again
-                    if (t.SerialNumber == Router.SerialNumber && !LoggedIn && t.Crc)
+                    if (t.SerialNumber == Router.SerialNumber && t.Crc)
                     {
                         LoggedIn = true;
                         ThreadPool.QueueUserWorkItem(delegate { Thread.Sleep(200); Send(Router.SerialNumber, HOST_LOGIN); });

@@ -43,6 +43,8 @@ namespace SolStandIn
         public int UpdateProgress { get; private set; }
         /// <summary>Firmware version the power-on reports (major, minor).</summary>
         public Version Version { get; set; } = new Version(1, 1);
+        /// <summary>Hardware the power-on reports, e.g. 0x01 Bluetooth (a Sol Plus with its belt printer).</summary>
+        public byte HardwareOptions { get; set; }
         /// <summary>Ids of the forms the host created on the screen, and the types of the widgets it created.</summary>
         public readonly List<int> Forms = new List<int>();
         public readonly List<byte> Widgets = new List<byte>();
@@ -178,7 +180,7 @@ namespace SolStandIn
         {
             SessionId = _random.Next(1, int.MaxValue);
             bool updateFailed = UpdatePath != null && !File.Exists(DevicePath(UpdatePath));
-            List<byte> data = new List<byte> { 0x01, 0x00, (byte)Version.Major, (byte)Version.Minor, 0x00, 0x00, 1 };
+            List<byte> data = new List<byte> { 0x01, 0x00, (byte)Version.Major, (byte)Version.Minor, HardwareOptions, 0x00, 1 };
             AddInt(data, SessionId);
             data.Add((byte)(updateFailed ? 0x01 : 0x00));
             AddInt(data, 0);        // resource checksum

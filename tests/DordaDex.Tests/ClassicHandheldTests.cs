@@ -249,7 +249,8 @@ namespace DordaDex.Tests
                 Assert.True(Shows(9521, "esc FC 6 bytes"));
                 byte[] received = new byte[image.Length];
                 int blocks = 0;
-                foreach (Telegram t in _station.Received.ToArray().Where(t => t.SerialNumber == 9521 && t.Instruction == 0x10 && t.Data[1] == 0xFB))
+                // a block the host repeated (its ACK came late under load) is counted once
+                foreach (Telegram t in _station.Received.ToArray().Where(t => t.SerialNumber == 9521 && t.Instruction == 0x10 && t.Data[1] == 0xFB).GroupBy(t => t.TelegramNumber).Select(g => g.First()))
                 {
                     for (int i = 7; i < t.Data.Length; i++) received[BitConverter.ToInt32(t.Data, 2) + (i - 7 ^ 1)] = t.Data[i];
                     blocks++;

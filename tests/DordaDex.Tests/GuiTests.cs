@@ -8,6 +8,7 @@ using Xunit;
 
 namespace DordaDex.Tests
 {
+    [Collection("Driver")]
     public class GuiTests
     {
         [Fact]

@@ -1,0 +1,476 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using AlroVo;
+using BaseStation;
+using Galvonia.DordaDex.GUI;
+using Xunit;
+using MainWindow = Galvonia.DordaDex.GUI.DordaDex;
+
+namespace DordaDex.Tests
+{
+    // The main window as the program starts it, on one UI thread that pumps its messages all the time (the driver
+    // posts into the window from its own threads). Its COM port (config.xml) is a socat pseudo terminal whose far end
+    // is the base-station stand-in with a router and an OMB; the Sol stand-in speaks to the port given with -udp.
+    // Message boxes are answered Yes or OK as they come and their texts kept; other dialogs are left to the test.
+    public sealed class MainWindowOnStandIns : IDisposable
+    {
+        private const string Port = "/dev/ttyUSB98";
+        private readonly string _far = Path.Combine(Path.GetTempPath(), "basestation-" + Guid.NewGuid().ToString("N"));
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "guijob-" + Guid.NewGuid().ToString("N"));
+        private readonly string _configPath = Path.Combine(Support.SystemCenterInMyDocuments, "config.xml");
+        private readonly string _savedConfig;
+        private readonly Process _socat;
+        public readonly Station Station;
+        public readonly SolStandIn.Handheld Sol;
+        public readonly System.Collections.Concurrent.ConcurrentQueue<string> Messages = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        public readonly List<Exception> Errors = new List<Exception>();
+        public readonly int UdpPort;
+        // each window gets devices of its own serial numbers: the devices of an earlier link report their
+        // disappearance some seconds after it ended, and a window removes the rows of that serial number
+        private static int _windows;
+        public readonly int Omb = 50098 + _windows, Router = 60098 + _windows, SolSerial = 4798 + _windows++;
+        private Form _ui;
+        public MainWindow Window;
+
+        public MainWindowOnStandIns()
+        {
+            Directory.CreateDirectory(Dir);
+            // as at the program's start: no firmware versions read, no device of an earlier test's link watched
+            global::EldaTor.ClassicFWUpdater._availableFirmwareVersions.Clear();
+            Type timer = typeof(ConfigData).Assembly.GetType("AlroVo.ZalmetroTimer");
+            System.Collections.IDictionary watches = (System.Collections.IDictionary)timer.GetField("watches", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            lock (watches)
+                foreach (object user in watches.Keys.Cast<object>().ToList())
+                    timer.GetMethod("StopWatching").Invoke(null, new[] { user });
+            _savedConfig = File.Exists(_configPath) ? File.ReadAllText(_configPath) : null;
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                UdpPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            File.WriteAllText(_configPath, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Configuration version=\"1\"><ComPort>" + Port +
+                                           "</ComPort><HostPort>1</HostPort><NetworkConfigurationDelay>0</NetworkConfigurationDelay></Configuration>");
+            _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
+            Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
+            Station = new Station(_far, Router);
+            Station.Start();
+            Station.Execute("omb " + Omb);
+            Station.Devices[Omb].Major = 7;     // an OMB2 with firmware 7.60
+            Station.Devices[Omb].Minor = 60;
+
+            ManualResetEvent ready = new ManualResetEvent(false);
+            Thread thread = new Thread(() =>
+            {
+                Application.ThreadException += (s, e) => Errors.Add(e.Exception);
+                _ui = new Form();
+                IntPtr handle = _ui.Handle;
+                System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 };
+                answer.Tick += (s, e) => AnswerMessageBoxes();
+                answer.Start();
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.WaitOne();
+
+            // a lone trailing argument is skipped
+            Window = Run(() => new MainWindow(new[] { "-udp", UdpPort.ToString(), "-soltimer" }));
+            Run(Window.Show);
+            Firmware();
+            Sol = new SolStandIn.Handheld(Path.Combine(Dir, "sol"), SolSerial, UdpPort) { HardwareOptions = 0x01 };    // a Sol Plus
+            Sol.Start();
+        }
+
+/// <summary>Firmware 7.70 of 2 sectors for the OMB2 and one block for the Router2, in a firmware folder of their own
+        /// (the program ships them in its Firmwares folder: a TD145/5 OMB2 reads its file whenever its menu opens).</summary>
+        private void Firmware()
+        {
+            string folder = Path.Combine(Dir, "firmware");
+            byte[] file = new byte[128 * 3];
+            file[8] = 1; file[10] = 2; file[12] = 0x10; file[128] = 0x22; file[129] = 0x10;
+            Directory.CreateDirectory(Path.Combine(folder, "OMB_2"));
+            Directory.CreateDirectory(Path.Combine(folder, "ROUTER2"));
+            File.WriteAllBytes(Path.Combine(folder, "OMB_2", "router2.ver"), file);
+            File.WriteAllBytes(Path.Combine(folder, "ROUTER2", "router_2.ver"), new byte[256]);
+            File.WriteAllText(Path.Combine(folder, "nw_devices_versions.txt"), "OMB2:7.70" + Environment.NewLine + "Router2:3.05" + Environment.NewLine);
+            global::EldaTor.EldaTor.setFirmwarePath(folder);
+            global::EldaTor.ClassicFWUpdater._availableFirmwareVersions.Clear();
+            string errors = null;
+            global::EldaTor.ClassicFWUpdater.initAvailableFirmwareVersions(folder, ref errors);
+        }
+
+        private void AnswerMessageBoxes()
+        {
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+            {
+                Messages.Enqueue((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                Button answer = box.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Yes" || b.Text == "OK");
+                if (answer != null) answer.PerformClick(); else box.Close();
+            }
+        }
+
+        /// <summary>Runs the call on the UI thread and returns its result.</summary>
+        public T Run<T>(Func<T> call)
+        {
+            return (T)_ui.Invoke(call);
+        }
+
+        public void Run(Action call)
+        {
+            _ui.Invoke(call);
+        }
+
+        /// <summary>Posts the call to the UI thread without waiting, for handlers that show a modal dialog.</summary>
+        public void Later(Action call)
+        {
+            _ui.BeginInvoke(call);
+        }
+
+        public T Field<T>(string name)
+        {
+            return Field<T>(Window, name);
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>Does the step on the UI thread until the condition holds: a dialog's button does nothing until the
+        /// dialog is on screen.</summary>
+        public void Until(Action step, Func<bool> done)
+        {
+            Assert.True(Wait(() =>
+            {
+                if (!done()) Later(step);
+                Thread.Sleep(400);
+                return done();
+            }));
+        }
+
+        /// <summary>Clicks a menu item as the user does: the drop-down opens (its items are enabled then, while every
+        /// device is idle), then the item.</summary>
+        public void Click(string menu, string item)
+        {
+            Action open = () => Open(menu, item);
+            Assert.True(Wait(() => Run(() => { open(); return Field<ToolStripItem>(item).Enabled; })),
+                        item + " stays disabled; open: " + Run(() => string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.Text))));
+            Later(() =>
+            {
+                open();
+                Field<ToolStripItem>(item).PerformClick();
+            });
+        }
+
+        /// <summary>Opens the menu afresh, so that it enables its items for the devices' present state.</summary>
+        private void Open(string menu, string item)
+        {
+            if (menu == item) return;
+            Field<ToolStripDropDownItem>(menu).HideDropDown();
+            Field<ToolStripDropDownItem>(menu).ShowDropDown();
+        }
+
+        /// <summary>Clicks the menu item until its job is seen done: a click while a device is busy does nothing.</summary>
+        public void ClickUntil(string menu, string item, Func<bool> done)
+        {
+            Until(() =>
+            {
+                Open(menu, item);
+                Field<ToolStripItem>(item).PerformClick();
+            }, done);
+        }
+
+        /// <summary>The dialog the menu item shows. The item is clicked again while none is shown: a handler may skip a
+        /// device that is just then in a check-alive round.</summary>
+        public T Dialog<T>(string menu, string item) where T : Form
+        {
+            T dialog = null;
+            for (int i = 0; i < 5 && dialog == null; i++)
+            {
+                Click(menu, item);
+                Wait(() => (dialog = Run(() => Application.OpenForms.OfType<T>().LastOrDefault())) != null, 10);
+            }
+            Assert.NotNull(dialog);
+            return dialog;
+        }
+
+        /// <summary>The list once it shows one device.</summary>
+        internal ListViewBase Listed(string list)
+        {
+            ListViewBase view = Field<ListViewBase>(list);
+            Assert.True(Wait(() => Run(() => view.Items.Count) == 1, 30), list + ": " + Run(() => view.Items.Count) + string.Join("|", Messages));
+            return view;
+        }
+
+        /// <summary>The list's one device, or null.</summary>
+        private global::EldaTor.Device Shown(string list)
+        {
+            ListViewBase view = Field<ListViewBase>(list);
+            return Run(() => view.Items.Count == 1 ? ((GuiDevice)view.Items[0].Tag)._device : null);
+        }
+
+        /// <summary>Runs the reconnecting job, then waits until the router and the Sol are listed again, ones of the new link.</summary>
+        internal void Relisted(Action job)
+        {
+            Listed("lvOMRsOMTs");
+            Listed("lvHandhelds");
+            global::EldaTor.Device router = Shown("lvOMRsOMTs"), sol = Shown("lvHandhelds");
+            job();
+            Assert.True(Wait(() => (Shown("lvOMRsOMTs") ?? router) != router && (Shown("lvHandhelds") ?? sol) != sol, 30));
+        }
+
+        /// <summary>The list's device, selected once it is in normal state.</summary>
+        internal GuiDevice Selected(string list)
+        {
+            ListViewBase view = Listed(list);
+            GuiDevice device = Run(() => (GuiDevice)view.Items[0].Tag);
+            Assert.True(Wait(() => device._device.Status == global::EldaTor.Device.Stati.normal, 30));
+            Run(() => { view.Items[0].Selected = true; });
+            return device;
+        }
+
+        public static bool Wait(Func<bool> condition, int seconds = 20)
+        {
+            for (int i = 0; i < seconds * 10 && !condition(); i++) Thread.Sleep(100);
+            return condition();
+        }
+
+        public void Dispose()
+        {
+            Sol.Stop();
+            // open dialogs first; closing is refused while a device prevents shutdown
+            Wait(() => Run(() =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f != _ui && f != Window).ToList())
+                    form.Close();
+                Window.Close();
+                return Window.IsDisposed;
+            }), 60);
+            Run(Application.ExitThread);    // and with it the answering of message boxes, which are seen by every thread
+            global::EldaTor.LibManager.EldaTorInstance.ForceUDPPortForTest = -1;
+            global::EldaTor.LibManager.EldaTorInstance.ComPort = global::EldaTor.EldaTor.NULLCOMPORT;
+            Station.Stop();
+            _socat.Kill();
+            _socat.WaitForExit();
+            File.Delete(Port);
+            File.Delete(_far);
+            if (_savedConfig != null) File.WriteAllText(_configPath, _savedConfig); else File.Delete(_configPath);
+            global::EldaTor.ClassicFWUpdater._availableFirmwareVersions.Clear();
+            Directory.Delete(Dir, true);
+        }
+    }
+
+    /// <summary>Each class of window tests gets a window of its own.</summary>
+    public abstract class WindowTests : IClassFixture<MainWindowOnStandIns>
+    {
+        protected readonly MainWindowOnStandIns _app;
+
+        protected WindowTests(MainWindowOnStandIns app)
+        {
+            _app = app;
+        }
+    }
+
+    [Collection("Driver")]
+    public class GuiJobTests : WindowTests
+    {
+        public GuiJobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void DevicesOfTheRadioAndTheNetworkAreListed()
+        {
+            _app.Listed("lvOMBs");
+            _app.Listed("lvOMRsOMTs");
+            ListViewBase handhelds = _app.Listed("lvHandhelds");
+            Assert.Contains(_app.SolSerial.ToString(), _app.Run(() => handhelds.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToList()));
+            Assert.Empty(_app.Errors);
+        }
+
+        [Fact]
+        public void HandheldStatusAndSetupAreShownFromTheMobileMenu()
+        {
+            // each dialog is closed once the Sol is back in normal state, as the window then enables its menus again
+            GuiDevice sol = _app.Selected("lvHandhelds");
+            StatusForm status = _app.Dialog<StatusForm>("mnuMobileDevices", "mnuMobileRequestStatus");
+            ListView lines = MainWindowOnStandIns.Field<ListView>(status, "lvStatus");
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => lines.Items.Count > 1) && sol._device.Status == global::EldaTor.Device.Stati.normal));
+            _app.Run(status.Close);
+
+            Directory.CreateDirectory(Path.Combine(_app.Dir, "sol", "system"));
+            File.WriteAllText(Path.Combine(_app.Dir, "sol", "system", "hermes_setup.ini"), "DHCP=true\nPort=25000\nTiltFlipScreen=False\n" +
+                              "TiltStandbyUp=False\nTiltStandbyDown=False\nTimeoutPowerOff=60\nTimeoutBacklight=10\n");
+            SetupForm setup = _app.Dialog<SetupForm>("mnuMobileDevices", "mnuMobileRequestSetup");
+            Label state = MainWindowOnStandIns.Field<Label>(setup, "lblState");
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => state.Text) == ResourcesLocalized.ready_for_editing && sol._device.Status == global::EldaTor.Device.Stati.normal));
+            _app.Run(setup.Close);
+        }
+
+        [Fact]
+        public void TheSolsLogFilesArriveInTheDocumentsFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(_app.Dir, "sol", "log"));
+            File.WriteAllText(Path.Combine(_app.Dir, "sol", "log", "app.log"), "started");
+            string[] before = Directory.GetDirectories(Support.SystemCenterInMyDocuments, "HERMES_" + _app.SolSerial + "_*"), folders = null;
+            _app.Selected("lvHandhelds");
+            _app.ClickUntil("mnuMobileDevices", "mnuMobileRequestLogfiles",
+                            () => (folders = Directory.GetDirectories(Support.SystemCenterInMyDocuments, "HERMES_" + _app.SolSerial + "_*").Except(before).ToArray())
+                                  .Any(f => Directory.GetFiles(f, "app.log", SearchOption.AllDirectories).Length == 1));
+            foreach (string folder in folders)
+                Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void TheBeltPrinterImagesGoToTheSol()
+        {
+            _app.Selected("lvHandhelds");
+            string images = Path.Combine(_app.Dir, "sol", "system", "beltprinter");
+            _app.ClickUntil("mnuMobileDevices", "mnuMobileUpdateBeltprinterImages",
+                            () => File.Exists(Path.Combine(images, "PrinterImageA")) && File.Exists(Path.Combine(images, "PrinterImageB"))
+                                  && File.ReadAllBytes(global::EldaTor.EldaTor.printerImageB).SequenceEqual(File.ReadAllBytes(Path.Combine(images, "PrinterImageB"))));
+        }
+
+        [Fact]
+        public void TheOmbMenuChangesTheChannelAndRunsTheCableTest()
+        {
+            _app.Selected("lvOMBs");
+            DialogChangeChannel channels = _app.Dialog<DialogChangeChannel>("mnuOMB", "mnuOMBChangeChannel");
+            _app.Run(() => channels.Controls.OfType<Button>().First(b => b.Text == "5").PerformClick());
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Station.Devices[_app.Omb].Channel == 5));
+
+            _app.Selected("lvOMBs");
+            string passed = string.Format(ResourcesLocalized.OmanGui_04, _app.Omb);
+            _app.ClickUntil("mnuOMB", "mnuOMBCabletest", () => _app.Messages.Any(m => m.Contains(passed)));
+        }
+
+        [Fact]
+        public void TheOmbOptionsRefuseALicenceKeyWithAWrongChecksum()
+        {
+            _app.Selected("lvOMBs");
+            OMB2OptionsForm options = _app.Dialog<OMB2OptionsForm>("mnuOMB", "mnuOMBOptions");
+            _app.Until(() =>
+            {
+                MainWindowOnStandIns.Field<TextBox>(options, "tbLicenseKey").Text = "0123456789ABCDEF0000";
+                MainWindowOnStandIns.Field<Button>(options, "btnOK").PerformClick();
+            }, () => _app.Messages.Contains("License number is invalid"));
+            Assert.True(_app.Run(() => options.Visible));
+            _app.Run(options.Close);
+        }
+
+        [Fact]
+        public void AboutAndTheAvailableFirmwareAreShown()
+        {
+            _app.Run(_app.Dialog<AboutDialog>("mnuHelp", "mnuHelpAbout").Close);
+            _app.Run(_app.Dialog<AvailableFirmware>("mnuFirmware", "mnuFirmware").Close);
+        }
+
+        [Fact]
+        public void AnArgumentThatDoesNotParseDropsTheRest()
+        {
+            FieldInfo interval = typeof(global::EldaTor.DeviceHermes).GetField("_keepAliveTimerInterval", BindingFlags.NonPublic | BindingFlags.Static);
+            object saved = interval.GetValue(null);
+            try
+            {
+                _app.Run(() => new MainWindow(new[] { "-soltimer", "7", "-udp", "x", "-soltimer", "9" }).Dispose());
+                Assert.Equal(7000, interval.GetValue(null));
+            }
+            finally
+            {
+                interval.SetValue(null, saved);
+            }
+        }
+
+        [Fact]
+        public void ABeltPrinterImageOtherThanOneBitAndAtMost384PixelsWideIsRefused()
+        {
+            MethodInfo check = typeof(MainWindow).GetMethod("CheckBeltprinterImage", BindingFlags.NonPublic | BindingFlags.Instance);
+            string colour = Path.Combine(_app.Dir, "colour.bmp"), wide = Path.Combine(_app.Dir, "wide.bmp");
+            using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(10, 10))
+                image.Save(colour, System.Drawing.Imaging.ImageFormat.Bmp);
+            using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(400, 10, System.Drawing.Imaging.PixelFormat.Format1bppIndexed))
+                image.Save(wide, System.Drawing.Imaging.ImageFormat.Bmp);
+            object[] args = { colour, null };
+            Assert.False((bool)check.Invoke(_app.Window, args));
+            Assert.Contains(ResourcesLocalized.bpimage_pixelformat, (string)args[1]);
+            args = new object[] { wide, null };
+            Assert.False((bool)check.Invoke(_app.Window, args));
+            Assert.Equal(string.Format(ResourcesLocalized.bpimage_width, 384), ((string)args[1]).Trim());
+            args = new object[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Firmwares", "DefaultPrinterImage1.bmp"), null };
+            Assert.True((bool)check.Invoke(_app.Window, args));
+        }
+    }
+
+    // The jobs that drop and rebuild the link get a window of their own.
+    [Collection("Driver")]
+    public class GuiReconnectJobTests : WindowTests
+    {
+        public GuiReconnectJobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void TheHostPortRefusesEmptyAndInvalidPortsAndReconnectsOnAValidOne()
+        {
+            ChangeHostPort dialog = _app.Dialog<ChangeHostPort>("tssbHostPort", "tssbHostPort");
+            foreach (string[] wrong in new[] { new[] { "", ResourcesLocalized.port_invalid1 }, new[] { "70000", string.Format(ResourcesLocalized.port_invalid2, 1, 65535) } })
+            {
+                _app.Until(() =>
+                {
+                    MainWindowOnStandIns.Field<TextBox>(dialog, "tbHostPort").Text = wrong[0];
+                    MainWindowOnStandIns.Field<Button>(dialog, "btnOK").PerformClick();
+                }, () => _app.Messages.Contains(wrong[1]));
+            }
+            // -udp keeps the link on the test's port: the devices come back after the reconnect
+            _app.Relisted(() => _app.Run(() =>
+            {
+                MainWindowOnStandIns.Field<TextBox>(dialog, "tbHostPort").Text = "2";
+                MainWindowOnStandIns.Field<Button>(dialog, "btnOK").PerformClick();
+            }));
+            Assert.EndsWith(":2", _app.Run(() => _app.Field<ToolStripSplitButton>("tssbHostPort").Text));
+        }
+
+        [Fact]
+        public void TheLinkComesBackWhenTheRescueToolCannotStart()
+        {
+            // The test host is not DordaDex.exe, so no tool stands beside it (the tool's own start: README).
+            _app.Relisted(() => _app.Click("mnuTools", "mnuToolsOmanRescue"));
+            Assert.Contains("Sorry, could not start the Oman Rescue!", _app.Messages);
+        }
+    }
+
+    // The OMB and OMR/OMT menus' firmware jobs (UpgradeManager, UpgradeExecutor) flash the devices of a window of their own.
+    [Collection("Driver")]
+    public class GuiFirmwareJobTests : WindowTests
+    {
+        public GuiFirmwareJobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void TheOmbFirmwareUpgradeSendsEveryBlock()
+        {
+            _app.Selected("lvOMBs");
+            int blocks = _app.Station.Devices[_app.Omb].FlashBlocks;
+            _app.ClickUntil("mnuOMB", "mnuOMBUpgradeFirmware", () => _app.Station.Devices[_app.Omb].FlashBlocks == blocks + 3);
+            Assert.True(MainWindowOnStandIns.Wait(() => !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning));
+        }
+
+        [Fact]
+        public void TheNetworkUpdateFlashesTheOmbAndTheRouter()
+        {
+            _app.Selected("lvOMRsOMTs");
+            _app.Selected("lvOMBs");
+            int omb = _app.Station.Devices[_app.Omb].FlashBlocks;
+            _app.ClickUntil("mnuOMRAndOMT", "mnuOMRAndOMTNetworkupdate", () => _app.Station.Devices[_app.Router].FlashBlocks == 3);
+            Assert.True(MainWindowOnStandIns.Wait(() => !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning));
+            Assert.Equal(omb + 3, _app.Station.Devices[_app.Omb].FlashBlocks);
+        }
+    }
+}
