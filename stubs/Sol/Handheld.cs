@@ -61,12 +61,13 @@ namespace SolStandIn
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: SolStandIn.exe <folder> [serial] [host port]");
+                Console.Error.WriteLine("usage: SolStandIn.exe <folder> [serial] [host port] [hardware options]");
                 return;
             }
             int serial = args.Length > 1 ? int.Parse(args[1]) : 4711;
             int port = args.Length > 2 ? int.Parse(args[2]) : 25000;
-            new Handheld(args[0], serial, port).Start();
+            byte options = args.Length > 3 ? byte.Parse(args[3]) : (byte)0;
+            new Handheld(args[0], serial, port) { HardwareOptions = options }.Start();
             Console.WriteLine("Sol stand-in " + serial + " looking for the host on 127.0.0.1:" + port + ", files in " + Path.GetFullPath(args[0]));
             Thread.Sleep(Timeout.Infinite);
         }

@@ -372,6 +372,21 @@ namespace DordaDex.Tests
         }
 
         [Fact]
+        public void AChosenCodePageIsSavedAndGivenToTheEngine()
+        {
+            ComboBox pages = _app.Field<ComboBox>("cmbCodepage");
+            string chosen = _app.Run(() =>
+            {
+                pages.SelectedIndex = (pages.SelectedIndex + 1) % pages.Items.Count;
+                return pages.SelectedItem.ToString();
+            });
+            ConfigData saved = new ConfigData();
+            Assert.True(saved.Read());
+            Assert.Equal(new ResourcesSupport().StringToCodepage(chosen).ToString(), saved.CodePage);
+            Assert.Equal(saved.CodePage, global::EldaTor.LibManager.EldaTorInstance.Codepage.ToString());
+        }
+
+        [Fact]
         public void AnArgumentThatDoesNotParseDropsTheRest()
         {
             FieldInfo interval = typeof(global::EldaTor.DeviceHermes).GetField("_keepAliveTimerInterval", BindingFlags.NonPublic | BindingFlags.Static);
@@ -434,6 +449,18 @@ namespace DordaDex.Tests
                 MainWindowOnStandIns.Field<Button>(dialog, "btnOK").PerformClick();
             }));
             Assert.EndsWith(":2", _app.Run(() => _app.Field<ToolStripSplitButton>("tssbHostPort").Text));
+        }
+
+        [Fact]
+        public void ChoosingTheComPortReconnects()
+        {
+            _app.Relisted(() => _app.Later(() =>
+            {
+                ToolStripDropDownItem ports = _app.Field<ToolStripDropDownItem>("dropDownComPort");
+                ports.ShowDropDown();
+                ports.DropDownItems.Cast<ToolStripItem>().First(p => p.Text == "/dev/ttyUSB98").PerformClick();
+            }));
+            Assert.Equal("/dev/ttyUSB98", _app.Run(() => _app.Field<ToolStripDropDownItem>("dropDownComPort").Text));
         }
 
         [Fact]
