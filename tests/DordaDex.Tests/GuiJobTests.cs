@@ -490,6 +490,30 @@ namespace DordaDex.Tests
         }
 
         [Fact]
+        public void TheSolFirmwareUpgradeUploadsTheArchive()
+        {
+            string folder = Path.Combine(global::EldaTor.EldaTor.getFirmwarePath(), "Sol");
+            Directory.CreateDirectory(folder);
+            string archive = Path.Combine(folder, "update_caesar_sol_9.1.0.0.tar.gz");
+            using (ICSharpCode.SharpZipLib.Tar.TarOutputStream tar = new ICSharpCode.SharpZipLib.Tar.TarOutputStream(
+                       new System.IO.Compression.GZipStream(File.Create(archive), System.IO.Compression.CompressionMode.Compress), System.Text.Encoding.ASCII))
+            {
+                byte[] version = System.Text.Encoding.ASCII.GetBytes("9.1.0.0\n");
+                ICSharpCode.SharpZipLib.Tar.TarEntry entry = ICSharpCode.SharpZipLib.Tar.TarEntry.CreateTarEntry("om_version");
+                entry.Size = version.Length;
+                tar.PutNextEntry(entry);
+                tar.Write(version, 0, version.Length);
+                tar.CloseEntry();
+            }
+            File.WriteAllBytes(Path.Combine(folder, "update_caesar_sol_9.1.0.0_1.sig"), new byte[] { 1, 2, 3 });
+            global::EldaTor.HermesFWVersion.InitAvailableVersion(global::EldaTor.LibManager.EldaTorInstance.getHermesArchiveFileName(),
+                                                                 global::EldaTor.LibManager.EldaTorInstance.getVersionInArchiveFilename());
+            _app.Selected("lvHandhelds");
+            _app.ClickUntil("mnuMobileDevices", "mnuMobileUpgradeFirmware", () => _app.Sol.UpdatePath == "update");
+            Assert.Equal(File.ReadAllBytes(archive), File.ReadAllBytes(Path.Combine(_app.Dir, "sol", "update")));
+        }
+
+        [Fact]
         public void TheNetworkUpdateFlashesTheOmbAndTheRouter()
         {
             _app.Selected("lvOMRsOMTs");
