@@ -18,17 +18,13 @@ namespace DordaDex.Tests
     public class ClassicHandheldTests : IDisposable
     {
         private const string Port = "/dev/ttyUSB95";
-        private readonly string _far = Path.Combine(Path.GetTempPath(), "basestation95-" + Guid.NewGuid().ToString("N"));
-        private readonly Process _socat;
+        private readonly BaseStationOnPty _pty = new BaseStationOnPty(Port, 60095);
         private readonly Station _station;
         private readonly EldaTor.EldaTor _eldaTor = LibManager.EldaTorInstance;
 
         public ClassicHandheldTests()
         {
-            _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
-            Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
-            _station = new Station(_far, 60095);
-            _station.Start();
+            _station = _pty.Station;
             _eldaTor.ComPort = Port;
             _eldaTor.setBaudRate(115200);
             _eldaTor.ServerPort = 25095;   // the Ethernet side opens too; a port of its own
@@ -39,11 +35,7 @@ namespace DordaDex.Tests
         public void Dispose()
         {
             _eldaTor.disconnectFromOmanNetwork(true);
-            _station.Stop();
-            _socat.Kill();
-            _socat.WaitForExit();
-            File.Delete(Port);
-            File.Delete(_far);
+            _pty.Dispose();
         }
 
         private static bool Wait(Func<bool> condition)

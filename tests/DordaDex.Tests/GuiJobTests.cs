@@ -23,11 +23,10 @@ namespace DordaDex.Tests
     public sealed class MainWindowOnStandIns : IDisposable
     {
         private const string Port = "/dev/ttyUSB98";
-        private readonly string _far = Path.Combine(Path.GetTempPath(), "basestation-" + Guid.NewGuid().ToString("N"));
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "guijob-" + Guid.NewGuid().ToString("N"));
         private readonly string _configPath = Path.Combine(Support.SystemCenterInMyDocuments, "config.xml");
         private readonly string _savedConfig;
-        private readonly Process _socat;
+        private readonly BaseStationOnPty _pty;
         public readonly Station Station;
         public readonly SolStandIn.Handheld Sol;
         public readonly System.Collections.Concurrent.ConcurrentQueue<string> Messages = new System.Collections.Concurrent.ConcurrentQueue<string>();
@@ -55,10 +54,8 @@ namespace DordaDex.Tests
                 UdpPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
             File.WriteAllText(_configPath, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Configuration version=\"1\"><ComPort>" + Port +
                                            "</ComPort><HostPort>1</HostPort><NetworkConfigurationDelay>0</NetworkConfigurationDelay></Configuration>");
-            _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
-            Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
-            Station = new Station(_far, Router);
-            Station.Start();
+            _pty = new BaseStationOnPty(Port, Router);
+            Station = _pty.Station;
             Station.Execute("omb " + Omb);
             Station.Devices[Omb].Major = 7;     // an OMB2 with firmware 7.60
             Station.Devices[Omb].Minor = 60;
@@ -255,11 +252,7 @@ namespace DordaDex.Tests
             Run(Application.ExitThread);    // and with it the answering of message boxes, which are seen by every thread
             global::EldaTor.LibManager.EldaTorInstance.ForceUDPPortForTest = -1;
             global::EldaTor.LibManager.EldaTorInstance.ComPort = global::EldaTor.EldaTor.NULLCOMPORT;
-            Station.Stop();
-            _socat.Kill();
-            _socat.WaitForExit();
-            File.Delete(Port);
-            File.Delete(_far);
+            _pty.Dispose();
             if (_savedConfig != null) File.WriteAllText(_configPath, _savedConfig); else File.Delete(_configPath);
             global::EldaTor.ClassicFWUpdater._availableFirmwareVersions.Clear();
             Directory.Delete(Dir, true);

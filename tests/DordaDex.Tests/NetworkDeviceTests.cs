@@ -19,9 +19,8 @@ namespace DordaDex.Tests
     public class NetworkDeviceTests : IDisposable
     {
         private const string Port = "/dev/ttyUSB96";
-        private readonly string _far = Path.Combine(Path.GetTempPath(), "basestation-" + Guid.NewGuid().ToString("N"));
         private readonly string _firmware = Path.Combine(Path.GetTempPath(), "firmware-" + Guid.NewGuid().ToString("N"));
-        private readonly Process _socat;
+        private readonly BaseStationOnPty _pty;
         private readonly Station _station;
         private readonly global::EldaTor.EldaTor _eldaTor = LibManager.EldaTorInstance;
         private readonly ConcurrentDictionary<int, DeviceRouter> _appeared = new ConcurrentDictionary<int, DeviceRouter>();
@@ -30,10 +29,8 @@ namespace DordaDex.Tests
         {
             // as the window learns of them: the device lists themselves are filled on the driver's thread
             _eldaTor.DeviceAppearedEvent += Appeared;
-            _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
-            Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
-            _station = new Station(_far, 60001);
-            _station.Start();
+            _pty = new BaseStationOnPty(Port, 60001);
+            _station = _pty.Station;
             Directory.CreateDirectory(_firmware);
             global::EldaTor.EldaTor.setFirmwarePath(_firmware);
             ClassicFWUpdater._availableFirmwareVersions.Clear();
@@ -53,11 +50,7 @@ namespace DordaDex.Tests
         {
             _eldaTor.DeviceAppearedEvent -= Appeared;
             _eldaTor.disconnectFromOmanNetwork(true);
-            _station.Stop();
-            _socat.Kill();
-            _socat.WaitForExit();
-            File.Delete(Port);
-            File.Delete(_far);
+            _pty.Dispose();
             Directory.Delete(_firmware, true);
         }
 
@@ -104,6 +97,23 @@ namespace DordaDex.Tests
             File.WriteAllText(Path.Combine(_firmware, "nw_devices_versions.txt"), "OMB2:" + version + Environment.NewLine + moreVersions);
             string errors = null;
             ClassicFWUpdater.initAvailableFirmwareVersions(_firmware, ref errors);
+        }
+
+        /// <summary>Runs the network update until EldaTor reports it finished.</summary>
+        private void RunNetworkUpdate()
+        {
+            ManualResetEvent finished = new ManualResetEvent(false);
+            global::EldaTor.EldaTor.NetworkUpdateFinished handler = (s, e) => finished.Set();
+            _eldaTor.NetworkUpdateFinishedEvent += handler;
+            try
+            {
+                _eldaTor.NetworkUpdate();
+                Assert.True(finished.WaitOne(30000));
+            }
+            finally
+            {
+                _eldaTor.NetworkUpdateFinishedEvent -= handler;
+            }
         }
 
         [Fact]
@@ -180,18 +190,7 @@ namespace DordaDex.Tests
             Assert.Null(_eldaTor.CheckNetworkupdate());
             int ombBlocksBeforeTheRouters = -1;
             _station.TelegramReceived += t => { if (t.SerialNumber == 60001 && t.Data.Length > 0 && t.Data[0] == 0x80 && ombBlocksBeforeTheRouters < 0) ombBlocksBeforeTheRouters = _station.Devices[50004].FlashBlocks; };
-            ManualResetEvent finished = new ManualResetEvent(false);
-            global::EldaTor.EldaTor.NetworkUpdateFinished handler = (s, e) => finished.Set();
-            _eldaTor.NetworkUpdateFinishedEvent += handler;
-            try
-            {
-                _eldaTor.NetworkUpdate();
-                Assert.True(finished.WaitOne(30000));
-            }
-            finally
-            {
-                _eldaTor.NetworkUpdateFinishedEvent -= handler;
-            }
+            RunNetworkUpdate();
             Assert.Equal(3, _station.Devices[50004].FlashBlocks);
             Assert.Equal(3, ombBlocksBeforeTheRouters);                 // the RS232 router comes last
             Assert.Equal(3, _station.Devices[60001].FlashBlocks);
@@ -230,18 +229,7 @@ namespace DordaDex.Tests
             DeviceRouter first = Omb2(50031);
             DeviceRouter silent = Omb2(50032);
             _station.Devices[50032].Silent = true;
-            ManualResetEvent finished = new ManualResetEvent(false);
-            global::EldaTor.EldaTor.NetworkUpdateFinished handler = (s, e) => finished.Set();
-            _eldaTor.NetworkUpdateFinishedEvent += handler;
-            try
-            {
-                _eldaTor.NetworkUpdate();
-                Assert.True(finished.WaitOne(30000));
-            }
-            finally
-            {
-                _eldaTor.NetworkUpdateFinishedEvent -= handler;
-            }
+            RunNetworkUpdate();
 
             byte[][] blocks = _station.ReceivedFor(50031).Where(t => t.Data.Length > 0 && t.Data[0] == 0x80).Select(t => t.Data).ToArray();
             Assert.Equal(new byte[] { 0x80, 0x55, 0xAA }, blocks[0]);

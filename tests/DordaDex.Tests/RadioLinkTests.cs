@@ -20,8 +20,7 @@ namespace DordaDex.Tests
     public class RadioLinkTests : IDisposable
     {
         private const string Port = "/dev/ttyUSB91";
-        private readonly string _far = Path.Combine(Path.GetTempPath(), "basestation-" + Guid.NewGuid().ToString("N"));
-        private readonly Process _socat;
+        private readonly BaseStationOnPty _pty = new BaseStationOnPty(Port, 60001);
         private readonly Station _station;
         private readonly ZalmetroDRVFacade _facade = new ZalmetroDRVFacade();
         private readonly List<IDevice> _devices = new List<IDevice>();
@@ -29,10 +28,7 @@ namespace DordaDex.Tests
 
         public RadioLinkTests()
         {
-            _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
-            Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
-            _station = new Station(_far, 60001);
-            _station.Start();
+            _station = _pty.Station;
             OMConfig config = new OMConfig(Port, "host");
             config.EnableRadio = true;
             config.EnableEthernet = false;
@@ -45,11 +41,7 @@ namespace DordaDex.Tests
         public void Dispose()
         {
             _facade.Dispose();
-            _station.Stop();
-            _socat.Kill();
-            _socat.WaitForExit();
-            File.Delete(Port);
-            File.Delete(_far);
+            _pty.Dispose();
         }
 
         private static bool Wait(Func<bool> condition)

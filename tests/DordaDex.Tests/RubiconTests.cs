@@ -125,16 +125,13 @@ namespace DordaDex.Tests
     internal sealed class EldaTorOnBaseStation : IDisposable
     {
         private const string Port = "/dev/ttyUSB97";
-        private readonly string _far = Path.Combine(Path.GetTempPath(), "basestation-" + Guid.NewGuid().ToString("N"));
-        private readonly Process _socat;
+        private readonly BaseStationOnPty _pty = new BaseStationOnPty(Port, 60097);
         public readonly Station Station;
         public readonly global::EldaTor.EldaTor EldaTor = LibManager.EldaTorInstance;
 
         public EldaTorOnBaseStation()
         {
-            _socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Port + " pty,raw,echo=0,link=" + _far) { UseShellExecute = false });
-            Assert.True(Wait(() => File.Exists(Port) && File.Exists(_far)));
-            Station = new Station(_far, 60097);
+            Station = _pty.Station;
         }
 
         public static bool Wait(Func<bool> condition)
@@ -145,7 +142,6 @@ namespace DordaDex.Tests
 
         public void Connect()
         {
-            Station.Start();
             EldaTor.ComPort = Port;
             Assert.Equal(Port, EldaTor.ComPort);
             EldaTor.setBaudRate(115200);
@@ -159,11 +155,7 @@ namespace DordaDex.Tests
         {
             EldaTor.disconnectFromOmanNetwork(true);
             EldaTor.ComPort = global::EldaTor.EldaTor.NULLCOMPORT;
-            Station.Stop();
-            _socat.Kill();
-            _socat.WaitForExit();
-            File.Delete(Port);
-            File.Delete(_far);
+            _pty.Dispose();
         }
     }
 }
