@@ -50,8 +50,7 @@ namespace DordaDex.Tests
                 foreach (object user in watches.Keys.Cast<object>().ToList())
                     timer.GetMethod("StopWatching").Invoke(null, new[] { user });
             _savedConfig = File.Exists(_configPath) ? File.ReadAllText(_configPath) : null;
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                UdpPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            UdpPort = Loopback.FreeUdpPort();
             File.WriteAllText(_configPath, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Configuration version=\"1\"><ComPort>" + Port +
                                            "</ComPort><HostPort>1</HostPort><NetworkConfigurationDelay>0</NetworkConfigurationDelay></Configuration>");
             _pty = new BaseStationOnPty(Port, Router);

@@ -33,9 +33,7 @@ namespace DordaDex.Tests
 
         public HermesServiceTests()
         {
-            int port;
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            int port = Loopback.FreeUdpPort();
             OMConfig config = new OMConfig("host");
             config.EnableRadio = false;
             config.LocalIpAddress = IPAddress.Loopback;

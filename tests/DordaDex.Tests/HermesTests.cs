@@ -25,9 +25,7 @@ namespace DordaDex.Tests
 
         public HermesTests()
         {
-            int port;
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            int port = Loopback.FreeUdpPort();
             _comm = new CommunicationManager(new IPEndPoint(IPAddress.Loopback, port), "host", _context);
             _comm.Received += (s, e) => { lock (_received) _received.AddRange(e.CommandBlocks); };
             _sol = new Handheld(_dir, Serial, port);

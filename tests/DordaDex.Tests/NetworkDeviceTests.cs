@@ -36,8 +36,7 @@ namespace DordaDex.Tests
             ClassicFWUpdater._availableFirmwareVersions.Clear();
             _eldaTor.ComPort = Port;
             _eldaTor.setBaudRate(115200);
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                _eldaTor.ServerPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            _eldaTor.ServerPort = Loopback.FreeUdpPort();
             Assert.True(_eldaTor.ConnectToGalvoniaNetwork());
         }
 

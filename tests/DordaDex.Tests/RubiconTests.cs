@@ -145,8 +145,7 @@ namespace DordaDex.Tests
             EldaTor.ComPort = Port;
             Assert.Equal(Port, EldaTor.ComPort);
             EldaTor.setBaudRate(115200);
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                EldaTor.ServerPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            EldaTor.ServerPort = Loopback.FreeUdpPort();
             Assert.True(EldaTor.ConnectToGalvoniaNetwork());
             Assert.True(Wait(() => EldaTor.getDetectedOMBs().Count > 0));
         }

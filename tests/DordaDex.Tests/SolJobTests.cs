@@ -35,8 +35,7 @@ namespace DordaDex.Tests
             _eldaTor.readAvailableFWVersions(ref errors);       // as the window does before the Sol's version is read
             _eldaTor.DeviceAppearedEvent += Appeared;      // as the window learns of it
             _eldaTor.ComPort = "none";
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                _eldaTor.ServerPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            _eldaTor.ServerPort = Loopback.FreeUdpPort();
             Assert.True(_eldaTor.ConnectToGalvoniaNetwork());
             StartSol(new Version(1, 1));
         }

@@ -26,9 +26,7 @@ namespace DordaDex.Tests
 
         public SolKeepAliveTests()
         {
-            int port;
-            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            int port = Loopback.FreeUdpPort();
             Directory.CreateDirectory(_dir);
             global::EldaTor.EldaTor.setFirmwarePath(_dir);
             string errors = null;
