@@ -24,6 +24,13 @@ namespace DordaDex.Tests
     {
         private const string Port = "/dev/ttyUSB98";
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "guijob-" + Guid.NewGuid().ToString("N"));
+        // the files the tests choose in the window's file dialogs, none named as an image: Mono's dialog draws
+        // thumbnails of a folder's images on a thread that deadlocks with the dialog when it is stopped
+        public string Chosen(string name)
+        {
+            Directory.CreateDirectory(Path.Combine(Dir, "chosen"));
+            return Path.Combine(Dir, "chosen", name);
+        }
         private readonly string _configPath = Path.Combine(Support.SystemCenterInMyDocuments, "config.xml");
         private readonly string _savedConfig;
         private readonly BaseStationOnPty _pty;
@@ -36,7 +43,10 @@ namespace DordaDex.Tests
         // disappearance some seconds after it ended, and a window removes the rows of that serial number
         private static int _windows;
         public readonly int Omb = 50098 + _windows, Router = 60098 + _windows, SolSerial = 4798 + _windows++;
-        private Form _ui;
+        // One UI thread serves the windows of all fixtures: Mono's X11 driver and its WindowsFormsSynchronizationContext
+        // (which posts to one control, made on the first thread that needed it) do not get along with one per window.
+        private static readonly Form _ui = UiThread();
+        private static MainWindowOnStandIns _current;
         public MainWindow Window;
 
         public MainWindowOnStandIns()
@@ -59,22 +69,7 @@ namespace DordaDex.Tests
             Station.Devices[Omb].Major = 7;     // an OMB2 with firmware 7.60
             Station.Devices[Omb].Minor = 60;
 
-            ManualResetEvent ready = new ManualResetEvent(false);
-            Thread thread = new Thread(() =>
-            {
-                Application.ThreadException += (s, e) => Errors.Add(e.Exception);
-                _ui = new Form();
-                IntPtr handle = _ui.Handle;
-                System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 };
-                answer.Tick += (s, e) => AnswerMessageBoxes();
-                answer.Start();
-                ready.Set();
-                Application.Run();
-            }) { IsBackground = true };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            ready.WaitOne();
-
+            _current = this;
             // a lone trailing argument is skipped
             Window = Run(() => new MainWindow(new[] { "-udp", UdpPort.ToString(), "-soltimer" }));
             Run(Window.Show);
@@ -83,7 +78,7 @@ namespace DordaDex.Tests
             Sol.Start();
         }
 
-/// <summary>Firmware 7.70 of 2 sectors for the OMB2 and one block for the Router2, in a firmware folder of their own
+        /// <summary>Firmware 7.70 of 2 sectors for the OMB2 and one block for the Router2 (and its network 1.0 firmware), in a firmware folder of their own
         /// (the program ships them in its Firmwares folder: a TD145/5 OMB2 reads its file whenever its menu opens).</summary>
         private void Firmware()
         {
@@ -94,6 +89,8 @@ namespace DordaDex.Tests
             Directory.CreateDirectory(Path.Combine(folder, "ROUTER2"));
             File.WriteAllBytes(Path.Combine(folder, "OMB_2", "router2.ver"), file);
             File.WriteAllBytes(Path.Combine(folder, "ROUTER2", "router_2.ver"), new byte[256]);
+            Directory.CreateDirectory(Path.Combine(folder, "ROUTER2", "OMNet10"));
+            File.WriteAllBytes(Path.Combine(folder, "ROUTER2", "OMNet10", "router_2.ver"), new byte[256]);
             File.WriteAllText(Path.Combine(folder, "nw_devices_versions.txt"), "OMB2:7.70" + Environment.NewLine + "Router2:3.05" + Environment.NewLine);
             global::EldaTor.EldaTor.setFirmwarePath(folder);
             global::EldaTor.ClassicFWUpdater._availableFirmwareVersions.Clear();
@@ -101,11 +98,33 @@ namespace DordaDex.Tests
             global::EldaTor.ClassicFWUpdater.initAvailableFirmwareVersions(folder, ref errors);
         }
 
-        private void AnswerMessageBoxes()
+        private static Form UiThread()
+        {
+            Form ui = null;
+            ManualResetEvent ready = new ManualResetEvent(false);
+            Thread thread = new Thread(() =>
+            {
+                Application.ThreadException += (s, e) => _current?.Errors.Add(e.Exception);
+                ui = new Form();
+                IntPtr handle = ui.Handle;
+                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ui);
+                System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 };
+                answer.Tick += (s, e) => AnswerMessageBoxes();
+                answer.Start();
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.WaitOne();
+            return ui;
+        }
+
+        private static void AnswerMessageBoxes()
         {
             foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
             {
-                Messages.Enqueue((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                _current?.Messages.Enqueue((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
                 Button answer = box.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Yes" || b.Text == "OK");
                 if (answer != null) answer.PerformClick(); else box.Close();
             }
@@ -196,6 +215,44 @@ namespace DordaDex.Tests
             return dialog;
         }
 
+        /// <summary>Clicks the item of the list's context menu once the menu, opened afresh, enables it.</summary>
+        public void ClickContext(string list, string item)
+        {
+            ListViewBase view = Field<ListViewBase>(list);
+            Func<ToolStripItem> open = () =>
+            {
+                view.ContextMenuStrip.Hide();
+                view.ContextMenuStrip.Show(view, 5, 5);
+                return view.ContextMenuStrip.Items[item];
+            };
+            Assert.True(Wait(() => Run(() => open().Enabled)), item + " stays disabled");
+            // as the mouse clicks it: Mono's PerformClick does not raise the strip's ItemClicked
+            Later(() => typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                                         .Invoke(view.ContextMenuStrip, new object[] { new ToolStripItemClickedEventArgs(open()) }));
+        }
+
+        /// <summary>Chooses the file in the open-file dialog once the window shows one, as typed into its file name box:
+        /// first its folder (the dialog refuses any choice while it shows a folder that does not exist), then the file.</summary>
+        public void Choose(string file)
+        {
+            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+            Form form = null;
+            Assert.True(Wait(() => (form = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible))) != null));
+            FileDialog dialog = Field<FileDialog>(form, "owner");
+            ComboBox name = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", hidden).GetValue(dialog);
+            Button open = (Button)typeof(FileDialog).GetField("openSaveButton", hidden).GetValue(dialog);
+            Run(() =>
+            {
+                name.Text = Path.GetDirectoryName(file);
+                open.PerformClick();
+            });
+            Until(() =>
+            {
+                name.Text = file;
+                open.PerformClick();
+            }, () => !Run(() => form.Visible));
+        }
+
         /// <summary>The list once it shows one device.</summary>
         internal ListViewBase Listed(string list)
         {
@@ -221,13 +278,15 @@ namespace DordaDex.Tests
             Assert.True(Wait(() => (Shown("lvOMRsOMTs") ?? router) != router && (Shown("lvHandhelds") ?? sol) != sol, 30));
         }
 
-        /// <summary>The list's device, selected once it is in normal state.</summary>
-        internal GuiDevice Selected(string list)
+        /// <summary>The list's device (its only one, or the one of that serial number), selected alone once it is in normal state.</summary>
+        internal GuiDevice Selected(string list, int serial = 0)
         {
-            ListViewBase view = Listed(list);
-            GuiDevice device = Run(() => (GuiDevice)view.Items[0].Tag);
-            Assert.True(Wait(() => device._device.Status == global::EldaTor.Device.Stati.normal, 30));
-            Run(() => { view.Items[0].Selected = true; });
+            ListViewBase view = serial == 0 ? Listed(list) : Field<ListViewBase>(list);
+            GuiDevice device = null;
+            Assert.True(Wait(() => (device = Run(() => view.Items.Cast<ListViewItem>().Select(i => (GuiDevice)i.Tag)
+                                                               .FirstOrDefault(d => serial == 0 || d._device.Serialnumber == serial))) != null, 30), Run(() => string.Join(",", view.Items.Cast<ListViewItem>().Select(i => ((GuiDevice)i.Tag)._device.Serialnumber))));
+            Assert.True(Wait(() => device._device.Status == global::EldaTor.Device.Stati.normal, 30), device._device.Status.ToString());
+            Run(() => { foreach (ListViewItem item in view.Items) item.Selected = item.Tag == device; });
             return device;
         }
 
@@ -245,10 +304,10 @@ namespace DordaDex.Tests
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f != _ui && f != Window).ToList())
                     form.Close();
-                Window.Close();
+                if (!Window.IsDisposed) Window.Close();
                 return Window.IsDisposed;
             }), 60);
-            Run(Application.ExitThread);    // and with it the answering of message boxes, which are seen by every thread
+            _current = null;
             global::EldaTor.LibManager.EldaTorInstance.ForceUDPPortForTest = -1;
             global::EldaTor.LibManager.EldaTorInstance.ComPort = global::EldaTor.EldaTor.NULLCOMPORT;
             _pty.Dispose();
@@ -301,6 +360,11 @@ namespace DordaDex.Tests
                               "TiltStandbyUp=False\nTiltStandbyDown=False\nTimeoutPowerOff=60\nTimeoutBacklight=10\n");
             SetupForm setup = _app.Dialog<SetupForm>("mnuMobileDevices", "mnuMobileRequestSetup");
             Label state = MainWindowOnStandIns.Field<Label>(setup, "lblState");
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => state.Text) == ResourcesLocalized.ready_for_editing && sol._device.Status == global::EldaTor.Device.Stati.normal));
+            _app.Run(setup.Close);
+
+            setup = _app.Dialog<SetupForm>("mnuTools", "mnuToolsHHTSetup");
+            state = MainWindowOnStandIns.Field<Label>(setup, "lblState");
             Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => state.Text) == ResourcesLocalized.ready_for_editing && sol._device.Status == global::EldaTor.Device.Stati.normal));
             _app.Run(setup.Close);
         }
@@ -364,7 +428,7 @@ namespace DordaDex.Tests
         }
 
         [Fact]
-        public void AChosenCodePageIsSavedAndGivenToTheEngine()
+        public void TheOptionsTabsChoicesAreSavedAndGivenToTheEngine()
         {
             ComboBox pages = _app.Field<ComboBox>("cmbCodepage");
             string chosen = _app.Run(() =>
@@ -372,10 +436,76 @@ namespace DordaDex.Tests
                 pages.SelectedIndex = (pages.SelectedIndex + 1) % pages.Items.Count;
                 return pages.SelectedItem.ToString();
             });
+            string menucard = _app.Chosen("card.bly");
+            File.WriteAllText(menucard, "menu");
+            _app.Run(() => _app.Field<TabControl>("tabOmanGui").SelectedTab = _app.Field<TabPage>("tpOptions"));
+            _app.Later(_app.Field<Button>("btnBrowseMenucard").PerformClick);
+            _app.Choose(menucard);
+            try
+            {
+                _app.Run(() =>
+                {
+                    _app.Field<RadioButton>("radioUploadMenucard").Checked = true;
+                    _app.Field<CheckBox>("chkForceFirmware").Checked = true;
+                    _app.Field<CheckBox>("chkExtendedRangeCheck").Checked = true;
+                });
+                Assert.Equal(global::EldaTor.ClassicFWUpdater.UploadEntities.Menucard, global::EldaTor.ClassicFWUpdater.UploadEntity);
+                Assert.Equal(menucard, global::EldaTor.ClassicFWUpdater.BLYFileName);
+                Assert.True(global::EldaTor.EldaTor.isFirmwareUpdateForceMode());
+                Assert.True(global::EldaTor.LibManager.EldaTorInstance.DoExtendedRangeCheck);
+            }
+            finally
+            {
+                _app.Run(() =>
+                {
+                    _app.Field<RadioButton>("radioUploadFirmware").Checked = true;
+                    _app.Field<CheckBox>("chkForceFirmware").Checked = false;
+                    _app.Field<CheckBox>("chkExtendedRangeCheck").Checked = false;
+                });
+            }
             ConfigData saved = new ConfigData();
             Assert.True(saved.Read());
             Assert.Equal(new ResourcesSupport().StringToCodepage(chosen).ToString(), saved.CodePage);
             Assert.Equal(saved.CodePage, global::EldaTor.LibManager.EldaTorInstance.Codepage.ToString());
+            Assert.Equal(menucard, saved.MenuCard);
+        }
+
+        [Fact]
+        public void ALoadedBeltPrinterImageReplacesTheImageAndTheOldOneIsKept()
+        {
+            string image = global::EldaTor.EldaTor.printerImageA, backup = image + ".save";
+            byte[] before = File.ReadAllBytes(image), backupBefore = File.Exists(backup) ? File.ReadAllBytes(backup) : null;
+            string chosen = _app.Chosen("image.bits");
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(100, 20, System.Drawing.Imaging.PixelFormat.Format1bppIndexed))
+                bitmap.Save(chosen, System.Drawing.Imaging.ImageFormat.Bmp);
+            _app.Run(() => _app.Field<TabControl>("tabOmanGui").SelectedTab = _app.Field<TabPage>("tpBeltprinterImages"));
+            try
+            {
+                _app.Later(_app.Field<Button>("btnLoadBeltprinterImageA").PerformClick);
+                _app.Choose(chosen);
+                Assert.Equal(File.ReadAllBytes(chosen), File.ReadAllBytes(image));
+                Assert.Equal(before, File.ReadAllBytes(backup));
+            }
+            finally
+            {
+                File.WriteAllBytes(image, before);
+                if (backupBefore != null) File.WriteAllBytes(backup, backupBefore); else File.Delete(backup);
+            }
+        }
+
+        [Fact]
+        public void OpenLogFolderShowsTheFolderInTheFileBrowser()
+        {
+            // the file browser's stand-in is explorer.exe in the current folder, as beside the program
+            _app.Click("mnuFile", "mnuFileOpenLogFolder");
+            string browser = null;
+            Assert.True(MainWindowOnStandIns.Wait(() => (browser = Directory.GetDirectories("/proc").FirstOrDefault(p =>
+            {
+                try { return File.ReadAllText(Path.Combine(p, "cmdline")).Contains("explorer.exe\0" + Support.SystemCenterInMyDocuments); }
+                catch (IOException) { return false; }
+                catch (UnauthorizedAccessException) { return false; }
+            })) != null));
+            Process.GetProcessById(int.Parse(Path.GetFileName(browser))).Kill();
         }
 
         [Fact]
@@ -514,6 +644,103 @@ namespace DordaDex.Tests
             _app.ClickUntil("mnuOMRAndOMT", "mnuOMRAndOMTNetworkupdate", () => _app.Station.Devices[_app.Router].FlashBlocks == 3);
             Assert.True(MainWindowOnStandIns.Wait(() => !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning));
             Assert.Equal(omb + 3, _app.Station.Devices[_app.Omb].FlashBlocks);
+        }
+    }
+
+    // The router's firmware jobs reset the router and with it the radio link: a window of their own.
+    [Collection("Driver")]
+    public class GuiRouterJobTests : WindowTests
+    {
+        public GuiRouterJobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void TheRouterIsFlashedFromItsMenuItsContextMenuAndTheAutoConfiguration()
+        {
+            Action<Action> flashed = click =>
+            {
+                _app.Selected("lvOMRsOMTs");
+                _app.Selected("lvOMBs");
+                int blocks = _app.Station.Devices[_app.Router].FlashBlocks;
+                click();
+                Assert.True(MainWindowOnStandIns.Wait(() => _app.Station.Devices[_app.Router].FlashBlocks > blocks && !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning, 60),
+                            string.Join("|", _app.Messages));
+            };
+            flashed(() => _app.Click("mnuOMRAndOMT", "mnuOMRAndOMTUpgradeFirmware"));
+            // loading the network 1.0 firmware asks first (answered Yes)
+            flashed(() => _app.ClickContext("lvOMRsOMTs", "ctxOMRsOMTsDowngradeFirmware"));
+            Assert.Contains(ResourcesLocalized.upgrade_message_7, _app.Messages);
+            // a Router2 3.01 is on network 1.0 and no legacy device is left: the repair (answered Yes) upgrades it
+            flashed(() => _app.Click("mnuOMRAndOMT", "mnuAutoConfiguration"));
+            Assert.Contains(ResourcesLocalized.upgrade_message_9, _app.Messages);
+        }
+    }
+
+    // An emulated handheld (stubs/Rubicon on port 7005 at 127.0.0.1, the address the base station gives for it) beside the Sol.
+    [Collection("Driver")]
+    public class GuiRubiconJobTests : WindowTests
+    {
+        private const int Max = 1241;
+
+        public GuiRubiconJobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void TheEmulatedHandheldGetsItsFirmwareAndTheExportedMenucard()
+        {
+            string device = Path.Combine(_app.Dir, "rubicon"), folder = Path.Combine(global::EldaTor.EldaTor.getFirmwarePath(), "Galvonia7");
+            Directory.CreateDirectory(folder);
+            string zip = Path.Combine(folder, "a.zip");
+            using (System.IO.Compression.ZipArchive archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create))
+            using (StreamWriter entry = new StreamWriter(archive.CreateEntry("system/build.prop").Open()))
+                entry.Write("ro.build.version=7.1.10.0\n");
+            RubiconStandIn.Handheld rubicon = new RubiconStandIn.Handheld(device, "1.0.0.0");
+            rubicon.Start();
+            try
+            {
+                _app.Listed("lvOMBs");     // the radio link is up
+                _app.Station.Execute("max " + Max + " 127.0.0.1");
+                _app.Selected("lvHandhelds", Max);
+                FileInfo firmware = new FileInfo(Path.Combine(device, "data", "incoming", "firmware.zip"));
+                _app.ClickUntil("mnuMobileDevices", "mnuMobileUpgradeFirmware", () => { firmware.Refresh(); return firmware.Exists && firmware.Length == new FileInfo(zip).Length; });
+                Assert.Equal(File.ReadAllBytes(zip), File.ReadAllBytes(firmware.FullName));
+
+                // the converter (stubs/OrdermenuExport) makes the menucard of the chosen layout
+                string layout = _app.Chosen("card.lay");
+                File.WriteAllText(layout, "layout");
+                GuiDevice max = _app.Selected("lvHandhelds", Max);
+                _app.Click("mnuMobileDevices", "mnuMobileExportMenucard");
+                _app.Choose(layout);
+                Assert.True(MainWindowOnStandIns.Wait(() => File.Exists(Path.Combine(device, "sdcard", "menucard.mem"))));
+                // and the handheld is free again (the window can close)
+                Assert.True(MainWindowOnStandIns.Wait(() => max._device.Status == global::EldaTor.Device.Stati.normal));
+            }
+            finally
+            {
+                rubicon.Stop();
+            }
+        }
+    }
+
+    [Collection("Driver")]
+    public class GuiExitJobTests : WindowTests
+    {
+        public GuiExitJobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void FileExitClosesTheWindowAndSavesItsBounds()
+        {
+            _app.Listed("lvOMBs");
+            System.Drawing.Rectangle bounds = _app.Run(() => _app.Window.Bounds);
+            _app.Click("mnuFile", "mnuFileExit");
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => _app.Window.IsDisposed)));
+            ConfigData saved = new ConfigData();
+            Assert.True(saved.Read());
+            Assert.Equal(bounds, saved.FormBounds);
         }
     }
 }

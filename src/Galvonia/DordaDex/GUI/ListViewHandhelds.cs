@@ -370,6 +370,7 @@ namespace Galvonia.DordaDex.GUI
                             RubiconUpgrader rubiconUpgrader =
                                 new RubiconUpgrader(device, fullPathToMenucardMem,
                                                     "/sdcard/menucard.mem", RubiconUpgradeType.Menucard);
+                            rubiconUpgrader.FileUploadFinishedEvent += new EldaTorActionEventHandler(hermes_DownbOrUploadFinishedEvent);
                             rubiconUpgrader.Start();
                         }
                     }
