@@ -494,18 +494,34 @@ namespace DordaDex.Tests
         }
 
         [Fact]
-        public void OpenLogFolderShowsTheFolderInTheFileBrowser()
+        public void OpenLogFolderAndHelpContentsStartTheFileBrowserAndTheHelpViewer()
         {
-            // the file browser's stand-in is explorer.exe in the current folder, as beside the program
-            _app.Click("mnuFile", "mnuFileOpenLogFolder");
-            string browser = null;
-            Assert.True(MainWindowOnStandIns.Wait(() => (browser = Directory.GetDirectories("/proc").FirstOrDefault(p =>
+            // the stand-in (stubs/Tools) is explorer.exe in the current folder, as beside the program; Mono hands the
+            // help file to the viewer that MONO_HELP_VIEWER names
+            Func<string, int> started = arguments =>
             {
-                try { return File.ReadAllText(Path.Combine(p, "cmdline")).Contains("explorer.exe\0" + Support.SystemCenterInMyDocuments); }
-                catch (IOException) { return false; }
-                catch (UnauthorizedAccessException) { return false; }
-            })) != null));
-            Process.GetProcessById(int.Parse(Path.GetFileName(browser))).Kill();
+                string process = null;
+                Assert.True(MainWindowOnStandIns.Wait(() => (process = Directory.GetDirectories("/proc").FirstOrDefault(p =>
+                {
+                    try { return File.ReadAllText(Path.Combine(p, "cmdline")).Contains("explorer.exe\0" + arguments); }
+                    catch (IOException) { return false; }
+                    catch (UnauthorizedAccessException) { return false; }
+                })) != null));
+                return int.Parse(Path.GetFileName(process));
+            };
+            _app.Click("mnuFile", "mnuFileOpenLogFolder");
+            Process.GetProcessById(started(Support.SystemCenterInMyDocuments)).Kill();
+
+            Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "explorer.exe"));
+            try
+            {
+                _app.Click("mnuHelp", "mnuHelpContents");
+                Process.GetProcessById(started(Path.Combine(Application.StartupPath, "OnlineHelpSystemCenter.chm"))).Kill();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", null);
+            }
         }
 
         [Fact]
