@@ -285,7 +285,7 @@ namespace EldaTor
                 if (_dirStack.Count > 0)
                 {
                     if (!nextDir())
-                        Done(this, new EldaTorActionEventArgs(EldaTorActionResult.Timeout));
+                        Done(this, new EldaTorActionEventArgs(EldaTorActionResult.Abort));
                 }
             }
             else

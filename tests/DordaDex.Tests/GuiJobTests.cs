@@ -740,6 +740,34 @@ namespace DordaDex.Tests
         }
     }
 
+    // A log download cut short gets a window of its own.
+    [Collection("Driver")]
+    public class GuiAbortJobTests : WindowTests
+    {
+        public GuiAbortJobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void AnAbortedLogDownloadFreesTheSolAndKeepsNoFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(_app.Dir, "sol", "log"));
+            byte[] log = new byte[16 << 20];
+            new Random(1).NextBytes(log);
+            File.WriteAllBytes(Path.Combine(_app.Dir, "sol", "log", "big.log"), log);
+            string[] before = Directory.GetDirectories(Support.SystemCenterInMyDocuments, "HERMES_" + _app.SolSerial + "_*");
+            GuiDevice sol = _app.Selected("lvHandhelds");
+            _app.Click("mnuMobileDevices", "mnuMobileRequestLogfiles");
+            Assert.True(MainWindowOnStandIns.Wait(() => sol._device.Status == global::EldaTor.Device.Stati.logfile_downloading));
+            _app.Click("mnuMobileDevices", "mnuMobileAbortDownloadLogfiles");
+            Assert.True(MainWindowOnStandIns.Wait(() => sol._device.Status == global::EldaTor.Device.Stati.normal), sol._device.Status.ToString());
+            // and stays so: the listing under way ends as aborted, not timed out
+            Assert.False(MainWindowOnStandIns.Wait(() => sol._device.Status != global::EldaTor.Device.Stati.normal, 2), sol._device.Status.ToString());
+            Assert.Empty(Directory.GetDirectories(Support.SystemCenterInMyDocuments, "HERMES_" + _app.SolSerial + "_*").Except(before)
+                                  .Where(f => Directory.GetFiles(f, "big.log", SearchOption.AllDirectories).Length > 0));
+        }
+    }
+
     [Collection("Driver")]
     public class GuiExitJobTests : WindowTests
     {
