@@ -78,6 +78,33 @@ namespace DordaDex.Tests
             Sol.Start();
         }
 
+        /// <summary>A Sol firmware archive 9.1.0.0 with the given payload in the firmware folder, made known to the engine.</summary>
+        public string SolArchive(byte[] payload)
+        {
+            string folder = Path.Combine(global::EldaTor.EldaTor.getFirmwarePath(), "Sol");
+            Directory.CreateDirectory(folder);
+            string archive = Path.Combine(folder, "update_caesar_sol_9.1.0.0.tar.gz");
+            using (ICSharpCode.SharpZipLib.Tar.TarOutputStream tar = new ICSharpCode.SharpZipLib.Tar.TarOutputStream(
+                       new System.IO.Compression.GZipStream(File.Create(archive), System.IO.Compression.CompressionMode.Compress), System.Text.Encoding.ASCII))
+            {
+                byte[] version = System.Text.Encoding.ASCII.GetBytes("9.1.0.0\n");
+                ICSharpCode.SharpZipLib.Tar.TarEntry entry = ICSharpCode.SharpZipLib.Tar.TarEntry.CreateTarEntry("om_version");
+                entry.Size = version.Length;
+                tar.PutNextEntry(entry);
+                tar.Write(version, 0, version.Length);
+                tar.CloseEntry();
+                entry = ICSharpCode.SharpZipLib.Tar.TarEntry.CreateTarEntry("payload");
+                entry.Size = payload.Length;
+                tar.PutNextEntry(entry);
+                tar.Write(payload, 0, payload.Length);
+                tar.CloseEntry();
+            }
+            File.WriteAllBytes(Path.Combine(folder, "update_caesar_sol_9.1.0.0_1.sig"), new byte[] { 1, 2, 3 });
+            global::EldaTor.HermesFWVersion.InitAvailableVersion(global::EldaTor.LibManager.EldaTorInstance.getHermesArchiveFileName(),
+                                                                 global::EldaTor.LibManager.EldaTorInstance.getVersionInArchiveFilename());
+            return archive;
+        }
+
         /// <summary>Firmware 7.70 of 2 sectors for the OMB2 and one block for the Router2 (and its network 1.0 firmware), in a firmware folder of their own
         /// (the program ships them in its Firmwares folder: a TD145/5 OMB2 reads its file whenever its menu opens).</summary>
         private void Firmware()
@@ -630,22 +657,7 @@ namespace DordaDex.Tests
         [Fact]
         public void TheSolFirmwareUpgradeUploadsTheArchive()
         {
-            string folder = Path.Combine(global::EldaTor.EldaTor.getFirmwarePath(), "Sol");
-            Directory.CreateDirectory(folder);
-            string archive = Path.Combine(folder, "update_caesar_sol_9.1.0.0.tar.gz");
-            using (ICSharpCode.SharpZipLib.Tar.TarOutputStream tar = new ICSharpCode.SharpZipLib.Tar.TarOutputStream(
-                       new System.IO.Compression.GZipStream(File.Create(archive), System.IO.Compression.CompressionMode.Compress), System.Text.Encoding.ASCII))
-            {
-                byte[] version = System.Text.Encoding.ASCII.GetBytes("9.1.0.0\n");
-                ICSharpCode.SharpZipLib.Tar.TarEntry entry = ICSharpCode.SharpZipLib.Tar.TarEntry.CreateTarEntry("om_version");
-                entry.Size = version.Length;
-                tar.PutNextEntry(entry);
-                tar.Write(version, 0, version.Length);
-                tar.CloseEntry();
-            }
-            File.WriteAllBytes(Path.Combine(folder, "update_caesar_sol_9.1.0.0_1.sig"), new byte[] { 1, 2, 3 });
-            global::EldaTor.HermesFWVersion.InitAvailableVersion(global::EldaTor.LibManager.EldaTorInstance.getHermesArchiveFileName(),
-                                                                 global::EldaTor.LibManager.EldaTorInstance.getVersionInArchiveFilename());
+            string archive = _app.SolArchive(new byte[0]);
             _app.Selected("lvHandhelds");
             _app.ClickUntil("mnuMobileDevices", "mnuMobileUpgradeFirmware", () => _app.Sol.UpdatePath == "update");
             Assert.Equal(File.ReadAllBytes(archive), File.ReadAllBytes(Path.Combine(_app.Dir, "sol", "update")));
@@ -765,6 +777,21 @@ namespace DordaDex.Tests
             Assert.False(MainWindowOnStandIns.Wait(() => sol._device.Status != global::EldaTor.Device.Stati.normal, 2), sol._device.Status.ToString());
             Assert.Empty(Directory.GetDirectories(Support.SystemCenterInMyDocuments, "HERMES_" + _app.SolSerial + "_*").Except(before)
                                   .Where(f => Directory.GetFiles(f, "big.log", SearchOption.AllDirectories).Length > 0));
+        }
+
+        [Fact]
+        public void AnAbortedFirmwareUpgradeStopsTheUpload()
+        {
+            byte[] payload = new byte[16 << 20];
+            new Random(2).NextBytes(payload);
+            string archive = _app.SolArchive(payload);
+            GuiDevice sol = _app.Selected("lvHandhelds");
+            _app.Click("mnuMobileDevices", "mnuMobileUpgradeFirmware");
+            Assert.True(MainWindowOnStandIns.Wait(() => sol._device.Status == global::EldaTor.Device.Stati.FW_updating));
+            _app.Click("mnuMobileDevices", "mnuMobileAbortUpgradingFirmware");
+            Assert.True(MainWindowOnStandIns.Wait(() => sol._device.Status != global::EldaTor.Device.Stati.FW_updating), sol._device.Status.ToString());
+            Assert.Null(_app.Sol.UpdatePath);
+            Assert.True(new FileInfo(Path.Combine(_app.Dir, "sol", "update")).Length < new FileInfo(archive).Length);
         }
     }
 
