@@ -688,8 +688,9 @@ namespace DordaDex.Tests
         {
             Action<Action> flashed = click =>
             {
-                _app.Selected("lvOMRsOMTs");
-                _app.Selected("lvOMBs");
+                // by serial number: after a reset the router's and the OMB's rows are replaced
+                _app.Selected("lvOMRsOMTs", _app.Router);
+                _app.Selected("lvOMBs", _app.Omb);
                 int blocks = _app.Station.Devices[_app.Router].FlashBlocks;
                 click();
                 Assert.True(MainWindowOnStandIns.Wait(() => _app.Station.Devices[_app.Router].FlashBlocks > blocks && !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning, 60),
