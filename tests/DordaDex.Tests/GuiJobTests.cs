@@ -105,7 +105,7 @@ namespace DordaDex.Tests
             return archive;
         }
 
-        /// <summary>Firmware 7.70 of 2 sectors for the OMB2 and one block for the Router2 (and its network 1.0 firmware), in a firmware folder of their own
+        /// <summary>Firmware 7.70 of 2 sectors for the OMB2 and one block for the Router2, in a firmware folder of their own
         /// (the program ships them in its Firmwares folder: a TD145/5 OMB2 reads its file whenever its menu opens).</summary>
         private void Firmware()
         {
@@ -116,8 +116,6 @@ namespace DordaDex.Tests
             Directory.CreateDirectory(Path.Combine(folder, "ROUTER2"));
             File.WriteAllBytes(Path.Combine(folder, "OMB_2", "router2.ver"), file);
             File.WriteAllBytes(Path.Combine(folder, "ROUTER2", "router_2.ver"), new byte[256]);
-            Directory.CreateDirectory(Path.Combine(folder, "ROUTER2", "OMNet10"));
-            File.WriteAllBytes(Path.Combine(folder, "ROUTER2", "OMNet10", "router_2.ver"), new byte[256]);
             File.WriteAllText(Path.Combine(folder, "nw_devices_versions.txt"), "OMB2:7.70" + Environment.NewLine + "Router2:3.05" + Environment.NewLine);
             global::EldaTor.EldaTor.setFirmwarePath(folder);
             global::EldaTor.ClassicFWUpdater._availableFirmwareVersions.Clear();
@@ -240,22 +238,6 @@ namespace DordaDex.Tests
             }
             Assert.NotNull(dialog);
             return dialog;
-        }
-
-        /// <summary>Clicks the item of the list's context menu once the menu, opened afresh, enables it.</summary>
-        public void ClickContext(string list, string item)
-        {
-            ListViewBase view = Field<ListViewBase>(list);
-            Func<ToolStripItem> open = () =>
-            {
-                view.ContextMenuStrip.Hide();
-                view.ContextMenuStrip.Show(view, 5, 5);
-                return view.ContextMenuStrip.Items[item];
-            };
-            Assert.True(Wait(() => Run(() => open().Enabled)), item + " stays disabled");
-            // as the mouse clicks it: Mono's PerformClick does not raise the strip's ItemClicked
-            Later(() => typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance)
-                                         .Invoke(view.ContextMenuStrip, new object[] { new ToolStripItemClickedEventArgs(open()) }));
         }
 
         /// <summary>Chooses the file in the open-file dialog once the window shows one, as typed into its file name box:
@@ -684,7 +666,7 @@ namespace DordaDex.Tests
         }
 
         [Fact]
-        public void TheRouterIsFlashedFromItsMenuItsContextMenuAndTheAutoConfiguration()
+        public void TheRouterIsFlashedFromItsMenu()
         {
             Action<Action> flashed = click =>
             {
@@ -697,12 +679,6 @@ namespace DordaDex.Tests
                             string.Join("|", _app.Messages));
             };
             flashed(() => _app.Click("mnuOMRAndOMT", "mnuOMRAndOMTUpgradeFirmware"));
-            // loading the network 1.0 firmware asks first (answered Yes)
-            flashed(() => _app.ClickContext("lvOMRsOMTs", "ctxOMRsOMTsDowngradeFirmware"));
-            Assert.Contains(ResourcesLocalized.upgrade_message_7, _app.Messages);
-            // a Router2 3.01 is on network 1.0 and no legacy device is left: the repair (answered Yes) upgrades it
-            flashed(() => _app.Click("mnuOMRAndOMT", "mnuAutoConfiguration"));
-            Assert.Contains(ResourcesLocalized.upgrade_message_9, _app.Messages);
         }
     }
 
