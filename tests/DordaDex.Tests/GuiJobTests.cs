@@ -668,17 +668,13 @@ namespace DordaDex.Tests
         [Fact]
         public void TheRouterIsFlashedFromItsMenu()
         {
-            Action<Action> flashed = click =>
-            {
-                // by serial number: after a reset the router's and the OMB's rows are replaced
-                _app.Selected("lvOMRsOMTs", _app.Router);
-                _app.Selected("lvOMBs", _app.Omb);
-                int blocks = _app.Station.Devices[_app.Router].FlashBlocks;
-                click();
-                Assert.True(MainWindowOnStandIns.Wait(() => _app.Station.Devices[_app.Router].FlashBlocks > blocks && !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning, 60),
-                            string.Join("|", _app.Messages));
-            };
-            flashed(() => _app.Click("mnuOMRAndOMT", "mnuOMRAndOMTUpgradeFirmware"));
+            // by serial number: a router reset replaces the router's and the OMB's rows
+            _app.Selected("lvOMRsOMTs", _app.Router);
+            _app.Selected("lvOMBs", _app.Omb);
+            int blocks = _app.Station.Devices[_app.Router].FlashBlocks;
+            _app.Click("mnuOMRAndOMT", "mnuOMRAndOMTUpgradeFirmware");
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Station.Devices[_app.Router].FlashBlocks > blocks && !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning, 60),
+                        string.Join("|", _app.Messages));
         }
     }
 
