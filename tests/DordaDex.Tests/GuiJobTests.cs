@@ -20,7 +20,7 @@ namespace DordaDex.Tests
     // posts into the window from its own threads). Its COM port (config.xml) is a socat pseudo terminal whose far end
     // is the base-station stand-in with a router and an OMB; the Sol stand-in speaks to the port given with -udp.
     // Message boxes are answered Yes or OK as they come and their texts kept; other dialogs are left to the test.
-    public sealed class MainWindowOnStandIns : IDisposable
+    public class MainWindowOnStandIns : IDisposable
     {
         private const string Port = "/dev/ttyUSB98";
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "guijob-" + Guid.NewGuid().ToString("N"));
@@ -49,7 +49,12 @@ namespace DordaDex.Tests
         private static MainWindowOnStandIns _current;
         public MainWindow Window;
 
-        public MainWindowOnStandIns()
+        public MainWindowOnStandIns() : this(0)
+        {
+        }
+
+        /// <summary>A window that checks the network the given seconds after a network device is found (0: never).</summary>
+        protected MainWindowOnStandIns(int networkCheckDelay)
         {
             Directory.CreateDirectory(Dir);
             // as at the program's start: no firmware versions read, no device of an earlier test's link watched
@@ -62,7 +67,7 @@ namespace DordaDex.Tests
             _savedConfig = File.Exists(_configPath) ? File.ReadAllText(_configPath) : null;
             UdpPort = Loopback.FreeUdpPort();
             File.WriteAllText(_configPath, "<?xml version=\"1.0\" encoding=\"utf-8\"?><Configuration version=\"1\"><ComPort>" + Port +
-                                           "</ComPort><HostPort>1</HostPort><NetworkConfigurationDelay>0</NetworkConfigurationDelay></Configuration>");
+                                           "</ComPort><HostPort>1</HostPort><NetworkConfigurationDelay>" + networkCheckDelay + "</NetworkConfigurationDelay></Configuration>");
             _pty = new BaseStationOnPty(Port, Router);
             Station = _pty.Station;
             Station.Execute("omb " + Omb);
@@ -105,7 +110,7 @@ namespace DordaDex.Tests
             return archive;
         }
 
-        /// <summary>Firmware 7.70 of 2 sectors for the OMB2 and one block for the Router2, in a firmware folder of their own
+        /// <summary>Firmware 7.70 of 2 sectors for the OMB2 and one block for the Router2 (and its network 1.0 firmware), in a firmware folder of their own
         /// (the program ships them in its Firmwares folder: a TD145/5 OMB2 reads its file whenever its menu opens).</summary>
         private void Firmware()
         {
@@ -116,6 +121,8 @@ namespace DordaDex.Tests
             Directory.CreateDirectory(Path.Combine(folder, "ROUTER2"));
             File.WriteAllBytes(Path.Combine(folder, "OMB_2", "router2.ver"), file);
             File.WriteAllBytes(Path.Combine(folder, "ROUTER2", "router_2.ver"), new byte[256]);
+            Directory.CreateDirectory(Path.Combine(folder, "ROUTER2", "OMNet10"));
+            File.WriteAllBytes(Path.Combine(folder, "ROUTER2", "OMNet10", "router_2.ver"), new byte[256]);
             File.WriteAllText(Path.Combine(folder, "nw_devices_versions.txt"), "OMB2:7.70" + Environment.NewLine + "Router2:3.05" + Environment.NewLine);
             global::EldaTor.EldaTor.setFirmwarePath(folder);
             global::EldaTor.ClassicFWUpdater._availableFirmwareVersions.Clear();
@@ -238,6 +245,22 @@ namespace DordaDex.Tests
             }
             Assert.NotNull(dialog);
             return dialog;
+        }
+
+        /// <summary>Clicks the item of the list's context menu once the menu, opened afresh, enables it.</summary>
+        public void ClickContext(string list, string item)
+        {
+            ListViewBase view = Field<ListViewBase>(list);
+            Func<ToolStripItem> open = () =>
+            {
+                view.ContextMenuStrip.Hide();
+                view.ContextMenuStrip.Show(view, 5, 5);
+                return view.ContextMenuStrip.Items[item];
+            };
+            Assert.True(Wait(() => Run(() => open().Enabled)), item + " stays disabled");
+            // as the mouse clicks it: Mono's PerformClick does not raise the strip's ItemClicked
+            Later(() => typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                                         .Invoke(view.ContextMenuStrip, new object[] { new ToolStripItemClickedEventArgs(open()) }));
         }
 
         /// <summary>Chooses the file in the open-file dialog once the window shows one, as typed into its file name box:
@@ -657,7 +680,7 @@ namespace DordaDex.Tests
         }
     }
 
-    // The router's firmware jobs reset the router and with it the radio link: a window of their own.
+    // The router's firmware jobs reset the router and with it the radio link: each job a window of its own.
     [Collection("Driver")]
     public class GuiRouterJobTests : WindowTests
     {
@@ -665,16 +688,82 @@ namespace DordaDex.Tests
         {
         }
 
+        /// <summary>Does the click once the router and the OMB are listed and idle, and waits until the router is flashed.</summary>
+        internal static void Flashed(MainWindowOnStandIns app, Action click)
+        {
+            // by serial number: a router reset replaces the router's and the OMB's rows
+            app.Selected("lvOMRsOMTs", app.Router);
+            app.Selected("lvOMBs", app.Omb);
+            click();
+            Assert.True(MainWindowOnStandIns.Wait(() => app.Station.Devices[app.Router].FlashBlocks > 0 && !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning, 60),
+                        string.Join("|", app.Messages));
+        }
+
         [Fact]
         public void TheRouterIsFlashedFromItsMenu()
         {
-            // by serial number: a router reset replaces the router's and the OMB's rows
-            _app.Selected("lvOMRsOMTs", _app.Router);
-            _app.Selected("lvOMBs", _app.Omb);
-            int blocks = _app.Station.Devices[_app.Router].FlashBlocks;
-            _app.Click("mnuOMRAndOMT", "mnuOMRAndOMTUpgradeFirmware");
-            Assert.True(MainWindowOnStandIns.Wait(() => _app.Station.Devices[_app.Router].FlashBlocks > blocks && !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning, 60),
-                        string.Join("|", _app.Messages));
+            Flashed(_app, () => _app.Click("mnuOMRAndOMT", "mnuOMRAndOMTUpgradeFirmware"));
+        }
+    }
+
+    [Collection("Driver")]
+    public class GuiRouterDowngradeJobTests : WindowTests
+    {
+        public GuiRouterDowngradeJobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void TheRoutersContextMenuLoadsTheNetwork10FirmwareAfterAsking()
+        {
+            GuiRouterJobTests.Flashed(_app, () => _app.ClickContext("lvOMRsOMTs", "ctxOMRsOMTsDowngradeFirmware"));
+            Assert.Contains(ResourcesLocalized.upgrade_message_7, _app.Messages);
+        }
+    }
+
+    [Collection("Driver")]
+    public class GuiAutoConfigurationJobTests : WindowTests
+    {
+        public GuiAutoConfigurationJobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void TheAutoConfigurationUpgradesTheRouterOnNetwork10AfterAsking()
+        {
+            // the Router2 3.01 is on network 1.0 and no legacy device is on the network: the repair (answered Yes) upgrades it
+            GuiRouterJobTests.Flashed(_app, () => _app.Click("mnuOMRAndOMT", "mnuAutoConfiguration"));
+            Assert.Contains(ResourcesLocalized.upgrade_message_9, _app.Messages);
+        }
+    }
+
+    public sealed class MainWindowCheckingTheNetwork : MainWindowOnStandIns
+    {
+        public MainWindowCheckingTheNetwork() : base(1)
+        {
+        }
+    }
+
+    // The network check that the window starts by itself a second after the network devices are found.
+    [Collection("Driver")]
+    public class GuiNetworkCheckJobTests : IClassFixture<MainWindowCheckingTheNetwork>
+    {
+        private readonly MainWindowOnStandIns _app;
+
+        public GuiNetworkCheckJobTests(MainWindowCheckingTheNetwork app)
+        {
+            _app = app;
+        }
+
+        [Fact]
+        public void TheNetworkCheckAsksAndUpgradesTheRouterOnNetwork10ByItself()
+        {
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Station.Devices[_app.Router].FlashBlocks > 0, 60), string.Join("|", _app.Messages));
+            // the router comes back with network 1.1 firmware, so the next check has nothing to do
+            _app.Station.Devices[_app.Router].Major = 21;
+            _app.Station.Devices[_app.Router].Minor = 12;
+            Assert.True(MainWindowOnStandIns.Wait(() => !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning, 60));
+            Assert.Contains(ResourcesLocalized.upgrade_message_9, _app.Messages);
         }
     }
 
