@@ -125,7 +125,7 @@ namespace DordaDex.Tests
                 _station.Execute("max 9514");
                 Assert.True(Shows(9514, "button 104 File Fonts"));
                 _station.Execute("touch 9514 104");
-                Assert.True(Wait(() => _station.Devices[9514].Screen.Any(l => l.StartsWith("esc 53"))));   // the demo screen
+                Assert.True(Wait(() => _station.Devices[9514].Screen.Exists(l => l.StartsWith("esc 53"))));   // the demo screen
                 _station.Devices[9514].Screen.Clear();
                 _station.Execute("touch 9514 49");
                 Assert.True(Shows(9514, "text MAX Menu"));
