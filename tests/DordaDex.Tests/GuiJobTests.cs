@@ -322,6 +322,17 @@ namespace DordaDex.Tests
             return device;
         }
 
+        /// <summary>Does the click once the router and the OMB are listed and idle, and waits until the router is flashed.</summary>
+        internal void Flashed(Action click)
+        {
+            // by serial number: a router reset replaces the router's and the OMB's rows
+            Selected("lvOMRsOMTs", Router);
+            Selected("lvOMBs", Omb);
+            click();
+            Assert.True(Wait(() => Station.Devices[Router].FlashBlocks > 0 && !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning, 60),
+                        string.Join("|", Messages));
+        }
+
         public static bool Wait(Func<bool> condition, int seconds = 20)
         {
             for (int i = 0; i < seconds * 10 && !condition(); i++) Thread.Sleep(100);
@@ -688,21 +699,10 @@ namespace DordaDex.Tests
         {
         }
 
-        /// <summary>Does the click once the router and the OMB are listed and idle, and waits until the router is flashed.</summary>
-        internal static void Flashed(MainWindowOnStandIns app, Action click)
-        {
-            // by serial number: a router reset replaces the router's and the OMB's rows
-            app.Selected("lvOMRsOMTs", app.Router);
-            app.Selected("lvOMBs", app.Omb);
-            click();
-            Assert.True(MainWindowOnStandIns.Wait(() => app.Station.Devices[app.Router].FlashBlocks > 0 && !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning, 60),
-                        string.Join("|", app.Messages));
-        }
-
         [Fact]
         public void TheRouterIsFlashedFromItsMenu()
         {
-            Flashed(_app, () => _app.Click("mnuOMRAndOMT", "mnuOMRAndOMTUpgradeFirmware"));
+            _app.Flashed(() => _app.Click("mnuOMRAndOMT", "mnuOMRAndOMTUpgradeFirmware"));
         }
     }
 
@@ -716,7 +716,7 @@ namespace DordaDex.Tests
         [Fact]
         public void TheRoutersContextMenuLoadsTheNetwork10FirmwareAfterAsking()
         {
-            GuiRouterJobTests.Flashed(_app, () => _app.ClickContext("lvOMRsOMTs", "ctxOMRsOMTsDowngradeFirmware"));
+            _app.Flashed(() => _app.ClickContext("lvOMRsOMTs", "ctxOMRsOMTsDowngradeFirmware"));
             Assert.Contains(ResourcesLocalized.upgrade_message_7, _app.Messages);
         }
     }
@@ -732,7 +732,7 @@ namespace DordaDex.Tests
         public void TheAutoConfigurationUpgradesTheRouterOnNetwork10AfterAsking()
         {
             // the Router2 3.01 is on network 1.0 and no legacy device is on the network: the repair (answered Yes) upgrades it
-            GuiRouterJobTests.Flashed(_app, () => _app.Click("mnuOMRAndOMT", "mnuAutoConfiguration"));
+            _app.Flashed(() => _app.Click("mnuOMRAndOMT", "mnuAutoConfiguration"));
             Assert.Contains(ResourcesLocalized.upgrade_message_9, _app.Messages);
         }
     }
