@@ -29,7 +29,8 @@ namespace DordaDex.Tests
             _eldaTor.setBaudRate(115200);
             _eldaTor.ServerPort = 25095;   // the Ethernet side opens too; a port of its own
             Assert.True(_eldaTor.ConnectToGalvoniaNetwork());
-            Assert.True(Wait(() => _eldaTor.getDetectedOMBs().Any(d => d.Serialnumber == 60095)));
+            // the driver thread fills the list meanwhile: a slot it is just filling reads null
+            Assert.True(Wait(() => _eldaTor.getDetectedOMBs().Any(d => d != null && d.Serialnumber == 60095)));
         }
 
         public void Dispose()
