@@ -110,6 +110,7 @@ namespace EldaTor
             catch (System.Exception ex)
             {
                 ZalmetroLog.WriteLine("NetworkDevicesFWUpgrade: " + device.Serialnumber + " " + ex.Message);
+                LibManager.EldaTorInstance.SendCannotUpdateReason(device, CannotUpdateReason.FWFileNotFound, ex);
                 StartNext();
                 return;
             }

@@ -13,7 +13,7 @@ namespace GALVONIA.ZalmetroDRV.Devices.Hermes
     /// <summary>
     /// Base class for Hermes devices
     /// </summary>
-    internal abstract class HermesDevice : DeviceImpl, GALVONIA.ZalmetroDRV.Hermes.IHermesDevice, GALVONIA.ZalmetroDRV.Hermes.IHermesTreadVerification
+    internal abstract class HermesDevice : DeviceImpl, GALVONIA.ZalmetroDRV.Hermes.IHermesDevice, GALVONIA.ZalmetroDRV.Hermes.IHermesTreadVerification, IDisposable
     {
         internal abstract bool IsNewSession(DeviceEVENTPowerOn data);
 
