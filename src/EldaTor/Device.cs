@@ -776,7 +776,8 @@ namespace EldaTor
 
         /// <summary>
         /// Lists the file types to upload: in firmware or font mode every available file newer than
-        /// the device's file of the same type and device type; in menu-card mode only menu cards.
+        /// the device's file of the same type and device type (or, see below, forced or of another
+        /// code page); in menu-card mode only menu cards.
         /// An Online entry is followed by Online2 and Online3.
         /// </summary>
         public LinkedList<FirmwareVersion.firmwareVersionTypes> updateable()
@@ -796,7 +797,13 @@ namespace EldaTor
                                )
                             {
 
-                                if (available.isBetterThan(version))
+                                // Forced, or in font mode for a font of another code page, the chosen code page's font
+                                // and the other files go even when they are not newer.
+                                bool chosen = available._firmwareVersionType != FirmwareVersion.firmwareVersionTypes.Font
+                                    || available.Codepage == LibManager.EldaTorInstance.Codepage.ToString().Substring("CODEPAGE_".Length);
+                                if (available.isBetterThan(version)
+                                    || chosen && (EldaTor.isFirmwareUpdateForceMode()
+                                        || ClassicFWUpdater.UploadEntity == ClassicFWUpdater.UploadEntities.Codepage && available.Codepage != version.Codepage))
                                 {
                                     uf.AddLast(available._firmwareVersionType);
                                     if (available._firmwareVersionType == FirmwareVersion.firmwareVersionTypes.Online)

@@ -285,6 +285,8 @@ namespace DordaDex.Tests
         {
             ClassicFWUpdater._availableFirmwareVersions.Clear();
             ClassicFWUpdater.UploadEntity = ClassicFWUpdater.UploadEntities.Firmware;
+            EldaTor.EldaTor.setFirmwareUpdateForceMode(false);
+            LibManager.EldaTorInstance.Codepage = EldaTor.EldaTor.Codepages.CODEPAGE_852;
             Directory.Delete(_folder, true);
         }
 
@@ -308,22 +310,36 @@ namespace DordaDex.Tests
         public void OnlyNewerFilesOfTheChosenEntityAreSent()
         {
             const Device.DeviceType MAX = Device.DeviceType.MAX;
+            FirmwareVersion font850 = Version(MAX, FirmwareVersion.firmwareVersionTypes.Font, 1, 5), font852 = Version(MAX, FirmwareVersion.firmwareVersionTypes.Font, 1, 5);
+            font850.Codepage = "850";
+            font852.Codepage = "852";
             ClassicFWUpdater._availableFirmwareVersions.AddRange(new[]
             {
                 Version(MAX, FirmwareVersion.firmwareVersionTypes.Desktop, 4, 0), Version(MAX, FirmwareVersion.firmwareVersionTypes.Online, 3, 10),
-                Version(MAX, FirmwareVersion.firmwareVersionTypes.Font, 1, 5), Version(MAX, FirmwareVersion.firmwareVersionTypes.BLYMenuCard, 0, 0),
+                font850, font852, Version(MAX, FirmwareVersion.firmwareVersionTypes.BLYMenuCard, 0, 0),
                 Version(Device.DeviceType.DON, FirmwareVersion.firmwareVersionTypes.Setup, 9, 0)
             });
+            LibManager.EldaTorInstance.Codepage = EldaTor.EldaTor.Codepages.CODEPAGE_850;
             DeviceHandheld max = new DeviceHandheld(MAX, 1, 0);
             max.addFirmwareVersion(Version(MAX, FirmwareVersion.firmwareVersionTypes.Desktop, 3, 99));
             max.addFirmwareVersion(Version(MAX, FirmwareVersion.firmwareVersionTypes.Online, 3, 9));
-            max.addFirmwareVersion(Version(MAX, FirmwareVersion.firmwareVersionTypes.Font, 1, 5));
+            FirmwareVersion font = Version(MAX, FirmwareVersion.firmwareVersionTypes.Font, 1, 5);
+            font.Codepage = "850";
+            max.addFirmwareVersion(font);
             max.addFirmwareVersion(Version(MAX, FirmwareVersion.firmwareVersionTypes.Setup, 0, 1));
             Assert.Equal(new[] { FirmwareVersion.firmwareVersionTypes.Desktop, FirmwareVersion.firmwareVersionTypes.Online,
                 FirmwareVersion.firmwareVersionTypes.Online2, FirmwareVersion.firmwareVersionTypes.Online3 }, max.updateable().ToArray());
+            // forced: the files of the entity that are not newer too, of the fonts only the chosen code page's
+            EldaTor.EldaTor.setFirmwareUpdateForceMode(true);
+            Assert.Equal(new[] { FirmwareVersion.firmwareVersionTypes.Desktop, FirmwareVersion.firmwareVersionTypes.Online,
+                FirmwareVersion.firmwareVersionTypes.Online2, FirmwareVersion.firmwareVersionTypes.Online3, FirmwareVersion.firmwareVersionTypes.Font }, max.updateable().ToArray());
+            EldaTor.EldaTor.setFirmwareUpdateForceMode(false);
 
             ClassicFWUpdater.UploadEntity = ClassicFWUpdater.UploadEntities.Codepage;
             Assert.Empty(max.updateable());
+            // font mode: a font of another code page is replaced by the chosen one's, though not newer
+            font.Codepage = "852";
+            Assert.Equal(new[] { FirmwareVersion.firmwareVersionTypes.Font }, max.updateable().ToArray());
             ClassicFWUpdater.UploadEntity = ClassicFWUpdater.UploadEntities.Menucard;
             Assert.Equal(new[] { FirmwareVersion.firmwareVersionTypes.BLYMenuCard }, max.updateable().ToArray());
         }

@@ -714,8 +714,17 @@ namespace DordaDex.Tests
         }
 
         [Fact]
-        public void TheRoutersContextMenuLoadsTheNetwork10FirmwareAfterAsking()
+        public void TheRoutersContextMenuLoadsTheNetwork10FirmwareAfterAskingAndSaysWhenItsFileIsMissing()
         {
+            string net10 = Path.Combine(global::EldaTor.EldaTor.getFirmwarePath(), "ROUTER2", "OMNet10", "router_2.ver");
+            File.Move(net10, net10 + ".away");
+            _app.Selected("lvOMRsOMTs", _app.Router);
+            _app.ClickContext("lvOMRsOMTs", "ctxOMRsOMTsDowngradeFirmware");
+            string notFound = ResourcesLocalized.fwfile_notfound.Substring(0, ResourcesLocalized.fwfile_notfound.IndexOf("{0}"));
+            // the message with the reason, and the router is left as it was
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Messages.Any(m => m.StartsWith(notFound) && m.Contains(Environment.NewLine))), string.Join("|", _app.Messages));
+            Assert.Equal(0, _app.Station.Devices[_app.Router].FlashBlocks);
+            File.Move(net10 + ".away", net10);
             _app.Flashed(() => _app.ClickContext("lvOMRsOMTs", "ctxOMRsOMTsDowngradeFirmware"));
             Assert.Contains(ResourcesLocalized.upgrade_message_7, _app.Messages);
         }
@@ -865,15 +874,39 @@ namespace DordaDex.Tests
         }
 
         [Fact]
-        public void FileExitClosesTheWindowAndSavesItsBounds()
+        public void FileExitClosesTheWindowAndSavesItsBoundsAndEndsTheSolsThread()
         {
             _app.Listed("lvOMBs");
+            Thread solEvents = (Thread)typeof(GALVONIA.ZalmetroDRV.Devices.Hermes.HermesDevice).GetField("_eventThread", BindingFlags.NonPublic | BindingFlags.Instance)
+                                                                                           .GetValue(_app.Selected("lvHandhelds")._device.IDevice);
             System.Drawing.Rectangle bounds = _app.Run(() => _app.Window.Bounds);
             _app.Click("mnuFile", "mnuFileExit");
             Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => _app.Window.IsDisposed)));
             ConfigData saved = new ConfigData();
             Assert.True(saved.Read());
             Assert.Equal(bounds, saved.FormBounds);
+            // a foreground thread: while it runs, the program does not end
+            Assert.True(MainWindowOnStandIns.Wait(() => !solEvents.IsAlive, 10));
+        }
+    }
+
+    [Collection("Driver")]
+    public class GuiRs232JobTests : WindowTests
+    {
+        public GuiRs232JobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void TheRs232DialogClosesWhenTheRouterAnswersAgainAndLeavesTheWindowEnabled()
+        {
+            _app.Selected("lvOMRsOMTs");
+            _app.Station.Devices[_app.Router].Silent = true;
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => Application.OpenForms.OfType<DialogRS232CommunicationError>().Any()), 90));
+            Assert.False(_app.Run(() => _app.Window.Enabled));
+            _app.Station.Devices[_app.Router].Silent = false;
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => !Application.OpenForms.OfType<DialogRS232CommunicationError>().Any()), 60));
+            Assert.True(_app.Run(() => _app.Window.Enabled));
         }
     }
 }

@@ -1801,13 +1801,12 @@ namespace Galvonia.DordaDex.GUI
 				else
 				{
 					// When the device is normal again while the dialog is open, the dialog is
-					// hidden and disposed, which ends its ShowDialog call above.
+					// closed, which ends its ShowDialog call above and enables the window again.
 					if (e.device.Status == Device.Stati.normal)
 					{
 						// DisplayerTester is back
 						ZalmetroLog.WriteLine("Device-status is normal - close dialog");
-						dlgRs232Error.Visible = false;
-						dlgRs232Error.Dispose();
+						dlgRs232Error.Close();
 						dlgRs232Error = null;
 					}
 				}
