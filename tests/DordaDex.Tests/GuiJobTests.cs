@@ -385,6 +385,12 @@ namespace DordaDex.Tests
             _app.Listed("lvOMRsOMTs");
             ListViewBase handhelds = _app.Listed("lvHandhelds");
             Assert.Contains(_app.SolSerial.ToString(), _app.Run(() => handhelds.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToList()));
+            // an OMT on the router's bus is listed beside the router, and its row goes when it is gone
+            int omt = _app.Router - 2000;
+            _app.Station.Execute("omt " + omt);
+            _app.Selected("lvOMRsOMTs", omt);
+            _app.Station.Execute("drop " + omt);
+            _app.Listed("lvOMRsOMTs");
             Assert.Empty(_app.Errors);
         }
 
@@ -677,6 +683,8 @@ namespace DordaDex.Tests
             _app.Selected("lvHandhelds");
             _app.ClickUntil("mnuMobileDevices", "mnuMobileUpgradeFirmware", () => _app.Sol.UpdatePath == "update");
             Assert.Equal(File.ReadAllBytes(archive), File.ReadAllBytes(Path.Combine(_app.Dir, "sol", "update")));
+            // the signature follows the archive
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(_app.Dir, "sol", "update.sig")));
         }
 
         [Fact]
@@ -792,9 +800,12 @@ namespace DordaDex.Tests
             string device = Path.Combine(_app.Dir, "rubicon"), folder = Path.Combine(global::EldaTor.EldaTor.getFirmwarePath(), "Galvonia7");
             Directory.CreateDirectory(folder);
             string zip = Path.Combine(folder, "a.zip");
-            using (System.IO.Compression.ZipArchive archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create))
-            using (StreamWriter entry = new StreamWriter(archive.CreateEntry("system/build.prop").Open()))
-                entry.Write("ro.build.version=7.1.10.0\n");
+            // the highest version of the folder's zips goes; a file that is no zip is passed over
+            foreach (string version in new[] { "7.1.10.0", "7.1.9.0" })
+                using (System.IO.Compression.ZipArchive archive = System.IO.Compression.ZipFile.Open(version == "7.1.10.0" ? zip : Path.Combine(folder, "b.zip"), System.IO.Compression.ZipArchiveMode.Create))
+                using (StreamWriter entry = new StreamWriter(archive.CreateEntry("system/build.prop").Open()))
+                    entry.Write("ro.build.version=" + version + "\n");
+            File.WriteAllText(Path.Combine(folder, "c.zip"), "no zip");
             RubiconStandIn.Handheld rubicon = new RubiconStandIn.Handheld(device, "1.0.0.0");
             rubicon.Start();
             try
@@ -805,6 +816,11 @@ namespace DordaDex.Tests
                 FileInfo firmware = new FileInfo(Path.Combine(device, "data", "incoming", "firmware.zip"));
                 _app.ClickUntil("mnuMobileDevices", "mnuMobileUpgradeFirmware", () => { firmware.Refresh(); return firmware.Exists && firmware.Length == new FileInfo(zip).Length; });
                 Assert.Equal(File.ReadAllBytes(zip), File.ReadAllBytes(firmware.FullName));
+                // the belt-printer images go under /sdcard
+                string images = Path.Combine(device, "sdcard");
+                _app.Selected("lvHandhelds", Max);
+                _app.ClickUntil("mnuMobileDevices", "mnuMobileUpdateBeltprinterImages", () => File.Exists(Path.Combine(images, "PrinterImageA")) && File.Exists(Path.Combine(images, "PrinterImageB")));
+                Assert.Equal(File.ReadAllBytes(global::EldaTor.EldaTor.printerImageA), File.ReadAllBytes(Path.Combine(images, "PrinterImageA")));
 
                 // the converter (stubs/OrdermenuExport) makes the menucard of the chosen layout
                 string layout = _app.Chosen("card.lay");

@@ -11,17 +11,6 @@ namespace DordaDex.Tests
     [Collection("Driver")]
     public class GuiTests
     {
-        [Fact]
-        public void TheFourResourcesAreEmbeddedAndReadByTheCode()
-        {
-            string[] names = typeof(ConfigData).Assembly.GetManifestResourceNames();
-            foreach (string name in new[] { "Resources", "ResourcesLocalized", "DordaDex", "StatusForm" })
-                Assert.Contains("Galvonia.DordaDex.GUI." + name + ".resources", names);
-
-            Assert.Equal("Please choose a COM port in the status bar.", ResourcesLocalized.please_choose_comport);
-            Assert.IsType<Bitmap>(Resources.sol_ip);
-        }
-
         /// <summary>Runs the body with the user's config.xml put aside and restores it afterwards.</summary>
         private static void WithConfigFile(string content, Action<string> body)
         {

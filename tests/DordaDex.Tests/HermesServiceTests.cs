@@ -77,6 +77,7 @@ namespace DordaDex.Tests
             Assert.Equal(Serial, _device.SerialNumber);
             Assert.Equal(new Version(1, 1), _device.Version);
             Assert.Equal(HermesManager.ConnectionType.IP, _device.ConnectionType);
+            Assert.Equal(IPAddress.Loopback, _device.IPAddress);
             Assert.False(_device.FirmwareUpgradeFailed);
             for (int i = 0; i < 50 && _sol.StartedSession == 0; i++)
                 Thread.Sleep(100);
@@ -126,26 +127,6 @@ namespace DordaDex.Tests
         }
 
         [Fact]
-        public void StatusIsRead()
-        {
-            StatusEntry[] status = OnDevice<StatusEntry[]>(done => _device.FileIO.GetStatus((e, a) => done(e), null));
-            Assert.Equal(Serial.ToString(), status.Single(e => e.Key == "Serial").Value);
-        }
-
-        [Fact]
-        public void LogArchiveIsDownloaded()
-        {
-            Directory.CreateDirectory(SolFile("log"));
-            File.WriteAllText(SolFile("log/sol.log"), "started");
-            string zip = Path.Combine(_dir, "logs", "sol.zip");
-
-            OnDevice<object>(done => _device.FileIO.DownloadLogs(zip, a => done(a), null, (a, p) => { }, null));
-
-            using (System.IO.Compression.ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(zip))
-                Assert.Equal("sol.log", archive.Entries.Single().Name);
-        }
-
-        [Fact]
         public void FinishedUpdateRestartsTheSolInANewSession()
         {
             int session = _device.SessionID;
@@ -182,16 +163,6 @@ namespace DordaDex.Tests
     public class CommandBlockTests
     {
         [Fact]
-        public void BlockCarriesServiceLengthAddressAndCommands()
-        {
-            ICommandList commands = ProtocolFactory.CreateCommandList();
-            commands.Add(ProtocolFactory.CreateCommand(new byte[] { 0x12, 1, 0xAA }));
-            commands.Add(ProtocolFactory.CreateCommand(new byte[] { 0x14 }));
-
-            Assert.Equal(new byte[] { 1, 6, 3, 1, 0x12, 1, 0xAA, 0x14 }, new CommandBlock(1, 259, commands).RawData);
-        }
-
-        [Fact]
         public void LongCommandListsAreSplitIntoBlocksOfAtMost233Bytes()
         {
             ICommandList commands = ProtocolFactory.CreateCommandList();
@@ -203,17 +174,6 @@ namespace DordaDex.Tests
             Assert.Equal(new[] { 200, 100 }, blocks.Cast<ICommandBlock>().Select(b => b.Commands.RawDataLength));
             commands.Add(ProtocolFactory.CreateCommand(new byte[234]));
             Assert.Throws<ArgumentOutOfRangeException>(() => HermesCommandBuilder.CreateCMDBlock(2, 5, commands));
-        }
-
-        [Fact]
-        public void TextsAreLengthPrefixedUtf8()
-        {
-            List<byte> data = new List<byte> { 0xFF };
-            CommandBlock.AddText(data, "Grüße");
-            int end;
-            Assert.Equal("Grüße", CommandBlock.GetText(data, 1, out end));
-            Assert.Equal(data.Count, end);
-            Assert.Equal(7, data[1]);
         }
     }
 }

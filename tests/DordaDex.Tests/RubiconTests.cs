@@ -48,63 +48,6 @@ namespace DordaDex.Tests
             return bytes;
         }
 
-        private static void Zip(string path, string version, int size)
-        {
-            using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
-            {
-                using (StreamWriter w = new StreamWriter(zip.CreateEntry("system/build.prop").Open()))
-                    w.Write("ro.build.version=" + version + "\n");
-                using (Stream s = zip.CreateEntry("blob.bin", CompressionLevel.NoCompression).Open())
-                    s.Write(Noise(size), 0, size);
-            }
-        }
-
-        private static EldaTorActionResult Run(RubiconUpgrader upgrader)
-        {
-            EldaTorActionResult result = EldaTorActionResult.Error;
-            ManualResetEvent done = new ManualResetEvent(false);
-            upgrader.FileUploadFinishedEvent += (s, e) => { result = e.Result; done.Set(); };
-            upgrader.Start();
-            Assert.True(done.WaitOne(20000));
-            return result;
-        }
-
-        // The emulated Max announced by the base station tells its address (127.0.0.1) when the program asks for it;
-        // the upgrader sends the highest Galvonia7 zip, a menucard and the two belt-printer images there.
-        [Fact]
-        public void UpgraderSendsFirmwareMenucardAndImagesToTheDiscoveredHandheld()
-        {
-            Directory.CreateDirectory(Path.Combine(_dir, "fw", "Galvonia7"));
-            Zip(Path.Combine(_dir, "fw", "Galvonia7", "a.zip"), "7.1.10.0", 200000);
-            Zip(Path.Combine(_dir, "fw", "Galvonia7", "b.zip"), "7.1.9.0", 1000);
-            File.WriteAllText(Path.Combine(_dir, "fw", "Galvonia7", "c.zip"), "no zip");
-            global::EldaTor.EldaTor.setFirmwarePath(Path.Combine(_dir, "fw"));
-            string menucard = PcFile("menucard.mem", Noise(1000));
-            string imageA = PcFile("A.bmp", Noise(3000)), imageB = PcFile("B.bmp", new byte[0]);
-
-            using (EldaTorOnBaseStation network = new EldaTorOnBaseStation())
-            {
-                network.Connect();
-                network.Station.Execute("max 1240 127.0.0.1");
-                DeviceHandheld max = null;
-                Assert.True(EldaTorOnBaseStation.Wait(() => (max = (DeviceHandheld)network.EldaTor.device4serial(1240)) != null && max.Version != null));
-                Assert.True(max.IsEmulation && max.isConnectedViaIP());
-                Assert.Equal("1.0.0.0", max.Version);
-                Assert.Equal("7.1.10.0", max.AvailableVersion);
-                string firmware = network.EldaTor.getRubiconArchiveFileName();
-
-                Assert.Equal(EldaTorActionResult.Okay, Run(new RubiconUpgrader(max, firmware, "/data/incoming/firmware.zip", RubiconUpgradeType.Firmware)));
-                Assert.Equal(EldaTorActionResult.Okay, Run(new RubiconUpgrader(max, menucard, "/sdcard/menucard.mem", RubiconUpgradeType.Menucard)));
-                Assert.Equal(EldaTorActionResult.Okay, Run(new RubiconUpgrader(max, new[] { imageA, imageB },
-                    new[] { "/sdcard/PrinterImageA", "/sdcard/PrinterImageB" }, RubiconUpgradeType.BeltprinterImages)));
-            }
-            string device = Path.Combine(_dir, "device");
-            Assert.Equal(File.ReadAllBytes(Path.Combine(_dir, "fw", "Galvonia7", "a.zip")), File.ReadAllBytes(Path.Combine(device, "data/incoming/firmware.zip")));
-            Assert.Equal(File.ReadAllBytes(menucard), File.ReadAllBytes(Path.Combine(device, "sdcard/menucard.mem")));
-            Assert.Equal(File.ReadAllBytes(imageA), File.ReadAllBytes(Path.Combine(device, "sdcard/PrinterImageA")));
-            Assert.Empty(File.ReadAllBytes(Path.Combine(device, "sdcard/PrinterImageB")));
-        }
-
         [Fact]
         public void AbortStopsSendingAndAMissingFileIsAnError()
         {
