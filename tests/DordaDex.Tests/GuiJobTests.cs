@@ -402,6 +402,7 @@ namespace DordaDex.Tests
             StatusForm status = _app.Dialog<StatusForm>("mnuMobileDevices", "mnuMobileRequestStatus");
             ListView lines = MainWindowOnStandIns.Field<ListView>(status, "lvStatus");
             Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => lines.Items.Count > 1) && sol._device.Status == global::EldaTor.Device.Stati.normal));
+            Assert.True(_app.Run(() => lines.Items.Cast<ListViewItem>().Any(i => i.Text == "Serial" && i.SubItems[1].Text == _app.SolSerial.ToString())));
             _app.Run(status.Close);
 
             Directory.CreateDirectory(Path.Combine(_app.Dir, "sol", "system"));
@@ -410,7 +411,18 @@ namespace DordaDex.Tests
             SetupForm setup = _app.Dialog<SetupForm>("mnuMobileDevices", "mnuMobileRequestSetup");
             Label state = MainWindowOnStandIns.Field<Label>(setup, "lblState");
             Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => state.Text) == ResourcesLocalized.ready_for_editing && sol._device.Status == global::EldaTor.Device.Stati.normal));
-            _app.Run(setup.Close);
+            // an edited entry is saved: the Sol restarts with it, its other lines kept
+            object config = MainWindowOnStandIns.Field<object>(setup, "_config");
+            int session = _app.Sol.SessionId;
+            _app.Run(() =>
+            {
+                config.GetType().GetProperty("PowerOffTimeout").SetValue(config, 30);
+                typeof(SetupForm).GetMethod("btnSave_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(setup, new object[] { null, EventArgs.Empty });
+            });
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Sol.SessionId != session && sol._device.Status == global::EldaTor.Device.Stati.normal));
+            string ini = File.ReadAllText(Path.Combine(_app.Dir, "sol", "system", "hermes_setup.ini"));
+            Assert.Contains("TimeoutPowerOff=30", ini);
+            Assert.Contains("TiltStandbyUp=False", ini);
 
             setup = _app.Dialog<SetupForm>("mnuTools", "mnuToolsHHTSetup");
             state = MainWindowOnStandIns.Field<Label>(setup, "lblState");
