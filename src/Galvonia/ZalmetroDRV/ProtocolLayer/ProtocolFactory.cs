@@ -53,6 +53,15 @@ namespace GALVONIA.ZalmetroDRV.ProtocolLayer
             return new CommandListImpl();
         }
 
+        /// <summary>
+        /// The command list of a block of the given service (EventItem); the block carries the
+        /// service, so the list is the same as any other.
+        /// </summary>
+        public static ICommandList CreateCommandList(byte service)
+        {
+            return CreateCommandList();
+        }
+
         public static ICommand CreateCommand(IList<byte> commandData)
         {
             return new BaseCommand(commandData);

@@ -164,6 +164,13 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
 							Icon = new GALVONIA.ZalmetroDRV.Hermes.Resources.Image(CommandBlock.GetUShort(data, ref endPos));
 							bParsed = true;
 							break;
+						case HermesFrontendCommand.ADD_CLICKED_EVENT_BLOCK  :
+							EventActions ev= new EventActions(HermesFrontendCommand.RESET_CLICKED_EVENT, HermesFrontendCommand.ADD_CLICKED_EVENT_BLOCK);
+							// The parsed event block is not kept; receiving it only switches the
+							// button to POSTBACK, and the success flag is overwritten to true.
+							bParsed = ev.Parse(data, endPos, new EventItem(),out endPos);
+							EventType = ButtonEventType.POSTBACK;
+							bParsed = true;
 							break;
 						case HermesFrontendCommand.CLEAR_ICON :
 							Icon = null;

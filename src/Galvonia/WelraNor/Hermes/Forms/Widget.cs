@@ -1008,6 +1008,12 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms {
         case WidgetType.PROGRESSBAR:
           widget = new ProgressBar(parent, id, name);
           break;
+        case WidgetType.PAINT_AND_TOUCH:
+          widget = new PaintTouch(parent, id, name);
+          break;
+        case WidgetType.TOGGLEBUTTON:
+          widget = new ToggleButton(parent, id, name);
+          break;
         case WidgetType.CHECKBOX:
           widget = new CheckBox(parent, id, name);
           break;

@@ -27,7 +27,7 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Commands
 
         private int _service = (int)HermesService.UNKNOWN;
         private int _id;
-        private ICommandList _commands = ProtocolFactory.CreateCommandList();
+        protected ICommandList _cmdList = ProtocolFactory.CreateCommandList();
         private DataPackageView _commandData;
 
         public CommandBlock()
@@ -43,14 +43,14 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Commands
             _id = block.Address;
             Sensitive = block.Sensitive;
             _commandData = new DataPackageView(block.Data, 0, block.Data.Count);
-            _commands.Add(ProtocolFactory.CreateCommand(block.Data));
+            _cmdList.Add(ProtocolFactory.CreateCommand(block.Data));
         }
 
         public CommandBlock(int service, int id, ICommandList commands)
         {
             _service = service;
             _id = id;
-            _commands = commands;
+            _cmdList = commands;
         }
 
         public CommandBlock(HermesService service, int id, ICommandList commands)
@@ -87,7 +87,16 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Commands
 
         public ICommandList Commands
         {
-            get { return _commands; }
+            get { return _cmdList; }
+        }
+
+        /// <summary>
+        /// Set when the commands change (or a subclass marks it), so that the block is sent again.
+        /// </summary>
+        public bool IsModified
+        {
+            get { return _cmdList.IsModified; }
+            set { _cmdList.IsModified = value; }
         }
 
         public DataPackageView CommandData
@@ -96,7 +105,7 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Commands
             {
                 if (_commandData != null)
                     return _commandData;
-                byte[] data = _commands.RawData;
+                byte[] data = _cmdList.RawData;
                 return new DataPackageView(data, 0, data.Length);
             }
         }
@@ -105,7 +114,7 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Commands
         {
             get
             {
-                byte[] data = _commands.RawData;
+                byte[] data = _cmdList.RawData;
                 List<byte> raw = new List<byte>(data.Length + 4);
                 raw.Add((byte)_service);
                 raw.Add((byte)(data.Length + 2));
@@ -117,14 +126,14 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Commands
             {
                 _service = value[0];
                 _id = GetUShort(value, 2);
-                _commands.Clear();
-                _commands.Add(ProtocolFactory.CreateCommand(new DataPackageView(value, 4, value[1] - 2)));
+                _cmdList.Clear();
+                _cmdList.Add(ProtocolFactory.CreateCommand(new DataPackageView(value, 4, value[1] - 2)));
             }
         }
 
         public override string ToString()
         {
-            return new RawCommandBlock(_service, _id, Sensitive, _commands.RawData).ToString();
+            return new RawCommandBlock(_service, _id, Sensitive, _cmdList.RawData).ToString();
         }
 
         /// <summary>

@@ -18,6 +18,10 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Commands
         /// </summary>
         FRONTEND = (int)2,
         /// <summary>
+        /// The command blocks of a widget's event actions (EventItem).
+        /// </summary>
+        EVENT_ACTIONS = (int)4,
+        /// <summary>
         /// Hermes Cryptography Service.
         /// </summary>
         CRYPTOGRAPHY = (int)3,

@@ -152,6 +152,10 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
         CLEAR_ICON = 0x26,
         SET_EVENT_TYPE = 0x27,
         RESET_CLICKED_EVENT = 0x28,
+        /// <summary>
+        /// Followed by the event's target byte and its command block (EventItem).
+        /// </summary>
+        ADD_CLICKED_EVENT_BLOCK = 0x2F,
         APPEND_TEXT = 0x29,
         CLEAR = 0x2A,
         SET_FOCUS = 0x2B,
@@ -160,7 +164,28 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
         SET_POSTBACK_BEHAVIOR = 0x2E,
         SET_VALUE = 0x30,
         CHECK = 0x33,
-        CHECKBOX_SET_TRISTATE_MODE = 0x34
+        CHECKBOX_SET_TRISTATE_MODE = 0x34,
+        /// <summary>
+        /// The drawing commands of a paint-and-touch widget, from PAINT_TOUCH_SET_COLOR to
+        /// PAINT_TOUCH_CLEAR_TOUCH_AREA with nothing else between (PaintTouch.IsPaintTouchDrawCommand).
+        /// </summary>
+        PAINT_TOUCH_SET_COLOR = 0x40,
+        PAINT_TOUCH_SET_LINE_WIDTH = 0x41,
+        PAINT_TOUCH_SET_FONT_SIZE = 0x42,
+        PAINT_TOUCH_DRAW_LINE = 0x43,
+        PAINT_TOUCH_DRAW_CLOSED_PATH = 0x44,
+        PAINT_TOUCH_FILL_CLOSED_PATH = 0x45,
+        PAINT_TOUCH_DRAW_ARC = 0x46,
+        PAINT_TOUCH_DRAW_CIRCLE = 0x47,
+        PAINT_TOUCH_FILL_CIRCLE = 0x48,
+        PAINT_TOUCH_DRAW_RECTANGLE = 0x49,
+        PAINT_TOUCH_FILL_RECTANGLE = 0x4A,
+        PAINT_TOUCH_DRAW_TEXT = 0x4B,
+        PAINT_TOUCH_DRAW_TEXT_BY_ID = 0x4C,
+        PAINT_TOUCH_DRAW_IMAGE = 0x4D,
+        PAINT_TOUCH_CLEAR = 0x4E,
+        PAINT_TOUCH_TOUCH_RECT = 0x4F,
+        PAINT_TOUCH_CLEAR_TOUCH_AREA = 0x50
     }
 
     /// <summary>
@@ -178,7 +203,33 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
     /// </summary>
     internal enum HermesToHostCommand : byte
     {
-        TEXT_CHANGED_EVENT = 0x04
+        TEXT_CHANGED_EVENT = 0x04,
+        /// <summary>
+        /// A toggle button: [event][state], nonzero is checked.
+        /// </summary>
+        TOGGLEBUTTON_STATE_CHANGED_EVENT = 0x05
+    }
+
+    /// <summary>
+    /// Events a paint-and-touch widget sends on its address: [event][count lo][count hi], and for
+    /// a gesture [gesture type]. Same bytes as the widget events above.
+    /// </summary>
+    internal enum HermesFrontendEvent : byte
+    {
+        CLICKED = 0x01,
+        GESTURE = 0x02
+    }
+
+    /// <summary>
+    /// The events a paint-and-touch widget sends (SET_EVENT_TYPE).
+    /// </summary>
+    internal enum PaintTouchEventType : byte
+    {
+        NONE = 0,
+        CLICKED = 1,
+        GESTURE = 2,
+        REFRESHED = 3,
+        REFRESHED_AND_CLICKED = 4
     }
 
     /// <summary>
@@ -213,7 +264,9 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
         PROGRESSBAR = 4,
         TEXTBOX = 5,
         CHECKBOX = 6,
-        FAX = 7
+        FAX = 7,
+        TOGGLEBUTTON = 8,
+        PAINT_AND_TOUCH = 9
     }
 
     internal enum HorizontalAlignment : byte
