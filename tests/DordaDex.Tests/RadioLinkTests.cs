@@ -74,6 +74,13 @@ namespace DordaDex.Tests
 
             _station.Execute("drop 50001");
             Assert.True(Wait(() => { lock (_devices) return _removed.Contains(50001); }));
+
+            // a round asked of the network, with the routers' timer stopped, ends in its callback with the list up to date
+            _facade.Network.StopNetworkInspection();
+            _station.Execute("omb 50003");
+            bool listed = false;
+            Assert.True(_facade.Network.InspectNetwork(n => listed = n.GetNetworkDevices().Any(d => d.SerialNumber == 50003)));
+            Assert.True(Wait(() => listed));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using GALVONIA.ZalmetroDRV.Devices.Classic;
 
 namespace GALVONIA.ZalmetroDRV.Devices.Network
@@ -17,8 +18,9 @@ namespace GALVONIA.ZalmetroDRV.Devices.Network
     }
 
     /// <summary>
-    /// The network devices (routers, OMBs, OMTs) of the device repository. The routers inspect
-    /// the network themselves (RoutingDevice), so inspection here only reports the current list.
+    /// The network devices (routers, OMBs, OMTs) of the device repository. Inspection is handed on
+    /// to the routers (RoutingDevice): each asks for the serial numbers of its network and brings
+    /// the repository up to date (NetworkDevice.RequestOMBSNR), at once or on its timer.
     /// </summary>
     internal class GalvoniaNetwork : IGalvoniaNetwork
     {
@@ -54,20 +56,68 @@ namespace GALVONIA.ZalmetroDRV.Devices.Network
             return devices;
         }
 
+        private List<RoutingDevice> Routers()
+        {
+            List<RoutingDevice> routers = new List<RoutingDevice>();
+            foreach (INetworkDevice device in GetNetworkDevices())
+                if (device is RoutingDevice)
+                    routers.Add((RoutingDevice)device);
+            return routers;
+        }
+
+        /// <summary>
+        /// One round: every router asks for its network's serial numbers; the callback runs once
+        /// all have answered or timed out. False, and no callback, when no router could send the
+        /// request (none, or none has seen the host login).
+        /// </summary>
         public bool InspectNetwork(InspectNetworkCallback callback)
         {
-            callback(this);
+            // One count more than the requests, released after all are sent, so that an early
+            // answer cannot end the round.
+            int pending = 1;
+            bool sent = false;
+            GetSerialNumberCallback answered = delegate()
+            {
+                if (Interlocked.Decrement(ref pending) == 0 && callback != null)
+                    callback(this);
+            };
+            foreach (RoutingDevice router in Routers())
+            {
+                Interlocked.Increment(ref pending);
+                if (router.RequestOMBSNR(answered))
+                    sent = true;
+                else
+                    Interlocked.Decrement(ref pending);
+            }
+            if (!sent)
+                return false;
+            answered();
             return true;
         }
 
+        /// <summary>
+        /// The routers poll at the given interval; a timer already running is restarted with it.
+        /// </summary>
         public void StartNetworkInspection(TimeSpan interval)
         {
+            foreach (RoutingDevice router in Routers())
+            {
+                router.StopNetworkInspection();
+                router.StartNetworkInspection((int)interval.TotalMilliseconds);
+            }
         }
 
         public void StopNetworkInspection()
         {
+            foreach (RoutingDevice router in Routers())
+                router.StopNetworkInspection();
         }
 
+        /// <summary>
+        /// The driver has no command that turns the network's transmitters off (NetworkDevice.Reset
+        /// restarts a device, which is another thing), so this is never successful: false, as
+        /// IGalvoniaNetwork says for that case.
+        /// </summary>
         public bool ResetNetwork()
         {
             return false;
@@ -78,6 +128,7 @@ namespace GALVONIA.ZalmetroDRV.Devices.Network
 
         public void Dispose()
         {
+            StopNetworkInspection();
             _repository.NewDevice -= Repository_NewDevice;
             _repository.DeviceRemoved -= Repository_DeviceRemoved;
         }
