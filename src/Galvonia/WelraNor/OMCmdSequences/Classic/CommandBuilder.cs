@@ -47,10 +47,6 @@ namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic
     {
         private const byte ESC = 0x1B;
 
-        public CommandBuilder()
-        {
-        }
-
         public IFileCommands File { get; set; }
 
         public IListCommands List { get; set; }
@@ -64,12 +60,6 @@ namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic
         public IDrawingCommands Drawing { get; set; }
 
         IDrawingCommands20 IDonCommands.Drawing
-        {
-            get { return (IDrawingCommands20)Drawing; }
-            set { Drawing = value; }
-        }
-
-        IDrawingCommands20 ILeo2Commands.Drawing
         {
             get { return (IDrawingCommands20)Drawing; }
             set { Drawing = value; }

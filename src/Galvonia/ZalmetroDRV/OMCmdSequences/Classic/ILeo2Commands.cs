@@ -1,40 +1,15 @@
 using GALVONIA.ZalmetroDRV.Utils;
-using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Drawing;
 using GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.BeltPrinter;
 
 namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic
 {
     /// <summary>
-    /// The command sequences of a LEO2. Each method adds one command to CommandList.
+    /// The command sequences of a LEO2: those of a DON, a string input with its settings, a message box and the belt
+    /// printer. Each method adds one command to CommandList.
     /// </summary>
-    internal interface ILeo2Commands : ICommands
+    internal interface ILeo2Commands : IDonCommands
     {
-        IDrawingCommands20 Drawing { get; set; }
-
-        ICommand ClearScreen();
-
-        ICommand PrintText(string text);
-
-        ICommand Locate(int x, int y, Orientation orientation);
-
-        ICommand SelectFont(int font);
-
-        ICommand FontProperty(int font, int rotation, int spacing, bool enlarged, int scale, int widthScale, int heightScale,
-                              bool bold, bool italic, bool underline, bool inverse);
-
-        ICommand SetWindow(int x, int y, int width, int height);
-
-        ICommand GetKeybordBuffer();
-
-        ICommand GetString();
-
         ICommand GetString(int maxLength, bool echo, int timeout, bool autoReturn, int mode);
-
-        ICommand GetStringMode();
-
-        ICommand TransparentKeyMode();
-
-        ICommand EnablePowerOff();
 
         ICommand MessageBox(string caption, string text);
 
