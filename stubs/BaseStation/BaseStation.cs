@@ -425,10 +425,15 @@ namespace BaseStation
         {
             if (args.Length < 1)
             {
-                Console.WriteLine("usage: BaseStation.exe <serial port> [router serial number]");
+                Console.WriteLine("usage: BaseStation.exe <serial port> [router serial number] [router type, 4 hex digits: 56AB, 55AC = Columbus]");
                 return;
             }
             Station station = new Station(args[0], args.Length > 1 ? int.Parse(args[1]) : 60001);
+            if (args.Length > 2)
+            {
+                station.Router.TypeHigh = Convert.ToByte(args[2].Substring(0, 2), 16);
+                station.Router.TypeLow = Convert.ToByte(args[2].Substring(2, 2), 16);
+            }
             station.Start();
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -3,10 +3,12 @@
  * - rp_CommandGet(0xA000000F GET_STATIC_METRIC, in = uint 70 MOTHERBOARD_CLASS) writes the board class, taken from
  *   the environment variable RADPC_BOARD_CLASS (default 71 = Columbus 700; 72 = 300, 78 = 500);
  * - rp_CommandSet(0xA0000019 DEDICATED_IO, in = {int pin, int state}) sets BOOT0 (30) / NRST_NOT (31) low (40) or
- *   high (41);
+ *   high (41); with RADPC_PINS set, it appends each setting to that file as a line "BOOT0 1", "NRST 0", ... (1 = high),
+ *   from which the board's stand-in (stubs/RomLoader) learns of its resets;
  * - rp_GetRpiErrorString returns the error's name as a malloc'ed UTF-16 string (the marshaller frees it).
  * Built by src/DordaDex.csproj with gcc; DordaDex.dll.config maps RadPC_Interface.dll to it. */
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -47,6 +49,13 @@ int rp_CommandSet(uint32_t cmd, void *in, uint32_t in_size, void *out, uint32_t 
     int32_t pin = ((int32_t *)in)[0], state = ((int32_t *)in)[1];
     if (pin < 30 || pin > 31 || (state != 40 && state != 41))
         return RPI_ERROR_BAD_PARAMETER;
+    const char *pins = getenv("RADPC_PINS");
+    FILE *f = pins && *pins ? fopen(pins, "a") : NULL;
+    if (f)
+    {
+        fprintf(f, "%s %d\n", pin == 30 ? "BOOT0" : "NRST", state == 41);
+        fclose(f);
+    }
     return RPI_ERROR_SUCCESS;
 }
 
