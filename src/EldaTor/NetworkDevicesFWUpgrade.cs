@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using AlroVo;
 using AlroVo.LegacyFileFormats;
 
@@ -9,12 +11,13 @@ namespace EldaTor
     /// Firmware upgrades of network devices (OMB, router, OMT), one device after the other: the
     /// flash telegrams of the device's firmware file go out block by block (UpgradeNetworkDevice).
     /// The RS232 device is upgraded last, as its reboot ends the connection; it reboots through the
-    /// telegram appended to its blocks, the others when their upgrade has finished.
+    /// telegram appended to its blocks, the others when their upgrade has finished. A Columbus router
+    /// is flashed through its board's ROM loader instead (UpgradeColumbus).
     /// </summary>
     internal static class NetworkDevicesFWUpgrade
     {
         private static readonly Queue<DeviceRouter> _waiting = new Queue<DeviceRouter>();
-        private static UpgradeNetworkDevice _running;
+        private static object _running;     // the UpgradeNetworkDevice, or the Columbus router being flashed
         private static bool _networkUpgrade;
 
         public static bool UpgradesRunning
@@ -102,10 +105,15 @@ namespace EldaTor
                 return;
 
             ZalmetroLog.WriteLine("NetworkDevicesFWUpgrade: upgrading " + device.Serialnumber);
-            UpgradeNetworkDevice upgrade;
+            UpgradeNetworkDevice upgrade = null;
+            string path = null;
+            StreamReader hexFile = null;
             try
             {
-                upgrade = new UpgradeNetworkDevice(device, GetBlocks(device));
+                if (device.IsColumbus)
+                    hexFile = new StreamReader(path = device.GetAbsoulteFirmwarePathname(device.OMNetDowngrade));
+                else
+                    upgrade = new UpgradeNetworkDevice(device, GetBlocks(device));
             }
             catch (System.Exception ex)
             {
@@ -114,11 +122,50 @@ namespace EldaTor
                 StartNext();
                 return;
             }
+            if (hexFile != null)
+            {
+                lock (_waiting)
+                    _running = device;
+                device.Status = Device.Stati.FW_updating;
+                new Thread(() => UpgradeColumbus(device, path, hexFile)) { IsBackground = true, Name = "Columbus upgrade" }.Start();
+                return;
+            }
             upgrade.UpgradeFinished += Upgrade_Finished;
             lock (_waiting)
                 _running = upgrade;
             device.Status = Device.Stati.FW_updating;
             upgrade.StartFWUpgrade();
+        }
+
+        /// <summary>
+        /// The board's ROM loader is flashed with the Intel HEX file through the router's ColumbusDriver, which
+        /// resets the board itself. Where the program's own link is the board's port, the link is dropped meanwhile
+        /// and built again, as around the rescue tool.
+        /// </summary>
+        private static void UpgradeColumbus(DeviceRouter device, string path, StreamReader hexFile)
+        {
+            string port = device.ColumbusType == Columbus.ColumbusType.C300 ? Columbus.Constants._constCOM300 : Columbus.Constants._constCOM700;
+            bool ownPort = port == LibManager.EldaTorInstance.ComPort;
+            if (ownPort)
+                LibManager.EldaTorInstance.disconnectFromOmanNetwork(false);
+            try
+            {
+                using (hexFile)
+                    device.ColumbusDriver.UpgradeColumbus(hexFile, (percent, stage) => device.Progress = percent);
+                device.AFirmwareFileUploaded();
+                device.Version = "0.00";
+            }
+            catch (System.Exception ex)
+            {
+                ZalmetroLog.WriteLine("NetworkDevicesFWUpgrade: " + device.Serialnumber + " " + ex.Message);
+                LibManager.EldaTorInstance.FireUploadFileFailedEvent(device, path, ex.Message);
+            }
+            device.Progress = 0;
+            device.Status = Device.Stati.normal;
+            LibManager.EldaTorInstance.fireDeviceUpdatedEvent(device);
+            if (ownPort)
+                LibManager.EldaTorInstance.ConnectToGalvoniaNetwork();
+            Upgrade_Finished(device, null);
         }
 
         private static void Upgrade_Finished(object sender, EldaTorActionEventArgs e)

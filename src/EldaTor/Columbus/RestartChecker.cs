@@ -51,7 +51,10 @@ namespace EldaTor.Columbus
                     _timer = new System.Timers.Timer(15000);    // 15 seconds
                 _timer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
                 if (_serialPort.IsOpen == false)
+                {
                     _serialPort.Open();
+                    DataReceivedOnMono.Watch(_serialPort, _serialPort_DataReceived);
+                }
                 _timer.Start();
             }catch(Exception ex)
             {

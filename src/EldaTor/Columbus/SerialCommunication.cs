@@ -163,7 +163,10 @@ namespace EldaTor.Columbus
             try
             {
                 if (_serialPort.IsOpen == false)
+                {
                     _serialPort.Open();
+                    DataReceivedOnMono.Watch(_serialPort, _serialPort_DataReceived);
+                }
                 return true;
             }
             catch (Exception ex)
