@@ -104,9 +104,9 @@ namespace Galvonia.DordaDex.GUI
                 EldaTor.LibManager.EldaTorInstance.DeviceUpdatedEvent += new EldaTor.EldaTor.DeviceUpdated(eldaTor_DeviceUpgradeFinished);
                 // A copy of the list is passed so the library does not hold the caller's list.
                 EldaTor.LibManager.EldaTorInstance.StartRouterDeviceUpgrade(new List<Device>(devices), omNetDowngrade);                        
-                // Progress starts on the base-station view even when the devices are routers.
+                // Progress starts in each device's row: base stations in their list, routers and OMTs in theirs.
                 foreach (var device in devices)
-                    _mainForm.LvOMBs.StartProgress(device);
+                    (device.Category == Device.DeviceCategories.ombs ? (ListViewBase)_mainForm.LvOMBs : _mainForm.LvOMRsOMTs).StartProgress(device);
             }
         }
 
