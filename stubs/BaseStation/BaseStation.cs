@@ -4,13 +4,16 @@
 // program does: DLE STX | snrLo snrHi 0 telNr instr data | DLE ETX | checksum (little endian),
 // DLE doubled inside, checksum CRC-16 (0x8408, start 0) or byte sum over the unstuffed bytes.
 // Commands, on the console or through Execute:
-//   omb <snr> | omt <snr> (58000..58999: an OMT on the bus, else a power-on) | max <snr> | don <snr> | leo <snr> | leo2 <snr> | drop <snr>
+//   omb <snr> [version] | omt <snr> [version] (58000..58999: an OMT on the bus, else a power-on) | max <snr> | don <snr> | leo <snr> | leo2 <snr> | drop <snr>
+//   version <snr> <major.minor>          (the version the router, OMB or OMT reports from now on; default 3.01)
 //   max <snr> <ip> | don <snr> <ip>        (an emulated handheld; it answers 0x98 with the address)
 //   send <snr> <instr> <data bytes...>     (hex bytes)
 //   touch <snr> <button id> | key <snr> <key code> | press <snr> <key code> | status <snr> <data bytes...> (hex)
 // A handheld shows what its screen telegrams carry (text, touch buttons, message boxes, belt-printer data,
 // the other ESC commands by name), decoded as CommandBuilder encodes them, and answers each keyboard-buffer
 // request (an empty buffer). It ACKs every telegram, so a firmware update gets an ACK for each block.
+// An OMB or OMT restarts on its reboot telegram (at the end of a flash) and after it takes a licence key (0x0E):
+// it leaves the router's serial list and answers nothing for RestartSeconds, then comes back.
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
@@ -26,6 +29,8 @@ namespace BaseStation
         public byte TypeHigh = 0x55, TypeLow = 0xAA;   // 0x84 reply bytes 2..3, e.g. 0x55 0xAA = OMB2
         public int FlashBlocks;
         public bool Silent;                             // out of the air: neither acknowledges nor answers
+        public bool Restarting;                         // silent and out of the serial list while it restarts
+        public byte[] LicenceKey;                       // the last key taken (0x0E)
         public byte[] Address = new byte[4];          // answered to 0x98; 0.0.0.0 = reached by radio
         public readonly List<string> Screen = new List<string>();
         internal byte TelegramNumber;
@@ -68,6 +73,7 @@ namespace BaseStation
         public readonly Dictionary<int, Device> Devices = new Dictionary<int, Device>();
         public readonly List<Telegram> Received = new List<Telegram>();
         public bool LoggedIn { get; private set; }
+        public int RestartSeconds = 5;                  // longer than the 3 s between the host's serial list requests
         public event Action<Telegram> TelegramReceived;
 
         public Station(string portName, int routerSerialNumber)
@@ -215,7 +221,7 @@ namespace BaseStation
                 lock (_lock)
                 {
                     Device d;
-                    if (Devices.TryGetValue(t.SerialNumber, out d) && !d.Silent && d.LastReceived == t.TelegramNumber)
+                    if (Devices.TryGetValue(t.SerialNumber, out d) && !d.Silent && !d.Restarting && d.LastReceived == t.TelegramNumber)
                     {
                         Write(t.SerialNumber, t.TelegramNumber, ACK, new byte[0], t.Crc);
                         return;
@@ -226,7 +232,7 @@ namespace BaseStation
             Console.WriteLine("rx " + t);
             if (t.Instruction == ACK || t.Instruction == NAK) return;
             lock (_lock)
-                if (Devices.ContainsKey(t.SerialNumber) && Devices[t.SerialNumber].Silent) return;
+                if (Devices.ContainsKey(t.SerialNumber) && (Devices[t.SerialNumber].Silent || Devices[t.SerialNumber].Restarting)) return;
             Write(t.SerialNumber, t.TelegramNumber, ACK, new byte[0], t.Crc);
             if (t.Instruction == ROUTER_CMD && t.Data.Length > 0)
                 RouterCommand(t);
@@ -253,6 +259,14 @@ namespace BaseStation
                         LoggedIn = true;
                         ThreadPool.QueueUserWorkItem(delegate { Thread.Sleep(200); Send(Router.SerialNumber, HOST_LOGIN); });
                     }
+                    else if (device != Router)
+                        Restart(device);
+                    break;
+                case 0x0E: // a licence key, its 4 byte pairs swapped: the device takes it and restarts
+                    if (t.Data.Length < 9 || device == Router) break;
+                    device.LicenceKey = new[] { t.Data[2], t.Data[1], t.Data[4], t.Data[3], t.Data[6], t.Data[5], t.Data[8], t.Data[7] };
+                    Console.WriteLine(snr + " takes licence key " + BitConverter.ToString(device.LicenceKey).Replace("-", ""));
+                    Restart(device);
                     break;
                 case 0x01: device.Channel = t.Data[1]; break;
                 case 0x80: device.FlashBlocks++; break;
@@ -267,6 +281,22 @@ namespace BaseStation
                     break;
                 case 0x8E: Send(snr, XMT_ROUTER, device.Minor, device.Major, 0); break;
             }
+        }
+
+        /// <summary>
+        /// The device leaves the serial list and answers nothing for RestartSeconds, so that the host drops it and
+        /// identifies it anew when it is back.
+        /// </summary>
+        void Restart(Device device)
+        {
+            device.Restarting = true;
+            Console.WriteLine(device.SerialNumber + " restarts");
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                Thread.Sleep(RestartSeconds * 1000);
+                device.Restarting = false;
+                Console.WriteLine(device.SerialNumber + " is back, version " + device.Major + "." + device.Minor.ToString("00"));
+            });
         }
 
         /// <summary>
@@ -362,7 +392,7 @@ namespace BaseStation
         {
             List<byte> list = new List<byte>();
             lock (_lock)
-                foreach (Device d in new[] { Router }.Concat(Devices.Values.Where(d => d != Router && d.SerialNumber >= 50000 && d.SerialNumber <= 58999)))
+                foreach (Device d in new[] { Router }.Concat(Devices.Values.Where(d => d != Router && !d.Restarting && d.SerialNumber >= 50000 && d.SerialNumber <= 58999)))
                     list.AddRange(new[] { (byte)d.SerialNumber, (byte)(d.SerialNumber >> 8) });
             return list.ToArray();
         }
@@ -377,16 +407,27 @@ namespace BaseStation
             string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length < 2) return;
             int snr = int.Parse(words[1]);
+            // the version of omb, omt and version: major.minor as the program shows it (3.01: major 3, minor 1)
+            Func<byte[]> version = () => (words.Length > 2 ? words[2] : "3.01").Split('.').Select(byte.Parse).ToArray();
+            byte[] v;
             switch (words[0])
             {
                 case "omb":
-                    lock (_lock) Devices[snr] = new Device { SerialNumber = snr };
+                    v = version();
+                    lock (_lock) Devices[snr] = new Device { SerialNumber = snr, Major = v[0], Minor = v[1] };
                     break;
                 case "omt":
+                    v = version();
                     if (snr >= 58000 && snr <= 58999)
-                        lock (_lock) Devices[snr] = new Device { SerialNumber = snr };
+                        lock (_lock) Devices[snr] = new Device { SerialNumber = snr, Major = v[0], Minor = v[1] };
                     else
-                        Send(snr, POWER_ON, 3, 1, 0, 0, 0);
+                        Send(snr, POWER_ON, v[0], v[1], 0, 0, 0);
+                    break;
+                case "version":
+                    v = version();
+                    Device device;
+                    lock (_lock)
+                        if (Devices.TryGetValue(snr, out device)) { device.Major = v[0]; device.Minor = v[1]; }
                     break;
                 case "drop":
                     lock (_lock) Devices.Remove(snr);

@@ -4,8 +4,9 @@
 // listing, status "/config/status", checksum, delete, the log archive "<<getlog>>" zipped from <folder>/log and the
 // update log "<<getupdatelog>>"), takes the maintenance update steps, restarts after an update and on request (a new
 // handshake and power-on with a new session; the power-on tells whether the update file was there), and answers form
-// postbacks; it keeps which forms and widgets the host created. Opcodes and layouts: README (Sol stand-in).
-// Start: mono SolStandIn.exe <folder> [serial] [host port]
+// postbacks; it keeps the forms and widgets the host creates, with their texts and values, and prints each shown form
+// as it changes. Opcodes and layouts: README (Sol stand-in).
+// Start: mono SolStandIn.exe <folder> [serial] [host port] [hardware options] [version]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,6 +49,19 @@ namespace SolStandIn
         /// <summary>Ids of the forms the host created on the screen, and the types of the widgets it created.</summary>
         public readonly List<int> Forms = new List<int>();
         public readonly List<byte> Widgets = new List<byte>();
+        private static readonly string[] WidgetTypes = { "form", "button", "label", "panel", "progress bar", "textbox", "checkbox", "fax" };
+
+        /// <summary>A form or widget on the screen, by its id.</summary>
+        private class Shown
+        {
+            public int Parent;                  // 0 for a form
+            public byte Type;
+            public string Name, Text = "";
+            public int? Value;
+            public bool Visible;
+        }
+        private readonly Dictionary<int, Shown> _screen = new Dictionary<int, Shown>();
+        private readonly HashSet<int> _changed = new HashSet<int>();
 
         public Handheld(string folder, int serial, int hostPort)
         {
@@ -61,14 +75,15 @@ namespace SolStandIn
         {
             if (args.Length < 1)
             {
-                Console.Error.WriteLine("usage: SolStandIn.exe <folder> [serial] [host port] [hardware options]");
+                Console.Error.WriteLine("usage: SolStandIn.exe <folder> [serial] [host port] [hardware options] [version]");
                 return;
             }
             int serial = args.Length > 1 ? int.Parse(args[1]) : 4711;
             int port = args.Length > 2 ? int.Parse(args[2]) : 25000;
             byte options = args.Length > 3 ? byte.Parse(args[3]) : (byte)0;
-            new Handheld(args[0], serial, port) { HardwareOptions = options }.Start();
-            Console.WriteLine("Sol stand-in " + serial + " looking for the host on 127.0.0.1:" + port + ", files in " + Path.GetFullPath(args[0]));
+            Version version = args.Length > 4 ? new Version(args[4]) : new Version(1, 1);
+            new Handheld(args[0], serial, port) { HardwareOptions = options, Version = version }.Start();
+            Console.WriteLine("Sol stand-in " + serial + ", version " + version + ", looking for the host on 127.0.0.1:" + port + ", files in " + Path.GetFullPath(args[0]));
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -218,6 +233,7 @@ namespace SolStandIn
                     int address = payload[i + 2] | (payload[i + 3] << 8);
                     Block(payload[i], address, new ArraySegment<byte>(payload, i + 4, payload[i + 1] - 2));
                 }
+                PrintScreen();
             }
         }
 
@@ -324,7 +340,87 @@ namespace SolStandIn
                         lock (Widgets) Widgets.Add(c[3]);
                     if (c[0] == 0x19)
                         SendBlock(FRONTEND, address, c);
+                    Frontend(address, c);
                     break;
+            }
+        }
+
+        #endregion
+
+        #region Screen
+
+        /// <summary>
+        /// Keeps what a frontend command creates, changes or destroys: [0x01 form | 0x10 widget][id lo][id hi][type][name]
+        /// (a widget on the address of its parent), and on a widget's address 0x11 show, 0x14 destroy, 0x20 text,
+        /// 0x21 text by id, 0x29 appended text, 0x2A clear, 0x30 value.
+        /// </summary>
+        private void Frontend(int address, byte[] c)
+        {
+            int end;
+            Shown shown;
+            if (c[0] == 0x01 || c[0] == 0x10)
+            {
+                int id = c[1] | (c[2] << 8);
+                _screen[id] = new Shown { Parent = c[0] == 0x01 ? 0 : address, Type = c[0] == 0x01 ? (byte)0 : c[3], Name = GetText(c, 4, out end),
+                                     Visible = c[0] == 0x10 };     // a form shows once it is told to, a widget at once
+                _changed.Add(id);
+                return;
+            }
+            if (!_screen.TryGetValue(address, out shown))
+                return;
+            switch (c[0])
+            {
+                case 0x11: shown.Visible = c[1] != 0; break;
+                case 0x14: _screen.Remove(address); break;
+                case 0x20: shown.Text = GetText(c, 1, out end); break;
+                case 0x21: shown.Text = "text #" + (c[1] | (c[2] << 8)); break;
+                case 0x29: shown.Text += GetText(c, 1, out end); break;
+                case 0x2A: shown.Text = ""; break;
+                case 0x30: shown.Value = c[1]; break;
+                default: return;
+            }
+            _changed.Add(address);
+        }
+
+        /// <summary>
+        /// Prints each shown form that the last frame changed, with its visible widgets, their texts and values.
+        /// </summary>
+        private void PrintScreen()
+        {
+            HashSet<int> forms = new HashSet<int>();
+            foreach (int id in _changed)
+            {
+                int form = id;
+                while (_screen.ContainsKey(form) && _screen[form].Parent != 0)
+                    form = _screen[form].Parent;
+                if (_screen.ContainsKey(form) && _screen[form].Visible)
+                    forms.Add(form);
+            }
+            _changed.Clear();
+            foreach (int form in forms)
+            {
+                Console.WriteLine("shows form " + form + Named(form, _screen[form]) + (_screen[form].Text != "" ? " \"" + _screen[form].Text + "\"" : ""));
+                PrintWidgets(form, "  ");
+            }
+        }
+
+        /// <summary>The name, where the host gave one other than the id.</summary>
+        private static string Named(int id, Shown shown)
+        {
+            return shown.Name != "" && shown.Name != id.ToString() ? " " + shown.Name : "";
+        }
+
+        private void PrintWidgets(int parent, string indent)
+        {
+            foreach (KeyValuePair<int, Shown> widget in _screen)
+            {
+                if (widget.Value.Parent != parent || !widget.Value.Visible)
+                    continue;
+                Shown w = widget.Value;
+                Console.WriteLine(indent + (w.Type < WidgetTypes.Length ? WidgetTypes[w.Type] : "widget type " + w.Type) + " " + widget.Key
+                                  + Named(widget.Key, w) + " \"" + w.Text + "\""
+                                  + (w.Value.HasValue ? (w.Type == 4 ? " " + w.Value + "%" : " value " + w.Value) : ""));
+                PrintWidgets(widget.Key, indent + "  ");
             }
         }
 
@@ -468,7 +564,7 @@ namespace SolStandIn
         /// </summary>
         private byte[] Status()
         {
-            string[] status = { "Serial", _serial.ToString(), "Version", "1.1", "Session", SessionId.ToString(),
+            string[] status = { "Serial", _serial.ToString(), "Version", Version.ToString(), "Session", SessionId.ToString(),
                 "Files", Directory.GetFiles(_folder, "*", SearchOption.AllDirectories).Length.ToString() };
             List<byte> data = new List<byte> { (byte)(status.Length / 2) };
             foreach (string text in status)
