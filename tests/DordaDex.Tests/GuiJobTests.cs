@@ -35,7 +35,7 @@ namespace DordaDex.Tests
         private readonly string _savedConfig;
         private readonly BaseStationOnPty _pty;
         public readonly Station Station;
-        public readonly SolStandIn.Handheld Sol;
+        public SolStandIn.Handheld Sol;
         public readonly System.Collections.Concurrent.ConcurrentQueue<string> Messages = new System.Collections.Concurrent.ConcurrentQueue<string>();
         public readonly List<Exception> Errors = new List<Exception>();
         public readonly int UdpPort;
@@ -70,16 +70,21 @@ namespace DordaDex.Tests
                                            "</ComPort><HostPort>1</HostPort><NetworkConfigurationDelay>" + networkCheckDelay + "</NetworkConfigurationDelay></Configuration>");
             _pty = new BaseStationOnPty(Port, Router);
             Station = _pty.Station;
-            Station.Execute("omb " + Omb);
-            Station.Devices[Omb].Major = 7;     // an OMB2 with firmware 7.60
-            Station.Devices[Omb].Minor = 60;
+            Station.Execute("omb " + Omb + " 7.60");     // an OMB2 with firmware 7.60
 
             _current = this;
             // a lone trailing argument is skipped
             Window = Run(() => new MainWindow(new[] { "-udp", UdpPort.ToString(), "-soltimer" }));
             Run(Window.Show);
             Firmware();
-            Sol = new SolStandIn.Handheld(Path.Combine(Dir, "sol"), SolSerial, UdpPort) { HardwareOptions = 0x01 };    // a Sol Plus
+            StartSol(new Version(1, 1));
+        }
+
+        /// <summary>A Sol Plus of the version powers on (in place of the one before).</summary>
+        public void StartSol(Version version)
+        {
+            if (Sol != null) Sol.Stop();
+            Sol = new SolStandIn.Handheld(Path.Combine(Dir, "sol"), SolSerial, UdpPort) { HardwareOptions = 0x01, Version = version };
             Sol.Start();
         }
 
@@ -294,7 +299,7 @@ namespace DordaDex.Tests
         }
 
         /// <summary>The list's one device, or null.</summary>
-        private global::EldaTor.Device Shown(string list)
+        internal global::EldaTor.Device Shown(string list)
         {
             ListViewBase view = Field<ListViewBase>(list);
             return Run(() => view.Items.Count == 1 ? ((GuiDevice)view.Items[0].Tag)._device : null);
@@ -417,13 +422,31 @@ namespace DordaDex.Tests
         {
             Directory.CreateDirectory(Path.Combine(_app.Dir, "sol", "log"));
             File.WriteAllText(Path.Combine(_app.Dir, "sol", "log", "app.log"), "started");
+            // a 1.1 Sol hands its files one by one, a 2.0 Sol its logs zipped; the program adds the Sol's status either way
+            Dictionary<string, string> files = Logs();
+            Assert.Equal("started", files["log/app.log"]);
+            Assert.Contains("Version=1.1", files["status.txt"]);
+            _app.StartSol(new Version(2, 0));
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Shown("lvHandhelds")?.Version == "2.0", 30));
+            Dictionary<string, string> zipped = Logs();
+            Assert.Equal("started", zipped["app.log"]);
+            Assert.Contains("Version=2.0", zipped["status.txt"]);
+        }
+
+        /// <summary>The entries and texts of the log archive that the Sol's log download leaves in a new folder (then deleted).</summary>
+        private Dictionary<string, string> Logs()
+        {
             string[] before = Directory.GetDirectories(Support.SystemCenterInMyDocuments, "HERMES_" + _app.SolSerial + "_*"), folders = null;
-            _app.Selected("lvHandhelds");
+            File.WriteAllText(Path.Combine(_app.Dir, "sol", "om_version"), _app.Sol.Version.ToString());     // a Sol's top folder holds its version file
+            GuiDevice sol = _app.Selected("lvHandhelds");
             _app.ClickUntil("mnuMobileDevices", "mnuMobileRequestLogfiles",
                             () => (folders = Directory.GetDirectories(Support.SystemCenterInMyDocuments, "HERMES_" + _app.SolSerial + "_*").Except(before).ToArray())
-                                  .Any(f => Directory.GetFiles(f, "app.log", SearchOption.AllDirectories).Length == 1));
-            foreach (string folder in folders)
-                Directory.Delete(folder, true);
+                                  .Any(f => File.Exists(Path.Combine(f, "logfile.zip"))) && sol._device.Status == global::EldaTor.Device.Stati.normal);
+            Dictionary<string, string> entries;
+            using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(folders.Single(), "logfile.zip")))
+                entries = zip.Entries.ToDictionary(e => e.FullName, e => new StreamReader(e.Open()).ReadToEnd());
+            Directory.Delete(folders.Single(), true);
+            return entries;
         }
 
         [Fact]
@@ -450,17 +473,36 @@ namespace DordaDex.Tests
         }
 
         [Fact]
-        public void TheOmbOptionsRefuseALicenceKeyWithAWrongChecksum()
+        public void TheOmbOptionsRefuseALicenceKeyWithAWrongChecksumAndSendARightOne()
         {
             _app.Selected("lvOMBs");
             OMB2OptionsForm options = _app.Dialog<OMB2OptionsForm>("mnuOMB", "mnuOMBOptions");
+            LicenseKeyTextBox key = MainWindowOnStandIns.Field<LicenseKeyTextBox>(options, "tbLicenseKey");
             _app.Until(() =>
             {
-                MainWindowOnStandIns.Field<TextBox>(options, "tbLicenseKey").Text = "0123456789ABCDEF0000";
+                key.Text = "0123456789ABCDEF0000";
                 MainWindowOnStandIns.Field<Button>(options, "btnOK").PerformClick();
             }, () => _app.Messages.Contains("License number is invalid"));
             Assert.True(_app.Run(() => options.Visible));
-            _app.Run(options.Close);
+
+            // leaving the box, the user is shown the checksum the key should have; with it the key goes to the OMB,
+            // which takes it and restarts, and the program finds it anew in normal state
+            string hint = _app.Run(() =>
+            {
+                typeof(Control).GetMethod("OnLeave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(key, new object[] { EventArgs.Empty });
+                return key.ErrorProvider.GetError(key);
+            });
+            _app.Run(() =>
+            {
+                key.Text = "0123456789ABCDEF" + hint.Substring(hint.Length - 4);
+                MainWindowOnStandIns.Field<Button>(options, "btnOK").PerformClick();
+            });
+            Assert.False(_app.Run(() => options.Visible));
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Station.Devices[_app.Omb].LicenceKey != null));
+            Assert.Equal(key.ToByteArray("0123456789ABCDEF"), _app.Station.Devices[_app.Omb].LicenceKey);
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Shown("lvOMBs")?.Status == global::EldaTor.Device.Stati.normal, 30));
+            _app.Selected("lvOMBs");
+            _app.Run(_app.Dialog<OMB2OptionsForm>("mnuOMB", "mnuOMBOptions").Close);
         }
 
         [Fact]
@@ -662,15 +704,6 @@ namespace DordaDex.Tests
         }
 
         [Fact]
-        public void TheOmbFirmwareUpgradeSendsEveryBlock()
-        {
-            _app.Selected("lvOMBs");
-            int blocks = _app.Station.Devices[_app.Omb].FlashBlocks;
-            _app.ClickUntil("mnuOMB", "mnuOMBUpgradeFirmware", () => _app.Station.Devices[_app.Omb].FlashBlocks == blocks + 3);
-            Assert.True(MainWindowOnStandIns.Wait(() => !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning));
-        }
-
-        [Fact]
         public void TheSolFirmwareUpgradeUploadsTheArchive()
         {
             string archive = _app.SolArchive(new byte[0]);
@@ -688,6 +721,27 @@ namespace DordaDex.Tests
             _app.ClickUntil("mnuOMRAndOMT", "mnuOMRAndOMTNetworkupdate", () => _app.Station.Devices[_app.Router].FlashBlocks == 3);
             Assert.True(MainWindowOnStandIns.Wait(() => !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning));
             Assert.Equal(omb + 3, _app.Station.Devices[_app.Omb].FlashBlocks);
+        }
+    }
+
+    // The OMB's flash ends in its restart with the new version: a window of its own.
+    [Collection("Driver")]
+    public class GuiOmbFirmwareJobTests : WindowTests
+    {
+        public GuiOmbFirmwareJobTests(MainWindowOnStandIns app) : base(app)
+        {
+        }
+
+        [Fact]
+        public void TheOmbFirmwareUpgradeSendsEveryBlock()
+        {
+            _app.Selected("lvOMBs");
+            int blocks = _app.Station.Devices[_app.Omb].FlashBlocks;
+            _app.Station.Execute("version " + _app.Omb + " 7.70");     // the version the OMB runs once it restarts with the new firmware
+            _app.ClickUntil("mnuOMB", "mnuOMBUpgradeFirmware", () => _app.Station.Devices[_app.Omb].FlashBlocks == blocks + 3);
+            Assert.True(MainWindowOnStandIns.Wait(() => !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning));
+            // the program shows 0.00 until it identifies the restarted OMB anew
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Shown("lvOMBs")?.Version == "7.70", 30), _app.Shown("lvOMBs")?.Version);
         }
     }
 
