@@ -253,7 +253,7 @@ namespace BaseStation
                 if (!Devices.TryGetValue(snr, out device)) return;
             switch (t.Data[0])
             {
-                case 0x00: // system reset: the router logs in again
+                case 0x00: // system reset: the router logs in again, another device restarts
                     if (t.SerialNumber == Router.SerialNumber && t.Crc)
                     {
                         LoggedIn = true;
