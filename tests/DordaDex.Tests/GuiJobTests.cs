@@ -393,7 +393,11 @@ namespace DordaDex.Tests
             // an OMT on the router's bus is listed beside the router, and its row goes when it is gone
             int omt = _app.Router - 2000;
             _app.Station.Execute("omt " + omt);
-            _app.Selected("lvOMRsOMTs", omt);
+            Assert.Equal(global::EldaTor.DeviceTerminal.BusTypes.Slave, ((global::EldaTor.DeviceTerminal)_app.Selected("lvOMRsOMTs", omt)._device).BusType);
+            // the OMB that understands the 0x8E request is an OMB2, the router an RS232 Router2
+            Assert.Equal(global::EldaTor.Device.DeviceType.OMB_2, _app.Selected("lvOMBs")._device.Devicetype);
+            Assert.Contains(_app.Station.ReceivedFor(_app.Omb), t => t.Data.SequenceEqual(new byte[] { 0x8E }));
+            Assert.Same(_app.Selected("lvOMRsOMTs", _app.Router)._device, global::EldaTor.EldaTor.Rs232Device);
             _app.Station.Execute("drop " + omt);
             _app.Listed("lvOMRsOMTs");
             Assert.Empty(_app.Errors);
@@ -737,10 +741,17 @@ namespace DordaDex.Tests
         {
             _app.Selected("lvOMRsOMTs");
             _app.Selected("lvOMBs");
-            int omb = _app.Station.Devices[_app.Omb].FlashBlocks;
+            // a device whose firmware file is missing is named before the update
+            string router2 = Path.Combine(global::EldaTor.EldaTor.getFirmwarePath(), "ROUTER2", "router_2.ver");
+            File.Move(router2, router2 + ".away");
+            Assert.Equal(_app.Router, global::EldaTor.LibManager.EldaTorInstance.CheckNetworkupdate().Serialnumber);
+            File.Move(router2 + ".away", router2);
+            int omb = _app.Station.Devices[_app.Omb].FlashBlocks, ombBlocksBeforeTheRouters = -1;
+            _app.Station.TelegramReceived += t => { if (t.SerialNumber == _app.Router && t.Data.Length > 0 && t.Data[0] == 0x80 && ombBlocksBeforeTheRouters < 0) ombBlocksBeforeTheRouters = _app.Station.Devices[_app.Omb].FlashBlocks; };
             _app.ClickUntil("mnuOMRAndOMT", "mnuOMRAndOMTNetworkupdate", () => _app.Station.Devices[_app.Router].FlashBlocks == 3);
             Assert.True(MainWindowOnStandIns.Wait(() => !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning));
             Assert.Equal(omb + 3, _app.Station.Devices[_app.Omb].FlashBlocks);
+            Assert.Equal(omb + 3, ombBlocksBeforeTheRouters);              // the RS232 router comes last
         }
     }
 

@@ -25,7 +25,8 @@ namespace DordaDex.Tests
     public class HermesServiceTests : IDisposable
     {
         private const int Serial = 4712;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "solsvc-" + Guid.NewGuid().ToString("N"));
+        private readonly SolOnLoopback _loopback = new SolOnLoopback(Serial);
+        private readonly string _dir;
         private readonly ZalmetroDRVFacade _facade = new ZalmetroDRVFacade();
         private readonly Handheld _sol;
         private readonly SolDevice _device;
@@ -33,7 +34,8 @@ namespace DordaDex.Tests
 
         public HermesServiceTests()
         {
-            int port = Loopback.FreeUdpPort();
+            int port = _loopback.Port;
+            _dir = _loopback.Dir;
             OMConfig config = new OMConfig("host");
             config.EnableRadio = false;
             config.LocalIpAddress = IPAddress.Loopback;
@@ -43,7 +45,7 @@ namespace DordaDex.Tests
             SolDevice device = null;
             ManualResetEvent powerOn = new ManualResetEvent(false);
             _facade.Hermes.DevicePowerOn += (s, e) => { device = (SolDevice)e.Device; powerOn.Set(); };
-            _sol = new Handheld(Path.Combine(_dir, "sol"), Serial, port);
+            _sol = _loopback.Sol;
             _sol.Start();
             Assert.True(powerOn.WaitOne(10000));
             _device = device;
@@ -51,9 +53,8 @@ namespace DordaDex.Tests
 
         public void Dispose()
         {
-            _sol.Stop();
+            _loopback.Dispose();
             _facade.Dispose();
-            Directory.Delete(_dir, true);
         }
 
         private T OnDevice<T>(Action<Action<T>> job)

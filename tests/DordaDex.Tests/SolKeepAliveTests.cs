@@ -19,16 +19,15 @@ namespace DordaDex.Tests
     public class SolKeepAliveTests : IDisposable
     {
         private const int Serial = 4713;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "solalive-" + Guid.NewGuid().ToString("N"));
+        private readonly SolOnLoopback _loopback = new SolOnLoopback(Serial);
         private readonly global::EldaTor.EldaTor _eldaTor = LibManager.EldaTorInstance;
         private readonly List<Device> _appeared = new List<Device>(), _disappeared = new List<Device>();
         private readonly Handheld _sol;
 
         public SolKeepAliveTests()
         {
-            int port = Loopback.FreeUdpPort();
-            Directory.CreateDirectory(_dir);
-            global::EldaTor.EldaTor.setFirmwarePath(_dir);
+            int port = _loopback.Port;
+            global::EldaTor.EldaTor.setFirmwarePath(_loopback.Dir);
             string errors = null;
             _eldaTor.readAvailableFWVersions(ref errors);
             DeviceHermes.KeepAliveTimerSeconds = 1;
@@ -36,18 +35,17 @@ namespace DordaDex.Tests
             _eldaTor.DeviceAppearedEvent += Appeared;
             _eldaTor.DeviceDisappearedEvent += Disappeared;
             Assert.True(_eldaTor.ConnectToGalvoniaNetwork());
-            _sol = new Handheld(Path.Combine(_dir, "sol"), Serial, port);
+            _sol = _loopback.Sol;
             _sol.Start();
         }
 
         public void Dispose()
         {
-            _sol.Stop();
+            _loopback.Dispose();
             _eldaTor.disconnectFromOmanNetwork(true);
             _eldaTor.DeviceAppearedEvent -= Appeared;
             _eldaTor.DeviceDisappearedEvent -= Disappeared;
             DeviceHermes.KeepAliveTimerSeconds = 4;
-            Directory.Delete(_dir, true);
         }
 
         private void Appeared(object sender, DeviceEventArgs e)
