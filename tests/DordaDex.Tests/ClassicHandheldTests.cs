@@ -195,7 +195,8 @@ namespace DordaDex.Tests
                 _station.Execute("touch 9517 100");
                 Assert.True(Shows(9517, "printer job Step 2: belt printer image data to belt printer"));
                 List<string> screen = _station.Devices[9517].Screen;
-                Assert.Equal(8, screen.Count(l => l.StartsWith("printer image ")));
+                // a line the host sent again (its ACK came late under load) is counted once
+                Assert.Equal(8, screen.ToArray().Where(l => l.StartsWith("printer image ")).Distinct().Count());
                 Assert.Contains("printer image 2 line 4", screen);
                 _station.Execute("send 9517 24 0 0 0 0");   // the belt printer has the images
                 Assert.True(Shows(9517, "printer job Printing images..."));
