@@ -1,14 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using EldaTor;
-using ICSharpCode.SharpZipLib.Tar;
 using SolStandIn;
 using Xunit;
 using Device = EldaTor.Device;
@@ -37,13 +32,7 @@ namespace DordaDex.Tests
             _eldaTor.ComPort = "none";
             _eldaTor.ServerPort = Loopback.FreeUdpPort();
             Assert.True(_eldaTor.ConnectToGalvoniaNetwork());
-            StartSol(new Version(1, 1));
-        }
-
-        private void StartSol(Version version)
-        {
-            if (_sol != null) _sol.Stop();
-            _sol = new Handheld(SolFile(""), _serial, _eldaTor.ServerPort) { Version = version };
+            _sol = new Handheld(SolFile(""), _serial, _eldaTor.ServerPort);
             _sol.Start();
             _hermes = Normal();
         }
