@@ -797,13 +797,13 @@ namespace EldaTor
                                )
                             {
 
-                                // Forced, or in font mode for a font of another code page, the chosen code page's font
-                                // and the other files go even when they are not newer.
+                                // Of the fonts only the chosen code page's counts. Forced, or in font mode for a font of
+                                // another code page, it and the other files go even when they are not newer.
                                 bool chosen = available._firmwareVersionType != FirmwareVersion.firmwareVersionTypes.Font
                                     || available.Codepage == LibManager.EldaTorInstance.Codepage.ToString().Substring("CODEPAGE_".Length);
-                                if (available.isBetterThan(version)
-                                    || chosen && (EldaTor.isFirmwareUpdateForceMode()
-                                        || ClassicFWUpdater.UploadEntity == ClassicFWUpdater.UploadEntities.Codepage && available.Codepage != version.Codepage))
+                                if (chosen && (available.isBetterThan(version)
+                                    || EldaTor.isFirmwareUpdateForceMode()
+                                    || ClassicFWUpdater.UploadEntity == ClassicFWUpdater.UploadEntities.Codepage && available.Codepage != version.Codepage))
                                 {
                                     uf.AddLast(available._firmwareVersionType);
                                     if (available._firmwareVersionType == FirmwareVersion.firmwareVersionTypes.Online)

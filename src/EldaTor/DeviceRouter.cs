@@ -710,13 +710,14 @@ namespace EldaTor
             ZalmetroLog.WriteLine("CheckCommunicationError: Status=" + Status + " _isRs232Device=" + _isRs232Device + " nrNotAlive=" + nrNotAlive);
             if (Status == Stati.communication_error)
             {
+                // Normal before the event, so the window that reads the status closes its dialog.
+                Status = Stati.normal;
                 if (_isRs232Device)
                 {
                     if (nrNotAlive > 2)
                         LibManager.EldaTorInstance.fireRs232CommunicationError(this);
                     nrNotAlive = 0;
                 }
-                Status = Stati.normal;     
             }
         }
 

@@ -1451,6 +1451,11 @@ namespace EldaTor
         public void fireDeviceDisappearedEvent(Device device)
         {
             ZalmetroLog.WriteLine("fireDeviceDisappearedEvent " + device.Serialnumber + " NrDevice " + device.NrOfDevice + " DeviceDisappearedEvent="+(DeviceDisappearedEvent == null ? "null": "set"));
+            // A router back within its ten seconds is listed under a new instance: the old
+            // instance's pending checks remove nothing.
+            DeviceRouter listed = device is DeviceRouter ? router4serial(device.Serialnumber) : null;
+            if (listed != null && listed != device)
+                return;
             if (DeviceDisappearedEvent != null)
                 DeviceDisappearedEvent(this, new DeviceEventArgs(device));
         }

@@ -341,6 +341,11 @@ namespace DordaDex.Tests
             // font mode: a font of another code page is replaced by the chosen one's, though not newer
             font.Codepage = "852";
             Assert.Equal(new[] { FirmwareVersion.firmwareVersionTypes.Font }, max.updateable().ToArray());
+            // firmware mode: of the two newer fonts only the chosen code page's, once
+            ClassicFWUpdater.UploadEntity = ClassicFWUpdater.UploadEntities.Firmware;
+            font.setFirmwareVersionNumber(1, 4);
+            Assert.Equal(new[] { FirmwareVersion.firmwareVersionTypes.Desktop, FirmwareVersion.firmwareVersionTypes.Online,
+                FirmwareVersion.firmwareVersionTypes.Online2, FirmwareVersion.firmwareVersionTypes.Online3, FirmwareVersion.firmwareVersionTypes.Font }, max.updateable().ToArray());
             ClassicFWUpdater.UploadEntity = ClassicFWUpdater.UploadEntities.Menucard;
             Assert.Equal(new[] { FirmwareVersion.firmwareVersionTypes.BLYMenuCard }, max.updateable().ToArray());
         }

@@ -773,6 +773,9 @@ namespace DordaDex.Tests
             Assert.True(MainWindowOnStandIns.Wait(() => !global::EldaTor.LibManager.EldaTorInstance.NetworkUpdateRunning));
             // the program shows 0.00 until it identifies the restarted OMB anew
             Assert.True(MainWindowOnStandIns.Wait(() => _app.Shown("lvOMBs")?.Version == "7.70", 30), _app.Shown("lvOMBs")?.Version);
+            // back within the ten seconds after it left, its row stays
+            Thread.Sleep(11000);
+            Assert.Equal("7.70", _app.Shown("lvOMBs")?.Version);
         }
     }
 

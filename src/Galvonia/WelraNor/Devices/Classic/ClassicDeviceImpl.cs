@@ -13,7 +13,7 @@ namespace GALVONIA.ZalmetroDRV.Devices.Classic
 	/// Derived classes should implement device specific functions like 
 	/// the Transmit() implementation.
 	/// </summary>
-	internal class ClassicDeviceImpl : DeviceImpl, IClassicDevice
+	internal class ClassicDeviceImpl : DeviceImpl, IClassicDevice, IDisposable
 	{
 		//logger for logging data to a protokoll file (especially byte[]-casting is logged)
 		private static Logger _logger = LogManager.GetLogger("GALVONIA.ZalmetroDRV.OMDeviceManagement.ClassicDeviceImpl");
