@@ -783,6 +783,7 @@ namespace EldaTor
         public LinkedList<FirmwareVersion.firmwareVersionTypes> updateable()
         {
             LinkedList<FirmwareVersion.firmwareVersionTypes> uf = new LinkedList<FirmwareVersion.firmwareVersionTypes>();
+            string chosenCodepage = LibManager.EldaTorInstance.Codepage.ToString().Substring("CODEPAGE_".Length);
             foreach (FirmwareVersion version in this._firmwareVersions)
             {
                 if (ClassicFWUpdater.UploadEntity != ClassicFWUpdater.UploadEntities.Menucard)
@@ -800,7 +801,7 @@ namespace EldaTor
                                 // Of the fonts only the chosen code page's counts. Forced, or in font mode for a font of
                                 // another code page, it and the other files go even when they are not newer.
                                 bool chosen = available._firmwareVersionType != FirmwareVersion.firmwareVersionTypes.Font
-                                    || available.Codepage == LibManager.EldaTorInstance.Codepage.ToString().Substring("CODEPAGE_".Length);
+                                    || available.Codepage == chosenCodepage;
                                 if (chosen && (available.isBetterThan(version)
                                     || EldaTor.isFirmwareUpdateForceMode()
                                     || ClassicFWUpdater.UploadEntity == ClassicFWUpdater.UploadEntities.Codepage && available.Codepage != version.Codepage))
