@@ -89,8 +89,8 @@ namespace AlroVo.LegacyFileFormats {
 		            _sectorlength = 576;
 	            }
 
-	        // Target sectors start at the start sector and keep counting in this field. A second
-	        // call continues from where the first left off.
+	        // Target sectors start at the start sector and keep counting in this field. Each
+	        // call starts again from the start sector.
 	        _targetsector = _startsector;
 		    _initialized = true;
 	    }
@@ -109,6 +109,7 @@ namespace AlroVo.LegacyFileFormats {
 		        // The sector number is multiplied by 128 as an int before widening to long. It
 		        // starts from 64 or 192, so it cannot overflow.
 		        long target = _startsector*128;
+		        _targetsector = _startsector;
 		        _fs.Seek(target, System.IO.SeekOrigin.Begin);
 		        byte OMTROuterSegmentWriteInstr=0x80;
 		        if (useOMTROuterInstr)
