@@ -71,7 +71,13 @@ int startsector, out int sectorlength, out int targetsector) {
             fs.Seek(seeek, SeekOrigin.Begin);
             for (int i = 0; i < sectorlength; i++)
             {
-                fs.Read(data, 3, 128);
+                if (fs.Read(data, 3, 128) != 128)
+                {
+                    fs.Close();
+                    string debugMessage = "Could not read block " + i + " of firmware-file: " + absoluteFirmwareFilename;
+                    ZalmetroLog.WriteLine(debugMessage);
+                    throw new InvalidDataException(debugMessage);
+                }
                 data[0] = 0x80;
                 data[2] = (byte)(target >> 8);
                 data[1] = (byte)(target & 0x00ff);
