@@ -47,7 +47,14 @@ namespace AlroVo {
             fs.Seek(seeek, SeekOrigin.Begin);
             for (int i = 0; i < sectorlength; i++)
             {
-                fs.Read(data, 3, 128);
+                int read = 0, n;
+                while (read < 128 && (n = fs.Read(data, 3 + read, 128 - read)) > 0) read += n;
+                if (read != 128) {
+                    fs.Close();
+                    string debugMessage = "Firmware-file shorter than declared sector length: " + absoluteFirmwareFilename;
+                    ZalmetroLog.WriteLine(debugMessage);
+                    throw new InvalidDataException(debugMessage);
+                }
                 data[0] = 0x80;
                 data[2] = (byte)(target >> 8);
                 data[1] = (byte)(target & 0x00ff);
