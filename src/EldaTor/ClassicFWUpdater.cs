@@ -136,9 +136,10 @@ namespace EldaTor
                         }
                         if (devType != null)
                         {
-                            // A version that is not well formed throws here and stops reading the
-                            // rest of the file.
-                            Version nwDevVer = new Version(cols[1].Trim());
+                            // A version that is not well formed skips this line only.
+                            Version nwDevVer;
+                            try { nwDevVer = new Version(cols[1].Trim()); }
+                            catch { continue; }
                             var fwv = new FirmwareVersion()
                             {
                                 _deviceType = devType.Value,
