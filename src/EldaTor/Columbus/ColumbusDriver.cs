@@ -206,6 +206,8 @@ namespace EldaTor.Columbus
 
             SetIOCPU();
 
+            try
+            {
             using (SerialCommunication serialComm = OpenPort(currentPort))
             {
                 // A positive result is an error code for GetErrorMessage; zero means success.
@@ -243,6 +245,19 @@ namespace EldaTor.Columbus
                     serialComm.ClosePort();
                     throw new InvalidOperationException("Verify Flash Data: " + GetErrorMessage(nError));
                 }
+            }
+            }
+            catch (Exception)
+            {
+                try
+                {
+                    ResetIOCPU();
+                }
+                catch (Exception)
+                {
+                    // The original failure is reported instead.
+                }
+                throw;
             }
 
             // Started only after the serial port from the flashing block is disposed, since the
