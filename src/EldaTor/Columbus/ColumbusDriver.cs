@@ -155,6 +155,8 @@ namespace EldaTor.Columbus
 
                         // Address records are skipped, so only the 16-bit lower address of each
                         // data record is used as its key.
+                        case 2:		// extended segment address record
+                        case 3:		// start segment address record
                         case 4:		// extended address record
                         case 5:		// start address record
                             break;

@@ -32,8 +32,8 @@ namespace EldaTor.Columbus
         #endregion
         #region static
         /// <summary>
-        /// Shared by every instance and set only while still zero, so only the first
-        /// extended-linear-address record of a run counts until the process restarts.
+        /// Shared by every instance and set by each
+        /// extended-linear-address record that is read.
         /// </summary>
         static private UInt16 _nUpperAddress = 0;
         #endregion
@@ -117,7 +117,7 @@ namespace EldaTor.Columbus
                 _nRecordType = byte.Parse(_strHexFileDataSet.Substring(7, 2), NumberStyles.AllowHexSpecifier);
                 // Read before the checksum check, so a corrupt type-04 record can still set the
                 // upper address.
-                if ((_nRecordType == IntelHexRecordExtendedLinearAddress) && (_nUpperAddress == 0))
+                if (_nRecordType == IntelHexRecordExtendedLinearAddress)
                 {   // choose the upper bits of 32-Bit address
                     _nUpperAddress = UInt16.Parse(_strHexFileDataSet.Substring(9, 4), NumberStyles.AllowHexSpecifier);
                 }
@@ -128,8 +128,10 @@ namespace EldaTor.Columbus
                     _bIsDataSetValid = false;
                     return;
                 }
-                // Type-02 and type-03 records fall through and get their fields parsed as payload.
+                // Only data records carry payload.
                 if ((_nRecordType == IntelHexRecordTypeEndOfFile)
+                    || (_nRecordType == IntelHexRecordTypeExtendedSegmentAddress)
+                    || (_nRecordType == IntelHexRecordTypeStartSegmentAddress)
                     || (_nRecordType == IntelHexRecordExtendedLinearAddress)
                     || (_nRecordType == IntelHexRecordStartLinearAddressRegister))
                 {
