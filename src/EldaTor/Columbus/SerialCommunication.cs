@@ -661,7 +661,7 @@ namespace EldaTor.Columbus
         {
             try
             {
-                while (_bWaitingForSerialData && _byteSerialError == 0 && _nSerialDataCount < _nNumbersOfSerialDataWaitingFor)
+                while (_bWaitingForSerialData && _byteSerialError == 0 && _nSerialDataCount <= _nNumbersOfSerialDataWaitingFor)
                 {
                     System.Threading.Thread.Sleep(10);
                 }
