@@ -23,8 +23,12 @@ namespace EldaTor
 
             // handle '3.0r3' etc: only number of part '30'
             versionNumber = versionNumber.Replace(".", "");
-            // Dots are removed before parsing, e.g. "3.0" becomes 30; letters such as in "3.0r3"
-            // make Int32.Parse throw.
+            int digitCount = 0;
+            while (digitCount < versionNumber.Length && Char.IsDigit(versionNumber[digitCount]))
+                digitCount++;
+            versionNumber = versionNumber.Substring(0, digitCount);
+            // Dots are removed before parsing and everything from the first non-digit on is
+            // dropped, e.g. "3.0" and "3.0r3" both become 30.
             int vn = Int32.Parse(versionNumber);
 
             // Stored as two bytes, low byte first; values above 65535 lose their high bits.
