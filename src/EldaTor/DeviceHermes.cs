@@ -78,10 +78,13 @@ namespace EldaTor
 
 
         /// <summary>
-        /// Shared by every BeginInvoke in this class; the worker threads pass it to EndInvoke, so
-        /// two overlapping invocations can hand each other's handle back.
+        /// Handle of the keep-alive ping invocation; the ping worker passes it to EndInvoke.
         /// </summary>
         private IAsyncResult result = null;
+
+        private IAsyncResult _logFilterResult = null;
+
+        private IAsyncResult _setupWriteResult = null;
 
         private delegate void TransmitCaller(GALVONIA.ZalmetroDRV.Devices.IDevice iDevice);
         private delegate void TransmitCallerSetLogFilter(GALVONIA.ZalmetroDRV.Devices.IDevice iDevice, IList<byte> channels, byte minLogLevel, uint sourceMask, bool raiseEventAfterFinished);
@@ -443,7 +446,7 @@ namespace EldaTor
             {
                 if (Status == Device.Stati.normal)
                 {
-                    result = ((IHermesDevice)_idevice).BeginInvoke(new
+                    _logFilterResult = ((IHermesDevice)_idevice).BeginInvoke(new
                         TransmitCallerSetLogFilter(EventThreadSetLogFilter), _idevice, channels, minLogLevel, sourceMask, raiseEventAfterFinished);
                 }
             }
@@ -479,7 +482,7 @@ namespace EldaTor
                 devHermes.Commands.AddCMDBlock(128, 1, false, cmd);
 
             iDevice.Transmit();
-            ((IHermesDevice)_idevice).EndInvoke(result);
+            ((IHermesDevice)_idevice).EndInvoke(_logFilterResult);
         }
 		#endregion
 
@@ -492,7 +495,7 @@ namespace EldaTor
 
 		public void WriteHermesSetup ()
 		{
-			result = ((IHermesDevice)_idevice).BeginInvoke (new
+			_setupWriteResult = ((IHermesDevice)_idevice).BeginInvoke (new
        TransmitCaller (WriteHermesSetupInThread), _idevice);
 		}
 
@@ -510,7 +513,7 @@ namespace EldaTor
 			GALVONIA.ZalmetroDRV.Hermes.Maintenance.IMaintenance m = ServiceFactory.CreateMaintenance ((HermesDevice)IDevice);
 			m.RestartSol ();
 			Status = Stati.booting;
-			((IHermesDevice)device).EndInvoke (result);
+			((IHermesDevice)device).EndInvoke (_setupWriteResult);
 		}
 		/// <summary>
 		/// Keep-alive pings are paused during the download and a one-shot timeout with argument 1
@@ -542,7 +545,7 @@ namespace EldaTor
 				if (_hermesSetupReadFinishedEvent != null)
 					_hermesSetupReadFinishedEvent (this, e);
 			} else {
-				
+				CheckAlive = true;
 				Dictionary<string, string> reason = new Dictionary<string, string> ();
 				reason.Add ("reason", e.Result.ToString ());
 				if (_hermesSetupReadFinishedEvent != null)
