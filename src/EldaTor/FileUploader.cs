@@ -175,6 +175,7 @@ namespace EldaTor
             catch (Exception e)
             {
                 AlroVo.ZalmetroLog.WriteLine("Exception: " + e.ToString());
+                AlroVo.ZalmetroTimer.StopWatching(this);
                 OnFileUploadFinished(EldaTorActionResult.Error, e.Message);
             }
             
