@@ -11,12 +11,11 @@ namespace EldaTor
     class HermesFWUpgrader : FileUploader, IFWUpgrader
     {
         /// <summary>
-        /// Static, so these are shared by all upgrader instances; creating a second one replaces
-        /// the archive path for the first.
+        /// Per instance, so each upgrader keeps its own archive, signature and target file.
         /// </summary>
-        static string _archiveFileName;
-        static string _signatureFilename ;
-        static string _targetFile;
+        string _archiveFileName;
+        string _signatureFilename ;
+        string _targetFile;
         bool _abort = false;
         bool _aborted = false;
         bool _canSetProgress = true;
@@ -177,7 +176,7 @@ namespace EldaTor
                 
             base.OnSetProgress(value);
 
-            if (_canSetProgress)
+            if (_canSetProgress && _im != null)
                 _im.UpdateDownloadProgress((byte)value);
         }
     }
