@@ -89,8 +89,8 @@ namespace EldaTor
         }
         /// <summary>
         /// Marks the version as initialized even when there is no archive, leaving Version empty,
-        /// so waiting callers are released. An archive without an "om_version" entry leaves the
-        /// flag false.
+        /// so waiting callers are released. An archive without an "om_version" entry, or one that
+        /// cannot be read, also marks it initialized.
         /// </summary>
         public static void InitAvailableVersion(string archiveFileName, string versionInArchiveFilename)
         {
@@ -101,6 +101,8 @@ namespace EldaTor
                 return;
             }
 
+            try
+            {
             using (TarInputStream tarIn = new TarInputStream(new GZipStream(new FileStream(archiveFileName, FileMode.Open, FileAccess.Read), CompressionMode.Decompress)))
             {
                 TarEntry currTarEntry;
@@ -138,6 +140,11 @@ namespace EldaTor
                     }
                 }
             }   
+            }
+            finally
+            {
+                hermesFWVersionInitialized = true;
+            }
         }
 
         public static bool IsTFTVersion
