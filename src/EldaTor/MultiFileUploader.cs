@@ -37,6 +37,7 @@ namespace EldaTor
         private bool _rebootDeviceAfterUpload = false;
 
         IAsyncResult result = null;
+        private readonly object _resultLock = new object();
         
         private delegate void TransmitCallerStartMultiUpload(GALVONIA.ZalmetroDRV.Devices.IDevice iDevice, string hostPath, string devicePath);
         #endregion
@@ -115,10 +116,13 @@ namespace EldaTor
 
                 // Only the first file is started here; the rest are chained from
                 // copyProgressCallback.
-                result = ((GALVONIA.ZalmetroDRV.Hermes.IHermesDevice)_device.IDevice).BeginInvoke(new TransmitCallerStartMultiUpload(EventThreadStartMultiUpload), new object[] {
-                    _device.IDevice,
-                    _hostFilePaths[0],
-                    _devFilePaths[0]});
+                lock (_resultLock)
+                {
+                    result = ((GALVONIA.ZalmetroDRV.Hermes.IHermesDevice)_device.IDevice).BeginInvoke(new TransmitCallerStartMultiUpload(EventThreadStartMultiUpload), new object[] {
+                        _device.IDevice,
+                        _hostFilePaths[0],
+                        _devFilePaths[0]});
+                }
             }
             catch (Exception ex)
             {
@@ -132,7 +136,12 @@ namespace EldaTor
             ((FileIOService)_fioService).CopyFileToDeviceAsync(hostPath, devicePath, copyProgressCallback, null);
             iDevice.Transmit();
 
-            ((GALVONIA.ZalmetroDRV.Hermes.IHermesDevice)_device.IDevice).EndInvoke(result);
+            IAsyncResult asyncResult;
+            lock (_resultLock)
+            {
+                asyncResult = result;
+            }
+            ((GALVONIA.ZalmetroDRV.Hermes.IHermesDevice)_device.IDevice).EndInvoke(asyncResult);
         }
 
         /// <summary>
