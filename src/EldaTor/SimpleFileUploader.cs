@@ -13,6 +13,7 @@ namespace EldaTor
         private string _devFilePath;
         private Device _dev;
         IAsyncResult result = null;
+        private readonly object _resultLock = new object();
         private delegate void TransmitCallerStartUpload(GALVONIA.ZalmetroDRV.Devices.IDevice iDevice, string devFilePath);
     
         
@@ -27,9 +28,12 @@ namespace EldaTor
         {
             try
             {
-                result = ((GALVONIA.ZalmetroDRV.Hermes.IHermesDevice)_dev.IDevice).BeginInvoke(new TransmitCallerStartUpload(EventThreadStartUpload), new object[] {
-                    _dev.IDevice,
-                    _devFilePath});
+                lock (_resultLock)
+                {
+                    result = ((GALVONIA.ZalmetroDRV.Hermes.IHermesDevice)_dev.IDevice).BeginInvoke(new TransmitCallerStartUpload(EventThreadStartUpload), new object[] {
+                        _dev.IDevice,
+                        _devFilePath});
+                }
             }
             catch (Exception ex)
             {
@@ -46,7 +50,12 @@ namespace EldaTor
             tmpFile.Close();
             iDevice.Transmit();
            
-            ((GALVONIA.ZalmetroDRV.Hermes.IHermesDevice)_dev.IDevice).EndInvoke(result);
+            IAsyncResult asyncResult;
+            lock (_resultLock)
+            {
+                asyncResult = result;
+            }
+            ((GALVONIA.ZalmetroDRV.Hermes.IHermesDevice)_dev.IDevice).EndInvoke(asyncResult);
         }
     }
 }
