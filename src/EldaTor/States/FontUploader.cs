@@ -23,8 +23,8 @@ namespace EldaTor.States
 			_devFilePath = targetFilename;
             _fstream = stream;
 			_fullSize = stream.Length;
-			// Integer division, so a size under 128 gives zero blocks and the progress value below
-			// divides by zero.
+			// Integer division, so a size under 128 gives zero blocks; the progress value below
+			// then reports 100.
 			_blocks = System.Convert.ToInt32(_fullSize/_chunkSize);
 			_currentBlock = _blocks;
 		}
@@ -42,15 +42,16 @@ namespace EldaTor.States
 		{
 			buf = new byte[_chunkSize];
             
-            // Block number 0 is still returned, so up to blocks+1 reads are tried; a short or
-            // empty read ends the upload and closes the stream.
+            // Block number 0 is still returned, so up to blocks+1 reads are tried; a short read
+            // returns the remaining bytes padded with zeros to a whole block, an empty read ends
+            // the upload and closes the stream.
             if (_currentBlock >= 0)
             {
-                if (_fstream.Read(buf, 0, _chunkSize) == _chunkSize)
+                if (_fstream.Read(buf, 0, _chunkSize) > 0)
                 {
                     int ret = _currentBlock;
                     _currentBlock--;
-                    _dev.Progress = 100 - System.Convert.ToInt32((_currentBlock * 100.0) / _blocks);
+                    _dev.Progress = _blocks > 0 ? Math.Min(100, 100 - System.Convert.ToInt32((_currentBlock * 100.0) / _blocks)) : 100;
 						
                     return ret;
                 }
