@@ -15,6 +15,7 @@ namespace EldaTor
 	{
 		public event EldaTorActionEventHandler StatusDownloadFinished;
 		private bool aborted = false;
+		private bool finished = false;
 		public string LogId { get { return "Statusdownloader "+_device.Serialnumber.ToString(); } }
 
 		private DeviceHermes _device;
@@ -33,6 +34,7 @@ namespace EldaTor
 		{
 			try
 			{
+				finished = false;
 				_device.Status = Device.Stati.requesting_status;
 				_device.CheckAlive = false;
 				ZalmetroTimer.Watch(this, LibManager.EldaTorInstance.HermesGetStatusTimeout);
@@ -57,7 +59,11 @@ namespace EldaTor
 
 		private void OnStatusDownloadFinished(EldaTorActionResult result)
 		{
+			if (finished)
+				return;
+			finished = true;
 			ZalmetroTimer.StopWatching(this);
+			_device.CheckAlive = true;
 			// Only a Timeout result marks the device as a communication error; every other result
 			// sets it back to normal.
 			_device.Status = result == EldaTorActionResult.Timeout ? Device.Stati.communication_error : Device.Stati.normal;
@@ -68,7 +74,7 @@ namespace EldaTor
 
 		private void GotStatus(StatusEntry[] entries, object arg)
 		{
-			// After Abort, entries are dropped but the finished event still fires with Okay.
+			// After Abort, entries are dropped; the finished event fires only if no result was reported yet.
 			if (!aborted)
 				foreach (StatusEntry e in entries) 
 					status.Add(new KeyValuePair<string, string>(e.Key, e.Value));
