@@ -161,7 +161,7 @@ namespace EldaTor
 		private void watchdog_Elapsed(object sender, EventArgs e)
 		{
 			// A timeout also deletes the whole output directory with any part-downloaded archive.
-			AbortDownloadInvoke();
+			((IHermesDevice)_device.IDevice).BeginInvoke(new DownloadAction(AbortDownloadInvoke));
 			_device.CheckAlive = true;
 			if (Done != null)
 				Done(this, new EldaTorActionEventArgs(EldaTorActionResult.Timeout));
