@@ -107,7 +107,7 @@ namespace Galvonia.DordaDex.GUI
 			fPercent = (float)(progressValue - progressMinimum) / (progressMaximum - progressMinimum);
 			// Width of the filled part in pixels, measured from xMargin. With the default range
 			// and drawWidth 96, a fraction of 0.4 gives 38.
-			fillPosition = (int)(fPercent * drawWidth * (progressMaximum / 100));
+			fillPosition = (int)(fPercent * drawWidth);
 			
 			// Decimals must lie between 0 and 15, or Math.Round throws. With 1 decimal, 0.4567
 			// becomes "45.7%".
@@ -140,9 +140,10 @@ namespace Galvonia.DordaDex.GUI
 			// MeasureString needs a Graphics, and there is none outside a paint call.
 			Graphics g = this.CreateGraphics();
 			Calculations(g);
+			g.Dispose();
 			// Repaints only the band between the fill edge recorded by the last OnPaint and the
 			// new edge.
-			Rectangle rect = new Rectangle(xMargin + (int)oldFillPosition, xMargin, (int)(fillPosition - oldFillPosition), drawHeight);
+			Rectangle rect = new Rectangle(xMargin + (int)Math.Min(oldFillPosition, fillPosition), xMargin, (int)Math.Abs(fillPosition - oldFillPosition), drawHeight);
 			this.Invalidate(rect);
 			// Both the old and the new text areas are invalidated, so the old text is erased and
 			// the new text drawn.
@@ -430,6 +431,7 @@ namespace Galvonia.DordaDex.GUI
 			this.drawWidth = this.Width - xMargin - xMargin;
 			this.drawHeight = this.Height - yMargin - yMargin;
 			this.Invalidate();
+			base.OnResize(e);
 		}
 	}
 }
