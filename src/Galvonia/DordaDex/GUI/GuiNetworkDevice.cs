@@ -48,7 +48,9 @@ namespace Galvonia.DordaDex.GUI
                   Router.RouterType == EldaTor.DeviceRouter.RouterTypes.Router2LightMode ||
                   Router.RouterType == EldaTor.DeviceRouter.RouterTypes.RouterP1230FullMode ||
                   Router.RouterType == EldaTor.DeviceRouter.RouterTypes.RouterP1230SingleMode ||
-                  Router.RouterType == EldaTor.DeviceRouter.RouterTypes.RouterP1230LightMode)
+                  Router.RouterType == EldaTor.DeviceRouter.RouterTypes.RouterP1230LightMode ||
+                  Router.RouterType == EldaTor.DeviceRouter.RouterTypes.Router2UndetectedMode ||
+                  Router.RouterType == EldaTor.DeviceRouter.RouterTypes.RouterP1230UndetectedMode)
                 return Resources.Router;
 
               else if (Router.RouterType == EldaTor.DeviceRouter.RouterTypes.Router2N3000)
