@@ -866,7 +866,7 @@ namespace Galvonia.DordaDex.GUI
             // 
             // chAvailable
             // 
-            chAvailable.DisplayIndex = 6;
+            chAvailable.DisplayIndex = 5;
             chAvailable.Text = "Available / OMNet";
             // 
             // Columns
