@@ -523,6 +523,7 @@ namespace Galvonia.DordaDex.GUI
             // Only the timeout summary is cleared here. Error entries keep collecting until a
             // batch completes with the list empty.
             this.timedOutMobileDevices = string.Empty;
+            bool started = false;
             lock (upgradedMobileDevices)
             {
                 foreach (ListViewItemHandheld item in SelectedItems)
@@ -549,7 +550,8 @@ namespace Galvonia.DordaDex.GUI
                         }
                         // The upgrader stays null for a non-emulated device that is not
                         // DeviceHermes, or that HermesFWVersion says cannot be updated. Such
-                        // devices are skipped silently but still get the progress display below.
+                        // devices are skipped silently but still get the progress display below
+                        // when another selected device starts.
                         if (fuUpdater != null)
                         {
                             // start file Upload
@@ -570,6 +572,7 @@ namespace Galvonia.DordaDex.GUI
                                 // communication_error and is never awaited.
                                 fuUpdater.Start(); // downloads FW update
                                 upgradedMobileDevices.Add(handheld);
+                                started = true;
                             }
                             catch (Exception ex)
                             {
@@ -579,6 +582,8 @@ namespace Galvonia.DordaDex.GUI
                         }
                     }
                 }
+                if (!started)
+                    return;
             }
             StartProgress(SelectedItems);
             this.DordaDex.PreventOrAllowShutdown(true);
