@@ -145,6 +145,7 @@ namespace Galvonia.DordaDex.GUI
 			System.Drawing.Graphics g = this.ListView.CreateGraphics();
 			oldSizeProgressText = sizeProgressText;
 			sizeProgressText = g.MeasureString(progressText, this.Font);
+			g.Dispose();
 			
 			oldTextTop = textTop;
 			// Centers the label vertically inside the inflated bar; the result is an offset from
@@ -239,11 +240,10 @@ namespace Galvonia.DordaDex.GUI
 				{
 					// Only the strip between the old and the new fill edge is invalidated, plus
 					// the wider of the old and new label rectangles, to keep repaints small. When
-					// the value shrinks the strip width is negative.
+					// the value shrinks the strip runs from the new edge to the old one.
 					if (oldProgressValue != progressValue)
 					{
-						System.Drawing.Graphics g = this.ListView.CreateGraphics();
-						System.Drawing.Rectangle r1 = new System.Drawing.Rectangle(progressBounds.Left + oldFillPosition, progressBounds.Top, fillPosition - oldFillPosition, drawHeight);
+						System.Drawing.Rectangle r1 = new System.Drawing.Rectangle(progressBounds.Left + Math.Min(oldFillPosition, fillPosition), progressBounds.Top, Math.Abs(fillPosition - oldFillPosition), drawHeight);
 						this.ListView.Invalidate(r1);
 
 						if (oldProgressText != progressText)
