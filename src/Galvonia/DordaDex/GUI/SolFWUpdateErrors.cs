@@ -110,12 +110,14 @@ namespace Galvonia.DordaDex.GUI
             // 
             // flowErrors
             // 
+            this.flowErrors.AutoScroll = true;
             this.flowErrors.Dock = System.Windows.Forms.DockStyle.Fill;
             this.flowErrors.FlowDirection = System.Windows.Forms.FlowDirection.TopDown;
             this.flowErrors.Location = new System.Drawing.Point(0, 0);
             this.flowErrors.Name = "flowErrors";
             this.flowErrors.Size = new System.Drawing.Size(388, 491);
             this.flowErrors.TabIndex = 0;
+            this.flowErrors.WrapContents = false;
             // 
             // SolFWUpdateErrors
             // 
