@@ -85,6 +85,11 @@ namespace Galvonia.DordaDex.GUI
                 return;
             }
 
+            if (null == statusDownloader)
+            {
+                return;
+            }
+
             loadTimer.Stop();
 
             // On timeout the form closes without listing anything. Any other result replaces the
