@@ -140,7 +140,13 @@ namespace GALVONIA.Ethernet
 
             if (closed)
             {
-                _socket.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    _socket.Shutdown(SocketShutdown.Both);
+                }
+                catch (SocketException)
+                {
+                }
                 _socket.Close();
             }
             return closed;
