@@ -57,7 +57,18 @@ namespace GALVONIA.Ethernet
                 int bytesReceived = _socket.EndReceiveFrom(result, ref e2);
                 _logger.Info("Received {0} bytes", bytesReceived);
                
-                ProtocolHeader header = new ProtocolHeader(_receiveBuffer, bytesReceived);
+                ProtocolHeader header;
+                try
+                {
+                    header = new ProtocolHeader(_receiveBuffer, bytesReceived);
+                }
+                catch (Exception ex)
+                {
+                    _logger.Warn("Dropping malformed packet from {0}: {1}", e2, ex.Message);
+                    _socket.BeginReceiveFrom(_receiveBuffer, 0, _receiveBuffer.Length, SocketFlags.None,
+                    ref e2, new AsyncCallback(ReceivedPacket), null);
+                    return;
+                }
                 IPEndPoint ePoint = (IPEndPoint)e2;
                 Client receiver;
                 lock (_clientSync)
