@@ -26,8 +26,8 @@ namespace GALVONIA.Text
 
         static public string ToAsciiHex(MemoryStream memStream)
         {
-            // Reads from the current position to the end; unlike the list overloads, it writes a
-            // single leading space followed by unseparated digit pairs.
+            // Reads from the current position to the end; like the list overloads, it separates
+            // digit pairs with single spaces.
             StringBuilder sb = new StringBuilder((int)memStream.Length * 3);
             bool separatorIsSet = false;
             while (true)
@@ -35,11 +35,11 @@ namespace GALVONIA.Text
                 int b = memStream.ReadByte();
                 if (b > -1)
                 {
-                    if (separatorIsSet == false)
+                    if (separatorIsSet == true)
                     {
                         sb.Append(' ');
-                        separatorIsSet = true;
                     }
+                    separatorIsSet = true;
                     string hex = b.ToString("X");
                     // Pads single hex digits so every byte takes two characters, as "0F".
                     if (hex.Length < 2) sb.Append('0');
