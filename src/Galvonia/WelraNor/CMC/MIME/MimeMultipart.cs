@@ -60,7 +60,7 @@ namespace GALVONIA.ZalmetroDRV.CMC.MIME
 
                     string nameAttrib= ParseNameFromHeaderLine(headerLine);
 
-                    if(nameAttrib!=null) ret.Add(nameAttrib, part);
+                    if(nameAttrib!=null && !ret.ContainsKey(nameAttrib)) ret.Add(nameAttrib, part);
 
                 }
 
@@ -150,7 +150,8 @@ namespace GALVONIA.ZalmetroDRV.CMC.MIME
 
                         // process a part
 
-                        ProcessPart(stream, partstart, dashpos - partstart);
+                        int partend = ArrayMatch(stream, dashpos - 2, bcrlf) ? dashpos - 2 : dashpos;
+                        ProcessPart(stream, partstart, partend - partstart);
 
                     }
 
