@@ -259,6 +259,7 @@ namespace GALVONIA.ZalmetroDRV.CMC.REST
                 {
 
                     response.StatusCode = 204; //good response but nothing to return.
+                    response.PushResponse();
 
                 }
 
