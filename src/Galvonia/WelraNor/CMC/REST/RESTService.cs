@@ -28,7 +28,7 @@ namespace GALVONIA.ZalmetroDRV.CMC.REST
 
 {
 
-    class RESTService
+    public class RESTService
 
     {
 

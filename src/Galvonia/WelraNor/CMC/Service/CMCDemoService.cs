@@ -11,9 +11,9 @@ namespace GALVONIA.ZalmetroDRV.CMC.Service {
 	/// <summary>
 	/// CMCService specialization to work "offline" -- i.e, when there is no hardware available (for development hosts).
 	/// </summary>
-	internal class CMCDemoService : RESTService {
+	public class CMCDemoService : RESTService {
 		[XmlRoot("version")]
-		class VersionInfo {
+		public class VersionInfo {
 			[XmlElement("driver-version")]
 			public string driverVersion;
 		}
