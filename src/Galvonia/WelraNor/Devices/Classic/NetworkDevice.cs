@@ -503,12 +503,19 @@ namespace GALVONIA.ZalmetroDRV.Devices.Classic
             RouterCmdInstrQueueItem rcii = _currentRouterInstruction.GetValueOrDefault().RouterCmd.GetValueOrDefault();
             if (rcii.RouterSubCommand == TelegramType0.RouterSubCommand.GET_BASE_STATIONS_SNR)
             {
+                // lock for thread-safety
+                lock (((System.Collections.ICollection)_routerCmdInstrQueue).SyncRoot)
+                {
+                    if (_currentRouterInstruction == null) return;
+                    _currentRouterInstruction = null;
+                }
                 // No reply in time counts as an empty list, which removes all network devices from
                 // the repository, then the callback runs.
                 UpdateDeviceRepository(new int[] { });
                 GetSerialNumberCallback sncb = rcii.Callback as GetSerialNumberCallback;
                 //Callback aufrufen
                 if (sncb != null) sncb();
+                DequeueInstr();
             }
         } 
         #endregion
