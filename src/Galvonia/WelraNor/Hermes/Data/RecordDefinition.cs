@@ -264,6 +264,7 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Data
 			// Written under the hex ID, e.g. ID 161 becomes "00A1", so Read can recover the ID
 			// from the name.
 			string path = Path.Combine(pathDir, FileName);
+			bool replacing = false;
 			try
 			{
 				XmlDocument doc = new XmlDocument();
@@ -298,7 +299,8 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Data
 				// Adds the XML declaration ahead of the root element once the tree is complete.
 				doc.InsertBefore(doc.CreateXmlDeclaration("1.0", "utf-8", string.Empty), recordDefinitionElement);
 
-				// Any old file is removed first, so a failed save leaves no file at this path.
+				// Any old file is removed first, so a failed write leaves no file at this path.
+				replacing = true;
 				if (File.Exists(path))
 					File.Delete(path);
 				doc.Save(path);
@@ -308,7 +310,8 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Data
 				// Errors are shown to the user and not rethrown; the partly written file is
 				// deleted and the caller is not told.
 				MessageBox.Show(ex.Message);
-				File.Delete(path);
+				if (replacing)
+					File.Delete(path);
 			}
 		}
 		#endregion
