@@ -147,13 +147,31 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Data
 				_cellTemplates.Add(cellTemplate);
 			}
 			#endregion
+
+			#region State-Templates
+			foreach (XmlNode n in node.ChildNodes)
+			{
+				XmlElement stateNode = n as XmlElement;
+				if (stateNode == null || stateNode.Name != XML_TAG_STATE)
+					continue;
+				bool selected = IsYes(stateNode.Attributes[XML_SELECTED_ATTR]);
+				bool zeroValue = IsYes(stateNode.Attributes[XML_ZERO_VALUE_ATTR]);
+				IList<CellTemplate> target = selected
+					? (zeroValue ? _cellTemplatesZeroValueSelected : _cellTemplatesSelected)
+					: (zeroValue ? _cellTemplatesZeroValue : null);
+				if (target == null)
+					continue;
+				foreach (XmlNode cellNode in stateNode.GetElementsByTagName("cellTemplate"))
+					target.Add(new CellTemplate(cellNode));
+			}
+			#endregion
 		}
 		#endregion
 
 		#region Operations
 		/// <summary>
-		/// Writes height, name, style and normal cell templates; the state variants are not
-		/// written.
+		/// Writes height, name, style and normal cell templates, followed by each non-empty
+		/// state variant.
 		/// </summary>
 		internal XmlElement Save(XmlDocument xDoc)
 		{
@@ -183,7 +201,22 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Data
 
 			rTemplate.AppendChild(cellTemplatesNode);
 
+			if (_cellTemplatesSelected.Count > 0)
+				rTemplate.AppendChild(SaveState(xDoc, _cellTemplatesSelected, true, false));
+			if (_cellTemplatesZeroValue.Count > 0)
+				rTemplate.AppendChild(SaveState(xDoc, _cellTemplatesZeroValue, false, true));
+			if (_cellTemplatesZeroValueSelected.Count > 0)
+				rTemplate.AppendChild(SaveState(xDoc, _cellTemplatesZeroValueSelected, true, true));
+
 			return rTemplate;
+		}
+
+		/// <summary>
+		/// Returns true if the attribute holds the yes value.
+		/// </summary>
+		private static bool IsYes(XmlAttribute attr)
+		{
+			return attr != null && string.Equals(attr.Value, RecordDefinition.CreateYesNo(true), StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>
