@@ -182,11 +182,14 @@ namespace GALVONIA.ZalmetroDRV.Hermes.FileIO
 			}
 			finally
 			{
-				// Runs in finally, so the remote file is opened and erased even if the local read
-				// failed. In that case data is null and the exception above still propagates.
-				IFile trg = OpenFile(remoteFile, OpenFileMode.WriteErase);
-				trg.Write(data);
-				trg.Close();
+				// Runs in finally, but the remote file is opened and erased only if the local read
+				// succeeded. Otherwise data is null and the exception above propagates.
+				if (data != null)
+				{
+					IFile trg = OpenFile(remoteFile, OpenFileMode.WriteErase);
+					trg.Write(data);
+					trg.Close();
+				}
 			}
 		}
 
@@ -562,12 +565,15 @@ namespace GALVONIA.ZalmetroDRV.Hermes.FileIO
 			}
 			finally
 			{
-				asyncCopyCallback = callback;
-				asyncCopyCallbackArg = callbackArg;
-				asyncProgressCallback = progressCallback;
-				asyncProgressCallbackArg = progressCallbackArg;
-				this.asyncCopyFile = OpenFile(remoteFile, OpenFileMode.WriteErase);
-				((File)asyncCopyFile).WriteAsync(data, new ProgressCallback(InternalCopyProgressCallback), null);
+				if (data != null)
+				{
+					asyncCopyCallback = callback;
+					asyncCopyCallbackArg = callbackArg;
+					asyncProgressCallback = progressCallback;
+					asyncProgressCallbackArg = progressCallbackArg;
+					this.asyncCopyFile = OpenFile(remoteFile, OpenFileMode.WriteErase);
+					((File)asyncCopyFile).WriteAsync(data, new ProgressCallback(InternalCopyProgressCallback), null);
+				}
 			}
 		}
 
@@ -610,6 +616,12 @@ namespace GALVONIA.ZalmetroDRV.Hermes.FileIO
 		internal void AbortCopyFileFromDevice()
 		{
 			this.oldProgress = -1;
+			this.firstTelegramOfALogFilesDownload = false;
+			this.screenshotsDownload = false;
+			this.progressCallback = null;
+			this.progressCallbackArg = null;
+			this.receivedProgress = 0;
+			this.maxProgress = 1;
 			if (this.copyFile != null)
 			{
 				((File)this.copyFile).Abort();
