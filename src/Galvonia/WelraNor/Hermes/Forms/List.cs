@@ -1244,6 +1244,12 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
             else
                 record = _linkedRecordSet[(int)recordId];
 
+            if(record == null)
+            {
+                OnEventFromInvalidListItem(groupId, recordId);
+                return 6;
+            }
+
             // From this point on the list is in linked mode. Every later lookup of
             // groupId/recordId goes through this record set until another link is followed or the
             // link is reset.
