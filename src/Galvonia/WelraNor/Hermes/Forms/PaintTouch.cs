@@ -571,6 +571,8 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
             _addCommands.RemoveAt(_addCommands.Count - 1);
             _addCommands.RemoveAt(index);
             _addCommands.Insert(index, cmd);
+            drawCommands[index] = drawCommands[drawCommands.Count - 1];
+            drawCommands.RemoveAt(drawCommands.Count - 1);
         }
 
         #region CommandCreation
