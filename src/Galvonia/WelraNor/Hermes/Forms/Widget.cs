@@ -703,7 +703,7 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms {
     }
 
     /// <summary>
-    /// Children are moved to the target and re-parented there, but they also stay in this widget's
+    /// Children are moved to the target and re-parented there, and are removed from this widget's
     /// lists.
     /// </summary>
     internal virtual void CopyTo(CompositeWidget target) {
@@ -715,7 +715,11 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms {
       foreach(KeyValuePair<string, Widget> child in _childsPerName) {
         child.Value.Parent = target;
         target._childsPerName.Add(child.Key, child.Value);
+        child.Value.NameChanged -= new NameChangedEventHandler(childWidget_NameChanged);
+        child.Value.NameChanged += new NameChangedEventHandler(target.childWidget_NameChanged);
       }
+      _childs.Clear();
+      _childsPerName.Clear();
     }
 
     #region Hermes specific
@@ -784,8 +788,10 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms {
     /// cleanup.
     /// </summary>
     public virtual void RemoveChild(Widget widget) {
-      if (widget.Parent != null)   // This if tests are needed because when this method is called by Destroy_On widget.Parent = null
+      if (widget.Parent != null) {  // This if tests are needed because when this method is called by Destroy_On widget.Parent = null
         widget.Destroy();
+        return;
+      }
 
       ICommand destroyCmd       = widget.BuildDestroyCommand();
       // If the widget's create command is still waiting in this container's add queue, the
