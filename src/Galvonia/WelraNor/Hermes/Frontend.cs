@@ -446,8 +446,10 @@ namespace GALVONIA.ZalmetroDRV.Hermes
             // (they will be send last)
             foreach (int id in _lastFormIds)
             {
-                // Throws KeyNotFoundException if a deferred form was removed before this call.
-                Widget w = _childs[id];
+                // A deferred form removed before this call is skipped.
+                Widget w;
+                if (!_childs.TryGetValue(id, out w))
+                    continue;
                 ICommand cmdblock = w.GetCommands(clear);
 
                 if (cmdblock != null)
