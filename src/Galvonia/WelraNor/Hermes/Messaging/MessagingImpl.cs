@@ -169,14 +169,14 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Messaging
 			//Do we know this message?
 		    Message m;
             // Ids the device returns that are not in the map, such as from an earlier session, are
-            // ignored. Mapped entries are never removed here.
+            // ignored. Confirmed entries are removed from the map here.
             if (_messageMap.TryGetValue(e.Id, out m))
 		    {
-				// Without a subscriber the message is not detached, so it stays attached until
-				// Dispose.
+				_messageMap.Remove(e.Id);
+				// The message is detached whether or not anyone subscribes.
+				m.Detach();
 				if(_MessageConfirmed != null)
 				{
-                    m.Detach();
                     _MessageConfirmed(this, new MessageAcknowledgedEventArgs(m));
 				}
 		    }
