@@ -154,10 +154,15 @@ namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.BeltPrinter
         /// <returns>An AckNackCommand indicating successful completion of the operation.</returns>
         public ICommand PrintOutJob(string infoText, string buttonText, System.Text.Encoding encoding)
         {
-            // Length is worked out from char counts, which matches the encoded byte count only for
-            // single-byte encodings. Longer encodings overflow the array, and a total over 255
-            // wraps the length byte.
-            int len = infoText.Length + buttonText.Length + 2;
+            // Length is worked out from the encoded byte counts. A total over 255 does not fit
+            // the length byte and is rejected.
+            int len = encoding.GetByteCount(infoText) + encoding.GetByteCount(buttonText) + 2;
+            if (len > 255)
+            {
+                string error = string.Format("The maximum job length is {0} bytes. Your job had a length of {1} bytes.", 255, len);
+                _logger.Error(error);
+                throw new ArgumentOutOfRangeException("Text length", error);
+            }
             byte[] data = new byte[len + 4];
             data[0] = 0x1b;
             data[1] = 0xAF;
@@ -208,13 +213,12 @@ namespace GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.BeltPrinter
         /// <exception cref="ArgumentOutOfRangeException">thrown if the string was longer than 238 characters including 4 control characters.</exception>
         public ICommand PrintText(string text, System.Text.Encoding encoding)
         {
-            // The buffer is sized from the char count, so a multibyte encoding can overflow it in
-            // CopyTo before the length check is reached.
-            byte[] data = new byte[text.Length + 4];
+            // The buffer is sized from the encoded byte count.
+            byte[] data = new byte[encoding.GetByteCount(text) + 4];
             data[0] = 0x1b;
             data[1] = 0xAF;
             data[2] = 3;
-            data[3] = (byte)text.Length;
+            data[3] = (byte)(data.Length - 4);
 
             byte[] codedText = encoding.GetBytes(text);
             codedText.CopyTo(data, 4);
