@@ -77,6 +77,8 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Bluetooth
             /// </summary>
             public void AddPrinterCommand(List<byte> printerCommand)
             {
+                if (printerCommand.Count > 0xFF)
+                    throw new ArgumentException("Printer command exceeds 255 bytes", "printerCommand");
                 //if what we have is to long then finalize current command
                 if (_currentCommand.Count + printerCommand.Count > MAX_PRINTER_COMMANDS_LENGTH)
                     FinalizeCurrentCommand();
