@@ -139,12 +139,14 @@ namespace GALVONIA.ZalmetroDRV.Hermes.DeviceService
 
                 case 0x02:
                     // _msr and _nfc stay null until their properties have been read once. A block
-                    // for them before that hits a null reference.
-                    this._msr.HandleSubsystemCommand(e.Block.CommandData);
+                    // for them before that is dropped, as no read can be pending.
+                    if (this._msr != null)
+                        this._msr.HandleSubsystemCommand(e.Block.CommandData);
                     break;
 
                 case 0x03:
-                    this._nfc.HandleSubsystemCommand(e.Block.CommandData);
+                    if (this._nfc != null)
+                        this._nfc.HandleSubsystemCommand(e.Block.CommandData);
                     break;
 
                 case 0x04:
