@@ -19,14 +19,13 @@ namespace GALVONIA.ZalmetroDRV.Hermes.FileIO
         }
 
         /// <summary>
-        /// The callback fires once for the first checksum whose path starts with _path, so a longer
-        /// path sharing that prefix also matches.
+        /// The callback fires once for the first checksum whose path equals _path.
         /// </summary>
         void _fileIO_CheckSumReceived(object sender, CheckSumReceivedEventArgs e)
         {
             if (_callback != null)
             {
-                if (e.Path.StartsWith(_path))
+                if (e.Path == _path)
                 {
                     // The field is cleared before the callback runs, so the callback can start
                     // another GetChecksum.
