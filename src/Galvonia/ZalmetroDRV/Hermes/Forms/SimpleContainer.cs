@@ -210,7 +210,7 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Forms
             _childs.Remove(widget);
             _childsPerName.Remove(widget.Name);
 
-            Form form = GetForm(this);
+            Form form = (Parent as Form) ?? GetForm(this);
             if (form != null)
                 form.DetachFromFrontend(widget);
 
