@@ -98,7 +98,7 @@ namespace GALVONIA.ZalmetroDRV.ProtocolLayer
 				CommandBlock newCommand = new CommandBlock(command, data);
 				CommandBlocks.Add(newCommand);
 				i += len + 2;
-			} while (hermesData.Length > i);
+			} while (hermesData.Length > i + 1);
 		}
 
 		#endregion
@@ -201,6 +201,7 @@ namespace GALVONIA.ZalmetroDRV.ProtocolLayer
 			//data segment should be max MaxLength-1 long while last byte is used for BCC block.			
 			while (MaxLength >= length + newBlock.Commands[0].RawDataLength + header)
 			{
+				length += newBlock.Commands[0].RawDataLength + header;
 				if (block == null)
 				{
 					block = new CommandBlock();
