@@ -136,13 +136,13 @@ namespace GALVONIA.ZalmetroDRV.ProtocolLayer
 								// complete telegram data is found, extract and enqueue for further processing
 								byte[] oneCompleteTelegramIncludingDoubledDLE = new byte[tailStartPosition + 4 - nextStartPosition];
 								_receivedBuffer.CopyTo(nextStartPosition, oneCompleteTelegramIncludingDoubledDLE, 0, tailStartPosition + 4 - nextStartPosition);
+								// remove from buffer, so we can continue our searching
+								_receivedBuffer.RemoveRange(0, tailStartPosition + 4);
                                 if (delFound)
                                     DoDebugTeleLogForIncomingData(oneCompleteTelegramIncludingDoubledDLE);
                                 else
 								    ProcessReceivedTelegram(oneCompleteTelegramIncludingDoubledDLE);
 
-								// remove from buffer, so we can continue our searching
-								_receivedBuffer.RemoveRange(0, tailStartPosition + 4);
 								nextStartPosition = 0;
 								// continue telegram search
 								break;
@@ -399,16 +399,17 @@ namespace GALVONIA.ZalmetroDRV.ProtocolLayer
 		{
 			if (_logger.IsDebugEnabled)
 			{
-				// Offsets 6 and 7 are read from the stuffed frame, so a doubled DLE earlier in the
-				// frame would shift them.
-				if (dataToProcess[6] == 8 && (dataToProcess[7] & 0x01) == 1) // Sensitive information received, do not print here
+				// Offsets 6 and 7 are read from the unstuffed frame, so a doubled DLE earlier in the
+				// frame does not shift them.
+				byte[] unstuffed = TelegramBase.RemoveDLEDoubleing(dataToProcess);
+				if (unstuffed[6] == 8 && (unstuffed[7] & 0x01) == 1) // Sensitive information received, do not print here
 				{
-					if ((dataToProcess[7] & 0x80) == 0x80)
+					if ((unstuffed[7] & 0x80) == 0x80)
 						_logger.Debug("receivedTele: Sensitive compressed information");
 					else
 						_logger.Debug("receivedTele: Sensitive information");
 				}
-				else if (dataToProcess[6] == 34 && dataToProcess[7] == 0xFD)
+				else if (unstuffed[6] == 34 && unstuffed[7] == 0xFD)
 				{
 					_logger.Debug("receivedTele: ENCRYPTED INFORMATION");
 				}
