@@ -142,7 +142,7 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Commands
         public static IEnumerable<ICommandBlock> BuildCmdBlocks(byte[] data, int index)
         {
             List<ICommandBlock> blocks = new List<ICommandBlock>();
-            foreach (RawCommandBlock block in RawCommandBlock.GetCommandBlocks(data, index, data.Length, false))
+            foreach (RawCommandBlock block in RawCommandBlock.GetCommandBlocks(data, index, data.Length - index, false))
                 blocks.Add(new CommandBlock(block));
             return blocks;
         }

@@ -68,13 +68,13 @@ namespace GALVONIA.ZalmetroDRV.Utils.Hermes
 
             int dataOffset = start;
 
-			// Bounds the loop by size as if start were 0. Callers pass size already reduced by
+			// Bounds the loop by start + size. Callers pass size already reduced by
 			// start.
-			while (dataOffset < size)
+			while (dataOffset < start + size)
 			{
                
 				//Check if there is data for an other client service
-				if ((size - dataOffset) < (2 + 2)) //minimum command block layout ;  1 byte serviceID; 1 byte length; 2 byte address
+				if ((start + size - dataOffset) < (2 + 2)) //minimum command block layout ;  1 byte serviceID; 1 byte length; 2 byte address
 				{
 					throw new InvalidOperationException("Data too small for command block");
 				}
