@@ -85,12 +85,12 @@ namespace GALVONIA.ZalmetroDRV
         #region Destructor
 
         /// <summary>
-        /// The finalizer calls the full Dispose, so closing the links and removing devices can also
-        /// run on the finalizer thread if the facade is never disposed.
+        /// The finalizer releases nothing, since the links and managers may already be finalized
+        /// on the finalizer thread if the facade is never disposed.
         /// </summary>
         ~ZalmetroDRVFacade()
         {
-            Dispose();
+            Dispose(false);
         }
 
         #endregion Destructor
@@ -179,11 +179,16 @@ namespace GALVONIA.ZalmetroDRV
             }
             catch (Exception ex)
             {
-                // Errors raised after the try starts are only reported through the event; with no
-                // subscriber they are lost, and partly built fields may be left set.
+                // Errors raised after the try starts close the partly built links and are reported
+                // through the event; with no subscriber they are rethrown.
+                Close();
                 if (ErrorProvider != null)
                 {
                     ErrorProvider(this, new ErrorProviderEventArgs(ex));
+                }
+                else
+                {
+                    throw;
                 }
             }
         }
@@ -387,6 +392,16 @@ namespace GALVONIA.ZalmetroDRV
 
         public void Dispose()
         {
+            Dispose(true);
+        }
+
+        private void Dispose(bool disposing)
+        {
+            if (!disposing)
+            {
+                return;
+            }
+
             _logger.Debug("ZalmetroDRVFacade.Dispose()");
 
             // The network is disposed before Close; Close does not touch it.
