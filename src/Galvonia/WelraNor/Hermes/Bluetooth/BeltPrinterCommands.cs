@@ -68,6 +68,8 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Bluetooth
                 if (_closed)
                     throw new InvalidOperationException("Job already closed");
 
+                if (printerCommand.Count > 0xFF)
+                    throw new ArgumentException("Printer command exceeds 255 bytes", "printerCommand");
                 // A single printer command is never split, so one longer than 231 bytes still
                 // produces an oversized OMBT command on its own.
                 if (_currentCommand.Count + printerCommand.Count > MAX_PRINTER_COMMANDS_LENGTH)
