@@ -288,7 +288,7 @@ namespace EldaTor
         {
             AlroVo.ZalmetroTimer.StopWatching(this);
             _device.CheckAlive = true;
-            OnFileUploadFinished(EldaTorActionResult.Timeout);
+            ((IHermesDevice)_device.IDevice).BeginInvoke(new Action<EldaTorActionResult>(OnFileUploadFinished), EldaTorActionResult.Timeout);
         }
 
         #endregion
