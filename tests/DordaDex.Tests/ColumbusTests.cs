@@ -84,7 +84,8 @@ namespace DordaDex.Tests
             new Random(15).NextBytes(data);
             using (ColumbusBoard board = new ColumbusBoard())
             {
-                Assert.Null(Upgrade(board, Hex(data)));
+                // the start segment address record that hex files may carry is no data
+                Assert.Null(Upgrade(board, Hex(data).TakeWhile(l => l != ":00000001FF").Concat(new[] { ":0400000300001234B3", ":00000001FF" })));
                 Assert.Equal(data, board.Board.Flash.Take(data.Length));
                 Assert.Equal(new[] { "BOOT0 1", "NRST 0", "NRST 1", "NRST 0", "BOOT0 0", "NRST 1" }, File.ReadAllLines(board.Pins));
             }
@@ -102,6 +103,18 @@ namespace DordaDex.Tests
                 Assert.Contains("Checksumm error", failed.ErrorMessage);
                 Assert.False(File.Exists(board.Pins));
                 Assert.All(board.Board.Flash, b => Assert.Equal(0xFF, b));
+            }
+        }
+
+        [Fact]
+        public void AnUpgradeThatTheBoardDoesNotAnswerLeavesItsRomLoader()
+        {
+            using (ColumbusBoard board = new ColumbusBoard())
+            {
+                board.Board.Stop();
+                Assert.NotNull(Upgrade(board, Hex(new byte[32])));
+                string[] pins = File.ReadAllLines(board.Pins);
+                Assert.Equal(new[] { "BOOT0 0", "NRST 1" }, pins.Skip(pins.Length - 2));
             }
         }
 

@@ -413,6 +413,7 @@ namespace DordaDex.Tests
             Assert.True(MainWindowOnStandIns.Wait(() => _app.Run(() => lines.Items.Count > 1) && sol._device.Status == global::EldaTor.Device.Stati.normal));
             Assert.True(_app.Run(() => lines.Items.Cast<ListViewItem>().Any(i => i.Text == "Serial" && i.SubItems[1].Text == _app.SolSerial.ToString())));
             _app.Run(status.Close);
+            Assert.True(((global::EldaTor.DeviceHermes)sol._device).CheckAlive);     // the keep-alive watches the Sol again
 
             Directory.CreateDirectory(Path.Combine(_app.Dir, "sol", "system"));
             File.WriteAllText(Path.Combine(_app.Dir, "sol", "system", "hermes_setup.ini"), "DHCP=true\nPort=25000\nTiltFlipScreen=False\n" +
@@ -944,6 +945,39 @@ namespace DordaDex.Tests
             Assert.False(MainWindowOnStandIns.Wait(() => sol._device.Status != global::EldaTor.Device.Stati.normal, 2), sol._device.Status.ToString());
             Assert.Empty(Directory.GetDirectories(Support.SystemCenterInMyDocuments, "HERMES_" + _app.SolSerial + "_*").Except(before)
                                   .Where(f => Directory.GetFiles(f, "big.log", SearchOption.AllDirectories).Length > 0));
+        }
+
+        [Fact]
+        public void ALogDownloadThatTheSolStopsAnsweringTimesOut()
+        {
+            _app.StartSol(new Version(2, 0));
+            Assert.True(MainWindowOnStandIns.Wait(() => _app.Shown("lvHandhelds")?.Version == "2.0", 30));
+            Directory.CreateDirectory(Path.Combine(_app.Dir, "sol", "log"));
+            byte[] log = new byte[16 << 20];
+            new Random(3).NextBytes(log);
+            File.WriteAllBytes(Path.Combine(_app.Dir, "sol", "log", "big.log"), log);
+            GuiDevice sol = _app.Selected("lvHandhelds");
+            _app.Click("mnuMobileDevices", "mnuMobileRequestLogfiles");
+            Assert.True(MainWindowOnStandIns.Wait(() => sol._device.Status == global::EldaTor.Device.Stati.logfile_downloading));
+            _app.Sol.Stop();
+            Assert.True(MainWindowOnStandIns.Wait(() => sol._device.Status == global::EldaTor.Device.Stati.timeout_retry, 30), sol._device.Status.ToString());
+            File.Delete(Path.Combine(_app.Dir, "sol", "log", "big.log"));
+            _app.StartSol(new Version(1, 1));
+        }
+
+        [Fact]
+        public void AnUpgradeThatTheSolStopsAnsweringTimesOut()
+        {
+            byte[] payload = new byte[16 << 20];
+            new Random(4).NextBytes(payload);
+            _app.SolArchive(payload);
+            GuiDevice sol = _app.Selected("lvHandhelds");
+            _app.Click("mnuMobileDevices", "mnuMobileUpgradeFirmware");
+            Assert.True(MainWindowOnStandIns.Wait(() => sol._device.Status == global::EldaTor.Device.Stati.FW_updating));
+            _app.Sol.Stop();
+            // the upload ends on its watchdog, before the keep-alive misses the Sol
+            Assert.True(MainWindowOnStandIns.Wait(() => sol._device.Status == global::EldaTor.Device.Stati.normal, 40), sol._device.Status.ToString());
+            _app.StartSol(new Version(1, 1));
         }
 
         [Fact]

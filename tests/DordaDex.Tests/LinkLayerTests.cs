@@ -58,6 +58,19 @@ namespace DordaDex.Tests
         }
 
         [Fact]
+        public void AFrameWhoseHandlingThrowsIsDroppedAndTheNextIsRead()
+        {
+            RecordingFramer framer = new RecordingFramer();
+            int passed = 0;
+            framer.ReceivedData += (s, e) => { passed++; throw new System.InvalidOperationException(); };
+            byte[] xmt = new CompressibleTelegram(0x2710, Type0_Instruction.XMT_ROUTER_INSTR).BuildTelegram();
+            framer.ProcessReceivedData(xmt, 0, xmt.Length);
+            framer.ProcessReceivedData(Frame, 0, Frame.Length);
+            Assert.Equal(1, passed);
+            Assert.Equal(5, framer.Sent.Last().TelegramNumber);   // the second frame is acked
+        }
+
+        [Fact]
         public void OneTelegramIsOnTheWayUntilAckedRepeatedOrDroppedByNak()
         {
             RecordingFramer framer = new RecordingFramer();

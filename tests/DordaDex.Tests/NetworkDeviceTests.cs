@@ -118,7 +118,7 @@ namespace DordaDex.Tests
         [Fact]
         public void OnlyDevicesWithANewerFirmwareMadeForThemNeedAnUpdate()
         {
-            Omb2Firmware(1, "7.70");
+            Omb2Firmware(1, "7.70", "Router2:3.x" + Environment.NewLine);
             DeviceRouter router = Identified(60001);
             DeviceRouter older = Omb2(50021);
             _station.Execute("omb 50022");
@@ -128,7 +128,7 @@ namespace DordaDex.Tests
 
             Assert.True(NetworkDevicesFWUpgrade.NeedsUpgrade(older));
             Assert.False(NetworkDevicesFWUpgrade.NeedsUpgrade(same));
-            Assert.False(NetworkDevicesFWUpgrade.NeedsUpgrade(router));     // no version for it
+            Assert.False(NetworkDevicesFWUpgrade.NeedsUpgrade(router));     // its version line is not well formed
 
             // a TD145/5 (0x8E reply byte 2 = 0) with a firmware file that is not for it
             string file = Path.Combine(_firmware, "OMB_2", "router2.ver");
