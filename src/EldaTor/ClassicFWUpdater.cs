@@ -102,9 +102,9 @@ namespace EldaTor
             if (!System.IO.File.Exists(nwDevicesFile))
                 return new FirmwareVersion[0];
             StreamReader stream = new StreamReader(nwDevicesFile);
-            string fileasdtring = stream.ReadToEnd();
+            string fileAsString = stream.ReadToEnd();
             stream.Close();
-            List<string> entries = new List<string>(fileasdtring.Split(new string[] { Environment.NewLine }, System.StringSplitOptions.RemoveEmptyEntries));
+            List<string> entries = new List<string>(fileAsString.Split(new string[] { Environment.NewLine }, System.StringSplitOptions.RemoveEmptyEntries));
             List<FirmwareVersion> fwvs = new List<FirmwareVersion>();
             foreach (string entry in entries)
             {

@@ -9,7 +9,7 @@ namespace ZaldaVo
 {
     /// <summary>
     /// Builds the datagram list for one firmware, font, BLY or message update of a handheld; the
-    /// part to build is chosen in doitjimmy from the version type passed in.
+    /// part to build is chosen in buildUpdateDatagrams from the version type passed in.
     /// </summary>
     class FirmwareUpdate
     {
@@ -30,13 +30,13 @@ namespace ZaldaVo
 
         /// <summary>
         /// Order matters only for nothing=0, which is the default of the static field below and the
-        /// value doitjimmy treats as "no update".
+        /// value buildUpdateDatagrams treats as "no update".
         /// </summary>
         public enum WasSollIchUpdatenEnum { nothing=0, Desktop, Font, Online, Online2, Online3, BLY, SuccessfullyUpdatedMessage };
 
         /// <summary>
         /// Static, so it is shared by every instance and keeps its last value; a version type not
-        /// matched in doitjimmy leaves the previous selection in place.
+        /// matched in buildUpdateDatagrams leaves the previous selection in place.
         /// </summary>
         public static WasSollIchUpdatenEnum was_soll_ich_updaten;
         /// <summary>
@@ -121,7 +121,7 @@ namespace ZaldaVo
         }
 
         /// <summary>
-        /// Two-byte command ESC 253 that doitjimmy sends alone for the SuccessfullyUpdatedMessage
+        /// Two-byte command ESC 253 that buildUpdateDatagrams sends alone for the SuccessfullyUpdatedMessage
         /// case.
         /// </summary>
         public static byte[] showFirmwareUpdatedFinishedMessagebox()
@@ -226,7 +226,7 @@ namespace ZaldaVo
         /// pro FirmwareUpadte ausgewählten los starten mit WasSollIchUpdatenEnum
         /// </summary>
         /// <param name="device"></param>
-        public LinkedList<byte[]> doitjimmy(EldaTor.Device device, EldaTor.FirmwareVersion.firmwareVersionTypes updateableFirmwareVersionType)
+        public LinkedList<byte[]> buildUpdateDatagrams(EldaTor.Device device, EldaTor.FirmwareVersion.firmwareVersionTypes updateableFirmwareVersionType)
         {
 
             AlroVo.ZalmetroLog.log(AlroVo.ZalmetroLog.LogType.FirmewareUpdateInfo, "baue firmware update pakete ...");

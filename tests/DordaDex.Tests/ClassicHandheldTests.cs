@@ -373,7 +373,7 @@ namespace DordaDex.Tests
             DeviceHandheld max = new DeviceHandheld(Device.DeviceType.MAX, 2, 0);
             ZaldaVo.FirmwareUpdate update = new ZaldaVo.FirmwareUpdate(max, _folder, false, EldaTor.EldaTor.Codepages.CODEPAGE_852);
             File.WriteAllBytes(Path.Combine(_folder, "mdesktop.bin"), new byte[8192]);
-            byte[][] blocks = update.doitjimmy(max, FirmwareVersion.firmwareVersionTypes.Desktop).ToArray();
+            byte[][] blocks = update.buildUpdateDatagrams(max, FirmwareVersion.firmwareVersionTypes.Desktop).ToArray();
             // 64 records of one value each: the first header, then (1, value) per record, up to 128 bytes a block
             Assert.Equal(3, blocks.Length);
             Assert.Equal(new byte[] { 0x1B, 0xFB, 0, 0, 0, 0 }.Concat(Enumerable.Repeat(new byte[] { 1, 0 }, 61).SelectMany(b => b)), blocks[0]);
@@ -381,8 +381,8 @@ namespace DordaDex.Tests
             Assert.Equal(new byte[] { 0x1B, 0xFC, 2, 0, 0, 0, 0x10, 0 }, blocks[2]);
 
             File.WriteAllBytes(Path.Combine(_folder, "mdesktop.bin"), new byte[25 * 4096]);
-            Assert.Empty(update.doitjimmy(max, FirmwareVersion.firmwareVersionTypes.Desktop));
-            Assert.Equal(new byte[] { 0x1B, 0xFD }, update.doitjimmy(max, FirmwareVersion.firmwareVersionTypes.FirmwareUpdatedSuccessfullyMessage).Single());
+            Assert.Empty(update.buildUpdateDatagrams(max, FirmwareVersion.firmwareVersionTypes.Desktop));
+            Assert.Equal(new byte[] { 0x1B, 0xFD }, update.buildUpdateDatagrams(max, FirmwareVersion.firmwareVersionTypes.FirmwareUpdatedSuccessfullyMessage).Single());
         }
 
         [Fact]

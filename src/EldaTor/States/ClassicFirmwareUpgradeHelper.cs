@@ -51,7 +51,7 @@ namespace EldaTor.States
                 // here.
                 while (_device.firmwareVersionsPending.Count > 0)
                 {
-                    _sendBlocks = new List<byte[]>(_firmwareUpdate.doitjimmy(_device, _device.firmwareVersionsPending.First.Value));
+                    _sendBlocks = new List<byte[]>(_firmwareUpdate.buildUpdateDatagrams(_device, _device.firmwareVersionsPending.First.Value));
                     if (_sendBlocks.Count > 0)
                         break;
                     _device.firmwareVersionsPending.RemoveFirst();
