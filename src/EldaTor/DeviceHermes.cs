@@ -539,13 +539,13 @@ namespace EldaTor
 		{
 			// The timeout timer is not stopped here on success, so it can still fire later and
 			// report a Timeout.
+			CheckAlive = true;
 			if (e.Result == EldaTorActionResult.Okay) {
-				CheckAlive = true;
 				updateSetupInfo (((FileDownloader)sender).FileData);
 				if (_hermesSetupReadFinishedEvent != null)
 					_hermesSetupReadFinishedEvent (this, e);
 			} else {
-				CheckAlive = true;
+				
 				Dictionary<string, string> reason = new Dictionary<string, string> ();
 				reason.Add ("reason", e.Result.ToString ());
 				if (_hermesSetupReadFinishedEvent != null)

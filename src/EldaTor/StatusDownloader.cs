@@ -96,8 +96,6 @@ namespace EldaTor
 		private void watchdog_Elapsed(object sender, EventArgs e)
 		{
 			OnStatusDownloadFinished(EldaTorActionResult.Timeout);
-			_device.Status = Device.Stati.communication_error;
-			_device.CheckAlive = true;
 		}
 
 		#endregion
