@@ -47,9 +47,7 @@ namespace AlroVo {
             fs.Seek(seeek, SeekOrigin.Begin);
             for (int i = 0; i < sectorlength; i++)
             {
-                int read = 0, n;
-                while (read < 128 && (n = fs.Read(data, 3 + read, 128 - read)) > 0) read += n;
-                if (read != 128) {
+                if (fs.Read(data, 3, 128) != 128) {
                     fs.Close();
                     string debugMessage = "Firmware-file shorter than declared sector length: " + absoluteFirmwareFilename;
                     ZalmetroLog.WriteLine(debugMessage);
