@@ -192,9 +192,12 @@ namespace EldaTor
 
                 string outpath = Path.Combine(tmpDir, tmpP);
                 // Top-level files are listed under "..", so their path carries "../"; removing it
-                // keeps them inside _outDir.
+                // keeps them inside _outDir and at the root of the zip.
                 if (_lsState == LS_STATE.lsTopDir)
+                {
                     outpath = Regex.Replace(outpath, @"\.\./" , "");
+                    tmpP = Regex.Replace(tmpP, @"\.\./", "");
+                }
 
                 ZalmetroLog.WriteLine(_device + " download_FILE completed..............:" + outpath);
 
@@ -287,6 +290,8 @@ namespace EldaTor
                     if (!nextDir())
                         Done(this, new EldaTorActionEventArgs(EldaTorActionResult.Abort));
                 }
+                else
+                    finitoDirs();
             }
             else
             {
@@ -372,6 +377,9 @@ namespace EldaTor
         /// </summary>
         private void statusDownloader_StatusDownloadFinished(object sender, EldaTorActionEventArgs e)
         {
+            // An abort meanwhile has reported Done and deleted the output folder.
+            if (_abort)
+                return;
             string path = Path.Combine(_outDir, "status.txt");
             StreamWriter sw = new StreamWriter(path);
 
@@ -461,8 +469,8 @@ namespace EldaTor
         }
 
         /// <summary>
-        /// Returns false only when aborted; when no dirs remain it starts nothing and still returns
-        /// true.
+        /// Returns false only when aborted; when only hidden dirs remain it goes on with the
+        /// top-level files.
         /// </summary>
         private bool nextDir()
         {
@@ -495,6 +503,8 @@ namespace EldaTor
                     ZalmetroTimer.Watch(this, LibManager.EldaTorInstance.DefaultTimeout);
                     tmpLS.Start();
                 }
+                else
+                    finitoDirs();
             }
 
             return true;

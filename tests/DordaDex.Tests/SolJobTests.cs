@@ -96,7 +96,51 @@ namespace DordaDex.Tests
             Assert.Equal(EldaTorActionResult.Okay, e.Result);
             string folder = Directory.GetDirectories(AlroVo.Support.SystemCenterInMyDocuments, "HERMES_" + _serial + "_*").Single();
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(folder, "logfile.zip")))
-                Assert.Equal(new[] { "a.txt", "b.txt", "om_version", "status.txt" }, zip.Entries.Select(z => z.Name).OrderBy(n => n, StringComparer.Ordinal));
+                Assert.Equal(new[] { "data/sub/b.txt", "om_version", "status.txt", "system/a.txt" }, zip.Entries.Select(z => z.FullName).OrderBy(n => n, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void ALogDownloadGoesOnWithTheTopFilesWhenNoLogFolderIsLeftToList()
+        {
+            Directory.CreateDirectory(SolFile("system/.hidden"));      // the only folder left to list is hidden
+            File.WriteAllText(SolFile("system/.hidden/x.txt"), "x");
+            File.WriteAllText(SolFile("om_version"), "1.1");
+            Assert.Equal(EldaTorActionResult.Okay, Finished(done => { _hermes.LogFilesReadFinishedEvent += done; _hermes.logFileDownload(false); }).Result);
+
+            foreach (string folder in Directory.GetDirectories(SolFile("")))   // no log folder at all
+                Directory.Delete(folder, true);
+            Assert.Equal(EldaTorActionResult.Okay, Finished(done => { _hermes.LogFilesReadFinishedEvent += done; _hermes.logFileDownload(false); }).Result);
+        }
+
+        [Fact]
+        public void ALogDownloadAbortedWhileTheStatusIsReadEndsOnceAsAborted()
+        {
+            Directory.CreateDirectory(SolFile("system"));
+            File.WriteAllText(SolFile("system/a.txt"), "a");
+            File.WriteAllText(SolFile("om_version"), "1.1");
+            global::EldaTor.EldaTor.DeviceStateChangedEventHandler abort = (s, e) =>
+            {
+                if (e.device == _hermes && _hermes.Status == Device.Stati.requesting_status && _hermes.logDownloader != null)
+                    _hermes.logDownloader.AbortDownload();
+            };
+            System.Collections.Generic.List<EldaTorActionResult> results = new System.Collections.Generic.List<EldaTorActionResult>();
+            System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+            EventHandler<OmanDRVErrorEventArgs> error = (s, e) => errors.Add(e.Message);
+            _eldaTor.DeviceStateChanged += abort;
+            _eldaTor.OmanDRVError += error;     // what the window shows as an error
+            try
+            {
+                Finished(done => { _hermes.LogFilesReadFinishedEvent += (s, e) => results.Add(e.Result); _hermes.LogFilesReadFinishedEvent += done; _hermes.logFileDownload(false); });
+                Assert.True(Wait(() => _hermes.Status == Device.Stati.normal && _hermes.CheckAlive));
+                Thread.Sleep(1000);
+            }
+            finally
+            {
+                _eldaTor.DeviceStateChanged -= abort;
+                _eldaTor.OmanDRVError -= error;
+            }
+            Assert.Equal(EldaTorActionResult.Abort, Assert.Single(results));
+            Assert.Empty(errors);
         }
     }
 
