@@ -102,6 +102,30 @@ namespace DordaDex.Tests
         }
 
         [Fact]
+        public void FontViewersKeepTheirPageOnAnEntryThatIsNoNumber()
+        {
+            _station.Execute("max 9518");
+            Assert.True(Shows(9518, "button 104 File Fonts"));
+            _station.Execute("touch 9518 104");
+            Assert.True(Wait(() => _station.Devices[9518].Screen.Exists(l => l.StartsWith("esc 53"))));
+            _station.Execute("touch 9518 50");      // View
+            Assert.True(Wait(() => _station.Devices[9518].Screen.Exists(l => l.StartsWith("esc 80"))));
+            _station.Devices[9518].Screen.Clear();
+            _station.Execute("touch 9518 49");      // the page button, a string too short to hold an entry
+            Assert.True(Wait(() => _station.Devices[9518].Screen.Exists(l => l.StartsWith("esc 80"))));
+
+            _station.Execute("don 9519");
+            Assert.True(Shows(9519, "button 104 File Fonts"));
+            _station.Execute("touch 9519 104");
+            Assert.True(Wait(() => _station.Devices[9519].Screen.Exists(l => l.StartsWith("esc 53"))));
+            _station.Execute("touch 9519 50");
+            Assert.True(Wait(() => _station.Devices[9519].Screen.Exists(l => l.StartsWith("esc 80"))));
+            _station.Devices[9519].Screen.Clear();
+            _station.Execute("send 9519 21 0 0 31 0 0");   // the page button with an empty entry
+            Assert.True(Wait(() => _station.Devices[9519].Screen.Exists(l => l.StartsWith("esc 80"))));
+        }
+
+        [Fact]
         public void KeyboardTestCountsEachKey()
         {
             _station.Execute("leo2 9513");

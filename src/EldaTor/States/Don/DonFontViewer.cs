@@ -100,7 +100,9 @@ namespace EldaTor.States.Don
         private int parseNumber(byte[] rawData)
         {
             // Takes every second byte from offset 4 and drops a 5-byte frame; e.g. 11 raw bytes
-            // give 3 characters.
+            // give 3 characters. A shorter telegram holds no entry and keeps the page.
+            if (rawData.Length < 5)
+                return _page;
             int l = (rawData.Length - 5) /2 ;
             byte[] c = new byte[l];
             for (int i = 0; i < c.Length; i ++)
@@ -109,8 +111,10 @@ namespace EldaTor.States.Don
             }
             ASCIIEncoding e = new ASCIIEncoding();
             string s = e.GetString(c);
-            // Throws on non-digit input; the result is then clamped to 0.._pages.
-            int r = System.Convert.ToInt32(s);
+            // An empty or non-digit entry keeps the page; the result is clamped to 0.._pages.
+            int r;
+            if (!int.TryParse(s, out r))
+                return _page;
             if (r > _pages)
                 r = _pages;
             if (r < 0)

@@ -112,6 +112,9 @@ namespace EldaTor.States.Max
         /// </summary>
         private int parseNumber(byte[] rawData)
 		{
+            // A telegram too short to hold an entry keeps the page.
+            if (rawData.Length < 5)
+                return _page;
             int length = (rawData.Length - 5) / 2,
                    i;
 
@@ -126,8 +129,10 @@ namespace EldaTor.States.Max
             string s = l.GetString(b);
 
             
-            // Convert.ToInt32 throws on empty or non-digit input, and nothing here catches it.
-            int n = System.Convert.ToInt32(s);
+            // An empty or non-digit entry keeps the page.
+            int n;
+            if (!int.TryParse(s, out n))
+                return _page;
 
             if (n > _pages)
                 n = _pages;
