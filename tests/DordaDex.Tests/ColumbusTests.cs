@@ -89,6 +89,15 @@ namespace DordaDex.Tests
                 Assert.Equal(data, board.Board.Flash.Take(data.Length));
                 Assert.Equal(new[] { "BOOT0 1", "NRST 0", "NRST 1", "NRST 0", "BOOT0 0", "NRST 1" }, File.ReadAllLines(board.Pins));
             }
+            using (ColumbusBoard board = new ColumbusBoard())
+            {
+                // records with a gap between them in one page: 0x000-0x00F, then 0x100 on
+                string[] hex = Hex(data.Take(512).ToArray()).ToArray();
+                Assert.Null(Upgrade(board, hex.Take(2).Concat(hex.Skip(17))));
+                Assert.Equal(data.Take(16), board.Board.Flash.Take(16));
+                Assert.All(board.Board.Flash.Skip(16).Take(240), b => Assert.Equal(0xFF, b));
+                Assert.Equal(data.Skip(256).Take(256), board.Board.Flash.Skip(256).Take(256));
+            }
         }
 
         [Fact]

@@ -421,8 +421,9 @@ namespace EldaTor.Columbus
                     else
                     {   // continuation of flashpage - do nothing, to increment lower address 
                     }
-                    if ((nNumberOfBytesInBuffer + flashData.Payload.Length) > 256)
-                    {   // this Record is added to the next flashpage
+                    if ((nNumberOfBytesInBuffer + flashData.Payload.Length) > 256
+                        || (nNumberOfBytesInBuffer > 0 && flashData.LowerAddress != (UInt16)(nAddress + nNumberOfBytesInBuffer)))
+                    {   // page full or Record not contiguous: this Record is added to the next flashpage
                         bPageTransferRequired = true;
                     }
                     else   // everything ok, add received data to buffer to write it with next Record of hex-file
@@ -577,8 +578,9 @@ namespace EldaTor.Columbus
                     else
                     {   // continuation of flashpage - do nothing, to increment lower address 
                     }
-                    if ((nNumberOfBytesInBuffer + flashData.Payload.Length) > 256)
-                    {   // this Record is added to the next flashpage
+                    if ((nNumberOfBytesInBuffer + flashData.Payload.Length) > 256
+                        || (nNumberOfBytesInBuffer > 0 && flashData.LowerAddress != (UInt16)(nAddress + nNumberOfBytesInBuffer)))
+                    {   // page full or Record not contiguous: this Record is added to the next flashpage
                         bPageTransferRequired = true;
                     }
                     else   // everything ok, add received data to buffer to write it with next Record of hex-file
