@@ -35,7 +35,7 @@ namespace EldaTor.States.Don
 					LibManager.EldaTorInstance.fireDeviceDisappearedEvent(null);
 			}
 
-            if (e.Telegram.Instruction == Type0_Instruction.GALVONIA_POWER_ON_INSTR)
+            if (e.Telegram.Instruction == Type0_Instruction.GALVONIA_POWER_ON_INSTR && _eldaTorDevice != null)
             {
                 // A power-on with more than three data bytes while firmware versions are pending
                 // clears them and sets the status back to normal.
@@ -45,7 +45,6 @@ namespace EldaTor.States.Don
                     _eldaTorDevice.Status = global::EldaTor.Device.Stati.normal;
                 }
 
-                // Unlike the power-off branch, this assumes the device is not null.
                 _eldaTorDevice.fireDeviceAppearedEvent();
             }
 

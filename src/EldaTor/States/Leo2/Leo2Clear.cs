@@ -25,7 +25,8 @@ namespace EldaTor.States.Leo2
             Commands.Locate(5,7, GALVONIA.ZalmetroDRV.OMCmdSequences.Classic.Orientation.Text);
             Device.Transmit();
             Device.Transmit();
-			// Waits for a key string; only ENTER (terminator 100) leaves this state.
+			// Waits for a key string; only ENTER (terminator 100) leaves this state, another key
+			// asks for the string again.
 			Commands.GetString();
             Device.Transmit();
         }
@@ -39,6 +40,8 @@ namespace EldaTor.States.Leo2
 				byte terminator = e.Telegram.Data.RawData[2];
 				if (terminator != 100) // did not press ENTER
 				{
+					Commands.GetString();
+					Device.Transmit();
 				}
 				else
 				{

@@ -39,10 +39,9 @@ namespace EldaTor.States.Leo2
                     LibManager.EldaTorInstance.fireDeviceDisappearedEvent(null);
             }
 
-            if (e.Telegram.Instruction == Type0_Instruction.GALVONIA_POWER_ON_INSTR)
+            // Without a device there is nothing to report as appeared.
+            if (e.Telegram.Instruction == Type0_Instruction.GALVONIA_POWER_ON_INSTR && _eldaTorDevice != null)
             {
-                // Here _eldaTorDevice is used without a null check, unlike the power off case
-                // above.
                 if (_eldaTorDevice.firmwareVersionsPending != null && _eldaTorDevice.firmwareVersionsPending.Count > 0)
                 {
                     // firmware has been updated, so remove pending versions

@@ -69,7 +69,7 @@ namespace EldaTor.States.Max
                 if (_eldaTorDevice != null)
                     _eldaTorDevice.fireDeviceDisappearedEvent();
             }
-            else if (e.Telegram.Instruction == Type0_Instruction.GALVONIA_POWER_ON_INSTR)
+            else if (e.Telegram.Instruction == Type0_Instruction.GALVONIA_POWER_ON_INSTR && _eldaTorDevice != null)
             {
                 // check if powercycle happend during firmware upgrade
 
