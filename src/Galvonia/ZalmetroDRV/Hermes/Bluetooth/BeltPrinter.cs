@@ -177,11 +177,18 @@ namespace GALVONIA.ZalmetroDRV.Hermes.Bluetooth
         internal override void PreSaveCommandBlocks()
         {
             // Pushes the running job's blocks into the device queue so they go out with the next
-            // save. When no job is open, nothing is sent.
+            // save, then the commands added through AddPrinterCommand, one block each as a job's.
             if(_runningJob != null)
             {
                 _runningJob.Transmit();
             }
+            foreach (ICommand cmd in _commands.CommandList)
+            {
+                ICommandList list = new CommandListImpl();
+                list.Add(cmd);
+                _device.Commands.CommandList.Add(new CommandBlock(HermesService.BLUETOOTH, ID, list));
+            }
+            _commands.Clear();
         }
         internal void AddPrinterCommand(List<byte> printerCommand)
         {
