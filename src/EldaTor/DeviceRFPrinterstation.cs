@@ -47,6 +47,14 @@ namespace EldaTor
 		/// </summary>
 		public void ZalmetroTimerElapsed(int callbackArg)
 		{
+			// A station dropped from the device list is no longer watched and lets go of its
+			// device, so it can be collected. Devices equal by serial number, so the list is
+			// searched for this object.
+			if (!LibManager.EldaTorInstance.getDevices().Exists(d => ReferenceEquals(d, this)))
+			{
+				_device.ReceivedTelegram -= new EventHandler<ReceivedTelegramEventArgs>(_device_ReceivedTelegram);
+				return;
+			}
 
 			System.TimeSpan duration = System.DateTime.Now - lastStatusInstruction;
 			double timeDifferenzForLostDevice = duration.TotalSeconds;
@@ -63,7 +71,7 @@ namespace EldaTor
 					Status = Device.Stati.normal;
 				}
 			}
-			// The timer is re-armed on every tick, so it keeps checking indefinitely.
+			// The timer is re-armed on every tick, so it keeps checking while the station is listed.
 			ZalmetroTimer.Watch(this, 1000);
 		}
 
