@@ -13,8 +13,8 @@ namespace GALVONIA.Ethernet
             get{ return _client; }
         }
 
-        public ClientPacketReceivedEventArgs(Client client, Command command, IList<byte> data)
-            : base(command, false, data)
+        public ClientPacketReceivedEventArgs(Client client, Command command, bool sensitive, IList<byte> data)
+            : base(command, sensitive, data)
         {
             _client = client;
         }

@@ -128,7 +128,7 @@ namespace GALVONIA.Ethernet
         private void client_Received(object sender, PacketReceivedEventArgs e)
         {
             if(ReceivedClientPacket != null)
-                ReceivedClientPacket(this, new ClientPacketReceivedEventArgs((Client)sender, e.Command, e.Data));
+                ReceivedClientPacket(this, new ClientPacketReceivedEventArgs((Client)sender, e.Command, e.Sensitive, e.Data));
         }
 
         internal void RegisterName(string name, Client client)

@@ -44,9 +44,9 @@ namespace GALVONIA.Ethernet.Hermes
             switch (command)
             {
                 case Command.HERMES_DATA:
-                    // The first payload byte carries the sensitive flag and is also passed on as
-                    // part of the data.
-                    ProcessHermesData(e.Client.Name, e.Data[0] == 1, e.Data);
+                    // The sensitive flag comes from the packet header; the payload is all block
+                    // data.
+                    ProcessHermesData(e.Client.Name, e.Sensitive, e.Data);
                     break;
             }
         }
