@@ -133,7 +133,7 @@ namespace GALVONIA.ZalmetroDRV
                 }
 
                 // On reopen the repository and network are kept, and only their link references
-                // are swapped, so devices still listed survive a Close/Open cycle.
+                // and input context are swapped, so devices still listed survive a Close/Open cycle.
                 if (_devices == null)
                 {
                     _devices = new GALVONIA.ZalmetroDRV.Devices.DeviceRepository(new GALVONIA.ZalmetroDRV.Devices.DeviceFactory(), _omComm, _hermesComm, _inputContext);
@@ -144,6 +144,7 @@ namespace GALVONIA.ZalmetroDRV
                     GALVONIA.ZalmetroDRV.Devices.DeviceRepository devs = (GALVONIA.ZalmetroDRV.Devices.DeviceRepository)_devices;
                     devs.Comm = _omComm;
                     devs.HermesComm = _hermesComm;
+                    devs.InputContext = _inputContext;
                 }
 
                 // The state machine, classic manager and hermes manager are rebuilt on every Open.

@@ -65,6 +65,19 @@ namespace GALVONIA.ZalmetroDRV.Devices
             if (_inputContext != null)
                 _inputContext.ErrorProvider += new EventHandler<ErrorProviderEventArgs>(_inputContext_ErrorProvider);
         }
+
+        /// <summary>
+        /// The facade hands a new context on each Open; the one its Close disposed is no longer used.
+        /// </summary>
+        internal IInputDataSynchronizationContext InputContext
+        {
+            set
+            {
+                _inputContext = value;
+                if (_inputContext != null)
+                    _inputContext.ErrorProvider += new EventHandler<ErrorProviderEventArgs>(_inputContext_ErrorProvider);
+            }
+        }
              
         /// <summary>
         /// Constructor for unit testing.
