@@ -190,14 +190,11 @@ namespace EldaTor
                 string tmpP = ((FileDownloader)sender).Filepath;
                 string tmpDir = _outDir;
 
-                string outpath = Path.Combine(tmpDir, tmpP);
                 // Top-level files are listed under "..", so their path carries "../"; removing it
                 // keeps them inside _outDir and at the root of the zip.
                 if (_lsState == LS_STATE.lsTopDir)
-                {
-                    outpath = Regex.Replace(outpath, @"\.\./" , "");
-                    tmpP = Regex.Replace(tmpP, @"\.\./", "");
-                }
+                    tmpP = Regex.Replace(tmpP, @"\.\./" , "");
+                string outpath = Path.Combine(tmpDir, tmpP);
 
                 ZalmetroLog.WriteLine(_device + " download_FILE completed..............:" + outpath);
 

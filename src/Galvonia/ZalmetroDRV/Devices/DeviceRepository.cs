@@ -61,13 +61,11 @@ namespace GALVONIA.ZalmetroDRV.Devices
             Comm = omComm;
 
             HermesComm = hComm;
-            _inputContext = context;
-            if (_inputContext != null)
-                _inputContext.ErrorProvider += new EventHandler<ErrorProviderEventArgs>(_inputContext_ErrorProvider);
+            InputContext = context;
         }
 
         /// <summary>
-        /// The facade hands a new context on each Open; the one its Close disposed is no longer used.
+        /// Set by the constructor; the facade hands a new context on each Open, as its Close disposed the old one.
         /// </summary>
         internal IInputDataSynchronizationContext InputContext
         {
